@@ -1,0 +1,20 @@
+using Ab3d.Visuals;
+using IXRARIX.ConcreteBending.Data.Diagrams;
+using IXRARIX.ConcreteBending.Data.Loads;
+using IXRARIX.ConcreteBending.Data.Structure;
+using IXRARIX.ConcreteBending.Management;
+using IXRARIX.Data.Load;
+using IXRARIX.Data.Results;
+using IXRARIX.Data.UI;
+using IXRARIX.UI.Graphics;
+using IXRARIX.Utilities.Domain;
+
+namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
+
+{
+	//The punching design layer in the graphics layers
+	public class PunchingDesignLayer : GraphicObjectLayer
+	{
+
+	}
+}

@@ -1,0 +1,12 @@
+using IXRARIX.Core.Interfaces;
+
+namespace IXRARIX.Data.Load
+{
+    public enum DeflectionCaseType
+    {
+        LiveOnly,
+        WindOrSnow,
+        DeadPlusLive,
+        Other
+    }
+}

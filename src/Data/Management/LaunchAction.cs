@@ -1,0 +1,4 @@
+namespace IXRARIX.Data.Management {
+    // Enum used to mark a program state to exit immediately or not.
+    public enum LaunchAction { Normal, Exit };
+}

@@ -1,0 +1,14 @@
+using IXRARIX.Core.Utility;
+using WW.Cad.Drawing;
+
+namespace IXRARIX.Data.Preferences
+{
+	public interface IColorPreference : IPreferenceItem
+	{
+		/// <summary>
+		/// Colors are stored through IPreferenceItem as text, so ValueText must round-trip through
+		/// SetValue.
+		/// </summary>
+		IXRARIXColor ColorValue { get; set; }
+	}
+}

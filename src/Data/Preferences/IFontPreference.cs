@@ -1,0 +1,14 @@
+using IXRARIX.Data.Annotations;
+using WW.Cad.Drawing;
+
+namespace IXRARIX.Data.Preferences
+{
+	public interface IFontPreference : IPreferenceItem
+	{
+		IXRARIXFont FontValue { get; }
+		/// <summary>
+		/// FixedSize tells callers that the font size is not to be scaled.
+		/// </summary>
+		bool FixedSize { get; }
+	}
+}

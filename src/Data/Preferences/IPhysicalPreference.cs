@@ -1,0 +1,15 @@
+using IXRARIX.Core.Utility;
+using WW.Cad.Drawing;
+using IXRARIX.Core.Units;
+
+namespace IXRARIX.Data.Preferences
+{
+	public interface IPhysicalPreference : IPreferenceItem
+	{
+		/// <summary>
+		/// DoubleValue is read together with UnitType for conversion and display.
+		/// </summary>
+		double DoubleValue { get; }
+		ETUnit UnitType { get; }
+	}
+}

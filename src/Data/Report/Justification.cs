@@ -1,0 +1,7 @@
+namespace IXRARIX.Data.Report
+{
+	/// <summary>
+	/// Text alignment within a column.
+	/// </summary>
+	public enum Justification { Left, Center, Right };
+}

@@ -1,0 +1,7 @@
+namespace IXRARIX.Data.Report
+{
+	/// <summary>
+	/// ShowNameMatch relies on NameFilterString.
+	/// </summary>
+	public enum ModelObjectFilter { ShowAll, ShowSelected, ShowNameMatch };
+}

@@ -1,0 +1,25 @@
+using System.Drawing;
+
+using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Geometry.Convertor;
+using IXRARIX.Core.Utility.Reflection;
+using IXRARIX.Core.Units;
+using IXRARIX.Data.Shapes.Parametric;
+using IXRARIX.Core.Collections;
+using SystemImage = System.Drawing.Image;
+
+namespace IXRARIX.Data.Shapes
+{
+    /// <summary>
+    /// C# wrapper around a shape
+    /// </summary>
+    public interface IParametricBase : ISection
+    {
+        /// <summary>
+        /// Parametric shapes must be able to be cloned as more parametric shapes
+        /// </summary>
+        /// <returns></returns>
+        BaseParametricShape CloneAsParametric();
+    }
+}

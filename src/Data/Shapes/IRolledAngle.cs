@@ -1,0 +1,27 @@
+using IXRARIX.Core.Utility.Reflection;
+using System.ComponentModel;
+using IXRARIX.Core.Units;
+
+namespace IXRARIX.Data.Shapes
+{
+    /// <summary>
+    /// A rolled angle shape, having only hard fillets at legs (not straight)
+    /// </summary>
+    public interface IRolledAngle : IAngle
+    {
+        /// <summary>
+        /// Fillet radii may be zero, which gives a sharp corner, but never negative.
+        /// </summary>
+        [DisplayName("Center Fillet, r1")]
+        [Category("Dimensions"),
+        Units(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.NOT_NEGATIVE_VALUE),
+        Description("Radius of the fillet at the intersection of the legs, length units.")]
+        double CenterFillet { get; }
+
+        [DisplayName("Edge Fillet, r2")]
+        [Category("Dimensions"),
+        Units(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.NOT_NEGATIVE_VALUE),
+        Description("Radius of the fillets at the ends of the legs, length units.")]
+        double EdgeFillet { get; }
+    }
+}

@@ -1,0 +1,7 @@
+using IXRARIX.Core.Utility;
+using IXRARIX.Core.Utility.Imperial;
+using IXRARIX.Design.Members.Model;
+
+namespace IXRARIX.Design.Members.Concrete
+{
+}

@@ -1,0 +1,6 @@
+using IXRARIX.Data.Materials;
+using IXRARIX.Design.Members.Results;
+
+namespace IXRARIX.Design.Members.Concrete
+{
+}

@@ -1,0 +1,173 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+using IXRARIX.Core;
+using IXRARIX.Core.Units;
+using System.Windows.Data;
+
+namespace IXRARIX.UI.Controls
+{
+    /// <summary>
+    /// Interaction logic for UnitTextBox.xaml
+    /// </summary>
+    public partial class UnitTextBox : UserControl, INotifyPropertyChanged, IDataErrorInfo
+    {
+        #region Data
+
+        private UpdateMode mMode;
+        private ETUnit mUnitType;
+        private ETUnitRange mUnitRange;
+        private double mMin;
+        private double mMax;
+        private bool upd;
+        private double mUnitValue;
+
+        #endregion
+
+        #region Init
+
+        public UnitTextBox()
+        {
+            this.InitializeComponent();
+            // The binding path "TextValue" resolves against this control, so any inherited
+            // DataContext is replaced.
+            this.DataContext = this;
+
+            this.mUnitType = ETUnit.UNITLESS_UNIT;
+            this.mUnitRange = ETUnitRange.ANY_VALUE;
+            this.mMin = double.MinValue;
+            this.mMax = double.MaxValue;
+            this.mUnitValue = 0.0;
+            this.mMode = UpdateMode.Default;
+        }
+
+        #endregion
+
+        #region Properties
+
+        public bool HasError
+        {
+            get { return upd; }
+            private set { upd = value; }
+        }
+
+        public double Value
+        {
+            get { return mUnitValue; }
+            set
+            {
+                mUnitValue = value;
+                OnPropertyChanged("TextValue");
+            }
+        }
+
+        public string TextValue
+        {
+            get
+            {
+                return Unit.show(mUnitType, mUnitValue, ETUnitFormat.NICE_UNIT, -1, ETShowUnit.SHOW_UNIT);
+            }
+            set
+            {
+                string input = value ?? "";
+                double result;
+                if (mUnitRange == ETUnitRange.SPECIFIED_RANGE)
+                {
+                    result = Unit.parseRange(mUnitType, input, mMin, mMax);
+                }
+                else
+                {
+                    result = Unit.parse(mUnitType, input, mUnitRange);
+                }
+                // Only EPC_PARSE_NO_VALUE counts as success. Any other code leaves Value unchanged
+                // and raises no TextValue change, so the typed text stays in the box.
+                HasError = Unit.LastParseError != ETUnitParseCode.EPC_PARSE_NO_VALUE;
+                if (!HasError)
+                {
+                    mUnitValue = result;
+                    HasError = false;
+                    // Raising TextValue makes the box show the parsed value again in formatted
+                    // form with its unit.
+                    OnPropertyChanged("TextValue");
+                }
+                OnPropertyChanged("Error");
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void SetUnitTypeAndRange(ETUnit type, ETUnitRange range = ETUnitRange.ANY_VALUE, double min = double.MinValue, double max = double.MaxValue)
+        {
+            // Limits are stored only when the type or range changes. A call with the same type and
+            // range keeps the earlier min and max.
+            if (type != mUnitType || range != mUnitRange)
+            {
+                mUnitType = type;
+                mUnitRange = range;
+                mMin = min;
+                mMax = max;
+            }
+        }
+
+        public void SetUpdateMode(UpdateMode mode)
+        {
+            if (mMode != mode)
+            {
+                mMode = mode;
+                Binding binding = new Binding("TextValue");
+                // Continuous commits on every keystroke. Otherwise the TextBox's default trigger
+                // applies, which commits when focus is lost.
+                binding.UpdateSourceTrigger = mode == UpdateMode.Continuous ? UpdateSourceTrigger.PropertyChanged : UpdateSourceTrigger.Default;
+                // WPF then reads the indexer after each commit and shows the parse message as a
+                // validation error.
+                binding.ValidatesOnDataErrors = true;
+                binding.NotifyOnSourceUpdated = true;
+                mTextBox.SetBinding(TextBox.TextProperty, binding);
+            }
+        }
+
+        public void SetReadOnly(bool status)
+        {
+            mTextBox.IsReadOnly = status;
+        }
+
+        public void OnUnitsChanged()
+        {
+            OnPropertyChanged("TextValue");
+        }
+
+        #endregion
+
+        #region INotifyPropertyChanged Utilities
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+            {
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion // INotifyPropertyChanged Utilities
+        #region IDataErrorInfo Utilities
+        public string Error
+        {
+            // This reads Unit's last parse message, which may come from any parse made through
+            // Unit.
+            get { return Unit.LastParseMessage ?? ""; }
+        }
+        public string this[string columnName]
+        {
+            get { return Error; }
+        }
+        #endregion
+        public enum UpdateMode
+        {
+            Default,
+            Continuous
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Utility;
+using IXRARIX.Data.Materials;
+using IXRARIX.Data.Shapes;
+
+namespace IXRARIX.VisualAnalysis.Data.Design.Connections
+{
+    /// <summary>
+    /// Double-angle bolted framing check; one shared instance, reached through Instance, because
+    /// the type holds no state.
+    /// </summary>
+    internal class DoubleAngleBolted : FramingCxn
+    {
+        private static readonly DoubleAngleBolted sInstance = new DoubleAngleBolted();
+
+        protected DoubleAngleBolted()
+        {
+        }
+
+        public static DoubleAngleBolted Instance
+        {
+            get { return sInstance; }
+        }
+
+        /// <summary>
+        /// Thinnest support across every connection in the group. Connections with no valid support
+        /// are skipped, and the result is null only when none of them has one.
+        /// </summary>
+        public FramingCxnSupport MinimumSupport(ConnectionGroup group, Structure.IReadonlyModel model)
+        {
+            return group.Select(conn => MinimumSupport(conn, model))
+                        .Where(support => support != null)
+                        .Map(supports => (supports.Any()) ? supports.MinBy(s => s.Thickness) : null);
+        }
+
+        /// <summary>
+        /// The bool paired with each support is true when the beam's local X runs along the
+        /// support's local Y. That flag picks which thickness ConnectionController reports, and the
+        /// thinnest candidate wins.
+        /// </summary>
+        private FramingCxnSupport MinimumSupport(Connection connection, Structure.IReadonlyModel model)
+        {
+            return model.Members.Where(m => IsValidSupport(connection, m, model))
+                                .Select(m => (m, FramingCxn.AreParallel(connection.Member.LocalX, m.LocalY)))
+                                .Select(p => new FramingCxnSupport(p.Item2, p.m, ConnectionController.Thickness(p.m.Section.BaseShape, p.Item2)))
+                                .Map(supports => (supports.Any()) ? supports.MinBy(support => support.Thickness) : null);
+        }
+
+        public override string Name
+        {
+            get { return "Double Angle Bolted"; }
+        }
+
+        protected override string ValidSectionType(ISection section)
+        {
+            if (!(section is I_IShape) && !(section is IChannel))
+            {
+                return "Invalid section for " + this.Name + " design.";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// MemberEnd is one-based here, so one is subtracted before the end index is passed on. The
+        /// end must not be released in DY, because the connection carries shear in that direction.
+        /// </summary>
+        protected override bool ValidReleases(Connection connection)
+        {
+            return !connection.Member.IsReleased(connection.MemberEnd - 1, Core.Engineering.GlobalDOF.DY);
+        }
+
+        protected override bool IsValidSupportSection(ISection section)
+        {
+            return (section is I_IShape || section is IChannel || section is IRectangularTube);
+        }
+
+        /// <summary>
+        /// The support must be perpendicular to the beam and also line up as a girder or as a
+        /// column.
+        /// </summary>
+        protected override bool IsValidSupportOrientation(Structure.Member support, Structure.Member beam)
+        {
+            return base.IsValidSupportOrientation(support, beam)
+                && (FramingCxn.HasGirderAlignment(support, beam) || FramingCxn.HasColumnAlignment(support, beam));
+        }
+    }
+}

@@ -1,0 +1,228 @@
+using System;
+using IXRARIX.Core.Utility;
+using IXRARIX.VisualAnalysis.Data.Results;
+using IXRARIX.VisualAnalysis.Data.Structure;
+using IXRARIX.Data.Report;
+using IXRARIX.VisualAnalysis.Data.Results.SectionResult;
+
+using System.ComponentModel;
+
+namespace IXRARIX.VisualAnalysis.Data.Reporting
+{
+    /// <summary>
+    /// A class that holds types that can goto the editor(s) and the TextReportContents Collection Editor (because you cannot inherit from a Generics Collection)
+    /// </summary>
+    public class VAReportTypeDefinitions
+    {
+        /// <summary>
+        /// Filter types that report editors can offer. Order here is the order a consumer gets when
+        /// it walks the array, and each type appears only once.
+        /// </summary>
+        internal static Type[] FilterTypes = 
+        {
+            typeof(VALoadCaseFilter),
+            typeof(VALoadCombinationFilter),
+            typeof(VAEnvelopeTypeFilter),
+            typeof(VAGraphValuesFilter),
+            typeof(VAGroupTypeFilter),
+            typeof(VAMaterialFilter),
+            typeof(VAMemberAliasFilter),
+            typeof(VAMemberCurveManipulatorFilter),                            
+            typeof(VASectionFilter),
+            typeof(VASlendernessFilter),
+            typeof(VASpaceFilter),
+            typeof(VAUnityCheckTypeFilter),
+            typeof(VABeamUnityCheckTypeFilter),
+            typeof(VAColumnUnityCheckTypeFilter),
+            typeof(VAPlaneNameFilter),
+            typeof(VAPlateDirectionLocationFilter),
+            typeof(VAPlateElementTypeFilter),
+            typeof(VAXYZLimitsFilter),
+            typeof(VASpringGroupTypeFilter),
+            typeof(VAWallUnityCheckTypeFilter),
+        };
+
+        /// <summary>
+        /// Table types offered to the report editors and to the report contents collection editor.
+        /// The array is public and mutable, so any caller can replace entries.
+        /// VAMemberStressUnityCheck is listed twice, so code that counts entries or needs unique
+        /// types must allow for that.
+        /// </summary>
+        public static Type[] TableTypes =
+        {
+			typeof(VABasePlateWeldInfo),
+			typeof(VAVertForce),
+            typeof(VAQForce),
+            typeof(VALLDF),
+			typeof(VAMATForce),
+            typeof(VALGeneralConnectionData),
+            typeof(VAColumnTopData),
+            typeof(VAColumnBottomData),
+			typeof(VAStiffenerWeldInfo),
+			typeof(VABasePlateAnchorInfo),
+			typeof(VALCombinationKeyData),
+            typeof(VALGroup),
+            typeof(VALGroupElementList),
+            typeof(VALMAlias),
+            typeof(VALMContinuousMemberAlias),
+            typeof(VALMCDesignIntervalData),
+            typeof(VAMDeflections),
+            typeof(VAMInternalForces),
+            typeof(VALMContinuousMemberInternalForces),
+            typeof(VALMDisplacements),
+            typeof(VALMReactions),
+            typeof(VALMColumnUnityChecks),
+            typeof(VALMDesignData),
+            typeof(VALMDetailedUL),
+            typeof(VALMReinforcingSteel),
+            typeof(VALMReinforcedSlenderness),
+            typeof(VALMSlenderness),
+            typeof(VALMAssembly),
+            typeof(VALMMaterialData),    
+            typeof(VALMSectionData),     
+            typeof(VALMSpanInfo),
+            typeof(VALMUnbracedLengths),        
+            typeof(VALMUnityChecks),
+            typeof(VALMWindDeflections),
+            typeof(VALMEnvelope),
+            typeof(VALMEnvMinMax),
+            typeof(VALMEnvCombination),
+            typeof(VALMEnvelopeElements),
+            typeof(VALMWall),
+            typeof(VAMTowerResults),
+            typeof(VALMWallOpening),
+            typeof(VAMMaterial),
+            typeof(VAMSection),
+            typeof(VAMSpectrum),
+            typeof(VAMSMaterialTakeoff),
+            typeof(VAMTMTakeOff),
+            typeof(VANMemberNodePointResults),
+            typeof(VAOBoltForces),
+            typeof(VAOBOpeningBoltForces),
+            typeof(VAODesignParameters),
+            typeof(VAOPlateElementForces),
+            typeof(VAOBOpeningPlateElementForces),
+            typeof(VAOPlateElementPoints),
+            typeof(VAOBOpeningPlateElementPoints),          
+            typeof(VAPlande),
+            typeof(VAPMaterial),
+            typeof(VARadialRingForces),
+			typeof(VARadialSectionForces),		
+			typeof(VARadialStiffenerForces),	
+			typeof(VAEnvRadialSectionPlaneForces),          
+            typeof(VARadialSectionPlaneForces),             
+            typeof(VARStiffenerPlateElementForces),         
+            typeof(VARSteelPlateForces),                    
+            typeof(VARTankDesignData),             
+            typeof(VAROpeningPlateElementForces),          
+            typeof(VAROpeningPlateElementPoints),          
+            typeof(VAHCombination),
+            typeof(VAHLoading),
+            typeof(VAHMember),                 
+            typeof(VANMemberElementDesignRatio),       
+            typeof(VANMemberElementDisplacements),     
+            typeof(VANMemberElementInternalForces),   
+            typeof(VANMemberElementReactions),        
+            typeof(VANMemberElementReinforcingSteel),
+            typeof(VANMemberElementSlendernesses),    
+            typeof(VANMemberElementUnbracedLengths),    
+            typeof(VANMemberVertForce),          
+            typeof(VANMemberQForce),                   
+            typeof(VANMemberVQForce),            
+            typeof(VANMemberMATForce),            
+            typeof(VANMemberLLDF),             
+            typeof(VANMemberGeneralConnectionData),    
+            typeof(VANMemberSectionPropertiesData),    
+			typeof(VANMemberSectionTableData),         
+			typeof(VANMemberPlasticSectionData),       
+			typeof(VANMemberCompoundSectionData),      
+			typeof(VANMemberThinWalledSectionData),    
+			typeof(VANMemberBuiltUpSectionData),        
+            typeof(VANMemberColumnTopData),            
+			typeof(VANMemberTopStiffenerRecangularCutoutStressResults),
+			typeof(VANMemberTopStiffenerTriangularCutoutStressResults),
+			typeof(VANMemberTopStiffenerCircularCutoutStressResults),
+			typeof(VANMemberBottomStiffenerRectangularCutoutStressResults),
+			typeof(VANMemberBottomStiffenerTriangularCutoutStressResults),
+			typeof(VANMemberBottomStiffenerCircularCutoutStressResults),
+			typeof(VANMemberMESOpeningData),           
+            typeof(VANMemberColumnBottomData),         
+			typeof(VANMemberMESStiffenerRectangularCutoutStressResults),
+			typeof(VANMemberMESStiffenerTriangularCutoutStressResults),	
+			typeof(VANMemberMESStiffenerCircularCutoutStressResults),
+            typeof(VANMemberBasePlateWeldInfo),        
+            typeof(VANMemberStiffenerWeldInfo),        
+            typeof(VANMemberBasePlateAnchorInfo),        
+            typeof(VANMemberBoltGroupLayoutData),       
+            typeof(VANMemberBoltAnchorForce),         
+            typeof(VANMemberBoltConnectionData),       
+            typeof(VANMemberBoltWeldForce),         
+            typeof(VARStiffenerPlateElementPoints),    
+            typeof(VARSteelPlateStresses),             
+            typeof(VAElement),                          
+            typeof(VAAssemblyCurveInfo),               
+            typeof(VAMemberBeamUnityCheck),            
+            typeof(VAMemberCoveragesUnityCheck),       
+            typeof(VAMemberActiveConstraints),      
+            typeof(VAMemberCollapseUnityCheckData),    
+            typeof(VAMemberElasticUnityCheckData),     
+			typeof(VAMemberPostBucklingUnityCheckData),
+			typeof(VAMemberAxialUnityCheck),           
+            typeof(VAMemberBiaxialShearUnityCheck),     
+            typeof(VAMemberUnityChecks),               
+            typeof(VAMemberBiaxialMomentUnityCheck),    
+            typeof(VAMemberAxialCompressionUnityCheck), 
+            typeof(VAMemberAxialTensionUnityCheck),    
+            typeof(VAMemberDisplacementUnityCheck),    
+            typeof(VAMemberForceUnityCheck),           
+            typeof(VAMemberStressUnityCheck),           
+            typeof(VAMemberStressUnityCheck),         
+            typeof(VAMemberCompositeUnityCheck),      
+            typeof(VAMemberUnityCheck),               
+            typeof(VAMemberShearUnityCheck),          
+            typeof(VAMemberTorsionUnityCheck),        
+            typeof(VANMemberDisplacements),           
+            typeof(VANMemberDrift),                    
+            typeof(VANMemberStoryDrift),              
+            typeof(VANMemberInterstoryDrift),          
+            typeof(VAOpeningDrift),                     
+            typeof(VAPlaneDrift),             
+            typeof(VANMemberForces),                   
+            typeof(VANMemberForceExtrema),             
+            typeof(VANMemberNodeForces),               
+            typeof(VANMemberDesignRatio),              
+            typeof(VANMemberPoints),                   
+            typeof(VANMemberNodeGravityForces),        
+            typeof(VANMemberElementGravityForces),     
+            typeof(VAMemberALPH),                      
+            typeof(VAMemberAverageResults),            
+            typeof(VAMemberAverageStoryResults),       
+            typeof(VAMemberSectionPlaneResultData),    
+            typeof(VAMemberReinforcingSteel),         
+            typeof(VANMemberSlendernessCheck),         
+            typeof(VANMemberDeflection),               
+            typeof(VAMemberResultsData),               
+            typeof(VANMemberNodePointResults),          
+            typeof(VASpring),                          
+            typeof(VAMemberElementDisplacements),     
+            typeof(VAMemberSegments),                   
+            typeof(VAMemberStacks),                     
+            typeof(VAWall),
+            typeof(VANMemberTensileReinforcementData),  
+            typeof(VANMemberCompressionBarData),        
+            typeof(VAManualCrackWidthData),
+            typeof(VAMemberSpringSupportData),
+            typeof(VAMemberWarpingResultsData),
+            typeof(VAMemberPlateEleStressData),
+        };
+
+        /// <summary>
+        /// Always false; nothing in the shown code reads a setting, so abbreviated names are never
+        /// selected through this property.
+        /// </summary>
+        public static bool UseAbbreviations
+        {
+            get { return false; }
+        }
+    }
+}
