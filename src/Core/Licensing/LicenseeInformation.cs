@@ -7,7 +7,7 @@ namespace IXRARIX.Core.Licensing
     /// </summary>
     public class LicenseeResult
     {
-        public LicenseeResult(LicenseType license, string company, string engineer, string email, int licenseID, DateTime expiration, bool isOffline, ProductLevel level)
+        public LicenseeResult(LicenseType license, string company, string engineer, string email, int licenseID, DateTime expiration, bool offline, ProductLevel level)
         {
             License = license;
             Company = company;
@@ -15,7 +15,7 @@ namespace IXRARIX.Core.Licensing
             Email = email;
             LicenseID = licenseID;
             Expiration = expiration;
-            IsOffline = isOffline;
+            Offline = offline;
             Level = level;
         }
 
@@ -25,7 +25,8 @@ namespace IXRARIX.Core.Licensing
         public string Email { get; }
         public int LicenseID { get; }
         public DateTime Expiration { get; }
-        public bool IsOffline { get; }
+        public bool Offline { get; }
+        public DateTime? MaintenanceExpires => Expiration;
         public ProductLevel Level { get; }
     }
 
