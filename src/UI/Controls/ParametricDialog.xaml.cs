@@ -1,7 +1,5 @@
-using IXRARIX.Core.Formatting;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Parsing;
 using IXRARIX.Data.Shapes.Parametric;
 using IXRARIX.UI.Utilities;
 using System;

@@ -11,7 +11,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.UI.Utilities;
-using IXRARIX.UI.Views;
 using Application = System.Windows.Forms.Application;
 using ImageSource = System.Windows.Media.ImageSource;
 

@@ -2,9 +2,7 @@ namespace IXRARIX.UI.Dialogs
 {
 	using System;
 	using IXRARIX.Core.Utility;
-	using IXRARIX.Core.LookUp;
 	using IXRARIX.Core.Licensing;
-	using IXRARIX.Core.Data;
 	using IXRARIX.UI.Utilities;
 	using IXRARIX.Licensing;
 	using System.Windows;

@@ -3,7 +3,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
-using IXRARIX.Data.Colors;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
 using IXRARIX.UI.Dialogs.Materials;

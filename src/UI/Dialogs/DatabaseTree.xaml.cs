@@ -1,4 +1,3 @@
-using IXRARIX.Document;
 using System;
 using System.Collections.Generic;
 using System.Windows;

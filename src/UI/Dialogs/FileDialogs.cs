@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Win32;
-using IXRARIX.Utilities;
 using IXRARIX.Data.Management;
 using IXRARIX.UI.Utilities;
 using IXRARIX.Core.Utility;

@@ -1,9 +1,4 @@
 using IXRARIX.Data;
-using IXRARIX.Data.RC;
-using IXRARIX.Data.RC.Strain;
-using IXRARIX.Data.RC.Stress;
-using IXRARIX.Core.Cases;
-using IXRARIX.Core.Display;
 using System.Windows;
 
 namespace IXRARIX.UI.Utilities

@@ -1,4 +1,3 @@
-using IXRARIX.Core.Collections;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;

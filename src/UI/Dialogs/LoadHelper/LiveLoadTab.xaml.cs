@@ -1,5 +1,4 @@
 using IXRARIX.UI.Controls;
-using IXRARIX.UI.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows;
-using IXRARIX.Data.Database.Implementation;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Shapes.Database;
 using IXRARIX.Data.UI;
@@ -15,7 +14,6 @@ using System.Diagnostics;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using IXRARIX.Core.Utility.IXRARIX_Compatibility;
 
 namespace IXRARIX.UI.Dialogs.Shapes
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace IXRARIX.UI.Dialogs.Units
+namespace IXRARIX.UI.Dialogs
 {
     /// <summary>
     /// Holds the unit chosen for one physical quantity. ChosenUnit is always expected to be one of

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using IXRARIX.Core.Utility;
 using System.Collections.Immutable;
 
-namespace IXRARIX.UI.Dialogs.Units
+namespace IXRARIX.UI.Dialogs
 {
     public partial class UnitStyleRenamer : INotifyPropertyChanged, IDataErrorInfo
     {

@@ -7,10 +7,8 @@ namespace IXRARIX.UI.Graphics.Objects
 
     using Ab3d.Meshes;
 
-    using IXRARIX.UI.Graphics.Objects.Models;
     using Ab3d.Models;
 
-    using IXRARIX.UI.Tools;
     using Ab3d.Cameras;
     using IXRARIX.Core.Interfaces;
 

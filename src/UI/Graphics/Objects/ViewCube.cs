@@ -8,7 +8,6 @@ using Ab3d.Utilities;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Properties;
 using IXRARIX.Data.UI;
-using IXRARIX.UI.Graphics.TextSupport;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

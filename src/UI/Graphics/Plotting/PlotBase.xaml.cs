@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Globalization;
 using System.Windows.Media.Imaging;
 using System.Windows.Automation;
 using Gigasoft.ProEssentials;

@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
-using IXRARIX.UI.Licensing;
+using IXRARIX.Licensing;
 
-namespace IXRARIX.Licensing
+namespace IXRARIX.UI.Licensing
 {
 	/// <summary>
 	/// Runs the commercial licence at startup: an activated licence (single-user, network or cloud)
