@@ -1,5 +1,4 @@
 using IXRARIX.Core.Utility;
-using IXRARIX.UI.Validation.Actions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
