@@ -1,0 +1,2 @@
+// Stand-in for SharpDX: 
+namespace SharpDX { public static class ZzPlaceholder27646 { } }
