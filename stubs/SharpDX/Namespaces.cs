@@ -1,2 +1,0 @@
-// Stand-in for SharpDX: 
-namespace SharpDX { public static class ZzPlaceholder27646 { } }
