@@ -1,4 +1,5 @@
 using IXRARIX.Core.Utility;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

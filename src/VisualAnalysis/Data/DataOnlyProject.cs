@@ -1,11 +1,11 @@
 using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Data.Loads.NameGenerators;
 using IXRARIX.Core.Utility;
 
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.MemberMesh;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

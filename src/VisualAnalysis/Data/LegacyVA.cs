@@ -7,12 +7,8 @@ using System.Windows.Media.Media3D;
 using System.Xml.Linq;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Data.Reports;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Material;
 using IXRARIX.Data.Shapes;
-using IXRARIX.Data.Loading;
-using IXRARIX.Data.Enumerators;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using VANumAnalysis;
 

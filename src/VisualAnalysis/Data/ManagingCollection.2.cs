@@ -7,6 +7,7 @@ using IXRARIX.Data;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Meshing;
 using IXRARIX.VisualAnalysis.Data.Loads;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 namespace IXRARIX.VisualAnalysis.Data
 {
 	/// <summary>

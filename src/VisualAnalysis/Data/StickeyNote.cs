@@ -6,8 +6,6 @@ using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Data;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Material;
-using IXRARIX.Core.Debug;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

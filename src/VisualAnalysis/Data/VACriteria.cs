@@ -14,7 +14,6 @@ using IXRARIX.Data.Preferences;
 using IXRARIX.FEA;
 using IXRARIX.FEA.LoadGeneration;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Geometry.Core;
 
 using static IXRARIX.Core.Interfaces.ReadFile;
 using static IXRARIX.FEA.AnalysisCriteria;

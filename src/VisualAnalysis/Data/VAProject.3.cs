@@ -1,11 +1,8 @@
-using IXRARIX.Core.Drawing;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Mathematics;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.CloverDocuments;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Materials;
 using IXRARIX.VisualAnalysis.Data.Design;

@@ -5,20 +5,13 @@ using System.Xml.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Data.Analysis.Results;
 using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.Core;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Utility;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Curves;
-using IXRARIX.Data.Autodesk;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Loads;
-using IXRARIX.Data.Files;
-using IXRARIX.ExternalInterfaces;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

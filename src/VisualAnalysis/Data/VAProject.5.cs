@@ -12,10 +12,9 @@ using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Data.Structure.Loops;
 using Unit = IXRARIX.VisualAnalysis.Data.Loads.Unit;
 using IXRARIX.Data.Shapes;
-using IXRARIX.VisualAnalysis.Data.Integration;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

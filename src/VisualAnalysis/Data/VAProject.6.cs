@@ -25,7 +25,6 @@ using DesignProject = IXRARIX.VisualAnalysis.Data.Design.VADesignProject;
 using Criteria = IXRARIX.VisualAnalysis.Data.VACriteria;
 using ITextReport = IXRARIX.Data.Report.ITextReport;
 using BaseTextReport = IXRARIX.Data.Report.BaseTextReport;
-using IXRARIX.VisualAnalysis.Data.Loads.Excel;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -7,10 +7,8 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Data;
-using IXRARIX.Data.Design;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Templates;
 using IXRARIX.VisualAnalysis.Data.Pipeline;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
@@ -18,7 +16,6 @@ using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.VisualAnalysis.Data.Reporting;
 using IXRARIX.VisualAnalysis.Data.Loads;
-using IXRARIX.VisualAnalysis.Data.Templates;
 using IXRARIX.VisualAnalysis.Data.LoadGeneration;
  
 namespace IXRARIX.VisualAnalysis.Data

@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.Results;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

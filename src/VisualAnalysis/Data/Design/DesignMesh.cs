@@ -6,18 +6,12 @@ using System.Linq;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Profiles.Group;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.Design.Plates.Model;
 using IXRARIX.VisualAnalysis.Data.Meshing;
-using IXRARIX.Core.Profiles.Element;
-using IXRARIX.Core.Profiles.Rebar;
-using IXRARIX.Core.Profiles.Plate;
-using IXRARIX.Design.Element.Material.Concrete;
 using System.Xml.Linq;
-using IXRARIX.Core.Utility.InheritProperty;
 
 namespace IXRARIX.VisualAnalysis.Data.Design
 {

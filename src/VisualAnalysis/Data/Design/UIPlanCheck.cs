@@ -6,7 +6,6 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Design.Members;
 using IXRARIX.Design.Members.KFactors;
-using IXRARIX.Reporting;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Reporting;
 using IXRARIX.VisualAnalysis.Data.Results;

@@ -14,6 +14,7 @@ using IXRARIX.Design.Members.Results;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using IXRARIX.Data.Management;
 using Cartesian = IXRARIX.Core.Interfaces.Cartesian;
 using MemberMeshResult = IXRARIX.Core.Engineering.MemberMesh.MemberMeshResult;
 

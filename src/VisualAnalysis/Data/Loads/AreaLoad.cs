@@ -12,7 +12,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Mesher;
 using IXRARIX.FEA.LoadGeneration;
 using IXRARIX;
-using IXRARIX.VisualAnalysis.Common.Services;
 using IXRARIX.VisualAnalysis.Data.Structure;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads

@@ -2,18 +2,12 @@ using System.Windows.Media.Media3D;
 
 using System.IO;
 
-using IXRARIX.Graphics.DataGridUtilities;
-using IXRARIX.Graphics.AggregatedGrid;
 
 using IXRARIX.VisualAnalysis.Data.Results;
-using IXRARIX.VisualAnalysis.Data.Configurations;
-using IXRARIX.Graphics.Structure;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Data.Materials;
 using IXRARIX.VisualAnalysis.Data.Loads;
 
 using IXRARIX.Data;
-using IXRARIX.Core.Database.Input;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;

@@ -1,7 +1,5 @@
-using IXRARIX.Core.Traits;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Decorators;
 using IXRARIX.Data.Load;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads {

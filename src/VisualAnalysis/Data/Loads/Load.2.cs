@@ -1,6 +1,4 @@
-using IXRARIX.Core.Decorators;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.UI.Wpf.Utility;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;

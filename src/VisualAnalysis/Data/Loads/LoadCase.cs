@@ -9,6 +9,7 @@ using IXRARIX.Data;
 using IXRARIX.FEA.LoadGeneration;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Core.Geometry;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads
 {

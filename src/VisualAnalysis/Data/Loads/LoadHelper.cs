@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using VisualAnalysis = IXRARIX.VisualAnalysis.Data;
 using System.Windows.Threading;
-using IXRARIX.Data.FileConversion.Ixrarix;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load;
 

@@ -2,7 +2,6 @@ using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Shapes;
-using IXRARIX.FEA.Core;
 using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Load.Combined;
 using System;
@@ -12,6 +11,7 @@ using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Units;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads
 {

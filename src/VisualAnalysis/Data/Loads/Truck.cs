@@ -1,7 +1,5 @@
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Decorators;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Traits;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Load;
 using System;

@@ -4,7 +4,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Modeling.Infrastructure;
 using IXRARIX.VisualAnalysis.Data.Meshing;
 using IXRARIX.VisualAnalysis.Data.Structure;
 

@@ -5,7 +5,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data;
-using IXRARIX.Modeling.Infrastructure;
 
 namespace IXRARIX.VisualAnalysis.Data.Meshing
 {

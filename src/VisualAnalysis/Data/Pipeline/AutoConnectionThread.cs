@@ -5,12 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 
 using IXRARIX.Core.Pipeline;
-using IXRARIX.Core.Matrix;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using static IXRARIX.VisualAnalysis.Data.Design.Connections.AutoConnections;
-using IXRARIX.VisualAnalysis.Exceptions;
 
 namespace IXRARIX.VisualAnalysis.Data.Pipeline {
     /// <summary>

@@ -2,7 +2,6 @@ using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Design;
-using IXRARIX.VisualAnalysis.Data.Design.AutoGroup;
 using IXRARIX.VisualAnalysis.Data.LoadGeneration;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using System;

@@ -12,10 +12,7 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data;
 using System.Windows.Controls;
-using IXRARIX.Core.Forms;
-using IXRARIX.VisualAnalysis.Data.Inputs;
 using System.Windows;
-using IXRARIX.Core.Connection.Summary;
 using Hatcher.CFS;
 using IXRARIX.Data.Report;
 

@@ -7,7 +7,6 @@ using IXRARIX.Core.Utility.Reporting;
 using IXRARIX.Data.Report;
 using IXRARIX.Design;
 using IXRARIX.Design.Members;
-using IXRARIX.Design.Members.DocEntries.Governing;
 using IXRARIX.Design.Members.Results;
 using IXRARIX.Design.Model;
 using IXRARIX.Design.Plates.Results;

@@ -1,5 +1,4 @@
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Core;
 using IXRARIX.Data.Report;
 using IXRARIX.Design.Plates.Results;
 using IXRARIX.Design.Results;

@@ -7,7 +7,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.Core.Units;
 using IXRARIX.VisualAnalysis.Data.Results;
-using IXRARIX.Core.Settings;
 using IXRARIX.Core.Engineering.Results;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting

@@ -5,13 +5,11 @@ using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.Data.Report;
 using IXRARIX.Core.Units;
-using IXRARIX.VisualAnalysis.Data.Reporting.Extensions;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.VisualAnalysis.Data.Analysis;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Extensions;
 using IXRARIX.Core.Engineering.Results;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting

@@ -7,8 +7,6 @@ using IXRARIX.Data.Report;
 using IXRARIX.Design.Plates.Results;
 using IXRARIX.Design.Results;
 using IXRARIX.VisualAnalysis.Data.Design;
-using IXRARIX.VisualAnalysis.Data.Design.LoadCombinations;
-using IXRARIX.VisualAnalysis.Data.Design.Parameters;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

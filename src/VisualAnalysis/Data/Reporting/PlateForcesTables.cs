@@ -1,6 +1,5 @@
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Tools;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;

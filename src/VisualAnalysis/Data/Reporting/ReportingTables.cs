@@ -6,8 +6,6 @@ using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Report;
 using IXRARIX.FEA;
-using IXRARIX.VisualAnalysis.Data.Materials;
-using IXRARIX.VisualAnalysis.Data.Model;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Core.Interfaces;

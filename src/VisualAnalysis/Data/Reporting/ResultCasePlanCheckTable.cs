@@ -5,7 +5,6 @@ using System.Linq;
 using IXRARIX.Data.Report;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Core.Units;
-using IXRARIX.VisualAnalysis.Data.Extensions;
 using IXRARIX.VisualAnalysis.Data;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.Core.Utility.Reporting;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Settings;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Report;
 using IXRARIX.VisualAnalysis.Data.Results;

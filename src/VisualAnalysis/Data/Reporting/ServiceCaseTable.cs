@@ -4,9 +4,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.Data.Report;
 using IXRARIX.Core.Units;
-using IXRARIX.VisualAnalysis.Data.Reporting.Extensions;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Extensions;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Engineering.Results;
 

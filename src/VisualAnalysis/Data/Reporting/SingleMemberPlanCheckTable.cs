@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Data.Report;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Data.Extensions;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.Core.Utility.Reporting;
 using IXRARIX.VisualAnalysis.Data.Design;

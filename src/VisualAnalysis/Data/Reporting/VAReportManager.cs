@@ -6,6 +6,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

@@ -6,7 +6,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Licensing;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Utilities;
 using IXRARIX.Data.Report;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting {

@@ -3,7 +3,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Data.Report;
-using IXRARIX.VisualAnalysis.Data.Results.SectionResult;
 
 using System.ComponentModel;
 

@@ -13,7 +13,6 @@ using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.Design.Model;
 using IXRARIX.FEA;
 using IXRARIX.Core.Engineering.MemberMesh;
-using IXRARIX.Core.Display.GraphicComponents;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

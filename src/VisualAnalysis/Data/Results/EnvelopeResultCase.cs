@@ -1,6 +1,5 @@
 using IXRARIX.FEA;
 using IXRARIX.FEA.Load;
-using IXRARIX.FEA.Position;
 using IXRARIX.FEA.Results;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;

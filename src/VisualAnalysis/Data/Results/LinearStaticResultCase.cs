@@ -3,7 +3,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.FEA;
 using IXRARIX.FEA.Results;
 using IXRARIX.VisualAnalysis.Data.Loads;
-using IXRARIX.VisualAnalysis.Data.Loads.FactoredLoads;
 using IXRARIX.VisualAnalysis.Data.Structure;
 
 namespace IXRARIX.VisualAnalysis.Data.Results

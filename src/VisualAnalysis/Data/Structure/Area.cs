@@ -10,8 +10,7 @@ using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
-using IXRARIX.VisualAnalysis.Data.Embeds;
-using IXRARIX.VisualAnalysis.Data.Structure.Internal;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

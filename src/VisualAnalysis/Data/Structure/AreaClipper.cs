@@ -4,8 +4,6 @@ using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.VisualAnalysis.Data.Basic;
-using IXRARIX.VisualAnalysis.Data.Calcs.Components;
 using System.Collections.Immutable;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-using IXRARIX.Core.Elements;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;

@@ -1,10 +1,8 @@
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.MVVM;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Visualization;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;

@@ -9,7 +9,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Algorithms;
 using IXRARIX.Data.Load;
 using IXRARIX.VisualAnalysis.Data.Loads;
 

@@ -1,5 +1,4 @@
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Utility.DXFSupport;
 using System.Collections.Generic;
 
 

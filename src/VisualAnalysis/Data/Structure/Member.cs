@@ -4,7 +4,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.XML;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;

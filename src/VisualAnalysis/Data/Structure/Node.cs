@@ -10,10 +10,7 @@ using IXRARIX.Core.Utility;
 
 using IXRARIX.Data;
 
-using IXRARIX.VisualAnalysis.VAModel;
 
-using IXRARIX.Core.Graphics;
-using IXRARIX.Graphics;
 using IXRARIX.FEA.Model;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure

@@ -6,32 +6,22 @@ using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using IXRARIX.Core.Licensing;
-using IXRARIX.VisualAnalysis.Utilities;
 using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
-using IXRARIX.VisualAnalysis.Data.Design.Wood;
-using IXRARIX.VisualAnalysis.Data.Design.RestrainedCMU;
-using IXRARIX.VisualAnalysis.Data.Design.Aluminum;
-using IXRARIX.VisualAnalysis.Exceptions;
-using IXRARIX.VisualAnalysis.Data.Load.Items;
 
 // Unit conversions
 using IXRARIX.Core.Units;
 
 // Utility
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Serialization;
-using IXRARIX.Data.Exceptions;
 using System.Xml.Linq;
 using System.Security;
 using System.Collections;
 
-using IXRARIX.Data.Database;
 
 // Report tables
 using IXRARIX.Data.Report;
 using IXRARIX.VisualAnalysis.Data.Reporting;
-using IXRARIX.VisualAnalysis.Data.Design.Material;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

@@ -5,7 +5,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.Results;
 using System.IO;
-using IXRARIX.Modeling.Infrastructure;
 using System.Xml.Linq;
 using IXRARIX.Data;
 

@@ -5,7 +5,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
-using IXRARIX.Modeling.Infrastructure;
 using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.Core.Data;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
@@ -11,8 +10,7 @@ using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Database;
 using IXRARIX.Data.Shapes.Parametric;
-using IXRARIX.Data.SteelDesignValues;
-using IXRARIX.ModelCheck;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure {
 	public partial class VAModel : IReadonlyModel {

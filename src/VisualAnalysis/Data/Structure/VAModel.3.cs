@@ -2,18 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.VisualAnalysis.Data.Meshing;
-using IXRARIX.VisualAnalysis.GLModel.Gl3D;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Constraints;
-using IXRARIX.Data.Loading;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Options;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Core.Engineering;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Data.Materials;
-using IXRARIX.VisualAnalysis.Utilities;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
 using System.IO;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.VisualAnalysis.Data.Meshing;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

@@ -7,7 +7,6 @@ using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Shapes;
-using IXRARIX.VisualAnalysis.Data.Shapes;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -10,6 +10,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 
 
 #endregion

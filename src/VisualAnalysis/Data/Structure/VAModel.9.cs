@@ -3,26 +3,13 @@ using System.Collections;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Loads.Cases;
-using IXRARIX.Data.Loads.Combos;
-using IXRARIX.Data.Views;
 using System.Windows;
-using IXRARIX.Data.Unit;
 using IXRARIX.VisualAnalysis.Data.Meshing;
-using IXRARIX.Core.Unit;
 using IXRARIX.VisualAnalysis.Data.Loads;
-using IXRARIX.Data.LineGeneration;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.VisualAnalysis.Engine.Meshing;
-using IXRARIX.VisualAnalysis.Engine.Solver.Environment;
-using IXRARIX.VisualAnalysis.Engine.Solver.Algorithm;
 using System.Runtime.CompilerServices;
-using IXRARIX.VisualAnalysis.Loads;
-using IXRARIX.Data.ObjectValidator;
-using IXRARIX.Data.User_Settings;
-using IXRARIX.VisualAnalysis.PostTensioning;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

@@ -5,6 +5,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

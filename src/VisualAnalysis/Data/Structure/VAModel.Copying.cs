@@ -8,6 +8,7 @@ using IXRARIX.Data;
 
 using Point3D = IXRARIX.Core.Geometry.Point3D;
 using System.Runtime.CompilerServices;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

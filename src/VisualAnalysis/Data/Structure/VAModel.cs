@@ -1,16 +1,15 @@
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
-using IXRARIX.VisualAnalysis.Data.Preferences;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Structure;
 using IXRARIX.Data;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
 using IXRARIX.FEA.Engine;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

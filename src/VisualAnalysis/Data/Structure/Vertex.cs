@@ -3,7 +3,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using System.IO;
-using IXRARIX.Modeling.Infrastructure;
 using System.Xml.Linq;
 using IXRARIX.Data;
 

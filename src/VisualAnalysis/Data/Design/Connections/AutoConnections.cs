@@ -8,7 +8,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.VisualAnalysis.BaseplateViewer.Engineering.Support;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using ConnectionEnums = IXRARIX.VisualAnalysis.Data.Design.Connections.ConnectionEnums;
 

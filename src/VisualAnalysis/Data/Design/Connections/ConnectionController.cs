@@ -2,7 +2,6 @@ using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load;
-using IXRARIX.Data.Load.BuildingCodes;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
 using IXRARIX.VisualAnalysis.Data.Loads;

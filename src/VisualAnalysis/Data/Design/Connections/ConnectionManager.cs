@@ -2,7 +2,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using IXRARIX.VisualAnalysis.Design.Connections;
 using System;
 using System.Collections.Generic;
 using System.IO;
