@@ -6,6 +6,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Data.Management;
+using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

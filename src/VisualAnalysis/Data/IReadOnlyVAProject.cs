@@ -5,6 +5,7 @@ using IXRARIX.Core.Pipeline;
 using IXRARIX.Data;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Pipeline;
+using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -26,12 +26,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data
 {
-  using VAPipeline = EngineeringPipeline<MeshingInput, MeshingResult, MemberMeshInput, MemberMeshResult,
-                                           LoadGenerationInput, LoadGenerationResult, AnalysisInput, AnalysisResult,
-                                           DesignCheckInput, DesignCheckResult>;
   using static IXRARIX.Core.Utility.FunctionalExtensions;
 
   /// <summary>

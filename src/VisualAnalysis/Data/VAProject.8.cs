@@ -17,6 +17,7 @@ using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.VisualAnalysis.Data.Reporting;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.LoadGeneration;
+using IXRARIX.Core.Pipeline;
  
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -6,6 +6,7 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using IXRARIX.Data;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads
 {

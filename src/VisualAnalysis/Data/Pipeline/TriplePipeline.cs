@@ -564,7 +564,7 @@ namespace IXRARIX.VisualAnalysis.Data.Pipeline {
         }
 
 
-        private class TripleProgress : IXRARIX.Core.Utility.EventTaskProgress, ITriplePipelineProgress {
+        private class TripleProgress : IXRARIX.Core.Utility.EventTaskProgress, ITriplePipelineProgress, IPipelineProgress {
             private TriplePipeline mParent;
 
             public TripleProgress(TriplePipeline parent) {

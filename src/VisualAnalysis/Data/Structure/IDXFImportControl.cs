@@ -1,5 +1,6 @@
 using IXRARIX.Core.Interfaces;
 using System.Collections.Generic;
+using IXRARIX.Core.Utility;
 
 
 namespace IXRARIX.VisualAnalysis.Data.Structure

@@ -12,6 +12,7 @@ using IXRARIX.Data;
 
 
 using IXRARIX.FEA.Model;
+using AreaSideCollection = IXRARIX.VisualAnalysis.Data.Structure.VAModel.AreaSideCollection;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {

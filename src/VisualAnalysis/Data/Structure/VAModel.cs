@@ -10,6 +10,7 @@ using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
 using IXRARIX.FEA.Engine;
 using IXRARIX.Data.Management;
+using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {
