@@ -10,7 +10,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Shapes;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using VANumAnalysis;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -13,7 +13,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data;
 using System.Windows.Controls;
 using System.Windows;
-using Hatcher.CFS;
 using IXRARIX.Data.Report;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting

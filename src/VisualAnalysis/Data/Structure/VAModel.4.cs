@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Concrete.Design.Checking;
-using Concrete.Utilities;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;

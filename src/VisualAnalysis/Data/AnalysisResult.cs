@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
+using IXRARIX.Core.Pipeline;
+using IXRARIX.FEA.Results.Engine;
+using ResultCase = IXRARIX.VisualAnalysis.Data.Results.ResultCase;
+
+namespace IXRARIX.VisualAnalysis.Data
+{
+    /// <summary>
+    /// A pipeline result that holds either an error with no result cases, or the result cases with
+    /// the warnings and statistics of the analysis.
+    /// </summary>
+    public class AnalysisResult : IPipelineResult
+    {
+        private readonly TaskInfo mTaskInfo;
+        private readonly IReadOnlyList<ResultCase> mResults;
+
+        public TaskInfo TaskInfo => mTaskInfo;
+
+        public IReadOnlyList<ResultCase> Results => mResults;
+
+        public AnalysisResult(PipelineError error, AnalysisInformation stats)
+        {
+            mTaskInfo = new AnalysisTaskInfo(error, stats);
+            mResults = ImmutableList<ResultCase>.Empty;
+        }
+
+        public AnalysisResult(IEnumerable<ResultCase> results, IEnumerable<string> warnings, AnalysisInformation stats)
+        {
+            mTaskInfo = new AnalysisTaskInfo(warnings ?? Enumerable.Empty<string>(), stats);
+            mResults = results.ToImmutableList();
+        }
+
+        /// <summary>
+        /// Shares the immutable result list of toCopy; only the log changes.
+        /// </summary>
+        private AnalysisResult(AnalysisResult toCopy, PipelineLog log)
+        {
+            mTaskInfo = toCopy.TaskInfo.WithLog(log);
+            mResults = toCopy.Results;
+        }
+
+        IPipelineResult IPipelineResult.WithLog(PipelineLog log)
+        {
+            return new AnalysisResult(this, log);
+        }
+    }
+}
