@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Immutable;
 using System.Collections.Generic;
-using Range = IXRARIX.Core.Utility.Range;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Parametric;

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Engineering.Results.Extensions;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Load;
-using IXRARIX.Design.Checks.Limits;
 using IXRARIX.Design.Model;
-using IXRARIX.Design.Members.Chains.Batches;
-using IXRARIX.Design.Members.Checks.Packages;
 using IXRARIX.Design.Members.Model;
 using IXRARIX.Design.Members.Results;
 using IXRARIX.Design.Results;

@@ -1,11 +1,10 @@
 using System;
 using IXRARIX.Core.Annotations;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Exceptions;
+using JetBrains.Annotations;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Shapes;
-using IXRARIX.Design.Members.SectionCheckers;
 
 namespace IXRARIX.Design.Members
 {

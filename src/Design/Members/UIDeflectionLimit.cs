@@ -1,5 +1,4 @@
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Utilities;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Load;

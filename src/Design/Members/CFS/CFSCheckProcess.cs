@@ -1,11 +1,9 @@
-using IXRARIX.Core.Engineering.Loads;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Database;
-using IXRARIX.Design.Loads;
 using IXRARIX.Design.Members.Model;
 using IXRARIX.Design.Members.Results;
 using IXRARIX.Design.Results;
@@ -17,6 +15,7 @@ using CFSDesignParameters = IXRARIX.Data.Shapes.Database.CFSParameters;
 
 namespace IXRARIX.Design.Members.CFS
 {
+	using Steel = IXRARIX.Data.Materials.Steel;
 	public class CFSCheckProcess : CheckProcess<CFSParameters>
 	{
 		#region Class

@@ -1,20 +1,14 @@
-using IXRARIX.Core.DataAccess;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Databases.SteelSectionLibrary;
 using IXRARIX.Data.Materials;
 using IXRARIX.Design.Members.Concrete.Column;
 using IXRARIX.Design.Results;
-using IXRARIX.Design.Specification;
-using IXRARIX.Core.Utility.Debug;
 using IXRARIX.Core.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.Core.Utility.CodeDocumentation;
 using System.Collections.Immutable;
-using IXRARIX.Core.Debugging;
 
 namespace IXRARIX.Design.Members.Concrete
 {

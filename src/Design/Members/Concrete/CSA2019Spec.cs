@@ -4,7 +4,6 @@ using System.Linq;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.AnalyticShapes;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Parametric;

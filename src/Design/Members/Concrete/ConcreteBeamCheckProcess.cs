@@ -1,4 +1,3 @@
-using IXRARIX.Control_Panel;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Materials;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
-using IXRARIX.Design.Targeting;
 
 namespace IXRARIX.Design.Members.Concrete
 {

@@ -1,7 +1,5 @@
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Plates;
-using IXRARIX.Design.Seismic;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;

@@ -9,12 +9,9 @@ namespace IXRARIX.Design.Members.Concrete {
     using Core.Engineering.Results;
     using Core.Units;
     using Core.Utility;
-    using Core.Utility.Logging;
     using Data.Materials;
     using Design.Results;
-    using Model.Helpers;
     using Results;
-    using Results.Architecture;
 
     public partial class ConcreteColumnCheckProcess : CheckProcess<ConcreteColumnParameters> {
 

@@ -2,8 +2,7 @@ using System;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
-using IXRARIX.Analysis.Results.Combination;
-using ConcreteCodes;
+using static IXRARIX.Design.Members.Concrete.ConcreteCodes;
 using IXRARIX.Design.Members.Concrete.Column;
 
 namespace IXRARIX.Design.Members.Concrete

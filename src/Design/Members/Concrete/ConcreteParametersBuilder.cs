@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using IXRARIX.Design.Members.Model;
-using IXRARIX.Core.Translators.CINTIA;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Shapes;
 using System.Xml.Linq;

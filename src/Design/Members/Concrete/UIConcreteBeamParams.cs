@@ -6,7 +6,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Design.Members.Concrete;
-using IXRARIX.Design.Utility;
 
 namespace IXRARIX.Design.Members.Concrete
 {

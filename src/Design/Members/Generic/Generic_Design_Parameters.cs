@@ -12,6 +12,7 @@ namespace IXRARIX.Design.Members.Generic
     using IXRARIX.Data.Materials;
     using IXRARIX.Data.Shapes;
     using IXRARIX.Data.Load;
+    using Results = IXRARIX.Design.Results;
 
     /// <summary>
     /// Immutable stress limits for the generic member check. A changed copy comes only from

@@ -1,7 +1,6 @@
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Finiteelement;
 
 namespace IXRARIX.Design.Members.KFactors
 {

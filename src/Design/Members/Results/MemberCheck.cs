@@ -1,5 +1,4 @@
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Units.Model;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Design.Members.Model;

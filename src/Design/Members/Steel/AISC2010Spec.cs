@@ -11,6 +11,7 @@ using IXRARIX.Design.Results;
 
 namespace IXRARIX.Design.Members.Steel
 {
+    using Steel = IXRARIX.Data.Materials.Steel;
     public class AISC2010Spec : ISteelSpec
     {
         public static readonly AISC2010Spec ASD;

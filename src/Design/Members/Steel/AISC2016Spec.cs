@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Properties;
-using IXRARIX.Core.Typesetting;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Design.Members.Model;
-using IXRARIX.Design.Members.Shapes.Steel;
 using IXRARIX.Design.Results;
 using static IXRARIX.Design.Members.Steel.SteelShape;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using IXRARIX.Design.Members.Model;
 using IXRARIX.Design.Results;
-using IXRARIX.Design.Settings;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Engineering;
 

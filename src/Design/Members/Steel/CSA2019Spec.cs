@@ -7,6 +7,7 @@ using IXRARIX.Data.Shapes.Parametric;
 
 namespace IXRARIX.Design.Members.Steel
 {
+    using Results = IXRARIX.Design.Results;
     public class CSA2019Spec : ISteelSpec
     {
         public static readonly CSA2019Spec LRFD = new CSA2019Spec();

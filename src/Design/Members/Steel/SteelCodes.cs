@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.Collections;
 
 namespace IXRARIX.Design.Members.Steel
 {

@@ -1,7 +1,6 @@
 using System;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.IO;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
@@ -9,6 +8,7 @@ using IXRARIX.Data.Shapes.Database;
 
 namespace IXRARIX.Design.Members.Steel
 {
+    using Steel = IXRARIX.Data.Materials.Steel;
     /// <summary>Helps define the properties of a steel section</summary>
     public class SteelShape
     {

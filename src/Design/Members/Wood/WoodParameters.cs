@@ -8,7 +8,6 @@ using IXRARIX.Data;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Materials.Builders;
-using IXRARIX.Core.Analysis;
 using DoubleUtility = IXRARIX.Core.Utility.DoubleUtility;
 using Debugging = IXRARIX.Core.Utility.Debugging;
 using XML = IXRARIX.Core.Utility.XML;

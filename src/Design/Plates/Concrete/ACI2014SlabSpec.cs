@@ -70,7 +70,7 @@ namespace IXRARIX.Design.Plates.Concrete
         /// Flexure check per unit width. The capacity is built first. The required steel is
         /// attached as a detail only when the solver finds a value.
         /// </summary>
-        public (CheckUnity u, FlexureDetails deets) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
+        public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
         {
             IXRARIX.Core.Utility.Debugging.AssertCondition(thickness > 0.0, "Thickness sent to CheckFlexure must be positive");
             IXRARIX.Core.Utility.Debugging.AssertObject(concrete, "concrete material sent to CheckFlexure cannot be null");

@@ -48,7 +48,7 @@ namespace IXRARIX.Design.Plates.Concrete
         /// <param name="concrete"></param>
         /// <param name="parameters"></param>
         /// <returns></returns>
-        public CheckUnity CheckFlexuralShear(double vu, double mu, bool isXDirection, double thickness, Concrete concrete, ConcreteSlabParameters parameters)
+        public CheckUnity CheckFlexuralShear(double vu, double mu, bool isXDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters)
         {
             Debugging.AssertObject(concrete, "concrete material sent to CheckFlexuralShear cannot be null");
 
@@ -73,7 +73,7 @@ namespace IXRARIX.Design.Plates.Concrete
         /// <param name="containsSeismic"></param>
         /// <param name="getGamma"></param>
         /// <returns></returns>
-        public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness, Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
+        public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
         {
             Debugging.AssertCondition(thickness > 0.0, "Thickness sent to CheckFlexure must be positive");
             Debugging.AssertObject(concrete, "concrete material sent to CheckFlexure cannot be null");
@@ -537,7 +537,7 @@ namespace IXRARIX.Design.Plates.Concrete
         /// <param name="beta">Constraint factor</param>
         /// <param name="neglectSizeEffect">Whether or not to neglect the size effect factor, 22.5.5.1.3</param>
         /// <returns>The punching capacity of a direct shear check from PhiVc</returns>
-        private static SpecCapacity PhiVcPunchingNoReinf(double phiPunch, Concrete concrete, PunchingLocation location, double d, double bo, double beta, bool neglectSizeEffect)
+        private static SpecCapacity PhiVcPunchingNoReinf(double phiPunch, IXRARIX.Data.Materials.Concrete concrete, PunchingLocation location, double d, double bo, double beta, bool neglectSizeEffect)
         {
             var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, quiet: true);
 
@@ -565,7 +565,7 @@ namespace IXRARIX.Design.Plates.Concrete
                 .MapIf(sqrtFcLimited, sc => sc.WithDetail((Detail)new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
         }
 
-        private static SpecCapacity PhiVcPunchingWithReinf(double phiPunch, Concrete concrete, PunchingReinforcement reinf, PunchingLocation location, double d, double bo, double beta, bool inner, bool neglectSizeEffect)
+        private static SpecCapacity PhiVcPunchingWithReinf(double phiPunch, IXRARIX.Data.Materials.Concrete concrete, PunchingReinforcement reinf, PunchingLocation location, double d, double bo, double beta, bool inner, bool neglectSizeEffect)
         {
             var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, quiet: true);
 

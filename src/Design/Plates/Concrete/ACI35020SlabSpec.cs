@@ -25,7 +25,7 @@ namespace IXRARIX.Design.Plates.Concrete
 
 
 
-		public (CheckUnity cu, FlexureDetails details) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
+		public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
 		{
 			var gamma = getGamma();
 			// If gamma cannot be computed, an error unity is returned along with placeholder

@@ -25,7 +25,7 @@ namespace IXRARIX.Design.Plates.Concrete
 
         // R:: CSA2014SlabSpec/CheckFlexure
         // M:: slabs.cppm/6/CheckFlexure
-        public (CheckUnity cu, FlexureDetails details) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
+        public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness, IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters, bool containsSeismic, Func<Return<double>> getGamma)
         {
             Debugging.AssertCondition(thickness > 0, "Thickness sent to CheckFlexure must be positive");
             Debugging.AssertObject(concrete, "concrete material sent to CheckFlexure cannot be null");

@@ -21,7 +21,7 @@ namespace IXRARIX.Design.Plates.Concrete
         private CSA2019SlabSpec() { }
 
         //---------------------------FLEXURE--------------------//
-        public (CheckUnity Closest, FlexureDetails AsCase) CheckFlexure(double mu, bool xDirection, double thickness,
+        public (CheckUnity, FlexureDetails) CheckFlexure(double mu, bool xDirection, double thickness,
             IXRARIX.Data.Materials.Concrete concrete, ConcreteSlabParameters parameters,
             bool containsSeismic, Func<IXRARIX.Core.Utility.Return<double>> getGamma)
         {

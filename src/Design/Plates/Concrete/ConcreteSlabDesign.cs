@@ -1,12 +1,8 @@
 using IXRARIX.Core.Utility;
 using IXRARIX.Design;
-using IXRARIX.Design.Model.Loading;
-using IXRARIX.Design.Model.Results;
 using IXRARIX.Design.Plates.Model;
 using IXRARIX.Design.Plates.Results;
 using IXRARIX.Design.Results;
-using IXRARIX.Design.Spans;
-using IXRARIX.Design.Results.Loading;
 using System;
 using System.Linq;
 using static IXRARIX.Core.Utility.FunctionalExtensions;
@@ -14,7 +10,6 @@ using System.Collections.Generic;
 using static IXRARIX.Core.Utility.EnumUtility;
 using Plates = IXRARIX.Design.Plates.Results.Plates;
 using System.Threading;
-using IXRARIX.Core.Utility.Geometry;
 
 namespace IXRARIX.Design.Plates.Concrete
 {

@@ -1,7 +1,7 @@
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Design.Members.Concrete.ConcreteCodes;
+using static IXRARIX.Design.Members.Concrete.ConcreteCodes;
 using System;
 
 namespace IXRARIX.Design.Plates.Concrete {

@@ -1,6 +1,5 @@
 using IXRARIX.Core.Utility;
 using IXRARIX.Design.Members.Concrete;
-using IXRARIX.GlobalComponents;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,8 +6,6 @@ using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Design.DialogBoxes;
-using IXRARIX.Design.Utility;
 using IXRARIX.Design.Members.Concrete;
 
 namespace IXRARIX.Design.Plates.Concrete

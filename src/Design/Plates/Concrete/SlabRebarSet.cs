@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Design.ControlProperties;
 using IXRARIX.Design.Members.Concrete;
 
 namespace IXRARIX.Design.Plates.Concrete

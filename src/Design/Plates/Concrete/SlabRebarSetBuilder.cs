@@ -4,8 +4,6 @@ using System.ComponentModel;
 
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Design.ControlProperties;
-using IXRARIX.Design.DialogBoxes;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Data;
 

@@ -1,4 +1,4 @@
-using IXRARIX.Design.Members.Concrete.ConcreteCodes;
+using static IXRARIX.Design.Members.Concrete.ConcreteCodes;
 using IXRARIX.Data.Materials;
 
 namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching {
