@@ -8,7 +8,7 @@ namespace IXRARIX.VisualAnalysis.Data
     /// Holds the read-only model, the load manager and the criteria for one analysis, with the
     /// largest share of area load that load generation could not place on the model.
     /// </summary>
-    internal class AnalysisInput
+    public class AnalysisInput
     {
         internal readonly IReadonlyModel Model;
         internal readonly IReadonlyLoadManager LoadManager;

@@ -1,4 +1,3 @@
-extern alias PresentationFW;
 using System.Windows.Controls;
 using IXRARIX.Data.Report;
 using IXRARIX.VisualAnalysis.Data.Structure;

@@ -1,4 +1,3 @@
-extern alias PresentationFW;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using IXRARIX.Core.Interfaces;
 using System.Collections.Generic;
-using IXRARIX.Core.Utility;
+using static IXRARIX.Core.Utility.DXFSupport;
 
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
