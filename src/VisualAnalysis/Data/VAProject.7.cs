@@ -1,54 +1,35 @@
-using IXRARIX.Core.Configuration;
-using IXRARIX.Core.Reporting;
 using IXRARIX.Data;
-using IXRARIX.Data.Concrete.Footings;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Report;
 using IXRARIX.Design.Members;
-using IXRARIX.Design.Reports.Template;
-using IXRARIX.Engineering.Modal;
-using IXRARIX.Engineering.Nodal;
-using IXRARIX.Engineering.ReportGeneration;
 using IXRARIX.FEA;
 using IXRARIX.FEA.Engine;
 using IXRARIX.FEA.LoadGeneration;
-using IXRARIX.FEA.Settlement;
-using IXRARIX.Loads;
-using IXRARIX.Design.Law;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Concrete.Footings.TD13;
-using IXRARIX.FEA.Export;
 using IXRARIX.VisualAnalysis.Data.Design;
-using IXRARIX.VisualAnalysis.Data.Design.AutoGroup;
-using IXRARIX.VisualAnalysis.Data.Design.AutoMesh;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
-using IXRARIX.VisualAnalysis.Data.Design.Connections.AutoConnections;
 using IXRARIX.VisualAnalysis.Data.LoadGeneration;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Pipeline;
 using IXRARIX.VisualAnalysis.Data.Reporting;
-using IXRARIX.VisualAnalysis.Data.Reporting.Templating;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
 
-using IXRARIX.Core.Catalog;
 
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using IXRARIX.VisualAnalysis.Data.Meshing;
 
 namespace IXRARIX.VisualAnalysis.Data
 {
-  using VAPipeline = EngineeringPipeline<MeshingInput, MeshingResult, MemberMeshInput, MemberMeshResult,
-                                           LoadGenerationInput, LoadGenerationResult, AnalysisInput, AnalysisResult,
-                                           DesignCheckInput, DesignCheckResult>;
   using static IXRARIX.Core.Utility.FunctionalExtensions;
 
   /// <summary>
