@@ -6,13 +6,11 @@ using IXRARIX.Core;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.EventSystem;
 using System.Reflection;
 using System.Collections;
 
 using R = IXRARIX.Core.Utility.ReflectionUtility;
 using D = IXRARIX.Core.Utility.Debugging;
-using I = IXRARIX.Core.Utility.Input;
 using ReportCategory = IXRARIX.Core.Utility.Reporting.ReportCategory;
 using ReportResult = IXRARIX.Core.Utility.Reporting.ReportResult;
 using IXRARIX.Data.Preferences;

@@ -34,7 +34,10 @@ namespace IXRARIX.Core.Utility
 		public static DirectoryInfo GetIXRARIXFolder(string folder)
 		{
 			Debugging.AssertString(folder, "folder must be provided");
-			return new DirectoryInfo(Path.Combine(AllUserIXRARIXPath, folder));
+			var installed = new DirectoryInfo(Path.Combine(AllUserIXRARIXPath, folder));
+			// Without an installed copy, the databases shipped beside the program (Core's Internal
+			// folder) are read.
+			return installed.Exists ? installed : new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "Internal", folder));
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace IXRARIX.Data.Annotations
     /// A picked point on the model. Its location is never stored here; the resolver is asked for it
     /// each time, and it returns null when the point no longer resolves.
     /// </summary>
-    public class DimensionTarget : IXRARIX.Data.Annotations.BaseData
+    public class DimensionTarget : IXRARIX.Data.BaseData
     {
         private IDimensionTargetResolver mTargetResolver;
         private long mSelectionTime;

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using IXRARIX.Core.Model;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Data.Load

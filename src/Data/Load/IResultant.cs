@@ -3,7 +3,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using WW.Math;
 
 namespace IXRARIX.Data.Load
 {

@@ -5,10 +5,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using IXRARIX.Data.Base;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Database;
-using IXRARIX.Core.Graphics;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 

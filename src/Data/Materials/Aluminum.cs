@@ -1,4 +1,3 @@
-using IXRARIX.Core.Conversion;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Utility;
 using System;

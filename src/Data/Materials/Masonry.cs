@@ -6,7 +6,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
 using System.Collections.Immutable;
 using System.IO;
-using IXRARIX.Core.Conversion;
 
 namespace IXRARIX.Data.Materials
 {

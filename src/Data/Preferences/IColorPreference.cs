@@ -1,5 +1,4 @@
 using IXRARIX.Core.Utility;
-using WW.Cad.Drawing;
 
 namespace IXRARIX.Data.Preferences
 {

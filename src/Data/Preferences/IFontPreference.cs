@@ -1,5 +1,4 @@
 using IXRARIX.Data.Annotations;
-using WW.Cad.Drawing;
 
 namespace IXRARIX.Data.Preferences
 {

@@ -1,5 +1,4 @@
 using IXRARIX.Core.Utility;
-using WW.Cad.Drawing;
 using IXRARIX.Core.Units;
 
 namespace IXRARIX.Data.Preferences

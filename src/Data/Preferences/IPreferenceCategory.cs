@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
-using System.Windows.Controls;
 
-using IXRARIX.Core.Architecture.WPF;
 
 namespace IXRARIX.Data.Preferences
 {

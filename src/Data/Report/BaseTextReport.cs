@@ -4,13 +4,11 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Text;
-using IXRARIX.Core.FileManagement;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Annotations;
-using IXRARIX.Data.Diagnostics;
 
 namespace IXRARIX.Data.Report
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using WW.Cad.Drawing;
 
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;

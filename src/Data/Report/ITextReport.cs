@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using WW.Cad.Drawing;
 
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Loading;
 
 namespace IXRARIX.Data.Report
 {

@@ -7,8 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Immutable;
-using IXRARIX.Core.Resources;
-using IXRARIX.Core.Plus;
 using IXRARIX.Data.Preferences;
 using IXRARIX.Core.Interfaces;
 

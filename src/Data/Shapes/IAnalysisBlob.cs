@@ -4,7 +4,6 @@ using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
-using IXRARIX.Data.Loading;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Report;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
-using IXRARIX.Data.Loading;
 
 namespace IXRARIX.Data.Shapes
 {

@@ -2,11 +2,9 @@ using System.Drawing;
 
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Geometry.Convertor;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Shapes.Parametric;
-using IXRARIX.Core.Collections;
 using SystemImage = System.Drawing.Image;
 
 namespace IXRARIX.Data.Shapes

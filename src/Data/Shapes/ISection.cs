@@ -1,10 +1,8 @@
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Geometry.Convertor;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
 
-using IXRARIX.Core.Collections;
 
 namespace IXRARIX.Data.Shapes
 {

@@ -2,7 +2,6 @@ using IXRARIX.Core.Utility.Reflection;
 using System.ComponentModel;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Geometry.Convertor;
 using IXRARIX.Core.Units;
 namespace IXRARIX.Data.Shapes
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Polygons;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.TriangleNet.Geometry;

@@ -3,6 +3,7 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility.Reporting;
 using IXRARIX.Core.Utility.Reflection;
+using Reflection = IXRARIX.Core.Utility.Reflection;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using static IXRARIX.Core.Utility.Reflection;
+using IXRARIX.Core.Utility.Reflection;
 #endregion
 
 namespace IXRARIX.Data.Load.ASCE7

@@ -1,6 +1,5 @@
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data.Report;
-using IXRARIX.Data.Report.Tables;
 using System.Collections.Generic;
 using System.ComponentModel;   // for DisplayName
 using System.Linq;

@@ -1,7 +1,6 @@
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.NLogger;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using IXRARIX.Data.Database;
 
 namespace IXRARIX.Data.Materials.Builders
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Utility;
-using IXRARIX.Utilities;
-using IXRARIX.Model;
 
 namespace IXRARIX.Data.Report.ReportMapping
 {

@@ -5,12 +5,9 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.AnalysisPersistance;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes.Database.Builders;
-using IXRARIX.Data.Shapes.Database.XML;
-using IXRARIX.Data.Shapes.Database.XML.Readers;
 
 namespace IXRARIX.Data.Shapes.Database
 {

@@ -1,7 +1,6 @@
 using System;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Shapes.Database.XML;
 using IXRARIX.Data.Shapes.Parametric;
 
 using Debugging = IXRARIX.Core.Utility.Debugging;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Newtonsoft.Json;
 using IXRARIX.Data.Shapes.Database.Builders;
-using IXRARIX.Data.Shapes.Database.Entities;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;

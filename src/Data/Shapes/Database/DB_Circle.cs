@@ -1,13 +1,7 @@
 using System;
 using System.Xml.Linq;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.CachedGetValue;
-using IXRARIX.Core.Utility.Interface;
-using IXRARIX.Core.Utility.Unit_Structs;
-using IXRARIX.Core.Utility.Unit_Structs.Base;
-using IXRARIX.Core.Utility.Validation;
 using IXRARIX.Data.Shapes.Database.Builders;
-using StructUnit = IXRARIX.Core.Utility.Unit_Structs;
 
 namespace IXRARIX.Data.Shapes.Database
 {

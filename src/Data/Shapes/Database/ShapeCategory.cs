@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Linq;
 
 using IXRARIX.Core.Utility;
-using IXRARIX.Resources;
 
 namespace IXRARIX.Data.Shapes.Database
 {

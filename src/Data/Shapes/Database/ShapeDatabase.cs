@@ -1,14 +1,5 @@
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.ConcreteBeam;
-using IXRARIX.Data.ConcreteBeam.Database.Builders;
-using IXRARIX.Data.ConcreteBeam.Rebar;
 using IXRARIX.Data.Shapes.Database.Builders;
-using IXRARIX.Data.SteelGirder.Database.Builders;
-using IXRARIX.Data.SteelGirder.Detailing;
-using IXRARIX.Data.SteelGirder.Honeycomb;
-using IXRARIX.Data.SteelGirder.VBShape;
-using IXRARIX.Data.SteelGirder.WSection;
-using IXRARIX.Tools;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Interfaces.ArcGraph;
 using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Utility;
 

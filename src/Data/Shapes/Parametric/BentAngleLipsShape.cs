@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.IO;
-using IXRARIX.Core.Codes.Concrete;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;

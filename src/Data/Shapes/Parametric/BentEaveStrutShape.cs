@@ -2,12 +2,9 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Geometry.Interfaces;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility.Reflection;
-using IXRARIX.Data.Shapes.Interfaces;
-using IXRARIX.Utilities;
 
 using Util = IXRARIX.Core.Utility.DoubleUtility;
 

@@ -5,10 +5,7 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Shapes;
-using IXRARIX.Core.Materials;
 
-using TM = IXRARIX.Core.Utility.TextManip;
 
 using IXRARIX.Core.Units;
 

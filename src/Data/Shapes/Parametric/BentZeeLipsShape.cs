@@ -5,9 +5,7 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Shapes;
 
-using TM = IXRARIX.Core.Utility.TextManip;
 using IXRARIX.Core.Units;
 
 namespace IXRARIX.Data.Shapes.Parametric

@@ -6,7 +6,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
-using ShapeType = IXRARIX.Data.Shapes.ShapeType;
 
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 

@@ -5,7 +5,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
-using ShapeType = IXRARIX.Data.Shapes.ShapeType;
 using IXRARIX.Core.Utility.Reflection;
 
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;

@@ -6,7 +6,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
 using                   IXRARIX.Core.Utility.Reflection;
-using ShapeType = IXRARIX.Data.Shapes.ShapeType;
 
 namespace IXRARIX.Data.Shapes.Parametric
 {

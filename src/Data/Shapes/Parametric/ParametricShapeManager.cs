@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.Drawing;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Geometry;
 

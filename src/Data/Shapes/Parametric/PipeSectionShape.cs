@@ -4,11 +4,9 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using IXRARIX.Core.Utility.Drawing;
 using IXRARIX.Core.Interfaces;
 using System.ComponentModel;
 using System.IO;
-using IXRARIX.Core.Geometry.FixPoint;
 
 namespace IXRARIX.Data.Shapes.Parametric
 {

@@ -4,12 +4,9 @@ using System.Linq;
 using System.ComponentModel;
 using System.IO;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Math;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.EngineProxies;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Xml;
 
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 

@@ -3,12 +3,9 @@ using System.Linq;
 using System.ComponentModel;
 using System.IO;
 
-using IXRARIX.Core.EngineProxies;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Math;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Xml;
 
 namespace IXRARIX.Data.Shapes.Parametric
 {

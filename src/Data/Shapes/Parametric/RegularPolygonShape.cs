@@ -6,7 +6,6 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
 using System.IO;
 using System.ComponentModel;
-using IXRARIX.Core.Math;
 using System.Collections.Generic;
 
 namespace IXRARIX.Data.Shapes.Parametric

@@ -7,7 +7,6 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
 using System.IO;
 using System.ComponentModel;
-using IXRARIX.Core.Math;
 
 namespace IXRARIX.Data.Shapes.Parametric
 {

@@ -8,7 +8,6 @@ using IXRARIX.Core.Geometry;
 using IEnumerable = System.Collections.IEnumerable;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Geometry.ShapeCalculator;
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 
 namespace IXRARIX.Data.Shapes.Parametric

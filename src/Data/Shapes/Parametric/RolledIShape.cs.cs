@@ -1,12 +1,8 @@
-using IXRARIX.Core.Distributions;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.LinearAlgebra;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using IXRARIX.Data.Shapes.Centerline;
-using IXRARIX.Data.Shapes.CentralMaterials;
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 using System;
 using System.ComponentModel;

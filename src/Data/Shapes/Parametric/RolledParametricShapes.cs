@@ -8,7 +8,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.Shapes.Parametric;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
-using IXRARIX.Core.ProgressTracker;
 
 namespace IXRARIX.Data.Shapes.Parametric
 {

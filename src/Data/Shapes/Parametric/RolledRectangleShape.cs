@@ -3,11 +3,9 @@ using System.IO;
 using System.Collections.Generic;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Steel.ShapeGenerators;
 using IEnumerable = System.Collections.IEnumerable;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Geometry.ShapeCalculator;
 using System.ComponentModel;
 
 namespace IXRARIX.Data.Shapes.Parametric

@@ -3,8 +3,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using System.IO;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Collections;
-using IXRARIX.Core.Analysis;
 using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 using IXRARIX.Core.Units;
 using System.ComponentModel;

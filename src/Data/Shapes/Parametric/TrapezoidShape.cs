@@ -4,7 +4,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.DiameterRebar;
 
 using System.ComponentModel;
 using System.IO;

@@ -5,11 +5,11 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 
-using IXRARIX.Core.Numbers;
 using IXRARIX.Core.Properties;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
 using IXRARIX.Core.Units;
+using Reflection = IXRARIX.Core.Utility.Reflection;
 
 namespace IXRARIX.Data.Load.ASCE7.Wind
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Dynamic;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Parser;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reporting;
 using JetBrains.Annotations;

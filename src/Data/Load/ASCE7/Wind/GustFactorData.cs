@@ -3,11 +3,9 @@ using System.ComponentModel;
 using System.IO;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Units.Math;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using static System.Math;
-using Utl = IXRARIX.Core.Utility.Utility;
 using UnitNameAttribute = IXRARIX.Core.Utility.Reflection.UnitsAttribute;
 
 namespace IXRARIX.Data.Load.ASCE7.Wind

@@ -6,7 +6,6 @@ using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using Utl = IXRARIX.Core.Utility.Utility;
 using UnitNameAttribute = IXRARIX.Core.Utility.Reflection.UnitsAttribute;
 using IXRARIX.Core.Units;
 

@@ -3,7 +3,6 @@
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Utility.Code;
 using IXRARIX.Core.Utility.Reflection;
 using System;
 using IXRARIX.Core.Interfaces;

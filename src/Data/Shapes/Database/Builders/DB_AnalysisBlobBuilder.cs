@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.Data.Shapes.Database.Exceptions;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Geometry;
 using System.Drawing.Printing;

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using IXRARIX.Core.Units;
 
 using static IXRARIX.Core.Utility.Return;
-using IXRARIX.Data.Shapes.Properties;
 
 namespace IXRARIX.Data.Shapes.Database.Builders
 {

@@ -1,4 +1,3 @@
-using Ab3d.Common.Cameras;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility.Reflection;

@@ -6,7 +6,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Shapes.Parametric;
-using IXRARIX.Reporting.Elements;
 
 namespace IXRARIX.Data.Shapes.Database.Builders
 {

@@ -1,18 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Linq;
-using IXRARIX.Core.Entities;
 using IXRARIX.Core.Interfaces;
 using System.IO;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
-using IXRARIX.Data.Shapes.SectionProperties;
 using IXRARIX.Data.Shapes.Parametric;
-using IXRARIX.Core.Interfaces.SaveNLoad;
-using IXRARIX.Core.Loads;
-using IXRARIX.Core.Loads.ContinuousLoads;
-using IXRARIX.Core.Loads.SectionLoads;
-using IXRARIX.Core.Priority;
 
 namespace IXRARIX.Data.Shapes.Database.Builders
 {

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
-using IXRARIX.Data.Shapes.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Shapes.Parametric;
 using IXRARIX.Core.Utility.Reflection;
