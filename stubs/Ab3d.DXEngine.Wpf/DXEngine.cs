@@ -95,6 +95,15 @@ namespace Ab3d.DirectX
 	}
 }
 
+namespace Ab3d.DirectX.Materials
+{
+	public static class WpfMaterial
+	{
+		/// <summary>The size of the texture made from a gradient brush.</summary>
+		public static int DefaultGradientBrushTextureSize { get; set; } = 256;
+	}
+}
+
 namespace Ab3d.DirectX.Client.Settings
 {
 	public class DXEngineSettings

@@ -125,8 +125,8 @@ namespace Ab3d.Cameras
 			OrthographicCamera
 		}
 
-		private double mHeading = 30;
-		private double mAttitude = -20;
+		private double mHeading;
+		private double mAttitude;
 		private double mBank;
 		private double mDistance = 10;
 		private double mCameraWidth = 10;

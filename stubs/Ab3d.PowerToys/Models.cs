@@ -12,9 +12,7 @@ namespace Ab3d.Common.Models
 	{
 		Flat,
 		Square,
-		Round,
-		Triangle,
-		ArrowAnchor
+		Arrow2
 	}
 }
 

@@ -79,6 +79,16 @@ namespace Ab3d.Utilities
 		}
 	}
 
+	/// <summary>Keeps screen-space lines at their pixel widths; the stand-in's lines have no geometry to refresh.</summary>
+	public class LinesUpdater
+	{
+		public static LinesUpdater Instance { get; } = new LinesUpdater();
+
+		public void Refresh(bool forceUpdate)
+		{
+		}
+	}
+
 	/// <summary>
 	/// Camera angles in degrees. With all three zero the camera looks along -Z with +Y up; bank turns
 	/// around the look direction, then attitude around X, then heading around Y.

@@ -39,6 +39,7 @@ namespace com.softwarekey.Client.Licensing.Network
 	public class NetworkSessionCertificate
 	{
 		public string SessionID { get; set; }
+		public int ProductID { get; set; }
 		public bool CheckedOut { get; set; }
 		public DateTime AllocatedUntilDate { get; set; }
 		public decimal CheckoutDurationMinimum { get; set; }
