@@ -9,7 +9,6 @@ using com.softwarekey.Client.Licensing.Network;
 using com.softwarekey.Client.Utils;
 using com.softwarekey.Client.WebService;
 using IXRARIX.Core.Licensing;
-using IXRARIX.Core.Licensing.Web;
 using IXRARIX.Core.Utility;
 using IXRARIX.Licensing;
 using IXRARIX.UI.Dialogs;
@@ -781,9 +780,9 @@ namespace IXRARIX.Licensing
         }
 
         // access to the web api.
-        internal XmlNetworkFloatingService.XmlNetworkFloatingService CreateXmlNetworkFloatingServiceObject()
+        internal com.softwarekey.Client.WebService.XmlNetworkFloatingService.XmlNetworkFloatingService CreateXmlNetworkFloatingServiceObject()
         {
-            return new XmlNetworkFloatingService.XmlNetworkFloatingService
+            return new com.softwarekey.Client.WebService.XmlNetworkFloatingService.XmlNetworkFloatingService
             {
                 Url = "https://licensing.example/solo/webservices/XmlNetworkFloatingService.asmx"
             };

@@ -86,7 +86,7 @@ namespace IXRARIX.Licensing
         {
             if (NotExpired( betaExpires ))
             {
-                IXRARIX.Core.Licensing.FreeTrialManager.DisableTrials();
+                FreeTrialManager.DisableTrials();
 
                 mLicenseManager = new LicenseManager( Product.Information.P,
                                                       Product.Information.Major, Product.Information.ReleaseDate );

@@ -17,6 +17,20 @@ namespace IXRARIX.Licensing
 
 		private static string mLastError;
 
+		internal SoloLicense(IXRARIXProduct product, IXRARIX.Core.Licensing.LicenseType type, string licenseFilePath, int majorVersion)
+			: base(SoloEncryptionData.EncryptionKey, SoloProducts.ProductID(product))
+		{
+			mLicenseType = type;
+			mLicenseFilePath = licenseFilePath;
+		}
+
+		internal SoloLicense(SoloSuiteProduct suite, IXRARIX.Core.Licensing.LicenseType type, string licenseFilePath)
+			: base(SoloEncryptionData.EncryptionKey, SoloProducts.SuiteID(suite))
+		{
+			mLicenseType = type;
+			mLicenseFilePath = licenseFilePath;
+		}
+
 		internal IXRARIX.Core.Licensing.LicenseType LicenseType => mLicenseType;
 
 		internal bool IsOffline

@@ -717,8 +717,8 @@ namespace IXRARIX.Licensing
 					// Both a null id and a mismatch count as not approved.
 					return id == SoloProducts.ProductID(mIXRARIXProduct) && id != null;
 
-				case SoloSuiteProduct.ExpertSteel:
-				case SoloSuiteProduct.EngineRights:
+				case SoloSuiteProduct.Building:
+				case SoloSuiteProduct.Quick:
 				case SoloSuiteProduct.Total:
                     id = mCCNFLService?.GetProductId();
 					return id == SoloProducts.SuiteID(mSoloSuite) && id != null;

@@ -29,7 +29,7 @@ namespace IXRARIX.UI.Licensing
             mLicenseLevelLabel = LicenseeInformation.LevelText(LicenseeInformation.VALevel);
             // Shown in red only once the date is strictly past SecureDate.Today. An expiry of
             // today stays black.
-            mExpirationBrush = expiration < IXRARIX.Licensing.SecureDate.Today ? new SolidColorBrush(Colors.Red) : new SolidColorBrush(Colors.Black);
+            mExpirationBrush = expiration < SecureDate.Today ? new SolidColorBrush(Colors.Red) : new SolidColorBrush(Colors.Black);
 
             InitializeComponent();
         }
