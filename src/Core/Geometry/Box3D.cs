@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
@@ -11,6 +12,13 @@ namespace IXRARIX.Core.Geometry
             mMinimum = new Point3D(Point3D.Origin);
             mMaximum = new Point3D(Point3D.Origin);
         }
+        public Box3D(IPoint3D p1, IPoint3D p2)
+        {
+            mMinimum = new Point3D(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Min(p1.Z, p2.Z));
+            mMaximum = new Point3D(Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y), Math.Max(p1.Z, p2.Z));
+            mWasReset = false;
+        }
+
         public Box3D(IBox3D box)
         {
             // The box gets its own points and copies only the coordinates, so later changes to the

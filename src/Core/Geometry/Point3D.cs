@@ -98,6 +98,13 @@ namespace	IXRARIX.Core.Geometry
 			mX = mY = mZ = 0;
 		}
 
+		public Point3D(IPoint3D p)
+		{
+			mX = p.X;
+			mY = p.Y;
+			mZ = p.Z;
+		}
+
 		public Point3D(Vector3D v)
 		{
 			mX = v.X;

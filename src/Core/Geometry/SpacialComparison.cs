@@ -158,7 +158,7 @@ public static class SpacialComparison
         }
     }
 
-    public static IReadOnlyList<T> SortByMinimum<T>(IEnumerable<T> items, Cartesian direction)
+    public static IReadOnlyList<T> SortByMinimum<T>(this IEnumerable<T> items, Cartesian direction)
         where T : IBoundsProvider
     {
         // ToArray fixes the order into an indexable list, which the index-based scans need.

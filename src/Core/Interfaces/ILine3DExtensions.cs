@@ -57,7 +57,7 @@ namespace IXRARIX.Core.Interfaces
 		/// Returns true if the point is on the segment, within the line tolerance
 		/// </summary>
 		//--------------------------------------------------------------
-		public static bool IsOnSegment(this ILine3D line, IPoint3D point, bool includeEndPoints, double? toleranceOverride = null)
+		public static bool IsOnSegment(this ILine3D line, IPoint3D point, bool includeEndPoints = true, double? toleranceOverride = null)
 		{
 			Debugging.AssertObject(line, "line sent to ILine3DExtensions.IsOnSegment");
 			Debugging.AssertObject(point, "point sent to ILine3DExtensions.IsOnSegment");

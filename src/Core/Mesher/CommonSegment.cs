@@ -395,7 +395,7 @@ namespace IXRARIX.Core.Mesher
                     ETAdvancedAreaHit hit = pArea.AdvancedHitTest(mConstraintPoints[j]);
                     // Only points that hit the area itself or its boundary are kept. Misses,
                     // points outside, and points inside a hole are dropped.
-                    if (hit != ETAdvancedAreaHit.NO_HIT && hit != ETAdvancedAreaHit.OUTSIDE_AREA && hit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
+                    if (hit != ETAdvancedAreaHit.NOT_ON_PLANE && hit != ETAdvancedAreaHit.OUTSIDE_AREA && hit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
                     {
                         constraints.Add(mConstraintPoints[j]);
                         hitInfo.Add(hit);

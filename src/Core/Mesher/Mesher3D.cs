@@ -184,7 +184,7 @@ namespace IXRARIX.Core.Mesher
                     distanceIndex++;
 
                     Point3D c = area.Centroid();
-                    Point3D origin = Point3D.Origin;
+                    IPoint3D origin = Point3D.Origin;
                     // A centroid within DoubleUtility.Tolerance of the origin gets no new key
                     // written into its slot.
                     if (c.DistanceTo(origin) > DoubleUtility.Tolerance)
@@ -281,26 +281,26 @@ namespace IXRARIX.Core.Mesher
                             // If either end of the member misses the plate, at most one point
                             // constraint is made. The start point is preferred, then the end
                             // point, and otherwise the point where the member pierces the plate.
-                            if (startHit == ETAdvancedAreaHit.MISSED_AREA || endHit == ETAdvancedAreaHit.MISSED_AREA)
+                            if (startHit == ETAdvancedAreaHit.NOT_ON_PLANE || endHit == ETAdvancedAreaHit.NOT_ON_PLANE)
                             {
-                                if (startHit != ETAdvancedAreaHit.MISSED_AREA && startHit != ETAdvancedAreaHit.OUTSIDE_AREA && startHit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
+                                if (startHit != ETAdvancedAreaHit.NOT_ON_PLANE && startHit != ETAdvancedAreaHit.OUTSIDE_AREA && startHit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
                                 {
                                     CommonPoint commonPoint = CreatePointConstraint(new Point3D(line.StartPoint));
                                     commonPoint.AddArea(plate, startHit);
                                 }
-                                else if (endHit != ETAdvancedAreaHit.MISSED_AREA && endHit != ETAdvancedAreaHit.OUTSIDE_AREA && endHit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
+                                else if (endHit != ETAdvancedAreaHit.NOT_ON_PLANE && endHit != ETAdvancedAreaHit.OUTSIDE_AREA && endHit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
                                 {
                                     CommonPoint commonPoint = CreatePointConstraint(new Point3D(line.EndPoint));
                                     commonPoint.AddArea(plate, endHit);
                                 }
-                                else if (startHit == ETAdvancedAreaHit.MISSED_AREA && endHit == ETAdvancedAreaHit.MISSED_AREA)
+                                else if (startHit == ETAdvancedAreaHit.NOT_ON_PLANE && endHit == ETAdvancedAreaHit.NOT_ON_PLANE)
                                 {
                                     Point3D crossPoint = plate.Boundary.SegmentIntersection(line, true, true);
                                     if (crossPoint != null)
                                     {
                                         Point3D crossPoint3D = new Point3D(crossPoint);
                                         ETAdvancedAreaHit hit = plate.AdvancedHitTest(crossPoint3D);
-                                        if (hit != ETAdvancedAreaHit.MISSED_AREA && hit != ETAdvancedAreaHit.OUTSIDE_AREA && hit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
+                                        if (hit != ETAdvancedAreaHit.NOT_ON_PLANE && hit != ETAdvancedAreaHit.OUTSIDE_AREA && hit != ETAdvancedAreaHit.INSIDE_HOLE_HIT)
                                         {
                                             // The boundary intersection is taken on the infinite
                                             // line, so the crossing counts only if it also lies
@@ -323,7 +323,7 @@ namespace IXRARIX.Core.Mesher
                                     IPolygon3D hole = plate.Hole(startIndex);
                                     if(hole != null)
                                     {
-                                        List<IPoint3D> holeCrossings = hole.GetAllBoundaryCrossings(line, true);
+                                        List<double> holeCrossings = hole.GetAllBoundaryCrossings(line, true);
                                         if(holeCrossings.Count == 0)        // this must be the case
                                         {
                                             continue;                       // do not add this segment as it's completely on the a hold boundary and won't cross any edges
@@ -867,7 +867,7 @@ namespace IXRARIX.Core.Mesher
                 if (area != null)
                 {
                     ETAdvancedAreaHit hit = area.AdvancedHitTest(c);
-                    if (hit != ETAdvancedAreaHit.MISSED_AREA)
+                    if (hit != ETAdvancedAreaHit.NOT_ON_PLANE)
                     {
                         if (mustBeInArea == false || (hit != ETAdvancedAreaHit.INSIDE_HOLE_HIT && hit != ETAdvancedAreaHit.OUTSIDE_AREA))
                         {
@@ -1045,9 +1045,9 @@ namespace IXRARIX.Core.Mesher
 
         internal static bool CheckOneOfTheseTwoIsOnNodalBasedEdge(ETAdvancedAreaHit hit1, ETAdvancedAreaHit hit2)
         {
-            // Neither hit may be MISSED_AREA, and at least one must be ON_BOUNDARY_HIT or
+            // Neither hit may be NOT_ON_PLANE, and at least one must be ON_BOUNDARY_HIT or
             // BOUNDARY_CORNER_HIT.
-            return (hit1 != ETAdvancedAreaHit.MISSED_AREA && hit2 != ETAdvancedAreaHit.MISSED_AREA) && CheckOneOfTheseTwoIsOnBoundary(hit1, hit2);
+            return (hit1 != ETAdvancedAreaHit.NOT_ON_PLANE && hit2 != ETAdvancedAreaHit.NOT_ON_PLANE) && CheckOneOfTheseTwoIsOnBoundary(hit1, hit2);
         }
 
         internal static bool CheckOneOfTheseTwoIsOnBoundary(ETAdvancedAreaHit hit1, ETAdvancedAreaHit hit2)

@@ -148,7 +148,7 @@ namespace IXRARIX.Core.ShapeCalculator
 			double tDen = output[Prop.Ix] - output[Prop.Iy];		// Denominator.
 			// Half of atan2(-2Ixy, Ix-Iy) gives the angle to the principal axes. For example,
 			// Ix=10, Iy=4, Ixy=3 gives atan2(-6, 6)/2 = -π/8.
-			output[Prop.PrincipalAngle] = (1.0 / 2) * DoubleUtility.Atan2(tNum, tDen, lsAccuracy: 1e-8);
+			output[Prop.PrincipalAngle] = (1.0 / 2) * DoubleUtility.Atan2(tNum, tDen, tolerance: 1e-8);
 
 			// Recalculate the area properties to get I1 and I2.
 			calc.setNewOrigin(output[Prop.PrincipalAngle], output[Prop.CentroidX], output[Prop.CentroidY]);

@@ -39,6 +39,11 @@ namespace IXRARIX.Core.Utility
         {
         }
 
+        public IXRARIXException(string format, params object[] args)
+            : this(string.Format(format, args))
+        {
+        }
+
         /// <summary>
         /// Gets the exception messages.
         /// </summary>

@@ -49,7 +49,7 @@ namespace IXRARIX.Core.Engineering.Results
             (offset <= result.Length).AssertCondition("offset greater than length sent to LineResultExtensions.WhenAtOffset");
             // Picks the stored location nearest the requested offset instead of interpolating,
             // since an IWhen cannot be blended.
-            int index = Enumerable.Range(0, result.Locations).MinBy(i => Math.Abs(offset - result.Offset(i)));
+            int index = MoreLinq.MinBy(Enumerable.Range(0, result.Locations), i => Math.Abs(offset - result.Offset(i)));
 
             return result.When(type, index);
         }
@@ -74,7 +74,7 @@ namespace IXRARIX.Core.Engineering.Results
             return Values(result, result.ToFunc(direction), ratios);
         }
 
-        public static DataModels.ResultRange GetRange<TResult>(this ILineResult<TResult> result, TResult direction, ETUnit unit, string modelName)
+        public static ResultRange GetRange<TResult>(this ILineResult<TResult> result, TResult direction, ETUnit unit, string modelName)
         {
             result.AssertObject("result sent to LineResultExtensions.Values");
             return GetRange(result, result.ToFunc(direction), unit, modelName);
@@ -177,13 +177,13 @@ namespace IXRARIX.Core.Engineering.Results
             return ratios.Select(r => ValueAtRatio(result, func, r)).ToList();
         }
 
-        public static DataModels.ResultRange GetRange(ILineResult result, Func<int, double> func, ETUnit unit, string modelName)
+        public static ResultRange GetRange(ILineResult result, Func<int, double> func, ETUnit unit, string modelName)
         {
             result.AssertObject("result in LineResultExtensions.GetRange");
             IReadOnlyList<double> values = Values(result, func);
 
             // Max and Min throw on an empty list, so the result needs at least one location.
-            return new DataModels.ResultRange(values.Max(), values.Min(), unit, modelName);
+            return new ResultRange(values.Max(), values.Min(), unit, modelName);
         }
 
         public static IEnumerable<double> Inflections(ILineResult result, Func<int, double> func, double? zeroOverride)

@@ -21,9 +21,9 @@ namespace IXRARIX.Core.Engineering.Results
 			// All four summaries read the same sequence, so a lazily built source is enumerated
 			// once per summary, and more inside each one.
 			GlobalDisplacements = new GlobalDisplacementSummary( forces );
-			Displacements = new MemberDisplacementSummary( forces );
-			Forces = new MemberForceSummary( forces );
-			Stresses = new MemberStressSummary( forces );
+			Displacements = new MemberDisplacementSummary( forces, r => r.MemberName );
+			Forces = new MemberForceSummary( forces, r => r.MemberName );
+			Stresses = new MemberStressSummary( forces, r => r.MemberName );
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace IXRARIX.Core.Engineering.Results
         {
             // Only these three are moments; every other force kind, including any added later, is
             // reported in force units.
-            if (type == MemberForce.Torsion || type == MemberForce.My || type == MemberForce.Mz)
+            if (type == MemberForce.Mx || type == MemberForce.My || type == MemberForce.Mz)
                 return true;
 
             return false;

@@ -17,7 +17,7 @@ namespace IXRARIX.Core.Engineering.Results
 			// enumerate more than once.
 			DisplacementResults = new GlobalDisplacementSummary( results );
 			RotationResults = new GlobalRotationSummary( results );
-			ReactionResults = new NodeReactionSummary( results );
+			ReactionResults = new NodeReactionSummary( results, r => r.NodeName );
 		}
 	}
 }

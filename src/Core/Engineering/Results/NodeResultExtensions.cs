@@ -5,7 +5,6 @@ using IXRARIX.Core.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static IXRARIX.Core.Engineering.Results.DegreesOfFreedom;
 
 namespace IXRARIX.Core.Engineering.Results
 {

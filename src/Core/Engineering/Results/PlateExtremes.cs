@@ -44,20 +44,20 @@ namespace IXRARIX.Core.Engineering.Results
 
             // Stresses are enveloped separately for the top, middle and bottom planes, so each
             // plane keeps its own extremes.
-            TopLocal = new PlateLocalStressSummary(results, PlatePlane.TopPlane);
-            MiddleLocal = new PlateLocalStressSummary(results, PlatePlane.MidPlane);
-            BottomLocal = new PlateLocalStressSummary(results, PlatePlane.BottomPlane);
+            TopLocal = new PlateLocalStressSummary(results, PlatePlane.TopPlane, r => r.Plate.Name);
+            MiddleLocal = new PlateLocalStressSummary(results, PlatePlane.MidPlane, r => r.Plate.Name);
+            BottomLocal = new PlateLocalStressSummary(results, PlatePlane.BottomPlane, r => r.Plate.Name);
 
             TopPrincipal = new PlatePrincipalStressSummary(results, PlatePlane.TopPlane);
             MiddlePrincipal = new PlatePrincipalStressSummary(results, PlatePlane.MidPlane);
             BottomPrincipal = new PlatePrincipalStressSummary(results, PlatePlane.BottomPlane);
 
-            TopGlobal = new PlateGlobalStressSummary(results, PlatePlane.TopPlane);
-            MiddleGlobal = new PlateGlobalStressSummary(results, PlatePlane.MidPlane);
-            BottomGlobal = new PlateGlobalStressSummary(results, PlatePlane.BottomPlane);
+            TopGlobal = new PlateGlobalStressSummary(results, PlatePlane.TopPlane, r => r.Plate.Name);
+            MiddleGlobal = new PlateGlobalStressSummary(results, PlatePlane.MidPlane, r => r.Plate.Name);
+            BottomGlobal = new PlateGlobalStressSummary(results, PlatePlane.BottomPlane, r => r.Plate.Name);
 
-            LocalForces = new PlateLocalForceSummary(results);
-            GlobalForces = new PlateGlobalForceSummary(results);
+            LocalForces = new PlateLocalForceSummary(results, r => r.Plate.Name);
+            GlobalForces = new PlateGlobalForceSummary(results, r => r.Plate.Name);
 
             // Bearing pressure is enveloped over the same results, giving one range for the whole
             // set.

@@ -152,11 +152,11 @@ namespace IXRARIX.Core.Engineering.Results
         /// <returns>A value indicating if the force is a moment.</returns>
         public static bool IsMoment(PlateGlobalForce type)
         {
-            // Treats every member declared before Vx as a moment, so this depends on the enum
-            // order: all moments must come before Vx and all shears from Vx on. Reordering
+            // Treats every member declared before ShearX as a moment, so this depends on the enum
+            // order: all moments must come before ShearX and all shears from ShearX on. Reordering
             // PlateGlobalForce or adding a member in the wrong place silently changes both this
             // and the unit chosen by Unit.
-            return type < PlateGlobalForce.Vx;
+            return type < PlateGlobalForce.ShearX;
         }
 
         /// <summary>
@@ -685,10 +685,10 @@ namespace IXRARIX.Core.Engineering.Results
             Debugging.AssertObject(result, "result sent to PlateResultExtensions.GetRange");
 
             ETUnit unit = ETUnit.LINEAR_MOMENT_UNIT;
-            // Uses the same ordering rule as IsMoment: members before Vx get the linear moment
-            // unit and members from Vx on get the linear force unit. If PlateLocalForce is
+            // Uses the same ordering rule as IsMoment: members before ShearX get the linear moment
+            // unit and members from ShearX on get the linear force unit. If PlateLocalForce is
             // reordered, ranges will be reported in the wrong unit.
-            if (force >= PlateLocalForce.Vx)
+            if (force >= PlateLocalForce.ShearX)
             {
                 unit = ETUnit.LINEAR_FORCE_UNIT;
             }
@@ -714,7 +714,7 @@ namespace IXRARIX.Core.Engineering.Results
             ETUnit unit = ETUnit.LINEAR_MOMENT_UNIT;
             // This repeats the rule in IsMoment inline rather than calling it, so the two places
             // must be kept in step if the split point in PlateGlobalForce ever moves.
-            if (force >= PlateGlobalForce.Vx)
+            if (force >= PlateGlobalForce.ShearX)
             {
                 unit = ETUnit.LINEAR_FORCE_UNIT;
             }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Engineering.Members;
-using IXRARIX.Core.Engineering.Results.Globals;
-using IXRARIX.Core.Engineering.Springs;
 
 namespace IXRARIX.Core.Engineering.Results
 {

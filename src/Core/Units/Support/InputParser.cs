@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using IXRARIX.Core.Utility;
+using info.lundin.math;
 
 namespace IXRARIX.Core.Units.Support {
 /// <summary>
@@ -299,9 +300,9 @@ namespace IXRARIX.Core.Units.Support {
 /// <remarks>Access: Private Access Only.</remarks>
        private bool parseFeetInchesFraction(ETUnit u, string s, ref double v) {
        	bool bIsFFI = false;
-       	// Relies on the ETUnit order: every member from INCH_UNIT through FOOT_UNIT is taken as a
-       	// length that feet-inch-fraction text can express.
-       	if (u >= ETUnit.INCH_UNIT && u <= ETUnit.FOOT_UNIT) {
+       	// Relies on the ETUnit order: every member from LENGTH_SMALL_UNIT through LENGTH_LARGE_UNIT
+       	// is taken as a length that feet-inch-fraction text can express.
+       	if (u >= ETUnit.LENGTH_SMALL_UNIT && u <= ETUnit.LENGTH_LARGE_UNIT) {
        		bIsFFI = FeetInchesFraction.Instance.Parse(s,ref v);
        	}
        	return bIsFFI;
@@ -442,15 +443,12 @@ namespace IXRARIX.Core.Units.Support {
 
             stringRemovePI(ref modifiedString);
 
-            // An empty parameter table means a formula may hold no named variables besides pi.
-            System.Collections.Hashtable fParameters = new Hashtable();
-
             bool returnBool = true;
             double tempValue = 0;
             ExpressionParser ep = new ExpressionParser();
 
             try {
-                tempValue = ep.Parse(modifiedString, fParameters);
+                tempValue = ep.Parse(modifiedString);
             } catch (Exception) {
                 returnBool = false;
             }

@@ -8,6 +8,13 @@ namespace IXRARIX.Core.Utility.Reporting
         private readonly double? m_NumericValue;
         private readonly ETUnit m_Dimension;
 
+        public DoubleReportResult(string name, double? value, ETUnit dimension, string description)
+            : base(name, Display(value, dimension), description)
+        {
+            m_NumericValue = value;
+            m_Dimension = dimension;
+        }
+
         public double? NumericValue { get { return m_NumericValue; } }
 
         public ETUnit Dimension { get { return m_Dimension; } }

@@ -7,6 +7,12 @@ namespace IXRARIX.Core.Utility.Reporting
     {
         private readonly int? m_NumericValue;
 
+        public IntReportResult(string name, int? value, string description)
+            : base(name, value != null ? value.ToString() : "Not Defined", description)
+        {
+            m_NumericValue = value;
+        }
+
         public int? NumericValue { get { return m_NumericValue; } }
     }
 }

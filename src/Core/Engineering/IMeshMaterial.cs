@@ -1,0 +1,32 @@
+namespace IXRARIX.Core.Engineering
+{
+	/// <summary>
+	/// The elastic properties that meshing and analysis need from a material.
+	/// </summary>
+	public interface IMeshMaterial
+	{
+		/// <summary>
+		/// Modulus of elasticity.
+		/// </summary>
+		double E { get; }
+		/// <summary>
+		/// Poisson's ratio.
+		/// </summary>
+		double Nu { get; }
+		/// <summary>
+		/// Weight density.
+		/// </summary>
+		double Gamma { get; }
+	}
+
+	/// <summary>
+	/// A material with a yield stress.
+	/// </summary>
+	public interface IYield
+	{
+		/// <summary>
+		/// The smallest of the material's yield stresses.
+		/// </summary>
+		double FyMin { get; }
+	}
+}

@@ -1,0 +1,21 @@
+using System.Linq;
+using IXRARIX.Core.Units;
+
+namespace IXRARIX.Core.Engineering.Results
+{
+	public static class SideResultExtensions
+	{
+		/// <summary>
+		/// The unit (per length) result along the side: its largest and smallest value over the
+		/// result points, named for the side; zero when the side has no result points.
+		/// </summary>
+		public static ResultRange Range(this ISideResult result, SideUnitResult type)
+		{
+			var unit = type == SideUnitResult.FlexuralMoment ? ETUnit.LINEAR_MOMENT_UNIT : ETUnit.LINEAR_FORCE_UNIT;
+			var values = result.UnitResults.Select(l => l[type]).ToList();
+			if (!values.Any())
+				return new ResultRange(0.0, unit, result.SideName);
+			return new ResultRange(values.Max(), values.Min(), unit, result.SideName);
+		}
+	}
+}
