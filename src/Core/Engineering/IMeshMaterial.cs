@@ -18,15 +18,4 @@ namespace IXRARIX.Core.Engineering
 		/// </summary>
 		double Gamma { get; }
 	}
-
-	/// <summary>
-	/// A material with a yield stress.
-	/// </summary>
-	public interface IYield
-	{
-		/// <summary>
-		/// The smallest of the material's yield stresses.
-		/// </summary>
-		double FyMin { get; }
-	}
 }

@@ -2,214 +2,168 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Mesher
 {
-	/// <summary>
-	/// A node of a finite element mesh: its place, its index in the mesh and the boundary mark the
-	/// mesher gave it (-1 for an interior node it added).
-	/// </summary>
-	public class MeshNode : IPoint3D
-	{
-		public MeshNode(int index, int mark, double x, double y, double z)
-		{
-			Index = index;
-			Mark = mark;
-			mX = x;
-			mY = y;
-			mZ = z;
-		}
+    /// <summary>
+    /// The nodes and elements that the meshers produce. Once frozen it can no longer change, so
+    /// that other threads may read it.
+    /// </summary>
+    public class Mesh
+    {
+        private readonly List<MeshNode> mNodes = new List<MeshNode>();
+        private readonly List<MeshElement> mElements = new List<MeshElement>();
 
-		public int Index { get; internal set; }
-		public int Mark { get; }
-		public double X => mX;
-		public double Y => mY;
-		public double Z => mZ;
+        public bool IsFrozen { get; private set; }
 
-		internal void MoveTo(double x, double y, double z)
-		{
-			mX = x;
-			mY = y;
-			mZ = z;
-		}
+        public void Freeze()
+        {
+            IsFrozen = true;
+        }
 
-		public override string ToString()
-		{
-			return Index + " " + this.Print();
-		}
+        public IReadOnlyList<MeshNode> Nodes
+        {
+            get { return mNodes.AsReadOnly(); }
+        }
 
-		double mX;
-		double mY;
-		double mZ;
-	}
+        public IReadOnlyList<MeshElement> Elements
+        {
+            get { return mElements.AsReadOnly(); }
+        }
 
-	/// <summary>
-	/// A triangle or quadrilateral of a mesh, its nodes in order, with the id of the area that owns
-	/// it and the region mark the mesher gave it.
-	/// </summary>
-	public class MeshElement
-	{
-		public MeshElement(int ownerID, int mark, IEnumerable<MeshNode> nodes)
-		{
-			OwnerID = ownerID;
-			Mark = mark;
-			mNodes = nodes.ToList();
-		}
+        public int NodeCount
+        {
+            get { return mNodes.Count; }
+        }
 
-		public int OwnerID { get; }
-		public int Mark { get; }
-		public int NodeCount => mNodes.Count;
-		public bool IsATriangle => mNodes.Count == 3;
-		public IReadOnlyList<MeshNode> CornerPoints => mNodes;
+        public int ElementCount
+        {
+            get { return mElements.Count; }
+        }
 
-		public MeshNode Node(int index)
-		{
-			return mNodes[index];
-		}
+        public MeshNode Node(int index)
+        {
+            return mNodes[index];
+        }
 
-		public double Area => new Polygon3D(mNodes).Area;
+        public MeshElement Element(int index)
+        {
+            return mElements[index];
+        }
 
-		public IPoint3D Centroid => new Polygon3D(mNodes).Centroid;
+        public void AddVertex(int mark, double x, double y, double z)
+        {
+            Debugging.AssertCondition(!IsFrozen, "frozen mesh changed in AddVertex");
+            mNodes.Add(new MeshNode(mNodes.Count, mark, x, y, z));
+        }
 
-		readonly List<MeshNode> mNodes;
-	}
+        public void AddTriangle(int ownerID, int mark, int n0, int n1, int n2)
+        {
+            AddElement(ownerID, mark, n0, n1, n2);
+        }
 
-	/// <summary>
-	/// A finite element mesh: nodes and the elements between them. It can be changed until it is
-	/// frozen.
-	/// </summary>
-	public class Mesh
-	{
-		public Mesh()
-		{
-			mNodes = new List<MeshNode>();
-			mElements = new List<MeshElement>();
-		}
+        public void AddQuad(int ownerID, int mark, int n0, int n1, int n2, int n3)
+        {
+            AddElement(ownerID, mark, n0, n1, n2, n3);
+        }
 
-		public IReadOnlyList<MeshNode> Nodes => mNodes;
-		public IReadOnlyList<MeshElement> Elements => mElements;
-		public int NodeCount => mNodes.Count;
-		public int ElementCount => mElements.Count;
-		public bool IsFrozen => mIsFrozen;
+        public void RemoveElementAt(int index)
+        {
+            Debugging.AssertCondition(!IsFrozen, "frozen mesh changed in RemoveElementAt");
+            mElements.RemoveAt(index);
+        }
 
-		public MeshNode Node(int index)
-		{
-			return mNodes[index];
-		}
+        /// <summary>
+        /// Moves every node from the plane's local 2D coordinates into global ones.
+        /// </summary>
+        public void TransformToGlobal(Plane3D plane)
+        {
+            Debugging.AssertCondition(!IsFrozen, "frozen mesh changed in TransformToGlobal");
+            foreach (var node in mNodes)
+            {
+                var global = plane.LocalToGlobal(node);
+                node.MoveTo(global.X, global.Y, global.Z);
+            }
+        }
 
-		public MeshElement Element(int index)
-		{
-			return mElements[index];
-		}
+        /// <summary>
+        /// Adds the other mesh's elements. A node of the other mesh within the tolerance of a node
+        /// already here (squared distance at most toleranceSquared) is taken as that node; the
+        /// rest are added.
+        /// </summary>
+        public void MergeInMesh(Mesh other, double toleranceSquared, double tolerance, Action checkCancel)
+        {
+            Debugging.AssertCondition(!IsFrozen, "frozen mesh changed in MergeInMesh");
+            var cell = tolerance > 0 ? tolerance : 1.0;
+            var buckets = new Dictionary<(long, long, long), List<int>>();
+            Func<MeshNode, (long, long, long)> key = n => ((long)Math.Floor(n.X / cell), (long)Math.Floor(n.Y / cell), (long)Math.Floor(n.Z / cell));
+            foreach (var node in mNodes)
+            {
+                Bucket(buckets, key(node)).Add(node.Index);
+            }
 
-		public void Freeze()
-		{
-			mIsFrozen = true;
-		}
+            var map = new int[other.NodeCount];
+            foreach (var node in other.mNodes)
+            {
+                checkCancel?.Invoke();
+                var home = key(node);
+                var found = -1;
+                for (long i = -1; i <= 1 && found < 0; i++)
+                {
+                    for (long j = -1; j <= 1 && found < 0; j++)
+                    {
+                        for (long k = -1; k <= 1 && found < 0; k++)
+                        {
+                            List<int> near;
+                            if (!buckets.TryGetValue((home.Item1 + i, home.Item2 + j, home.Item3 + k), out near))
+                            {
+                                continue;
+                            }
+                            foreach (var index in near)
+                            {
+                                var existing = mNodes[index];
+                                double dx = existing.X - node.X, dy = existing.Y - node.Y, dz = existing.Z - node.Z;
+                                if (dx * dx + dy * dy + dz * dz <= toleranceSquared)
+                                {
+                                    found = index;
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                }
+                if (found < 0)
+                {
+                    AddVertex(node.Mark, node.X, node.Y, node.Z);
+                    found = mNodes.Count - 1;
+                    Bucket(buckets, home).Add(found);
+                }
+                map[node.Index] = found;
+            }
 
-		/// <summary>
-		/// Adds a node and returns its index.
-		/// </summary>
-		public int AddVertex(int mark, double x, double y, double z)
-		{
-			CheckNotFrozen();
-			var node = new MeshNode(mNodes.Count, mark, x, y, z);
-			mNodes.Add(node);
-			return node.Index;
-		}
+            foreach (var element in other.mElements)
+            {
+                AddElement(element.OwnerID, element.Mark, element.CornerPoints.Select(n => map[n.Index]).ToArray());
+            }
+        }
 
-		public void AddTriangle(int ownerID, int mark, int n1, int n2, int n3)
-		{
-			CheckNotFrozen();
-			mElements.Add(new MeshElement(ownerID, mark, new[] { mNodes[n1], mNodes[n2], mNodes[n3] }));
-		}
+        private static List<int> Bucket(Dictionary<(long, long, long), List<int>> buckets, (long, long, long) key)
+        {
+            List<int> bucket;
+            if (!buckets.TryGetValue(key, out bucket))
+            {
+                bucket = new List<int>();
+                buckets.Add(key, bucket);
+            }
+            return bucket;
+        }
 
-		public void AddQuad(int ownerID, int mark, int n1, int n2, int n3, int n4)
-		{
-			CheckNotFrozen();
-			mElements.Add(new MeshElement(ownerID, mark, new[] { mNodes[n1], mNodes[n2], mNodes[n3], mNodes[n4] }));
-		}
-
-		public void RemoveElementAt(int index)
-		{
-			CheckNotFrozen();
-			mElements.RemoveAt(index);
-		}
-
-		/// <summary>
-		/// Moves every node from the plane's local coordinates to global ones.
-		/// </summary>
-		public void TransformToGlobal(Plane3D plane)
-		{
-			CheckNotFrozen();
-			foreach (var node in mNodes)
-			{
-				var global = plane.LocalToGlobal(node.X, node.Y);
-				node.MoveTo(global.X, global.Y, global.Z);
-			}
-		}
-
-		/// <summary>
-		/// Adds the other mesh's elements. Its nodes within the tolerance of a node already here
-		/// (squared distance within distanceSquaredTolerance) join that node; the others are added.
-		/// </summary>
-		public void MergeInMesh(Mesh other, double distanceSquaredTolerance, double tolerance, Action checkCancel)
-		{
-			Debugging.AssertObject(other, "mesh sent to Mesh.MergeInMesh");
-			CheckNotFrozen();
-			checkCancel = checkCancel ?? (() => { });
-
-			// nodes sorted by x so that only a band of them is searched for each new node
-			var sorted = mNodes.OrderBy(n => n.X).ToList();
-			var keys = sorted.Select(n => n.X).ToList();
-			var map = new int[other.NodeCount];
-			foreach (var node in other.Nodes)
-			{
-				checkCancel();
-				int found = -1;
-				int start = LowerBound(keys, node.X - tolerance);
-				for (int i = start; i < sorted.Count && sorted[i].X <= node.X + tolerance; i++)
-				{
-					if (sorted[i].DistanceSquaredTo(node) <= distanceSquaredTolerance)
-					{
-						found = sorted[i].Index;
-						break;
-					}
-				}
-				map[node.Index] = found >= 0 ? found : AddVertex(node.Mark, node.X, node.Y, node.Z);
-			}
-
-			foreach (var element in other.Elements)
-			{
-				checkCancel();
-				mElements.Add(new MeshElement(element.OwnerID, element.Mark, element.CornerPoints.Select(n => mNodes[map[n.Index]])));
-			}
-		}
-
-		static int LowerBound(List<double> keys, double value)
-		{
-			int lo = 0, hi = keys.Count;
-			while (lo < hi)
-			{
-				int mid = (lo + hi) / 2;
-				if (keys[mid] < value)
-					lo = mid + 1;
-				else
-					hi = mid;
-			}
-			return lo;
-		}
-
-		void CheckNotFrozen()
-		{
-			if (mIsFrozen)
-				throw new IXRARIXException("A frozen mesh can't be changed");
-		}
-
-		readonly List<MeshNode> mNodes;
-		readonly List<MeshElement> mElements;
-		bool mIsFrozen;
-	}
+        private void AddElement(int ownerID, int mark, params int[] corners)
+        {
+            Debugging.AssertCondition(!IsFrozen, "frozen mesh changed in AddElement");
+            Debugging.AssertCondition(corners.All(c => c >= 0 && c < mNodes.Count), "element node out of range");
+            mElements.Add(new MeshElement(mNodes, ownerID, mark, corners));
+        }
+    }
 }

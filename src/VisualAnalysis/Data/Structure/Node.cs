@@ -10,11 +10,9 @@ using IXRARIX.Core.Utility;
 
 using IXRARIX.Data;
 
-using IXRARIX.VisualAnalysis.VAModel;
 
-using IXRARIX.Core.Graphics;
-using IXRARIX.Graphics;
 using IXRARIX.FEA.Model;
+using AreaSideCollection = IXRARIX.VisualAnalysis.Data.Structure.VAModel.AreaSideCollection;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {
