@@ -87,5 +87,25 @@ namespace ConcreteBending.Tests.Core
 			Assert.Equal(PlanarLocation.Node3, locations[Array.IndexOf(weights, weights.Max())]);
 			Assert.False(plate.SetupPlateInterpolation(3, 1, 0, out weights, out locations));
 		}
+
+		[Fact]
+		public void ClipperIntersectsAndCutsOpeningsAsHoles()
+		{
+			var slab = Polygon3D.TryConstructRectangle(0, 4, 0, 4);
+			var load = Polygon3D.TryConstructRectangle(2, 6, 2, 6);
+			var opening = Polygon3D.TryConstructRectangle(1, 2, 1, 3);
+
+			Assert.True(Polygon3DClipper.Default.Intersect(slab, load, out var common));
+			Assert.Equal(4.0, common.Single().Area, 6);
+
+			var pieces = Polygon3DClipper.Default.Subtract(new[] { slab }, new[] { opening });
+			var piece = pieces.Single();
+			Assert.False(piece.Item1.HasClockwiseOrdering);
+			Assert.Equal(16.0, piece.Item1.Area, 6);
+			Assert.True(piece.Item2.Single().HasClockwiseOrdering);
+			Assert.Equal(2.0, piece.Item2.Single().Area, 6);
+
+			Assert.False(Polygon3DClipper.Default.HaveIntersection(opening, Polygon3D.TryConstructRectangle(3, 4, 3, 4)));
+		}
 	}
 }

@@ -206,18 +206,23 @@ namespace IXRARIX.Core.Geometry
 			SetCorners(corners);
 		}
 
+		public void MoveTo(IPoly polygon)
+		{
+			SetCorners(polygon.CornerPoints);
+		}
+
 		/// <summary>
-		/// The corners in the plane's local coordinates, flattened onto it (z = 0).
+		/// The polygon in the plane's local coordinates, flattened onto it (z = 0).
 		/// </summary>
-		public IEnumerable<IPoint3D> SquashOnPlane(Plane3D plane)
+		public Polygon3D SquashOnPlane(Plane3D plane)
 		{
 			Debugging.AssertObject(plane, "plane sent to Polygon3D.SquashOnPlane");
-			return mCorners.Select(p =>
+			return new Polygon3D(mCorners.Select(p =>
 			{
 				var local = plane.GlobalToLocal(p);
 				local.Z = 0.0;
 				return (IPoint3D)local;
-			}).ToList();
+			}));
 		}
 
 		/// <summary>
