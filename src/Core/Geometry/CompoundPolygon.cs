@@ -56,9 +56,23 @@ namespace IXRARIX.Core.Geometry
 			mBoundary = new Polygon3D(boundary);
 		}
 
+		/// <summary>
+		/// Adds a hole that must lie inside the boundary.
+		/// </summary>
 		public void AddHole(IPolygon3D hole)
 		{
 			Debugging.AssertObject(hole, "hole sent to CompoundPolygon.AddHole");
+			if (!mBoundary.IsPolygonContained(hole, true))
+				throw new IXRARIXException("A hole must lie inside the boundary.");
+			mHoles.Add(new Polygon3D(hole));
+		}
+
+		/// <summary>
+		/// Adds a hole known to fit (one that a clipper cut), without checking it.
+		/// </summary>
+		public void AddTrustWorthyHole(IPolygon3D hole)
+		{
+			Debugging.AssertObject(hole, "hole sent to CompoundPolygon.AddTrustWorthyHole");
 			mHoles.Add(new Polygon3D(hole));
 		}
 
