@@ -97,7 +97,7 @@ namespace IXRARIX.Core.TriangleNet
         /// (from that end) nearest the middle, so that splits near a sharp input corner stay on
         /// circles around it.
         /// </summary>
-        private void Split(Segment segment)
+        private bool Split(Segment segment)
         {
             var a = segment.a;
             var b = segment.b;
@@ -118,7 +118,9 @@ namespace IXRARIX.Core.TriangleNet
                 mMesh.vertices.Add(vertex);
                 mInserted++;
                 Examine(created);
+                return true;
             }
+            return false;
         }
 
         private void SplitTriangle(Triangle bad)
@@ -136,9 +138,8 @@ namespace IXRARIX.Core.TriangleNet
             if (!mMesh.WalkTo(bad, center, out found, out blocking))
             {
                 // The circumcenter lies beyond a segment: split that segment instead.
-                if (blocking != null && !blocking.dead)
+                if (blocking != null && !blocking.dead && Split(blocking))
                 {
-                    Split(blocking);
                     Requeue(bad);
                 }
                 return;
@@ -155,14 +156,18 @@ namespace IXRARIX.Core.TriangleNet
             }
             else if (encroached.Count > 0)
             {
+                var split = false;
                 foreach (var segment in encroached.Distinct())
                 {
-                    if (!segment.dead)
+                    if (!segment.dead && Split(segment))
                     {
-                        Split(segment);
+                        split = true;
                     }
                 }
-                Requeue(bad);
+                if (split)
+                {
+                    Requeue(bad);
+                }
             }
         }
 
