@@ -1,6 +1,6 @@
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Utility.DXFSupport;
 using System.Collections.Generic;
+using static IXRARIX.Core.Utility.DXFSupport;
 
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
