@@ -1,5 +1,4 @@
 using IXRARIX.Core.Utility;
-using IXRARIX.Structures;
 
 namespace IXRARIX.FEA
 {

@@ -1,4 +1,3 @@
-using IXRARIX.Structures;
 
 namespace IXRARIX.FEA
 {

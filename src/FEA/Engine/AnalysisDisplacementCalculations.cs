@@ -1,6 +1,4 @@
 using IXRARIX.FEA;
-using IXRARIX.FEA.DOF;
-using IXRARIX.FEA.Elements;
 using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Model;
 using System;

@@ -4,7 +4,6 @@ using System.Linq;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Enums;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;

@@ -466,7 +466,7 @@ namespace IXRARIX.FEA.Engine
                 // results further down.
                 if( !pLC.HaveMovingLoads )
                 {
-                    if( NotionalLoadType.NONE == pLC.NotionalLoadType )
+                    if( ETNotionalLoad.NOT_NOTIONAL == pLC.NotionalLoadType )
                     {
                         //first order loads
                         ResultCase rcLinearResults = this.theProject.Results.GetOrCreateLinearStaticCase( pLC );
@@ -1420,7 +1420,7 @@ namespace IXRARIX.FEA.Engine
                 messages.Add( "Try excluding overturning load cases or only analyzing load combinations." );
                 messages.Add( "With one-way elements, it often results from analyzing 'overturning' load cases independently, without self-weight." );
             }
-            if( this.theProject.Criteria.AnalysisType != StaticAnalysisMethod.DirectAnalysis )
+            if( this.theProject.Criteria.AnalysisType != StaticAnalysisMethod.AISCDirect )
             {
                 messages.Add( "For P-Delta analyses you might look for large first order deflections and stiffen your structure as needed." );
             }
@@ -1664,6 +1664,10 @@ namespace IXRARIX.FEA.Engine
         public List<IXRARIX.FEA.Engine.NodalConstraint> NodalConstraints => this.nodeCalculator.NodeConstraints;
         public double InfiniteK => structureCalculator.InfiniteK;
         public double SemiInfiniteK => structureCalculator.SemiInfiniteK;
+        /// <summary>
+        /// The self-weight part of the last load vector, for the self weight of its result case.
+        /// </summary>
+        public double[] GravityLoadVector => loadCalculator.GravityV();
         #endregion
 
         #region Validation Methods

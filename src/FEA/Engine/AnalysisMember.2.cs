@@ -1,15 +1,8 @@
 using System;
 
-using IXRARIX.ETABSv1;
-using IXRARIX.Core.DbContv1;
-using IXRARIX.Core.DBManagerv1;
 using IXRARIX.Core;
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Excel;
-using IXRARIX.Core.Collections;
-using IXRARIX.Core.ContainersHierarchies;
 using IXRARIX.FEA.Model;
-using IXRARIX.FEA.Collections;
 
 namespace IXRARIX.FEA.Engine
 {

@@ -1,10 +1,7 @@
 using System;
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Logger;
 using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Model;
-using CFS.CCFSSectionData;
-using IXRARIX.SectionProperties;
 
 namespace IXRARIX.FEA.Engine
 {

@@ -1,11 +1,7 @@
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Functions;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Model;
 using IXRARIX.Core.Utility;
-using IXRARIX.FEA.Enumerations;
 using IXRARIX.FEA.Model;
-using IXRARIX.FEA.Queries;
 using System;
 using System.Linq;
 

@@ -1,13 +1,11 @@
 using System;
 
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Analysis;
 
 using IXRARIX.FEA.Model;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 
-using Measure=IXRARIX.Core.Engineering.Measure;
 
 namespace IXRARIX.FEA.Engine
 {

@@ -19,7 +19,7 @@ namespace IXRARIX.FEA.Engine
             Check.NullCheck(rLoadVector);
 
             // Return with no contribution if Member is one-way
-            if (member.OneWayAction != OneWayActionTag.Indeterminate && !ignoreOneWayAction)
+            if (member.OneWayAction != OneWayAction.Normal && !ignoreOneWayAction)
                 return;
 
             // globalFEF is declared outside the direction loop and is never cleared. Each pass

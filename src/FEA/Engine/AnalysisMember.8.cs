@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.FEA.Collections;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Utility;

@@ -231,7 +231,7 @@ namespace IXRARIX.FEA.Engine
 		
 			// One-way members release every end rotation the model allows, so only the axial force
 			// can act. RX is released at end i only, which keeps the member torsionally stable.
-			if(member.OneWayAction != OneWayAction.Regular)
+			if(member.OneWayAction != OneWayAction.Normal)
 			{
 				if(theEngine.theModel.CanMembersDisplace(GlobalDOF.RX))
 				{
@@ -854,7 +854,7 @@ namespace IXRARIX.FEA.Engine
 			// Regular members are always active. Otherwise activity depends on the sign of the
 			// axial elongation du[6] - du[0]: zero counts as active for both tension-only and
 			// compression-only members.
-			if(member.OneWayAction == OneWayAction.Regular)
+			if(member.OneWayAction == OneWayAction.Normal)
 				return true;
 
 			CalculateLocalDisp(rDisp, du);

@@ -1,18 +1,9 @@
 using System.Xml.Serialization;
 using IXRARIX.Core;
-using IXRARIX.Core.DataObjects;
-using IXRARIX.Core.Engine;
-using IXRARIX.Core.ExceptionHandling;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
-using IXRARIX.ElementModel;
-using IXRARIX.FEA.Applications;
 using IXRARIX.FEA.Engine;
-using IXRARIX.FEA.General;
-using IXRARIX.ProcessManagement.Interfaces;
-using IXRARIX.RegionManager.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.UnitManager.Interfaces;
 
 namespace IXRARIX.FEA.Engine
 {

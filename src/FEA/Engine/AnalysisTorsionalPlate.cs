@@ -2,7 +2,6 @@ using IXRARIX.FEA.Model;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Load;
-using IXRARIX.FEA.Support;
 using IXRARIX.FEA.ShapeAnalysis;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Model;
-using IXRARIX.FEA.Solver;
 
 
 namespace IXRARIX.FEA.Load

@@ -3,7 +3,6 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
-using IXRARIX.Mathematics;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core;
-using IXRARIX.Core.Graphics;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Engineering;
-using System.Windows.Media.Media3D;
 using static IXRARIX.Core.Engineering.MemberEnums;
 #endregion
 
@@ -196,6 +194,15 @@ namespace IXRARIX.FEA.Model {
         /// <summary>
         /// Direction cosines of the member centroidal axes with respect to the global axes.
         /// </summary>
+        /// <summary>
+        /// The analysis element made for this member by the engine's element setup.
+        /// </summary>
+        public IXRARIX.FEA.Engine.EngineObject EngineObject { get; private set; }
+
+        internal void SetEngineObject(IXRARIX.FEA.Engine.EngineObject engineObject) {
+            EngineObject = engineObject;
+        }
+
         public double[] MemberDirectionCosines {
             get {
                 var v = new double[3];
@@ -312,7 +319,7 @@ namespace IXRARIX.FEA.Model {
         /// <summary>
         /// Null entries and connections of type None do not count as nonlinear.
         /// </summary>
-        public bool HasNonlinearSemiRigidEnds => mSemiRigidEnds.Connections.Any(c => c != null && c.Type != SemiRigidConnectionType.None);
+        public bool HasNonlinearSemiRigidEnds => mSemiRigidEnds.Connections.Any(c => c != null && c.Type != SemiRigid.Constant);
 
         /// <summary>
         /// Is a drag strut.

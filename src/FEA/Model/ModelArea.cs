@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.Objects.ProgramOptions;
 using IXRARIX.FEA;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;

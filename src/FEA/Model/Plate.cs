@@ -133,6 +133,16 @@ namespace IXRARIX.FEA.Model
             return mNodes[zeroIndex];
         }
 
+        /// <summary>
+        /// The analysis element made for this plate by the engine's element setup.
+        /// </summary>
+        public IXRARIX.FEA.Engine.EngineObject EngineObject { get; private set; }
+
+        internal void SetEngineObject(IXRARIX.FEA.Engine.EngineObject engineObject)
+        {
+            EngineObject = engineObject;
+        }
+
         public ImmutablePlate ToImmutable()
         {
             return mImmutablePlate;

@@ -99,7 +99,7 @@ namespace IXRARIX.FEA.Model
         /// <summary>
         /// Any one-way action makes the spring nonlinear, since it engages only in one direction.
         /// </summary>
-        public bool IsNonlinear => mOneWayAction != OneWayAction.None;
+        public bool IsNonlinear => mOneWayAction != OneWayAction.Normal;
 
         public OneWayAction OneWayAction => mOneWayAction;
 

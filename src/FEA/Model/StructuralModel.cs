@@ -242,8 +242,9 @@ namespace IXRARIX.FEA.Model
                 foreach (Spring s in mSprings)
                 {
                     // Null entries are skipped rather than faulting, in springs, members and
-                    // plates alike.
-                    if (s != null && s.IsNonlinear)
+                    // plates alike. One-way springs that the project solves by linear lift-off
+                    // iteration do not make the model nonlinear.
+                    if (s != null && s.IsNonlinear && s.OneWayAction != mProject.LinearOneWayAction)
                         return true;
                 }
 

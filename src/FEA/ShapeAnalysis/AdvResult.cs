@@ -1,4 +1,3 @@
-using IXRARIX.Core.ShapeAnalysis.Section;
 using IXRARIX.FEA.Engine;
 using IXRARIX.FEA.Load;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.FEA.Engineering.Load;
 using IXRARIX.FEA.Model;
 
 

@@ -1,5 +1,4 @@
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Engineering.Load;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Model;
@@ -13,6 +12,13 @@ namespace IXRARIX.FEA.Results.Engine
 	public class LinearStaticResultCase : ResultCase
 	{
 		readonly StringWhen mWhen;
+
+		public LinearStaticResultCase(IXRARIX.FEA.Load.StaticLoadCase lc)
+			: base(lc, lc.theModel)
+		{
+			mWhen = new StringWhen(lc.ProductID);
+		}
+
 		public override bool IncludesGeometricK
 		{
 			get	{ return false; }

@@ -11,6 +11,17 @@ namespace IXRARIX.FEA.Results.Engine
         private readonly bool mHasKg;
         private readonly StringWhen mWhen;
 
+        public NonlinearStaticResultCase(IXRARIX.FEA.Load.StaticLoadCase lc, bool includesGeometricK, bool isAISCDirect, double scale)
+            : base(lc, lc.theModel)
+        {
+            mScale = scale;
+            mIsDAM = isAISCDirect;
+            mHasKg = includesGeometricK;
+            mHasNonlinearElements = lc.theModel.HaveNonlinearElements;
+            // A case short of full load names the load fraction it reached.
+            mWhen = new StringWhen(IXRARIX.Core.Utility.DoubleUtility.Equals(scale, 1.0) ? lc.ProductID : string.Format("{0} @ {1:P2} load", lc.ProductID, scale));
+        }
+
         /// <summary>
         /// Overrides the base scale with the fixed factor stored for this case.
         /// </summary>

@@ -20,6 +20,14 @@ namespace IXRARIX.FEA.Results.Engine
         private readonly bool mHasNonlinearElements;
         private readonly TimeHistoryWhen mWhen;
 
+        public TimeHistoryResultCase(TimeHistoryLoadCase lc, double time)
+            : base(lc, lc.theModel)
+        {
+            mDynamicNodalResults = new Dictionary<Node, DynamicNodalResult>();
+            mHasNonlinearElements = lc.theModel.HaveNonlinearElements;
+            mWhen = new TimeHistoryWhen(lc.ProductID, time);
+        }
+
         public DynamicNodalResult DynamicResult(Node n)
         {
             return mDynamicNodalResults.TryGetExpression(n);
