@@ -121,7 +121,7 @@ namespace IXRARIX.Data.Grids
         [DisplayName("R-Points")]
         [Description("Sets the number of grid points in the radial direction.")]
         [Category("Extents")]
-        [IntValueRange(1)]
+        [IntValueRange(1, false)]
         public int PointsR
         {
             get => _pointsR;
@@ -134,7 +134,7 @@ namespace IXRARIX.Data.Grids
         [DisplayName("Theta-Divisions")]
         [Description("Sets the number of grid line divisions around the sphere circumference.")]
         [Category("Extents")]
-        [IntValueRange(3)]
+        [IntValueRange(3, false)]
         public int PointsTheta
         {
             // The property grid enforces a minimum of 3 through IntValueRange. A value set
@@ -151,7 +151,7 @@ namespace IXRARIX.Data.Grids
         [DisplayName("Phi-Divisions")]
         [Description("Sets the number of grid line divisions in the phi-angle direction.")]
         [Category("Extents")]
-        [IntValueRange(3)]
+        [IntValueRange(3, false)]
         public int PointsPhi
         {
             get => _pointsPhi;

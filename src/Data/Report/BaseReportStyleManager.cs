@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using static IXRARIX.Core.Utility.Return;
 
 namespace IXRARIX.Data.Report
 {

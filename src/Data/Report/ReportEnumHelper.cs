@@ -70,9 +70,9 @@ namespace IXRARIX.Data.Report
         {
             switch (c)
             {
-                case Conciseness.Normal:
-                case Conciseness.Concise:
-                case Conciseness.VeryConcise:
+                case Conciseness.Summary:
+                case Conciseness.Typical:
+                case Conciseness.Verbose:
                     return EnumHelpers.GetNiceName(c);
                 default:
                     throw new IXRARIXException("Added a new Conciseness.");

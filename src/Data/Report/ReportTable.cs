@@ -12,7 +12,6 @@ using IXRARIX.Core.Interfaces;
 
 namespace IXRARIX.Data.Report
 {
-    public enum Conciseness { Summary, Standard, Detailed }
 
     /// <summary>
     /// Abstract class whose purpose is to provide the infrastructure to:
@@ -1102,7 +1101,7 @@ namespace IXRARIX.Data.Report
 
             mEchoInput = fileVersion >= 20160913 ? stream.ReadBoolean() : false;
 
-            mConcisenessLevel = fileVersion >= 20160920 ? (Conciseness)stream.ReadInt32() : Conciseness.Standard;
+            mConcisenessLevel = fileVersion >= 20160920 ? (Conciseness)stream.ReadInt32() : Conciseness.Typical;
 
             // Files older than 20160913 hold an int and a bool here (and a further bool from
             // 20160829) that are read and discarded only to keep the stream position in step.

@@ -5,7 +5,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Shapes.Parametric;
-using SystemImage = System.Drawing.Image;
 
 namespace IXRARIX.Data.Shapes
 {

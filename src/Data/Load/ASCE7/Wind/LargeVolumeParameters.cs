@@ -163,7 +163,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         /// </summary>
         public enum UseOption
         {
-            [DisplayName("Ignore Ri")]
             [Description("Do not use large volume factor at all.\r\nRi = 1.0")]
             Ignore = 0,
             [Description("Use the large volume factor calculated per ASCE 7 Eq. 26.11-8 (Rigid) or Eq. 26.11-11 (Flexible).")]

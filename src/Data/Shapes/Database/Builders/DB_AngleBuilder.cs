@@ -8,7 +8,6 @@ using IXRARIX.Core.Interfaces;
 using System.Xml.Linq;
 using IXRARIX.Core.Units;
 
-using static IXRARIX.Core.Utility.Return;
 
 namespace IXRARIX.Data.Shapes.Database.Builders
 {

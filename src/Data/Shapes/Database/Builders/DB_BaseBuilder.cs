@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using IXRARIX.Core.Utility;
-using IXRARIX.CFS14.DTO;
 
 namespace IXRARIX.Data.Shapes.Database.Builders
 {
