@@ -371,3 +371,30 @@ namespace IXRARIX.Core.Interfaces
         #endregion
     }
 }
+
+namespace IXRARIX.Core.Interfaces
+{
+    /// <summary>
+    /// The stream helpers in the form stream.CheckVersion(...); each hands over to ReadFile.
+    /// </summary>
+    public static class ReadFileExtensions
+    {
+        public static Int32 CheckVersion(this BinaryReader stream, String className, Int32 last) => ReadFile.CheckVersion(stream, className, last);
+        public static void DoubleCheckVersion(this BinaryReader stream, Int32 previousReadVersion) => ReadFile.DoubleCheckVersion(stream, previousReadVersion);
+        public static void EatTheStream(this BinaryReader stream, Int32 oldVersion) => ReadFile.EatTheStream(stream, oldVersion);
+        public static void WriteNull(this Double? item, BinaryWriter stream) => ReadFile.WriteNull(item, stream);
+        public static void WriteNull(this Int32? item, BinaryWriter stream) => ReadFile.WriteNull(item, stream);
+        public static void WriteNull(this Boolean? item, BinaryWriter stream) => ReadFile.WriteNull(item, stream);
+        public static void WriteNull(this String item, BinaryWriter stream) => ReadFile.WriteNull(item, stream);
+        public static Double? ReadNullDouble(this BinaryReader stream) => ReadFile.ReadNullDouble(stream);
+        public static Int32? ReadNullInt32(this BinaryReader stream) => ReadFile.ReadNullInt32(stream);
+        public static Boolean? ReadNullBool(this BinaryReader stream) => ReadFile.ReadNullBool(stream);
+        public static String ReadNullString(this BinaryReader stream) => ReadFile.ReadNullString(stream);
+        public static void WriteBlock(this BinaryWriter stream, Action<BinaryWriter> writeFunction) => ReadFile.WriteBlock(stream, writeFunction);
+        public static T ReadBlock<T>(this BinaryReader stream, Boolean skipBlock, Func<BinaryReader, T> blockRead, T skipValue) => ReadFile.ReadBlock(stream, skipBlock, blockRead, skipValue);
+        public static void WriteSeq(this BinaryWriter stream, IEnumerable<Int32> values) => ReadFile.WriteSeq(stream, values);
+        public static void WriteSeq(this BinaryWriter stream, IEnumerable<Double> values) => ReadFile.WriteSeq(stream, values);
+        public static void ReadSeq(this BinaryReader stream, IList<Int32> list) => ReadFile.ReadSeq(stream, list);
+        public static void ReadSeq(this BinaryReader stream, IList<Double> list) => ReadFile.ReadSeq(stream, list);
+    }
+}

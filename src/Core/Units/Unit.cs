@@ -226,7 +226,7 @@ namespace IXRARIX.Core.Units
         /// </summary>
         /// <param name="u"></param>
         /// <returns></returns>
-        public static string showUnit(ETUnit u)
+        public static string showUnit(this ETUnit u)
         {
             Debugging.CheckCondition(mSystemIsInitialized);
             return mAvailableUnitStyles.CurrentStyle.UnitName(u);

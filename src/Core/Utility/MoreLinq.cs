@@ -633,4 +633,11 @@ namespace IXRARIX.Core.Utility {
 
         #endregion
     }
+
+    /// <summary>
+    /// An array as a sequence, for the same type inference as MoreLinq.Enumerate: new[] { a, b }.Enumerate().
+    /// </summary>
+    public static class ArrayEnumerate {
+        public static IEnumerable<T> Enumerate<T>(this T[] objects) => objects;
+    }
 }

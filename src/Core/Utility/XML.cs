@@ -260,3 +260,23 @@ namespace IXRARIX.Core.Utility
         }
     }
 }
+
+namespace IXRARIX.Core.Utility
+{
+    /// <summary>
+    /// The XML readers in the form element.ParseDouble("Name"); each hands over to XML.
+    /// </summary>
+    public static class XMLExtensions
+    {
+        public static double ParseDouble(this XElement parent, string name) => XML.ParseDouble(parent, name);
+        public static double? ParseNullDouble(this XElement parent, string name) => XML.ParseNullDouble(parent, name);
+        public static int ParseInt(this XElement parent, string name) => XML.ParseInt(parent, name);
+        public static int? ParseNullInt(this XElement parent, string name) => XML.ParseNullInt(parent, name);
+        public static string ParseString(this XElement parent, string name, bool optional = false) => XML.ParseString(parent, name, optional);
+        public static bool ParseBool(this XElement parent, string name) => XML.ParseBool(parent, name);
+        public static bool ParseNullBool(this XElement parent, string name, bool defaultValue) => XML.ParseNullBool(parent, name, defaultValue);
+        public static void WriteEnum<T>(this XElement parent, string elementName, T value) => XML.WriteEnum(parent, elementName, value);
+        public static T ParseEnum<T>(this XElement parent, string name, T failSafe, bool optional = true) => XML.ParseEnum(parent, name, failSafe, optional);
+        public static int CheckVersion(this XElement parent, int currentVersion) => XML.CheckVersion(parent, currentVersion);
+    }
+}

@@ -1,6 +1,7 @@
 using IXRARIX.Core.Utility;
 using System.ComponentModel;
 using System.IO;
+using IXRARIX.Core.Interfaces;
 using static IXRARIX.Core.Interfaces.ReadFile;
 using static IXRARIX.Data.Shapes.Database.Builders.DB_BaseBuilder;
 using static IXRARIX.Core.Geometry.Arc2D;
