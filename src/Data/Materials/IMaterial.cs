@@ -112,6 +112,8 @@ namespace IXRARIX.Data.Materials
     {
         private class MaterialCodedArrayWorker : Core.Utility.SerializeFactory.CodedArrayWorker<Material>
         {
+            public MaterialCodedArrayWorker() : base(materials) { }
+
             private static Type[] materials;
 
             static MaterialCodedArrayWorker()

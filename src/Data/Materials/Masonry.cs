@@ -144,6 +144,22 @@ namespace IXRARIX.Data.Materials
     }
 
     /// <summary>
+    /// A standard block: E, alpha and the wall weight follow from f'm, the block type and the grout
+    /// spacing, and the name is built from them.
+    /// </summary>
+    public Masonry(double fm, BlockType category, Grout groutSpacing, bool isCustom)
+        : base(CalcE(fm, category), 0.15, CalcAlpha(category), CalcGamma(category, groutSpacing), isCustom)
+    {
+      this.mFm = fm;
+      this.mType = category;
+      this.mGroutSpacing = groutSpacing;
+      this.mName = BuildName();
+      string isValid = IsValid();
+      if (isValid != null)
+        throw new IXRARIXException(isValid);
+    }
+
+    /// <summary>
     /// Parameterless Constructor
     /// </summary>
     public Masonry()

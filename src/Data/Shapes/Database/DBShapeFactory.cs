@@ -158,6 +158,8 @@ namespace IXRARIX.Data.Shapes.Database
         /// </summary>
         private class DBArrayWorker : CodedArrayWorker<DB_Base>
         {
+            public DBArrayWorker() : base(dbTypes) { }
+
             private static Type[] dbTypes;
 
             protected override DB_Base CreateInstance(Type type) 
