@@ -76,7 +76,7 @@ namespace IXRARIX.Design.Members.Wood
         [Category("Configuration")]
         [DisplayName("  # bolts")]
         [Description("Specify the number of bolt holes through the member.")]
-        [IntValueRange(0)]
+        [IntValueRange(0, false)]
         public Int32 BoltCount
         {
             get { return mConfig.NumBolts; }
@@ -86,7 +86,7 @@ namespace IXRARIX.Design.Members.Wood
                 if(mConfig.NumBolts != value)
                 { 
                     UpdateTemplate();
-                    // IntValueRange(0) lets the grid accept zero bolts, which is written into the
+                    // IntValueRange(0, false) lets the grid accept zero bolts, which is written into the
                     // configuration like any other count.
                     mTemplate.Configuration = mConfig.WithNumBolts(value);
                 }
@@ -777,7 +777,7 @@ namespace IXRARIX.Design.Members.Wood
         [Category("C-Factors")]
         [DisplayName("Pole/Pile Group Count")]
         [Description("Indicate how many piles are in a group sharing load.  This affects the load sharing factor, Cls.")]
-        [IntValueRange(1)]
+        [IntValueRange(1, false)]
         public Int32 PoleGroupCount
         {
             get { return mOriginal.PolePileGroupCount; }
@@ -787,7 +787,7 @@ namespace IXRARIX.Design.Members.Wood
                 if(mOriginal.PolePileGroupCount != value)
                 { 
                     UpdateTemplate();
-                    // IntValueRange(1) keeps the group count at one or more in the grid.
+                    // IntValueRange(1, false) keeps the group count at one or more in the grid.
                     mTemplate.PolePileGroupCount = value;
                 }
             }

@@ -622,7 +622,7 @@ namespace IXRARIX.Design.Plates.Concrete
             }
         }
 
-        private static SpecCapacity PhiVsPunching(double phiPunch, Concrete conc, PunchingReinforcement reinf, double bo, double d)
+        private static SpecCapacity PhiVsPunching(double phiPunch, IXRARIX.Data.Materials.Concrete conc, PunchingReinforcement reinf, double bo, double d)
         {
             var av_over_s = reinf.Av / reinf.Spacing;
 
