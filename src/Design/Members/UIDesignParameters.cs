@@ -2,7 +2,6 @@ using IXRARIX.Data;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using static IXRARIX.Data.Spans.UISpan;
 
 namespace IXRARIX.Design.Members
 {
