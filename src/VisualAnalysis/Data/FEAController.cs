@@ -21,6 +21,7 @@ using IXRARIX.VisualAnalysis.Data.Structure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AreaSideLoad = IXRARIX.VisualAnalysis.Data.Loads.AreaSideLoad;
 using ResultCase = IXRARIX.FEA.Results.Engine.ResultCase;
 using VACase = IXRARIX.VisualAnalysis.Data.Results.ResultCase;
 using Node = IXRARIX.VisualAnalysis.Data.Structure.Node;

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using Node = IXRARIX.FEA.Model.Node;
 using Member = IXRARIX.FEA.Model.Member;
 
 namespace IXRARIX.VisualAnalysis.Data

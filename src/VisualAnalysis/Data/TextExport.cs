@@ -10,6 +10,9 @@ using IXRARIX.Data.Shapes.Database;
 using IXRARIX.FEA.Load;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using PlateLoad = IXRARIX.VisualAnalysis.Data.Loads.PlateLoad;
+using MemberLoad = IXRARIX.VisualAnalysis.Data.Loads.MemberLoad;
+using LoadCase = IXRARIX.VisualAnalysis.Data.Loads.LoadCase;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

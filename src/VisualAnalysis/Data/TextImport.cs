@@ -17,6 +17,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using MemberLoadType = IXRARIX.VisualAnalysis.Data.Loads.MemberLoadType;
+using Load = IXRARIX.VisualAnalysis.Data.Loads.Load;
+using PlateLoad = IXRARIX.VisualAnalysis.Data.Loads.PlateLoad;
+using MemberLoad = IXRARIX.VisualAnalysis.Data.Loads.MemberLoad;
+using LoadCase = IXRARIX.VisualAnalysis.Data.Loads.LoadCase;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

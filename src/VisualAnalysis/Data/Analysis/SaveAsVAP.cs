@@ -18,6 +18,7 @@ using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Model;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using Load = IXRARIX.VisualAnalysis.Data.Loads.Load;
 using FEAPlate = IXRARIX.FEA.Model.Plate;
 using Cable = IXRARIX.VisualAnalysis.Data.Structure.Cable;
 using Material = IXRARIX.Data.Materials.Material;

@@ -36,6 +36,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
 
     using MemberModel = IXRARIX.Design.Members.Model;
     using PlateModel = IXRARIX.Design.Plates.Model;
+    using CheckPoint = IXRARIX.Design.Plates.Results.CheckPoint;
 
     using static IXRARIX.Core.Engineering.Plate.IPlateExtensions;
     using static IXRARIX.Core.Utility.DoubleUtility;

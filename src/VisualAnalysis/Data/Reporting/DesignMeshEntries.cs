@@ -14,6 +14,7 @@ using IXRARIX.Design.Results;
 using IXRARIX.VisualAnalysis.Data;
 using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Loads;
+using CheckResult = IXRARIX.Design.Members.Results.CheckResult;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

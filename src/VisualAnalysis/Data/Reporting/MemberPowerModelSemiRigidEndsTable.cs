@@ -5,6 +5,7 @@ using IXRARIX.FEA.Model;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using System;
 using System.Linq;
+using Member = IXRARIX.VisualAnalysis.Data.Structure.Member;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

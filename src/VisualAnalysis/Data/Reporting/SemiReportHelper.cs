@@ -1,6 +1,7 @@
 using IXRARIX.FEA.Model;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using System;
+using Member = IXRARIX.VisualAnalysis.Data.Structure.Member;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {

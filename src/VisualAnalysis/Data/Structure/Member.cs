@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Material = IXRARIX.Data.Materials.Material;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {
