@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {
-    public class AreaEmbed : StructureObject, IPolygon3D, IVertexBoundary, IHaveMaterial, IEnumerable<Vertex>
+    public class AreaEmbed : StructureObject, IPolygon3D, IVertexBoundary, IHaveMaterial, IBoundsProvider, IEnumerable<Vertex>
     {
         public static Action<AreaEmbed> GraphicsFactory;
         private List<Vertex> mVertices;

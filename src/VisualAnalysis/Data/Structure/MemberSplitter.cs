@@ -215,7 +215,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         [DisplayName("Number of segments")]
         [Category("Split Members")]
         [Description("The number of segments you wish to divide the member into.")]
-        [IntValueRange(minValue: 2)]
+        [IntValueRange(2, false)]
         public int SegmentCount
         {
             get { return mSegmentCount; }
