@@ -36,6 +36,19 @@ namespace IXRARIX.Core.Utility
         }
 
         /// <summary>
+        /// Counts for a cancelable task: each check-in also checks for a cancel.
+        /// </summary>
+        public Counter(CancelTaskProgress progress, string heading, int total)
+            : this(progress, progress.ThrowIfCanceled, heading, total)
+        {
+        }
+
+        public Counter(CancelTaskProgress progress)
+            : this(progress, progress.ThrowIfCanceled)
+        {
+        }
+
+        /// <summary>
         /// Resets the specified heading.
         /// </summary>
         /// <param name="heading">The heading.</param>

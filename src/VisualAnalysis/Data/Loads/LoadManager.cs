@@ -597,11 +597,11 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             mCodeManager.IsNonLinearAnalysis = IsNonLinear(mCriteria);
             mCodeManager.RegenerateBuildingCodeEquations(mServiceCases, mLiveLoadReductionFactors);
             // Code combos take names that no case or custom combo uses.
-            var hash = new NameComparer(GetNames(false));
+            var names = GetNames(false);
             foreach (FactoredCombination combo in mCodeManager.CodeCombinations)
             {
-                combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !hash.Contains(name), 1);
-                hash.Add(combo.Name);
+                combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !NameComparer.WouldDuplicate(names, name, true, false), 1);
+                names.Add(combo.Name);
                 change.Add(combo);
             }
 
@@ -697,7 +697,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         {
             foreach (var factor in newFactors)
             {
-                if (!mLiveLoadReductionFactors.Any(f => f.EqualsWithTolerance(factor)))
+                if (!mLiveLoadReductionFactors.Any(f => DoubleUtility.Equals(f, factor)))
                 {
                     mLiveLoadReductionFactors.Add(factor);
                 }
