@@ -7,6 +7,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Data.Management;
 using IXRARIX.VisualAnalysis.Data.Meshing;
+using System.Linq;
 
 namespace IXRARIX.VisualAnalysis.Data
 {

@@ -9,6 +9,7 @@ using IXRARIX.VisualAnalysis.Data.Structure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MemberLoadType = IXRARIX.FEA.Load.MemberLoadType;
 using MemberLoad = IXRARIX.VisualAnalysis.Data.Loads.MemberLoad;
 using PlateLoad = IXRARIX.VisualAnalysis.Data.Loads.PlateLoad;
 

@@ -77,7 +77,7 @@ namespace IXRARIX.VisualAnalysis.Data
 		#region Global Preferences
 
 		/// <summary>Default static analysis method.</summary>
-		public static readonly OptionPreference     DefaultAnalysisMethod = new OptionPreference("Static Analysis", (int)StaticAnalysisMethod.FirstOrderElastic, StaticAnalysisMethodNames);
+		public static readonly OptionPreference     DefaultAnalysisMethod = new OptionPreference("Static Analysis", (int)StaticAnalysisMethod.FirstOrder, StaticAnalysisMethodNames);
 
 		/// <summary>Default setting for whether to perform modal analysis.</summary>
 		public static readonly BoolPreference       DefaultPerformModalAnalysis = new BoolPreference("Run Modal Analysis", false, BoolPreference.Display.YesNo);
@@ -94,6 +94,9 @@ namespace IXRARIX.VisualAnalysis.Data
 		#endregion Global Preferences
 
 		#region Analysis Method Names
+		/// <summary>The names of the analysis methods, in the order of StaticAnalysisMethod</summary>
+		public static readonly string[] StaticAnalysisMethodNames = { "First Order", "P-Delta", "AISC Direct Analysis" };
+
 		/// <summary>Get the AnalysisMethod corresponding to the specified string</summary>
 		/// <param name="name">String representation of the AnalysisMethod</param>
 		/// <returns>The correct AnalysisMethod value</returns>

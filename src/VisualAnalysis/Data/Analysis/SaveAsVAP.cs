@@ -18,6 +18,7 @@ using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Model;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using IXRARIX.Data.Management;
 using Load = IXRARIX.VisualAnalysis.Data.Loads.Load;
 using FEAPlate = IXRARIX.FEA.Model.Plate;
 using Cable = IXRARIX.VisualAnalysis.Data.Structure.Cable;
@@ -420,7 +421,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
          // last resort.
          return MaterialDatabase.DB.AllMaterials.FirstOrDefault(mat => MaterialFEAMapper.Map(mat, false) == fea)
                 ?? CustomConcrete(fea, usedNames)
-                ?? new General(NewMaterialName<General>(fea.ProductID, usedNames), fea.E, fea.Nu, fea.ThermalCoefficient, fea.Gamma);
+                ?? new General(NewMaterialName<General>(fea.ProductID, usedNames), fea.E, fea.Nu, fea.ThermalCoefficient, fea.Gamma, true);
       }
 
       private static Material CustomConcrete(FEA.Model.Material fea, IEnumerable<string> usedNames)
@@ -428,7 +429,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
          if (GetFc(fea.ProductID) is { } fc)
          {
             return new Concrete(fea.E, fea.Nu, fea.ThermalCoefficient, fea.Gamma,
-               NewMaterialName<Concrete>(fea.ProductID, usedNames), fc);
+               NewMaterialName<Concrete>(fea.ProductID, usedNames), fc, true);
          }
 
          return null;
@@ -482,7 +483,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
          {
             // In combined mode each static case becomes one service case with its loads as is and
             // no combinations.
-            ServiceCase visCase = new ServiceCase(feaCase.ProductID, LoadSource.Other_Loads);
+            ServiceCase visCase = new ServiceCase(feaCase.ProductID, LoadSource.Other_Loads, true, false, true);
             if (feaCase.IncludesSelfWeight)
             {
                visCase.SelfWeightType = ServiceCase.SelfWeight.CustomFactors;
@@ -521,11 +522,11 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
             select (Info: info, StaticCase: fea) into pair
             group pair by pair.Info.Name
             into name
-            select name.DistinctBy(pair => pair.StaticCase.ProductID).First();
+            select MoreLinq.DistinctBy(name, pair => pair.StaticCase.ProductID).First();
 
          foreach ((CombinationCase info, StaticLoadCase feaCase) in consistentFactors)
          {
-            ServiceCase visCase = new ServiceCase(info.Name, LoadUtilities.FindLoadSourceFromName(info.Source).Value, false);
+            ServiceCase visCase = new ServiceCase(info.Name, LoadUtilities.FindLoadSourceFromName(info.Source).Value, false, false, true);
             if (info.Gravity.Length > 0)
             {
                visCase.SelfWeightType = ServiceCase.SelfWeight.CustomFactors;
@@ -570,7 +571,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
 
       private static FactoredCombination BuildCustomCombo(IEnumerable<ServiceCase> serviceCases, StaticLoadCase fea)
       {
-         FactoredCombination combo = new FactoredCombination(fea.ProductID, "Custom", CombinationType.NoDesign, false);
+         FactoredCombination combo = new FactoredCombination(fea.ProductID, "Custom", CombinationType.NoDesign, false, true);
          foreach (CombinationCase info in fea.CombinationInfo)
          {
             // First throws if no service case carries this name, so every combination entry must

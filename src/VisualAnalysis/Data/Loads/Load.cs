@@ -24,6 +24,8 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
         public Load() : base("load") { mElement = default(T); }
 
+        public Load(T element) : base("load") { Subscribe(element); }
+
         /// <summary>
         /// Copy constructor
         /// </summary>
