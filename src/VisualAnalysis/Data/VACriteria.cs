@@ -76,6 +76,9 @@ namespace IXRARIX.VisualAnalysis.Data
 
 		#region Global Preferences
 
+		/// <summary>The names of the analysis methods, in the order of StaticAnalysisMethod</summary>
+		public static readonly string[] StaticAnalysisMethodNames = { "First Order", "P-Delta", "AISC Direct Analysis" };
+
 		/// <summary>Default static analysis method.</summary>
 		public static readonly OptionPreference     DefaultAnalysisMethod = new OptionPreference("Static Analysis", (int)StaticAnalysisMethod.FirstOrder, StaticAnalysisMethodNames);
 
@@ -94,9 +97,6 @@ namespace IXRARIX.VisualAnalysis.Data
 		#endregion Global Preferences
 
 		#region Analysis Method Names
-		/// <summary>The names of the analysis methods, in the order of StaticAnalysisMethod</summary>
-		public static readonly string[] StaticAnalysisMethodNames = { "First Order", "P-Delta", "AISC Direct Analysis" };
-
 		/// <summary>Get the AnalysisMethod corresponding to the specified string</summary>
 		/// <param name="name">String representation of the AnalysisMethod</param>
 		/// <returns>The correct AnalysisMethod value</returns>
