@@ -120,6 +120,13 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             ResetCachedData();
         }
 
+        /// <summary>
+        /// Creates a plate on the nodes with the thickness and material of a default plate.
+        /// </summary>
+        public Plate(string name, IEnumerable<Node> nodes) : this(name, nodes, 3.0, false, Materials.Concrete.Default)
+        {
+        }
+
         // copy constructor
         public Plate(Plate p) : base(p)
         {
@@ -371,6 +378,17 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             // HaveToUpdate test for that; most other members here dereference mBoundary without
             // checking.
             return Polygon3D.TryConstructPolygon3D(mReferencedNodes, 0.002);
+        }
+
+        /// <summary>
+        /// Drops the boundary, transformation and bounds, so they are built again from the nodes
+        /// when next asked for.
+        /// </summary>
+        private void ResetCachedData()
+        {
+            mCachedBoundary = new Lazy<Polygon3D>(ConstructBoundary);
+            mCachedTransformMatrix = new Lazy<ImmutableTransformation>(() => this.PlanarTransformationMatrix());
+            mCachedBounds = new Lazy<ImmutableBox>(() => new ImmutableBox(mReferencedNodes));
         }
 
         /// <summary>
