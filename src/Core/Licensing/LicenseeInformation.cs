@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace IXRARIX.Core.Licensing
 {
@@ -68,6 +70,16 @@ namespace IXRARIX.Core.Licensing
                 case LicenseType.CCNFL: return "Cloud";
                 default: return "None";
             }
+        }
+
+        /// <summary>
+        /// The first feature that the licence does not allow gives the message, with the task that
+        /// needs it; null when the licence allows every feature.
+        /// </summary>
+        public static string ValidateFeatures(string task, IEnumerable<Feature> features)
+        {
+            string problem = features.Select(f => f.Problem()).FirstOrDefault(p => p != null);
+            return problem == null ? null : $"{task}: {problem}";
         }
 
         public static string LevelText(ProductLevel level)
