@@ -7,7 +7,7 @@ using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Engineering.Plate
 {
-	public static class PlateExtensions
+	public static class IPlateExtensions
 	{
 		static readonly PlanarLocation[] mTriangleNodes = { PlanarLocation.Node1, PlanarLocation.Node2, PlanarLocation.Node3 };
 		static readonly PlanarLocation[] mQuadNodes = { PlanarLocation.Node1, PlanarLocation.Node2, PlanarLocation.Node3, PlanarLocation.Node4 };
