@@ -76,8 +76,11 @@ namespace IXRARIX.VisualAnalysis.Data
 
 		#region Global Preferences
 
+		/// <summary>The names of the analysis methods, in the order of StaticAnalysisMethod</summary>
+		public static readonly string[] StaticAnalysisMethodNames = { "First Order", "P-Delta", "AISC Direct Analysis" };
+
 		/// <summary>Default static analysis method.</summary>
-		public static readonly OptionPreference     DefaultAnalysisMethod = new OptionPreference("Static Analysis", (int)StaticAnalysisMethod.FirstOrderElastic, StaticAnalysisMethodNames);
+		public static readonly OptionPreference     DefaultAnalysisMethod = new OptionPreference("Static Analysis", (int)StaticAnalysisMethod.FirstOrder, StaticAnalysisMethodNames);
 
 		/// <summary>Default setting for whether to perform modal analysis.</summary>
 		public static readonly BoolPreference       DefaultPerformModalAnalysis = new BoolPreference("Run Modal Analysis", false, BoolPreference.Display.YesNo);
