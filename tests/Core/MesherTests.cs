@@ -1,49 +1,35 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.Core.TriangleNet;
-using IXRARIX.Core.TriangleNet.Data;
-using IXRARIX.Core.TriangleNet.Geometry;
+using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Mesher;
 using Xunit;
 
 namespace ConcreteBending.Tests.Core
 {
 	/// <summary>
-	/// The triangulator driven the way Mesher2D drives it: outline mark 1, constraint points mark 2,
-	/// openings mark 3 with a hole point, embeds mark 4 with a region point.
+	/// Mesher2D on slab outlines, through the triangulator under IXRARIX.Core.TriangleNet.
 	/// </summary>
 	public class MesherTests
 	{
-		private static readonly double[,] Slab = { { 0, 0 }, { 10, 0 }, { 10, 6 }, { 0, 6 } };
-		private static readonly double[,] Opening = { { 2, 2 }, { 4, 2 }, { 4, 3.5 }, { 2, 3.5 } };
-		private static readonly double[,] Embed = { { 6, 0 }, { 9, 0 }, { 9, 2 }, { 6, 2 } };
-
-		private static void AddLoop(InputGeometry input, double[,] corners, int mark)
+		private static MeshArea Slab(double maximumArea)
 		{
-			var start = input.Points.Count();
-			var count = corners.GetLength(0);
-			for (int i = 0; i < count; i++)
-			{
-				input.AddPoint(corners[i, 0], corners[i, 1], mark);
-			}
-			for (int i = 0; i < count; i++)
-			{
-				input.AddSegment(start + i, start + (i + 1) % count, mark);
-			}
+			var area = new MeshArea(7, "Slab", Polygon3D.TryConstructRectangle(0, 10, 0, 6), null, 0.2);
+			area.MeshElementMaximumArea = maximumArea;
+			area.AddHole(Polygon3D.TryConstructRectangle(2, 4, 2, 3.5));
+			return area;
 		}
 
-		private static double Area(Triangle t)
-		{
-			Vertex a = t.GetVertex(0), b = t.GetVertex(1), c = t.GetVertex(2);
-			return 0.5 * ((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X));
-		}
+		private static bool InOpening(double x, double y) => x > 2 && x < 4 && y > 2 && y < 3.5;
 
-		private static double SmallestAngle(Triangle t)
+		private static double SmallestAngle(MeshElement element)
 		{
+			var corners = element.CornerPoints.ToArray();
 			var smallest = 180.0;
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < corners.Length; i++)
 			{
-				Vertex p = t.GetVertex(i), q = t.GetVertex((i + 1) % 3), r = t.GetVertex((i + 2) % 3);
+				var p = corners[i];
+				var q = corners[(i + 1) % corners.Length];
+				var r = corners[(i + corners.Length - 1) % corners.Length];
 				double ux = q.X - p.X, uy = q.Y - p.Y, vx = r.X - p.X, vy = r.Y - p.Y;
 				var cosine = (ux * vx + uy * vy) / Math.Sqrt((ux * ux + uy * uy) * (vx * vx + vy * vy));
 				smallest = Math.Min(smallest, Math.Acos(cosine) * 180.0 / Math.PI);
@@ -51,84 +37,67 @@ namespace ConcreteBending.Tests.Core
 			return smallest;
 		}
 
-		private static bool Inside(double[,] corners, double x, double y)
-		{
-			return x > corners[0, 0] && x < corners[1, 0] && y > corners[0, 1] && y < corners[2, 1];
-		}
-
 		[Fact]
-		public void SlabWithOpeningIsMeshedInsideOutlineOutsideOpeningToTheMinimumAngleAndMaximumArea()
+		public void SlabWithOpeningMeshesInsideTheOutlineOutsideTheOpeningToTheMinimumAngle()
 		{
-			var input = new InputGeometry();
-			AddLoop(input, Slab, 1);
-			input.AddPoint(7, 4, 2);
-			AddLoop(input, Opening, 3);
-			input.AddHole(3, 3);
+			var area = Slab(0.4);
+			area.SetOptions(MesherOptions.Default.WithMinAngle(28 * Math.PI / 180));
 
-			var mesh = new Mesh();
-			mesh.Triangulate(input);
-			mesh.Behavior.Quality = true;
-			mesh.Behavior.MinAngle = 28;
-			mesh.Behavior.MaxArea = 0.4;
-			mesh.Refine();
-			mesh.Renumber();
+			Assert.True(Mesher2D.MeshArea(area, false, null, null, out Mesh mesh));
 
-			var triangles = mesh.Triangles.ToList();
-			Assert.All(triangles, t =>
+			Assert.All(mesh.Elements, e =>
 			{
-				var x = (t.GetVertex(0).X + t.GetVertex(1).X + t.GetVertex(2).X) / 3;
-				var y = (t.GetVertex(0).Y + t.GetVertex(1).Y + t.GetVertex(2).Y) / 3;
-				Assert.True(Inside(Slab, x, y) && !Inside(Opening, x, y));
-				Assert.True(Area(t) > 0 && Area(t) <= 0.4);
-				Assert.True(SmallestAngle(t) >= 28 - 1e-9);
+				var x = e.CornerPoints.Average(p => p.X);
+				var y = e.CornerPoints.Average(p => p.Y);
+				Assert.True(x > 0 && x < 10 && y > 0 && y < 6 && !InOpening(x, y));
+				Assert.Equal(3, e.NodeCount);
+				Assert.Equal(7, e.OwnerID);
+				Assert.True(e.Area <= 0.4);
+				Assert.True(SmallestAngle(e) >= 28 - 1e-9);
 			});
-			Assert.Equal(60 - 3, triangles.Sum(Area), 9);
-			Assert.Contains(mesh.Vertices, v => v.X == 7 && v.Y == 4 && v.Boundary == 2);
-			// IDs are contiguous and every vertex is used, as MapToExternal relies on.
-			var used = triangles.SelectMany(t => new[] { t.P0, t.P1, t.P2 }).Distinct().OrderBy(i => i);
-			Assert.Equal(Enumerable.Range(0, mesh.Vertices.Count()), used);
+			Assert.Equal(60 - 3, mesh.Elements.Sum(e => e.Area), 9);
+			// Every node is a corner of some element.
+			Assert.Equal(mesh.NodeCount, mesh.Elements.SelectMany(e => e.CornerPoints).Distinct().Count());
 		}
 
 		[Fact]
-		public void EmbedKeepsItsRegionAndItsOwnAreaLimit()
+		public void EmbedKeepsItsRegionMarkAndItsOwnMaximumArea()
 		{
-			var input = new InputGeometry();
-			AddLoop(input, Slab, 1);
-			AddLoop(input, Embed, 4);
-			input.AddRegion(7.5, 1, 1);
+			var area = Slab(0.4);
+			area.AddEmbed(new SubMeshArea(Polygon3D.TryConstructRectangle(6, 9, 1, 2.5), 7, "Beam", null, 0.3, false, 0.05));
 
-			var mesh = new Mesh();
-			mesh.Triangulate(input);
-			mesh.Behavior.Quality = true;
-			mesh.Behavior.VarArea = true;
-			foreach (var t in mesh.Triangles)
-			{
-				t.Area = t.Region == 1 ? 0.05 : 1.0;
-			}
-			mesh.Refine();
+			Assert.True(Mesher2D.MeshArea(area, false, null, null, out Mesh mesh));
 
-			var byRegion = mesh.Triangles.GroupBy(t => t.Region).ToDictionary(g => g.Key, g => g.ToList());
-			Assert.Equal(6, byRegion[1].Sum(Area), 9);
-			Assert.Equal(54, byRegion[0].Sum(Area), 9);
-			Assert.All(byRegion[1], t => Assert.True(Area(t) <= 0.05));
-			Assert.All(byRegion[0], t => Assert.True(Area(t) <= 1.0));
+			var embed = mesh.Elements.Where(e => e.Mark == 1).ToList();
+			var rest = mesh.Elements.Where(e => e.Mark == 0).ToList();
+			Assert.Equal(mesh.ElementCount, embed.Count + rest.Count);
+			Assert.Equal(4.5, embed.Sum(e => e.Area), 9);
+			Assert.Equal(60 - 3 - 4.5, rest.Sum(e => e.Area), 9);
+			Assert.All(embed, e => Assert.True(e.Area <= 0.05));
+			Assert.All(rest, e => Assert.True(e.Area <= 0.4));
 		}
 
 		[Fact]
-		public void PlainTriangulationUsesOnlyTheInputPointsAndRecoversEverySegment()
+		public void PlainMeshKeepsTheInputCornersAndQuadsShareTheirEdgeMidpoints()
 		{
-			// A long thin slab: its Delaunay triangulation would not hold the opening's sides.
-			var input = new InputGeometry();
-			AddLoop(input, new double[,] { { 0, 0 }, { 40, 0 }, { 40, 1 }, { 0, 1 } }, 1);
-			AddLoop(input, new double[,] { { 5, 0.2 }, { 35, 0.2 }, { 35, 0.8 }, { 5, 0.8 } }, 3);
-			input.AddHole(20, 0.5);
+			// A long thin slab: its unconstrained Delaunay triangulation would cut across the
+			// opening's long sides, so they must be recovered.
+			var area = new MeshArea(3, "Strip", Polygon3D.TryConstructRectangle(0, 40, 0, 1), null, 0.2);
+			area.AddHole(Polygon3D.TryConstructRectangle(5, 35, 0.2, 0.8));
+			area.MeshElementMaximumArea = 100;
 
-			var mesh = new Mesh();
-			mesh.Triangulate(input);
-			mesh.Renumber();
+			Assert.True(Mesher2D.Mesh(area, out Mesh plain));
+			Assert.Equal(8, plain.NodeCount);
+			Assert.Equal(40 - 18, plain.Elements.Sum(e => e.Area), 9);
 
-			Assert.Equal(8, mesh.Vertices.Count());
-			Assert.Equal(40 - 18, mesh.Triangles.Sum(Area), 9);
+			Assert.True(Mesher2D.MeshArea(area, true, null, null, out Mesh quads));
+			var triangles = quads.ElementCount / 3;
+			Assert.All(quads.Elements, e => Assert.Equal(4, e.NodeCount));
+			Assert.Equal(40 - 18, quads.Elements.Sum(e => e.Area), 9);
+			// Corners, one midpoint per edge (V + T edges for a mesh with one hole) and one
+			// centroid per triangle: a midpoint made twice would show as extra nodes.
+			var corners = quads.Nodes.Count(n => n.Mark != -1 && quads.Elements.Any(e => e.Node(2) == n));
+			Assert.Equal(corners + (corners + triangles) + triangles, quads.NodeCount);
 		}
 	}
 }
