@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Mesher;
 
-namespace IXRARIX.Core.Geometry.TriMesher2D
+namespace IXRARIX.Core.Mesher
 {
     /// <summary>
     /// A frozen triangle mesh as the drawing code extrudes it: the nodes, and three node indices
