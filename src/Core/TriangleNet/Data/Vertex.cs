@@ -15,10 +15,5 @@ namespace IXRARIX.Core.TriangleNet.Data
         {
             this.type = type;
         }
-
-        public VertexType Type
-        {
-            get { return type; }
-        }
     }
 }

@@ -22,11 +22,6 @@ namespace IXRARIX.Core.TriangleNet.Geometry
             this.mark = mark;
         }
 
-        public int ID
-        {
-            get { return id; }
-        }
-
         public double X
         {
             get { return x; }
