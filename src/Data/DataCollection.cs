@@ -23,6 +23,12 @@ namespace IXRARIX.Data
         /// </summary>
         readonly List<T> mData;
 
+        public DataCollection()
+            : base("DataCollection")
+        {
+            mData = new List<T>();
+        }
+
         public DataCollection(IEnumerable<T> items)
             : this()
         {

@@ -499,7 +499,7 @@ namespace IXRARIX.Data
         /// <summary>
         /// Static, so one preference is shared by all inspectors.
         /// </summary>
-        private static readonly BoolPreference _TreatEnterAsTab = new BoolPreference( "Next Inspector Field On Enter", showAs: BoolPreference.Display.YesNo );
+        private static readonly BoolPreference _TreatEnterAsTab = new BoolPreference( "Next Inspector Field On Enter", false, BoolPreference.Display.YesNo );
         public static BoolPreference TreatEnterAsTab => _TreatEnterAsTab;
     }
 }

@@ -40,6 +40,14 @@ namespace IXRARIX.Core.Geometry
 		{
 		}
 
+		/// <summary>
+		/// The line from start along direction for the given length.
+		/// </summary>
+		public Line3D(IVector3D direction, IPoint3D start, double length)
+			: this(start, start.WithOffset(length, direction))
+		{
+		}
+
 		public IPoint3D StartPoint
 		{
 			get { return mStart; }

@@ -218,7 +218,7 @@ namespace IXRARIX.Core.Interfaces
 		/// A point from spherical coordinates: theta (radians) from X in the XY plane, phi
 		/// (radians) from the Z axis.
 		/// </summary>
-		public static Point3D SetSpherical(double radius, double theta, double phi)
+		public static Point3D SetSpherical(this double radius, double theta, double phi)
 		{
 			return new Point3D(radius * Math.Sin(phi) * Math.Cos(theta), radius * Math.Sin(phi) * Math.Sin(theta), radius * Math.Cos(phi));
 		}
@@ -313,5 +313,45 @@ namespace IXRARIX.Core.Interfaces
 				return 0;
 			}
 		}
-	}
+	
+
+		/// <summary>
+		/// The distance from the axis, the radius of SetCylindrical.
+		/// </summary>
+		public static double CylindricalRadius(this IPoint3D p, Cartesian axis)
+		{
+			CylindricalPlane(p, axis, out double a, out double b);
+			return Math.Sqrt(a * a + b * b);
+		}
+
+		/// <summary>
+		/// The angle about the axis (radians, -pi to pi), the theta of SetCylindrical.
+		/// </summary>
+		public static double CylindricalTheta(this IPoint3D p, Cartesian axis)
+		{
+			CylindricalPlane(p, axis, out double a, out double b);
+			return Math.Atan2(b, a);
+		}
+
+		private static void CylindricalPlane(IPoint3D p, Cartesian axis, out double a, out double b)
+		{
+			switch (axis)
+			{
+			case Cartesian.X: a = p.Y; b = p.Z; break;
+			case Cartesian.Y: a = p.Z; b = p.X; break;
+			default: a = p.X; b = p.Y; break;
+			}
+		}
+
+		/// <summary>
+		/// The extent of the points along each axis (maximum minus minimum); zero for no points.
+		/// </summary>
+		public static IPoint3D Size(this IEnumerable<IPoint3D> points)
+		{
+			if (!points.Any())
+				return new ImmutablePoint3D(0, 0, 0);
+			var box = points.Bounds();
+			return new ImmutablePoint3D(box.MaximumPoint.X - box.MinimumPoint.X, box.MaximumPoint.Y - box.MinimumPoint.Y, box.MaximumPoint.Z - box.MinimumPoint.Z);
+		}
+}
 }

@@ -64,5 +64,35 @@ namespace IXRARIX.Core.Interfaces
 				return polygon.Centroid;
 			return plane.LocalToGlobal(bestX, bestY);
 		}
-	}
+	
+
+		/// <summary>
+		/// The same outline without repeated corners and without corners that lie on the straight
+		/// line between their neighbours.
+		/// </summary>
+		public static IPolygon3D Simplify(this IPolygon3D polygon)
+		{
+			var corners = polygon.CornerPoints.ToList();
+			bool removed = true;
+			while (removed && corners.Count > 3)
+			{
+				removed = false;
+				for (int i = 0; i < corners.Count && corners.Count > 3; i++)
+				{
+					var prev = corners[(i + corners.Count - 1) % corners.Count];
+					var next = corners[(i + 1) % corners.Count];
+					var toCorner = new Vector3D(corners[i], prev);
+					var toNext = new Vector3D(next, corners[i]);
+					double lengths = toCorner.Length * toNext.Length;
+					if (toCorner.IsZeroLength() || toNext.IsZeroLength() || toCorner.Cross(toNext).Length <= 1e-8 * lengths && toCorner.Dot(toNext) > 0)
+					{
+						corners.RemoveAt(i);
+						removed = true;
+						i--;
+					}
+				}
+			}
+			return new Polygon3D(corners);
+		}
+}
 }

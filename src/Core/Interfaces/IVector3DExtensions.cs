@@ -125,5 +125,28 @@ namespace IXRARIX.Core.Interfaces
 		{
 			return v as ImmutableVector ?? new ImmutableVector(v);
 		}
-	}
+	
+
+		/// <summary>
+		/// The angle between two vectors in radians, 0 to pi.
+		/// </summary>
+		public static double Angle(this IVector3D v1, IVector3D v2)
+		{
+			return v1.AngleTo(v2);
+		}
+
+		/// <summary>
+		/// True when the vector lies along none of the global axes, that is it has more than one
+		/// component that is not zero compared with its length.
+		/// </summary>
+		public static bool IsSkewedDirection(this IVector3D v)
+		{
+			double tolerance = v.Length * 1e-8;
+			int components = 0;
+			if (Math.Abs(v.X) > tolerance) components++;
+			if (Math.Abs(v.Y) > tolerance) components++;
+			if (Math.Abs(v.Z) > tolerance) components++;
+			return components > 1;
+		}
+}
 }

@@ -22,7 +22,7 @@ namespace IXRARIX.Core.Utility
     #endregion
 
     #region Constructor
-    public BaseDataError(string summary, string solution, string location, string diagnostics, bool needToClose, Exception e)
+    public BaseDataError(string summary, string solution, string location, string diagnostics = null, bool needToClose = false, Exception e = null)
     {
       mErrorSummary = summary;
       mErrorSolution = solution;

@@ -412,7 +412,7 @@ namespace IXRARIX.Core.Utility
         /// <param name="searchDerived"> Search Derived Attributes </param>
         /// <param name="searchInterfaces"> Search Properties for Attribute On Implemented Interfaces </param>
         /// <returns></returns>
-        public static Tatt FindAttribute<Tatt>(PropertyInfo propInfo, bool searchDerived = true, bool searchInterfaces = true) where Tatt : Attribute
+        public static Tatt FindAttribute<Tatt>(this PropertyInfo propInfo, bool searchDerived = true, bool searchInterfaces = true) where Tatt : Attribute
         {
             // Attributes declared directly on the property take precedence; interfaces are only
             // consulted when none is found here.

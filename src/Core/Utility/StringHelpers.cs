@@ -59,6 +59,15 @@ namespace IXRARIX.Core.Utility
             return retVal;
         }
         /// <summary>
+        /// The number the whole text gives in the current culture, or null when it is null or no
+        /// number.
+        /// </summary>
+        public static double? TryParse(this string s)
+        {
+            return double.TryParse(s, out double value) ? value : (double?)null;
+        }
+
+        /// <summary>
         /// Parses a leading decimal with an optional sign and exponent, so "3.5kN" gives 3.5. A
         /// failed parse is traced and gives 0.0. TryParse uses the current culture here.
         /// </summary>

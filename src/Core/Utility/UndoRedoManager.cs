@@ -57,7 +57,7 @@ namespace IXRARIX.Core.Utility
         /// Pops the latest undo state and keeps redoItem, usually the current state, for redo. A
         /// null redoItem leaves the redo stack as it is.
         /// </summary>
-        public T GetUndo(T redoItem)
+        public T GetUndo(T redoItem = null)
         {
             Debugging.AssertCondition((mUndoStack.Count > 0), "Undo stack is empty");
             T result = mUndoStack.Pop();
@@ -96,7 +96,7 @@ namespace IXRARIX.Core.Utility
         /// <summary>
         /// Mirrors GetUndo: undoItem goes back onto the undo stack so the step can be undone again.
         /// </summary>
-        public T GetRedo(T undoItem)
+        public T GetRedo(T undoItem = null)
         {
             Debugging.AssertCondition((mRedoStack.Count > 0), "Undo stack is empty");
             T result = mRedoStack.Pop();

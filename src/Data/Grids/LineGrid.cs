@@ -99,7 +99,7 @@ namespace IXRARIX.Data.Grids
             var dx = -(Divisions * Spacing) / 2;
             // Points are stored transformed into model space, while the line indices still refer
             // to the same order as the local list.
-            var pts = l.Select(pt => pt.WithAdd(x: dx)).Select(Transform).ToArray();
+            var pts = l.Select(pt => pt.WithAdd(dx, 0, 0)).Select(Transform).ToArray();
 
             return (pts, lines);
 

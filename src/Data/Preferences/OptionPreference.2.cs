@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Linq;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Data.Preferences
@@ -8,6 +11,12 @@ namespace IXRARIX.Data.Preferences
 	/// </summary>
 	public class OptionPreference<T> : OptionPreference
 	{
+		public OptionPreference(string name, int index, IEnumerable<T> options, Func<T, string> optionName)
+			: base(name, index, options.Select(optionName))
+		{
+			mOptions = options.ToImmutableArray();
+		}
+
 		/// <summary>
 		/// The currently selected item
 		/// </summary>

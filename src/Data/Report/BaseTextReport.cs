@@ -25,19 +25,19 @@ namespace IXRARIX.Data.Report
         // Report options. Never modify the strings here as they are used as keys and to save preferences.
         #region Page Options
         public static readonly BoolPreference PrintLandscape = new BoolPreference(
-            "Landscape Mode", defaultVal: false, stringVal: BoolPreference.Display.YesNo);
+            "Landscape Mode", defaultValue: false, display: BoolPreference.Display.YesNo);
         public static readonly PhysicalPreference LeftMargin = new PhysicalPreference(
-            "Left Margin", defaultVal: 0.5, unittype: ETUnit.LENGTH_SMALL_UNIT, minimum: 0.0, maximum: 10, placesAfterDecimal: -1);
+            "Left Margin", defaultValue: 0.5, unit: ETUnit.LENGTH_SMALL_UNIT, minValue: 0.0, maxValue: 10, displayDecimals: -1);
         public static readonly PhysicalPreference TopMargin = new PhysicalPreference(
-            "Top Margin", defaultVal: 0.5, unittype: ETUnit.LENGTH_SMALL_UNIT, minimum: 0.0, maximum: 10, placesAfterDecimal: -1);
+            "Top Margin", defaultValue: 0.5, unit: ETUnit.LENGTH_SMALL_UNIT, minValue: 0.0, maxValue: 10, displayDecimals: -1);
         public static readonly PhysicalPreference RightMargin = new PhysicalPreference(
-            "Right Margin", defaultVal: 0.5, unittype: ETUnit.LENGTH_SMALL_UNIT, minimum: 0.0, maximum: 10, placesAfterDecimal: -1);
+            "Right Margin", defaultValue: 0.5, unit: ETUnit.LENGTH_SMALL_UNIT, minValue: 0.0, maxValue: 10, displayDecimals: -1);
         public static readonly PhysicalPreference BottomMargin = new PhysicalPreference(
-            "Bottom Margin", defaultVal: 0.5, unittype: ETUnit.LENGTH_SMALL_UNIT, minimum: 0.0, maximum: 10, placesAfterDecimal: -1);
+            "Bottom Margin", defaultValue: 0.5, unit: ETUnit.LENGTH_SMALL_UNIT, minValue: 0.0, maxValue: 10, displayDecimals: -1);
         public static readonly BoolPreference SelectedResultsConcise = new BoolPreference(
-            "Concise selected result reports", defaultVal: true, stringVal: BoolPreference.Display.YesNo);
+            "Concise selected result reports", defaultValue: true, display: BoolPreference.Display.YesNo);
         public static readonly BoolPreference ShowAllTables = new BoolPreference(
-            "Show All Possible Tables", defaultVal: false, stringVal: BoolPreference.Display.YesNo);
+            "Show All Possible Tables", defaultValue: false, display: BoolPreference.Display.YesNo);
 
         public static readonly FontPreference PageTitleFont = new FontPreference(
             "Page Titles", new IXRARIXFont("Tahoma", 11f, IXRARIXFontStyle.Bold));
@@ -53,7 +53,7 @@ namespace IXRARIX.Data.Report
             "Table Extremes", new IXRARIXFont("Tahoma", 8f, IXRARIXFontStyle.Bold));
 
         public static readonly PhysicalPreference HeaderHeight = new PhysicalPreference(
-            "Header Height", defaultVal: 0.75, unittype: ETUnit.LENGTH_SMALL_UNIT, minimum: 0.1, maximum: 3, placesAfterDecimal: -1);
+            "Header Height", defaultValue: 0.75, unit: ETUnit.LENGTH_SMALL_UNIT, minValue: 0.1, maxValue: 3, displayDecimals: -1);
 
         public static readonly StringPreference CustomImageFilePath = new StringPreference("Customer Logo", "", "Graphic Images|*.jpg;*.png");
         public static readonly OptionPreference CustomImageAlignment = new OptionPreference("Logo Alignment", 0, new List<string> { "Left", "Right" });
@@ -731,7 +731,7 @@ namespace IXRARIX.Data.Report
 
         public bool HasSideBySideTables
         {
-            get { return IncludedTables.Any(t => t.WidthType != TableSpanType.OnePerRow); }
+            get { return IncludedTables.Any(t => t.WidthType != TableWidthType.Full); }
         }
 
         public string AsDelimitedText(char delimeter)

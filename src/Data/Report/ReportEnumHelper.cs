@@ -19,12 +19,12 @@ namespace IXRARIX.Data.Report
         {
             switch (tg)
             {
-                case TableGroup.Cover:
-                case TableGroup.Configuration:
-                case TableGroup.KeyMetrics:
-                case TableGroup.EnergyAnalysis:
-                case TableGroup.ModelDetails:
-                case TableGroup.SpecificationDescriptions:
+                case TableGroup.Model:
+                case TableGroup.Loads:
+                case TableGroup.Project:
+                case TableGroup.Results:
+                case TableGroup.Design:
+                case TableGroup.Graphic:
                     return EnumHelpers.GetNiceName(tg);
                 default:
                     throw new IXRARIXException("Added a new TableGroup");
@@ -37,8 +37,8 @@ namespace IXRARIX.Data.Report
         {
             switch (cso)
             {
-                case ColumnSortOrder.Factory:
-                case ColumnSortOrder.Alphabetic:
+                case ColumnSortOrder.Ascending:
+                case ColumnSortOrder.Descending:
                     return EnumHelpers.GetNiceName(cso);
                 default:
                     throw new IXRARIXException("Added a new ColumnSortOrder.");
@@ -85,10 +85,10 @@ namespace IXRARIX.Data.Report
         {
             switch (pf)
             {
-                case PlaneFilter.None:
-                case PlaneFilter.C0:
-                case PlaneFilter.C90:
-                case PlaneFilter.C180:
+                case PlaneFilter.MidPlane:
+                case PlaneFilter.TopFace:
+                case PlaneFilter.BottomFace:
+                case PlaneFilter.AllPlanes:
                     return EnumHelpers.GetNiceName(pf);
                 default:
                     throw new IXRARIXException("Added a new PlaneFilter.");
@@ -125,12 +125,12 @@ namespace IXRARIX.Data.Report
         public static IReadOnlyList<Scope> ScopeTypes { get { return mScopes.Value; } }
         
         /// <summary>
-        /// A report-wide scope adds no suffix; any other scope is appended, e.g. "(extreme rows:
-        /// max, page)" for a scope named Page.
+        /// A table-wide scope adds no suffix; any other scope is appended, e.g. "(extreme rows:
+        /// max, by object)" for ByObject.
         /// </summary>
         public static string TableHeader(ExtremeFilter filter)
         {
-            var spacer = filter.ScopeType == Scope.Report ? "" : ", " + EnumHelpers.GetNiceName(filter.ScopeType).ToLower();
+            var spacer = filter.ScopeType == Scope.TableWide ? "" : ", " + EnumHelpers.GetNiceName(filter.ScopeType).ToLower();
             
             return $"(extreme rows: {filter.IncludedRows.LowerName()}{spacer})";
         }

@@ -1409,7 +1409,7 @@ namespace IXRARIX.Data.Report
 
         private int GetRowIdentifier(TableRow row)
         {
-            if (mExtremeFilter.ScopeType != ExtremeScopeType.Table)
+            if (mExtremeFilter.ScopeType != Scope.TableWide)
             {
                 // Rows without a data object all share key 0 and fall into one group.
                 return row.DataObject?.ID ?? 0;
