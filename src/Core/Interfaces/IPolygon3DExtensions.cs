@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Interfaces
 {
@@ -93,6 +94,17 @@ namespace IXRARIX.Core.Interfaces
 				}
 			}
 			return new Polygon3D(corners);
+		}
+
+		/// <summary>
+		/// The points where the line segment crosses or touches the boundary, from its start to its
+		/// end.
+		/// </summary>
+		public static IEnumerable<IPoint3D> Intersect(this IPolygon3D polygon, ILine3D line)
+		{
+			return polygon.GetAllBoundaryCrossings(line, true)
+				.Where(r => r >= -DoubleUtility.Tolerance && r <= 1 + DoubleUtility.Tolerance)
+				.Select(r => (IPoint3D)line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r));
 		}
 }
 }
