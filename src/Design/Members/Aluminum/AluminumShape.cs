@@ -6,6 +6,7 @@ using Core.Engineering;
 using Core.Interfaces;
 using Core.Utility;
 using Data.Materials;
+using Aluminum = IXRARIX.Data.Materials.Aluminum;
 
 /// <summary>
 /// Contains properties and calculation for section and aluminum material wrapped as single abstraction
