@@ -6,6 +6,8 @@ using IXRARIX.Design.Model;
 
 namespace IXRARIX.Design.Results
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Extensions that pick the governing check result by unity and gather error and warning
     /// messages across a design check.

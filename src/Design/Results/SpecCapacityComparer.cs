@@ -4,6 +4,8 @@ using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Design.Results
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Orders unities so the greater one is worse: null lowest, then error-free by ratio, then any
     /// with an error.

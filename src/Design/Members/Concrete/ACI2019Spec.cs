@@ -11,6 +11,8 @@ using IXRARIX.Design.Results;
 
 namespace IXRARIX.Design.Members.Concrete
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public sealed class ACI2019Spec : IConcreteSpec
     {
         public const string SpecificationName = "ACI 318-19";

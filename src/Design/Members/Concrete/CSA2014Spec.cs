@@ -1127,7 +1127,7 @@ namespace IXRARIX.Design.Members.Concrete {
 			return 1.0;
 		}
 
-		public static (double, bool) DesignFy(double fy) {
+		public static (double fy, bool capped) DesignFy(double fy) {
 			// see 8.4.1 which governs the bar steel Fy value used for design.
 			return fy > MetricUtility.ToKSI(500) ? (MetricUtility.ToKSI(500), true) : (fy, false);
 		}

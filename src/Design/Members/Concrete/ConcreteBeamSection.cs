@@ -10,6 +10,8 @@ using IXRARIX.Core.Units;
 
 namespace IXRARIX.Design.Members.Concrete
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     using Concrete = IXRARIX.Data.Materials.Concrete;
 
     public class ConcreteBeamSection

@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace IXRARIX.Design.Members.Concrete
 {
+	// MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	public static class Rebar
 	{
 		public enum ETFindRebar

@@ -6,6 +6,8 @@ using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Design.Members.Model
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public sealed class Bracing
     {
         public double MemberLength => mMemberLength;

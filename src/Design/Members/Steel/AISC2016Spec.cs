@@ -10,6 +10,8 @@ using IXRARIX.Design.Results;
 using static IXRARIX.Design.Members.Steel.SteelShape;
 
 namespace IXRARIX.Design.Members.Steel;
+// MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+using IXRARIX.Core.Utility;
 /// <summary>
 /// Steel member checks for the 2016 edition. One instance exists per design method, ASD or LRFD.
 /// Tension, torsion and composite checks are forwarded to the matching AISC2010Spec instance.

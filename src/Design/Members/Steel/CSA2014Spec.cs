@@ -8,6 +8,8 @@ using IXRARIX.Core.Engineering;
 
 namespace IXRARIX.Design.Members.Steel
 {
+	// MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	using Units = IXRARIX.Core.Units;
 	using Utility = IXRARIX.Core.Utility;
 	using Shapes = IXRARIX.Data.Shapes;

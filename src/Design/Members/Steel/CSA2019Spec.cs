@@ -7,6 +7,8 @@ using IXRARIX.Data.Shapes.Parametric;
 
 namespace IXRARIX.Design.Members.Steel
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     using Results = IXRARIX.Design.Results;
     public class CSA2019Spec : ISteelSpec
     {

@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace IXRARIX.Design.Members.Wood
 {
+	// MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	public class LoadDuration
 	{
 		private class Term

@@ -6,6 +6,8 @@ using IXRARIX.Design.Plates.Results;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public class ConcretePlateCheck : PlateCheck
     {
 

@@ -19,6 +19,8 @@ using System.Threading;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Runs the slab or wall code checks: detailing first, then strength, which can stop at the
     /// first failure.
@@ -193,7 +195,7 @@ Turn off the OS setting or modify the combination criteria to generate OS cases.
                 .Select(input => this.mSpec.CheckFlexure(input.Ru, 
                                                          IsX(direction), 
                                                          this.mPlate.Thickness, 
-                                                         this.mPlate.Material as Concrete, 
+                                                         this.mPlate.Material as IXRARIX.Data.Materials.Concrete, 
                                                          this.mParameters, 
                                                          input.Point.Parent.ContainsSeismic,
                                                          new Func<Return<double>>
@@ -334,7 +336,7 @@ Turn off the OS setting or modify the combination criteria to generate OS cases.
             return this.Locations(this.AllShearPoints, pt => this.ReinforcementShear(pt, isX), ExtremeMethod.Absolute, false)
                 .Select(pt => new ConcreteShearCheckResult(pt.Point, this.mSpec.CheckFlexuralShear(pt.Ru, this.ReinforcementMoment(pt.Point, isX), isX, 
                                                                                                     this.mPlate.Thickness, 
-                                                                                                    this.mPlate.Material as Concrete, 
+                                                                                                    this.mPlate.Material as IXRARIX.Data.Materials.Concrete, 
                                                                                                     this.mParameters), isX));
         }
 
@@ -350,7 +352,7 @@ Turn off the OS setting or modify the combination criteria to generate OS cases.
             if (mSuppressForceWarning ||
                 !(this.AllBendingPoints.Concat(this.AllShearPoints)
                                        .Select(pt => pt.ResultsHere())
-                                       .Any(results => IsSignificant(results[PlatePrincipalStress.MaxPrincipal, PlatePlane.MidPlane], results[PlatePrincipalStress.MinPrincipal, PlatePlane.MidPlane], (this.mPlate.Material as Concrete).Fc))))
+                                       .Any(results => IsSignificant(results[PlatePrincipalStress.MaxPrincipal, PlatePlane.MidPlane], results[PlatePrincipalStress.MinPrincipal, PlatePlane.MidPlane], (this.mPlate.Material as IXRARIX.Data.Materials.Concrete).Fc))))
                 return null;
 
             return "Significant in-plane stresses were detected. The wall/slab design process does not consider in-plane stresses.";

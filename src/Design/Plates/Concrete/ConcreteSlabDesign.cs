@@ -7,12 +7,12 @@ using System;
 using System.Linq;
 using static IXRARIX.Core.Utility.FunctionalExtensions;
 using System.Collections.Generic;
-using static IXRARIX.Core.Utility.EnumUtility;
-using Plates = IXRARIX.Design.Plates.Results.Plates;
 using System.Threading;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public static class ConcreteSlabDesign
     {
         public static SlabDesignResult DesignReinforcement(

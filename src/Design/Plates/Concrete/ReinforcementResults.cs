@@ -1,5 +1,7 @@
 namespace IXRARIX.Design.Plates.Concrete
 {
+   // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+   using IXRARIX.Core.Utility;
    using System;
    using System.Collections.Generic;
    using System.Collections.Immutable;

@@ -8,6 +8,8 @@ using IXRARIX.Design.Results;
 
 namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching
 {
+    // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Holds every per-case check for one support or group and reports the one with the highest
     /// ratio as its governing result.
