@@ -56,7 +56,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
             {
                 // Only Linear plate loads belong here; other plate load types are reported by
                 // their own tables.
-                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == Load.PlateLoadType.Linear));
+                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == FEA.Load.PlateLoadType.Linear));
                 foreach (var l in sCaseLoads)
                 {
                     hadAny = true;
@@ -102,7 +102,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
         /// </summary>
         public override bool IsAvailableForProject(IReadOnlyVAProject project)
         {
-            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == Load.PlateLoadType.Linear);
+            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == FEA.Load.PlateLoadType.Linear);
         }
     }
 }

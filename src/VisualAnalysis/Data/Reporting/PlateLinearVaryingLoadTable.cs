@@ -58,7 +58,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 
             foreach (var sCase in report.LoadedCases)
             {
-                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == Load.PlateLoadType.LinearMesh));
+                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == FEA.Load.PlateLoadType.LinearMesh));
                 foreach (var l in sCaseLoads)
                 {
                     hadAny = true;
@@ -110,7 +110,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
         /// </summary>
         public override bool IsAvailableForProject(IReadOnlyVAProject project)
         {
-            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == Load.PlateLoadType.LinearMesh);
+            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == FEA.Load.PlateLoadType.LinearMesh);
         }
     }
 }

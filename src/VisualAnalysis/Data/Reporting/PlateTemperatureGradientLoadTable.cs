@@ -43,7 +43,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 
             foreach (var sCase in report.LoadedCases)
             {
-                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == Load.PlateLoadType.ThermalGradient));
+                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == FEA.Load.PlateLoadType.ThermalGradient));
                 foreach (var l in sCaseLoads)
                 {
                     hadAny = true;
@@ -69,7 +69,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
         /// </summary>
         public override bool IsAvailableForProject(IReadOnlyVAProject project)
         {
-            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == Load.PlateLoadType.ThermalGradient);
+            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == FEA.Load.PlateLoadType.ThermalGradient);
         }
     }
 }

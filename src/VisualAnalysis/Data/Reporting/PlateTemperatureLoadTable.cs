@@ -43,7 +43,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 
             foreach (var sCase in report.LoadedCases)
             {
-                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == Load.PlateLoadType.TemperatureChange));
+                var sCaseLoads = report.PlateLoads(sCase).Where(l => (l.LoadType == FEA.Load.PlateLoadType.TemperatureChange));
                 foreach (var l in sCaseLoads)
                 {
                     hadAny = true;
@@ -68,7 +68,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
         /// </summary>
         public override bool IsAvailableForProject(IReadOnlyVAProject project)
         {
-            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == Load.PlateLoadType.TemperatureChange);
+            return project.LoadManager.LoadedCases.SelectMany(lc => lc.PlateLoads).Any(l => l.LoadType == FEA.Load.PlateLoadType.TemperatureChange);
         }
     }
 }

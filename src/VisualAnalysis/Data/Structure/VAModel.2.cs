@@ -446,18 +446,18 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 		}
 
 		public void TrimMembers(Change change) {
-			if (!Members.Any(mem => mem.Selected)) {
+			if (!Members.Any(mem => mem.IsSelected)) {
 				change.ErrorMsg = "Please select members to trim.";
 				return;
 			}
 			// The check covers every member, not just the selected ones, so any tapered member
 			// anywhere blocks trimming.
-			if (Members.Any(mem => mem.IsTaper)) {
+			if (Members.Any(mem => mem.IsTapered)) {
 				change.ErrorMsg = "Tapered members cannot be trimmed."; 
 				return;
 			}
 			bool pointsFound = false; // use for message later
-			foreach (var member1 in Members.Where(m => m.Selected)) {
+			foreach (var member1 in Members.Where(m => m.IsSelected)) {
 				// trim with respect to all other members
 				var list = FindMemberTrimmingPoints(member1, change);
 				if (list.Any()) {

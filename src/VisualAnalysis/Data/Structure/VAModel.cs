@@ -290,7 +290,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 			}
 
 			// Second, check members, by adding a supported end point of each member.
-			foreach ( Member member in Members.Where ( m => m.Selected ) )
+			foreach ( Member member in Members.Where ( m => m.IsSelected ) )
 			{
 				// node on the positive side of the member axis
 				if ( member.Node1.IsSupportedIn ( direction ) || HasSpringSupportAt ( member.Node1, direction ) )
@@ -318,7 +318,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 			}
 
 			// Third, check plates, by adding adjacent points of a plate's boundary where corresponding dofs are supported.
-			foreach ( Plate plate in mPlates.Where ( p => p.Selected ) )
+			foreach ( Plate plate in mPlates.Where ( p => p.IsSelected ) )
 			{
 				// found list of supported nodes on the boundary of the plate
 				List<int> supportedNodesOnBoundary = new List<int> ();
@@ -352,7 +352,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 			}
 
 			// Fouth, check areaSides, by adding all corners of the side when it's supported.
-			foreach ( AreaSide side in AreaSides.Where ( s => s.Selected ) )
+			foreach ( AreaSide side in AreaSides.Where ( s => s.IsSelected ) )
 			{
 				if ( side.Support.IsSupportedIn ( direction ) )
 				{
