@@ -13,10 +13,12 @@ namespace IXRARIX.VisualAnalysis.Data
     /// </summary>
     public class AnalysisResult : IPipelineResult
     {
-        private readonly TaskInfo mTaskInfo;
+        private readonly AnalysisTaskInfo mTaskInfo;
         private readonly IReadOnlyList<ResultCase> mResults;
 
-        public TaskInfo TaskInfo => mTaskInfo;
+        public AnalysisTaskInfo TaskInfo => mTaskInfo;
+
+        TaskInfo IPipelineResult.TaskInfo => mTaskInfo;
 
         public IReadOnlyList<ResultCase> Results => mResults;
 
@@ -37,7 +39,7 @@ namespace IXRARIX.VisualAnalysis.Data
         /// </summary>
         private AnalysisResult(AnalysisResult toCopy, PipelineLog log)
         {
-            mTaskInfo = toCopy.TaskInfo.WithLog(log);
+            mTaskInfo = (AnalysisTaskInfo)toCopy.TaskInfo.WithLog(log);
             mResults = toCopy.Results;
         }
 

@@ -768,7 +768,7 @@ namespace IXRARIX.VisualAnalysis.Data
         private void CheckOffsets(int line, MemberLoadType loadType, double startOffset, double endOffset, double length)
         {
             string potentialError = null;
-            if (loadType == MemberLoadType.Concentrated)
+            if (loadType == MemberLoadType.SinglePoint)
             {
                 potentialError = DoubleUtility.Equals(startOffset, endOffset) ? null
                     : "Start and end offsets must be the same";

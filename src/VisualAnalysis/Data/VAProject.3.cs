@@ -54,7 +54,7 @@ namespace IXRARIX.VisualAnalysis.Data
             }
             // Captured before the parent is removed so each child can receive copies of the
             // parent's loads.
-            IEnumerable<Load> plateLoads = LoadManager.Loads.Where(l => l.Parent == p);
+            IEnumerable<Load> plateLoads = LoadManager.Loads.Where(l => l.DataElement == p);
             var p1 = p.ReferencedNode(0);
             var p2 = p.ReferencedNode(1);
             var p3 = p.ReferencedNode(2);
@@ -355,7 +355,7 @@ namespace IXRARIX.VisualAnalysis.Data
             }
         }
 
-        public void RegisterNewObject(BaseData obj, Change change)
+        public void RegisterNewObject(BaseData obj, Change change = null)
         {
             // Ids increase strictly and are never reused.
             obj.PrivateProjectSetID(++mNextID);

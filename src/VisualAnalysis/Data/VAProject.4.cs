@@ -442,7 +442,7 @@ namespace IXRARIX.VisualAnalysis.Data
             Foundation f;
             // Design runs only when exactly one foundation is selected. No selection, or several,
             // returns an error change that is never passed to FinishChange.
-            if (mModel.Foundations.SingleOrFalse(fnd => fnd.Selected, out f))
+            if (mModel.Foundations.SingleOrFalse(fnd => fnd.IsSelected, out f))
             {
                 var designResult = new Change(ChangeType.Data);
                 var template = VisualFoundation.Design(this, f, designResult);

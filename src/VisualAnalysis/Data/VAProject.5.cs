@@ -12,7 +12,6 @@ using IXRARIX.VisualAnalysis.Data.Design;
 using IXRARIX.VisualAnalysis.Data.Design.Connections;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
-using Unit = IXRARIX.VisualAnalysis.Data.Loads.Unit;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Management;
 

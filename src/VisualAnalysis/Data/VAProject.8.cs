@@ -65,6 +65,16 @@ namespace IXRARIX.VisualAnalysis.Data
                 mModel = model;
                 mCriteria = criteria;
             }
+
+            /// <summary>
+            /// A copy of the project's criteria and model, which background work reads while the
+            /// project goes on changing.
+            /// </summary>
+            public Clone(VAProject project)
+            {
+                mCriteria = project.mCriteria.DeepClone();
+                mModel = project.mModel.DeepClone(new VAReadReference(), mCriteria);
+            }
         }
 
         #endregion

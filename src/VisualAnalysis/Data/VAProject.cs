@@ -249,7 +249,7 @@ namespace IXRARIX.VisualAnalysis.Data
                     List<Member> members = new List<Member>();
                     foreach (Member mem in copyInformation.CopyToMembers())
                     {
-                        if (source.LoadType == MemberLoadType.Concentrated)
+                        if (source.LoadType == MemberLoadType.SinglePoint)
                         {
                             // A concentrated load whose offset lies beyond this member's length is
                             // not copied to it; the other target members still receive it.

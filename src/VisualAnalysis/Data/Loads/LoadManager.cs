@@ -1237,7 +1237,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         /// <summary>
         /// Copies of the loads go into each of the cases, on the same objects.
         /// </summary>
-        public void CopyLoadsToOtherCases(IEnumerable<Load> loads, IEnumerable<ServiceCase> toCases, CancelTaskProgress progress, Change change,
+        public void CopyLoadsToOtherCases(IEnumerable<Load> loads, IEnumerable<LoadCase> toCases, CancelTaskProgress progress, Change change,
             out bool wasSuperimposed)
         {
             Debugging.AssertObject(toCases, "cases sent to LoadManager.CopyLoadsToOtherCases");
