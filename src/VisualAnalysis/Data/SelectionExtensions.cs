@@ -34,6 +34,19 @@ namespace IXRARIX.VisualAnalysis.Data
             project.AllSelectableObjects.Selected();
 
         /// <summary>
+        /// Adds the objects to the selection; each one that was not selected yet is recorded as
+        /// modified in the change.
+        /// </summary>
+        public static void SelectMore(this IXRARIX.Data.Management.Change change, IEnumerable<BaseData> objects)
+        {
+            foreach (var item in objects.Where(o => !o.IsSelected))
+            {
+                item.PrivateProjectSelect(BaseData.SelectAction.Set);
+                change.Modify(item);
+            }
+        }
+
+        /// <summary>
         /// Builds the list at once, so later changes to selection do not alter what the caller got.
         /// </summary>
         private static List<T> Selected<T>(this IEnumerable<T> all) where T : BaseData =>
@@ -43,7 +56,7 @@ namespace IXRARIX.VisualAnalysis.Data
         /// The order is model, loads, results, design, then notes, and callers that walk the list
         /// see items in that order.
         /// </summary>
-        public static List<BaseData> GetAllSelectableObjects(IReadOnlyVAProject project)
+        public static List<BaseData> GetAllSelectableObjects(this IReadOnlyVAProject project)
         {
             var l = new List<BaseData>();
             l.AddRange(project.Model.AllSelectableObjects);
@@ -58,7 +71,7 @@ namespace IXRARIX.VisualAnalysis.Data
         /// Gathers every per-object result from all result cases, grouped by kind rather than by
         /// case.
         /// </summary>
-        public static List<BaseData> GetAllAllSelectableResultObjects(IReadOnlyVAProject project)
+        public static List<BaseData> GetAllAllSelectableResultObjects(this IReadOnlyVAProject project)
         {
             var l = new List<BaseData>();
             l.AddRange(project.Results.SelectMany(r => r.NodeResults));
