@@ -410,6 +410,10 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 bad(Springs, s => s.Node.Location, null) ?? bad(Cables, c=> c.Location, null) ??
                 bad(Areas, a => a.GetPointOnBoundary(0.0, 0.0, 0.5, true), "areas") ?? bad(AreaSides, a => a.Area.GetPointOnBoundary(0.0, 0.0, 0.5, true), "sides") ??
                 bad(Vertices, v => v, "vertices");
+
+            // Renames one collection by the location of each object; null when it succeeds.
+            string bad<T>(IEnumerable<T> collection, Func<T, IPoint3D> location, string typeName) where T : BaseData, new()
+                => Rename.Run(renamer, collection, location, change, typeName);
         }
 
         public IEnumerable<string> RenameOptions()
