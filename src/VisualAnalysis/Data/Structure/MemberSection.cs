@@ -43,7 +43,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         public static MemberSection CreateDefault(ShapeSource source)
         {
             // Builds the default section from the default shape of the given source.
-            return new MemberSection(source.CreateDefault());
+            return new MemberSection(ShapeSourceExtensions.CreateDefault(source));
         }
 
         /// <summary>
@@ -290,7 +290,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         {
             BaseParametricShape ret = null;
             // Returns null unless the source is parametric and the clone has the expected type.
-            if (mShape.Source == ShapeSource.Parameteric)
+            if (mShape.Source == ShapeSource.StandardParametric)
                 ret = mShape.CloneIfMutable() as BaseParametricShape;
 
             return ret;
