@@ -569,7 +569,7 @@ namespace IXRARIX.VisualAnalysis.Data
       {
         return HaveDesignLevel
           && mCriteria.AutoGroupMembers
-          && (Design.DesignGroups.Any(g => g.Members.Count == 0) || Design.HaveUngroupedMembers);
+          && (Design.DesignGroups.Any(g => g.Count == 0) || Design.HaveUngroupedMembers);
       }
     }
 
@@ -580,7 +580,7 @@ namespace IXRARIX.VisualAnalysis.Data
         return HaveDesignLevel
             && LicenseeInformation.VALevel != ProductLevel.TwoDDesign
             && mCriteria.AutoGroupPlates
-            && (Design.DesignMeshes.Any(m => m.Plates.Count == 0) || Design.HaveUngroupedPlates);
+            && (Design.DesignMeshes.Any(m => m.Count == 0) || Design.HaveUngroupedPlates);
       }
     }
 
@@ -590,7 +590,7 @@ namespace IXRARIX.VisualAnalysis.Data
       {
         return HaveDesignLevel
             && mCriteria.AutoConnections
-            && (Design.ConnectionGroups.Any(g => g.Connections.Count == 0) || Design.HaveUngroupedConnections);
+            && (Design.ConnectionGroups.Any(g => g.Count == 0) || Design.HaveUngroupedConnections);
       }
     }
 
