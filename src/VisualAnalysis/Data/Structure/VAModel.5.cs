@@ -834,8 +834,8 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         {
             // store objects to be serialized
             var project = new VAReadReference();
-            AllSelectableObjects.ToList().ForEach(a => project.AddStructureObject(a));
-            GetAllMaterials().ForEach(m => project.AddMaterial(m));
+            AllSelectableObjects.ToList().ForEach(a => project.SetObject(a));
+            GetAllMaterials().ForEach(m => project.SetMaterial(m));
             return project;
         }
 
