@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Reporting;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.UI.Inspector;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;

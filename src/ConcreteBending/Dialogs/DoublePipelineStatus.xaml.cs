@@ -1,6 +1,6 @@
 using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data.Pipeline.DoublePipeline;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data.Reporting;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
 using System;

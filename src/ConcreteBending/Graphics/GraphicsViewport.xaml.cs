@@ -18,7 +18,7 @@ namespace IXRARIX.ConcreteBending.Graphics
     using IXRARIX.ConcreteBending.Data.Structure;
     using IXRARIX.ConcreteBending.Data.Loads;
     using IXRARIX.ConcreteBending.Management;
-    using IXRARIX.ConcreteBending.Management.CB;
+    using static IXRARIX.ConcreteBending.Management.CB;
     using IXRARIX.UI.Graphics;
     using IXRARIX.ConcreteBending.Graphics.Layers.Results;
     using IXRARIX.ConcreteBending.Data.Results;

@@ -6,7 +6,7 @@ using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Interfaces;
 using static IXRARIX.UI.Graphics.BaseGraphics;
 

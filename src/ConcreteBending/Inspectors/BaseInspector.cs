@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Model;
 using IXRARIX.Data;
 using IXRARIX.UI.Inspector;

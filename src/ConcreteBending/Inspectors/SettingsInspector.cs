@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using System.Windows;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels;
 using IXRARIX.Data.Materials;
 using IXRARIX.ConcreteBending.Data;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using static IXRARIX.ConcreteBending.Management.CB.Controller;
 
 namespace IXRARIX.ConcreteBending.Validation

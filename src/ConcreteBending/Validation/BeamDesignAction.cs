@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data.Design.Beams;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Design.Members.Results;
 
 using System;

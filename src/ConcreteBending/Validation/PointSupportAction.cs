@@ -1,4 +1,4 @@
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Data.Structure;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using System;

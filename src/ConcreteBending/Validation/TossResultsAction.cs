@@ -1,5 +1,5 @@
 using IXRARIX.UI.Validation;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using System.Collections.Generic;
 
 namespace IXRARIX.ConcreteBending.Validation

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.UI.Validation;
 

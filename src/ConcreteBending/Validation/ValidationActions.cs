@@ -1,4 +1,4 @@
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.UI.Validation;
 
 namespace IXRARIX.ConcreteBending.Validation

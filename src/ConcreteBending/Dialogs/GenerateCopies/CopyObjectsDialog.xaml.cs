@@ -3,7 +3,7 @@ using System.Windows;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Utilities;
 using IXRARIX.UI.Graphics;

@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Loads;
 using System;
 using System.Collections;

@@ -11,7 +11,7 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.ConcreteBending.Graphics.ViewModel;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Management;

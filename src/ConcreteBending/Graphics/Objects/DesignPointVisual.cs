@@ -1,6 +1,6 @@
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.UI.Graphics;
 using System.Collections.Generic;

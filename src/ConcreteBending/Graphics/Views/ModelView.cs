@@ -4,7 +4,7 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Dialogs;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Graphics.Helpers;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Graphics.Objects;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Geometry;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Plotting;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using IXRARIX.ConcreteBending.Data.Design.Beams;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.UI.Dialogs;

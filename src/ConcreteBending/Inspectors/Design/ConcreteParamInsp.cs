@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 
 namespace IXRARIX.ConcreteBending.Inspectors.Design
 {

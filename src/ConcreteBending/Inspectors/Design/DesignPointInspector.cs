@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;

@@ -4,7 +4,7 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Loads;
 using IXRARIX.Core.Interfaces.Inspector;
 using IXRARIX.Data;

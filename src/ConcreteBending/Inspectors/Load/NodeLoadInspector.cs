@@ -4,7 +4,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Load
   using System.Collections.Generic;
   using IXRARIX.UI.Inspector;
   using IXRARIX.Data;
-  using IXRARIX.ConcreteBending.Management.CB;
+  using static IXRARIX.ConcreteBending.Management.CB;
   using IXRARIX.ConcreteBending.Data.Loads;
   using IXRARIX.ConcreteBending.Data;
   using IXRARIX.ConcreteBending.Filters;

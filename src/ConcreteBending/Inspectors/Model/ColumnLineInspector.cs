@@ -2,7 +2,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Model
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Management.CB;
+    using static Management.CB;
     using UI.Inspector;
     using ViewModels = Management.ViewModels.Model;
 

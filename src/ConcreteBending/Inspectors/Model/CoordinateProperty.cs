@@ -7,7 +7,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Model
     using Core.Utility;
     using Data;
     using IXRARIX.Data;
-    using Management.CB;
+    using static Management.CB;
     using Core = Core.Utility.Reflection;
     using ViewModels = Management.ViewModels.Model;
 

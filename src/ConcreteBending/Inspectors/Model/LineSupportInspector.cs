@@ -1,6 +1,6 @@
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Filters.ModelFilter;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Data;
 
 namespace IXRARIX.ConcreteBending.Inspectors.Model

@@ -6,7 +6,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Model
     using Data.Structure;
     using Filters.ModelFilter;
     using IXRARIX.Data;
-    using Management.CB;
+    using static Management.CB;
     using UI.Inspector;
     using ViewModels = Management.ViewModels.Model;
 

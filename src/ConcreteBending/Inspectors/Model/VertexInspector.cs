@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Model;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Interfaces.Inspector;

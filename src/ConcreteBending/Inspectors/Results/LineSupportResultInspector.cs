@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;

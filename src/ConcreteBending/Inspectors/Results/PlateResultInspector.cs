@@ -4,7 +4,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
   using System.Linq;
   using IXRARIX.ConcreteBending.Management.ViewModels.Results;
   using IXRARIX.Data;
-  using IXRARIX.ConcreteBending.Management.CB;
+  using static IXRARIX.ConcreteBending.Management.CB;
   using IXRARIX.ConcreteBending.Data;
   using IXRARIX.ConcreteBending.Data.Results;
   using IXRARIX.ConcreteBending.Filters;

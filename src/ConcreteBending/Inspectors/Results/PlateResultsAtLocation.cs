@@ -10,7 +10,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
   using System.Linq;
   using IXRARIX.Data;
   using IXRARIX.Core.Utility.Reflection;
-  using IXRARIX.ConcreteBending.Management.CB;
+  using static IXRARIX.ConcreteBending.Management.CB;
   using IXRARIX.ConcreteBending.Filters;
 
   /// <summary>

@@ -5,7 +5,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
   using IXRARIX.Data;
   using IXRARIX.ConcreteBending.Data;
   using IXRARIX.ConcreteBending.Data.Results;
-  using IXRARIX.ConcreteBending.Management.CB;
+  using static IXRARIX.ConcreteBending.Management.CB;
   using IXRARIX.ConcreteBending.Filters;
   using IXRARIX.ConcreteBending.Management.ViewModels.Results;
 

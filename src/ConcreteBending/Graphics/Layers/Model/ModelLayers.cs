@@ -7,7 +7,7 @@ using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Management.CB;
+using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Data.Load;
 using IXRARIX.UI.Graphics;
 
