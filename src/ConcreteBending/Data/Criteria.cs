@@ -8,13 +8,11 @@ using IXRARIX.Data;
 using IXRARIX.Data.Load;
 using IXRARIX.Design.Members;
 using IXRARIX.FEA.LoadGeneration;
-using IXRARIX.ConcreteBending.Model;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Data.Structure.ModelBoundary;
+using static IXRARIX.ConcreteBending.Data.Structure.ModelBoundary;
 using ILoadCriteria = IXRARIX.FEA.LoadGeneration.ILoadCriteria;
-using ICombinationCriteria = IXRARIX.Data.Load.ICombinationCriteria;
 
 namespace IXRARIX.ConcreteBending.Data
 {

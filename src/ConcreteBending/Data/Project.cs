@@ -4037,9 +4037,9 @@ namespace IXRARIX.ConcreteBending.Data
         private void writeMemberShape(ref XElement xE, LoadPoint pMember)
         {
             XElement xE1Shape = new XElement("ConnectionShape");
-            // A null shape is written as a rectangle; every other non-rectangular shape is written
+            // A rectangle is written as a rectangle; every other shape is written
             // as a circle.
-            if (pMember.Shape == LoadPointShape.Rectangle || pMember.Shape == LoadPointShape.Null)
+            if (pMember.Shape == LoadPointShape.Rectangle)
             {
                 double width = pMember.Width;
                 double height = pMember.Height;

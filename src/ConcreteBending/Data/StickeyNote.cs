@@ -8,7 +8,6 @@ using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Report;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Data.Structure.Analysis;
 
 namespace IXRARIX.ConcreteBending.Data
 {

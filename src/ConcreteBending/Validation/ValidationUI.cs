@@ -4,9 +4,6 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Preferences;
-using IXRARIX.Data.Preferences.Layout;
-using IXRARIX.Data.Preferences.Layout.Window;
-using IXRARIX.Data.Preferences.Viewport;
 using System.IO;
 
 namespace IXRARIX.ConcreteBending.Validation

@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.Core.Pipeline;
-using IXRARIX.Core.Task;
 using IXRARIX.Core.Utility;
 using IPipelineResult = IXRARIX.Core.Pipeline.IPipelineResult;
 using TaskInfo = IXRARIX.Core.Pipeline.TaskInfo;

@@ -162,7 +162,7 @@ namespace IXRARIX.ConcreteBending.Data.Analysis
           }
         }
 
-        if (member.Source == MemberSource.Manual)
+        if (member.Source == MemberSource.Beam)
         {
           var feaMembers = member.ToFEA(lookup, ratios, mModel.Thickness(member), mModel.Concrete, mModelCriteria.ConcreteEFactor);
           // Split members get "_0", "_1", ... suffixes so each segment has a distinct ProductID.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using IXRARIX.ConcreteBending.DesignConfiguration;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.ConcreteBending.Data.Design

@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics.Contracts;
 using System.Linq;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Blocks;
 using IXRARIX.Design.Members.Concrete;
-using IXRARIX.Design.Plates.SOG;
 
 namespace IXRARIX.ConcreteBending.Data.Design
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design.Plates;
-using IXRARIX.Core.Innovation.OuterRepeat;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 using IXRARIX.Design.Members;

@@ -100,7 +100,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
                 double pu = rc.PointSupportResults.Where(p => p != null && punchBoundary.IsPointContained(p.ModelObject, true)).Sum(r => r.ForceZ) +
                                     rc.LineSupportResults.Where(l => l != null).Sum(lr => punchBoundary.Intersect(lr.ModelObject).Sum(i => i.Length) / lr.ModelObject.Length * lr.ForceZ);
                 var ext = 0d;
-                if (mProjectType == ETProjectType.NLBuilding)
+                if (mProjectType == ETProjectType.UseSelfWeight)
                 {//Calculate self weight
                     var p = punchBoundary.Centroid;
                     var area = mDataModel.Boundary.AreaAt(p);

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using IXRARIX.Core.Mesher;
-using IXRARIX.ConcreteBending.Data.Design.Data;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Data.TwoD;

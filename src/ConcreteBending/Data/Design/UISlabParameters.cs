@@ -1,10 +1,7 @@
-using IXRARIX.ConcreteBending.Utilities;
-using IXRARIX.Core.Base;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Sections;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Design.Plates.Concrete;
 using System;

@@ -9,23 +9,19 @@ using System.Windows.Media.Media3D;
 using System.Xml.Linq;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Analysis;
-using IXRARIX.ConcreteBending.Drawing;
 using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.Core;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Graphics.ThreeD;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Load;
-using IXRARIX.Math.LinearEquations;
 using IXRARIX.FEA.Model;
 using IXRARIX.FEA.Load;
 using PointLoad = IXRARIX.ConcreteBending.Data.Loads.PointLoad;
 using MemberLoad = IXRARIX.ConcreteBending.Data.Loads.MemberLoad;
-using PlateLoad = IXRARIX.ConcreteBending.Data.Loads.PlateLoad;
 using Member = IXRARIX.ConcreteBending.Data.Structure.Member;
 
 namespace IXRARIX.ConcreteBending.Data.Loads

@@ -6,7 +6,6 @@ using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Load;
-using IXRARIX.Data.V9Support;
 
 namespace IXRARIX.ConcreteBending.Data.Loads
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Data.Structure.ModelBoundary;
+using static IXRARIX.ConcreteBending.Data.Structure.ModelBoundary;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Mesher;

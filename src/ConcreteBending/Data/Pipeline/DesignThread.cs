@@ -1,13 +1,7 @@
 using IXRARIX.ConcreteBending.Data.Design;
-using IXRARIX.ConcreteBending.Data.Header;
-using IXRARIX.ConcreteBending.Data.ReportGeneration;
-using IXRARIX.ConcreteBending.Data.ReportGeneration.Results;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
-using IXRARIX.ConcreteBending.MainShell.Design;
-using IXRARIX.ConcreteBending.MainShell.Design.DesignResults;
-using IXRARIX.Core.Interfaces.Engineering.Materials;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 using System.Threading;

@@ -1,10 +1,8 @@
 using Ab3d.Visuals;
-using IXRARIX.ConcreteBending.Data.Admin;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Meshing;
 using IXRARIX.ConcreteBending.Data.Pipeline.DoublePipeline;
-using IXRARIX.ConcreteBending.Data.Pipeline.ValidationTasks;
 using IXRARIX.ConcreteBending.Data.Stability;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;

@@ -1,6 +1,4 @@
-using IXRARIX.ConcreteBending.Data.ReportGeneration;
 using IXRARIX.ConcreteBending.Data.Stability;
-using IXRARIX.ConcreteBending.MainShell.Design.DesignResults;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 using System;

@@ -3,9 +3,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
     using IXRARIX.ConcreteBending.Data.Design.Beams;
     using IXRARIX.ConcreteBending.Data.Design.Plates;
     using IXRARIX.ConcreteBending.Data.Loads;
-    using IXRARIX.ConcreteBending.Data.ProjectSettings;
     using IXRARIX.ConcreteBending.Data.Results;
-    using IXRARIX.ConcreteBending.Data.ServiceCases;
     using IXRARIX.ConcreteBending.Data.Structure;
     using IXRARIX.Core.Utility;
     using IXRARIX.Data;
@@ -274,8 +272,8 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
                 Member member = dataObject as Member;
                 Debugging.CheckCondition(member != null);
                 if (member != null) {
-                    // Any source other than FromAnalysis is treated as a column.
-                    if (member.Source != MemberSource.FromAnalysis) {
+                    // Any source other than Beam is treated as a column.
+                    if (member.Source != MemberSource.Beam) {
                         return typeof(Column);
                     } else {
                         return typeof(Beam);

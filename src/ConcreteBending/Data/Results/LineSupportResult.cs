@@ -2,7 +2,6 @@ using System;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using IXRARIX.FEA.Loads.Nodal;
 
 namespace IXRARIX.ConcreteBending.Data.Results
 {

@@ -4,12 +4,10 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Engineering.SectionProperties;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Results;
-using IXRARIX.FEA.Loads.Moving;
 using System.Collections.Immutable;
 
 namespace IXRARIX.ConcreteBending.Data.Results

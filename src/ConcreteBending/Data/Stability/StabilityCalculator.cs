@@ -7,7 +7,6 @@ namespace IXRARIX.ConcreteBending.Data.Stability
     using IXRARIX.ConcreteBending.Data.Structure;
     using IXRARIX.ConcreteBending.Data.Structure.Model;
     using IXRARIX.ConcreteBending.Data.Loads;
-    using IXRARIX.Core.Parsing;
     using IXRARIX.Core.Utility;
     using IXRARIX.Data.Report;
     using IXRARIX.Data.Load;

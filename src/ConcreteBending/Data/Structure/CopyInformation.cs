@@ -1,21 +1,13 @@
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Units.Quantities;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
-using IXRARIX.Data.Members;
-using IXRARIX.Data.Types;
-using IXRARIX.Database;
-using IXRARIX.Design.List;
-using IXRARIX.Geometry.Boundaries.OuterBoundaries;
-using IXRARIX.Geometry.Elements;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.Data.Wizard;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {

@@ -11,7 +11,7 @@ using IXRARIX.Data;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes.Parametric;
 using IXRARIX.FEA.Model;
-using Model = IXRARIX.FEA.Model;
+using FEAModel = IXRARIX.FEA.Model;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {
@@ -228,7 +228,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
                 double[,] transform = new double[3,3];
                 // The trial roll of π/2 only decides the sign. The final Beta is ±π/2, picked so
                 // the local Y axis points the same way for any node order.
-                Model.Member.MemberTransformationMatrix(mReferencedNode1, mReferencedNode2, 0.5 * Math.PI, transform);
+                FEAModel.Member.MemberTransformationMatrix(mReferencedNode1, mReferencedNode2, 0.5 * Math.PI, transform);
                 // Beta is read again by GetTransformationMatrix, so the LocalX/Y/Z axes all depend
                 // on this sign choice.
                 return transform[1, 2] < 0.0 ? -0.5 * Math.PI : 0.5 * Math.PI;
@@ -490,7 +490,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             return Orientation.HBrace;
         }
 
-        internal IReadOnlyList<Model.Member> ToFEA(Func<IPoint3D, Model.Node> getNode, 
+        internal IReadOnlyList<FEAModel.Member> ToFEA(Func<IPoint3D, FEAModel.Node> getNode, 
                                                    IEnumerable<double> intermediateNodes, 
                                                    double slabThickness, Concrete material, double eFactor)
         {
@@ -504,9 +504,9 @@ namespace IXRARIX.ConcreteBending.Data.Structure
                 feaMaterial, feaSection)).ToList();
         }
 
-        private Model.Member MakeFEAMember(Model.Node node1, Model.Node node2, Model.Material material, MemberShape section)
+        private FEAModel.Member MakeFEAMember(FEAModel.Node node1, FEAModel.Node node2, FEAModel.Material material, MemberShape section)
         {
-            return new Model.Member(Name, node1, node2, material, section, EndReleases.None, 
+            return new FEAModel.Member(Name, node1, node2, material, section, EndReleases.None, 
                 OneWayAction.Normal, Beta, 0.0, 0.0, 1.0, 1.0, 1.0, 1.0, 1.0, null, null);
         }
 
@@ -545,19 +545,19 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             
         }
 
-        private Model.Material ToFEAMaterial(Concrete concrete, double eFactor, double slabThickness)
+        private FEAModel.Material ToFEAMaterial(Concrete concrete, double eFactor, double slabThickness)
         {
-            return new Model.Material(concrete.ShortName, concrete.E*eFactor, concrete.Nu, concrete.Alpha, 
+            return new FEAModel.Material(concrete.ShortName, concrete.E*eFactor, concrete.Nu, concrete.Alpha, 
                                 AdjustedDensity(slabThickness, concrete.Gamma));
         }
-        private IReadOnlyList<Tuple<Model.Node, Model.Node>> Segments(IEnumerable<double> ratios, Func<IPoint3D, Model.Node> getNode)
+        private IReadOnlyList<Tuple<FEAModel.Node, FEAModel.Node>> Segments(IEnumerable<double> ratios, Func<IPoint3D, FEAModel.Node> getNode)
                     {
-            List<Tuple<Model.Node, Model.Node>> pairs = new List<Tuple<Model.Node, Model.Node>>();
+            List<Tuple<FEAModel.Node, FEAModel.Node>> pairs = new List<Tuple<FEAModel.Node, FEAModel.Node>>();
 
             // Both end nodes are resolved once up front; every segment chains from rover, so the
             // last pair always closes at the end node.
-            Model.Node rover = getNode(mReferencedNode1);
-            Model.Node end = getNode(mReferencedNode2);
+            FEAModel.Node rover = getNode(mReferencedNode1);
+            FEAModel.Node end = getNode(mReferencedNode2);
 
             // Ratios are taken in the order given, so they must be ascending; an out-of-order
             // ratio would produce a segment that runs backwards along the member.
@@ -571,7 +571,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
                     continue;
                 }
 
-                Model.Node next = getNode(this.PointAtRatio(ratio));
+                FEAModel.Node next = getNode(this.PointAtRatio(ratio));
                 // getNode may return an already existing node for a nearby point, so duplicates of
                 // the current or end node are dropped rather than producing a member whose two
                 // ends are the same node.
@@ -684,7 +684,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         private double[,] GetTransformationMatrix()
         {
             var transform = new double[3, 3];
-            Model.Member.MemberTransformationMatrix(mReferencedNode1, mReferencedNode2, Beta, transform);
+            FEAModel.Member.MemberTransformationMatrix(mReferencedNode1, mReferencedNode2, Beta, transform);
             return transform;
         }
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IXRARIX.Data;
-using IXRARIX.Data.Areas;
 using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering;
 using MoreLinq = IXRARIX.Core.Utility.MoreLinq;
-using IXRARIX.Core.Mason;
 using IXRARIX.Data.Materials;
 using IXRARIX.Core.Utility;
 

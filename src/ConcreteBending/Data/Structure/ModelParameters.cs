@@ -6,7 +6,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Materials;
-using IXRARIX.DataUtility;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {
@@ -49,8 +48,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 			switch (supportType)
 			{
 				case LineSupportType.Fixed:
-				case LineSupportType.Free:
-				case LineSupportType.SpecifiedK:
+				case LineSupportType.Pinned:
+				case LineSupportType.Spring:
 					return supportType.GetNiceName();
 				default:
 					throw new ArgumentOutOfRangeException(nameof(supportType), supportType, null);

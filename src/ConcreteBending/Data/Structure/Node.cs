@@ -4,16 +4,13 @@ using Drawing = System.Drawing;
 using System.Linq;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.MemberMesh;
-using IXRARIX.Core.Engineering.Reframing;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
-using IXRARIX.Data.Interfaces;
 using IXRARIX.FEA.Model;
-using Pub = IXRARIX.Core.Engineering.SpecBox.Publisher;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {

@@ -1,4 +1,3 @@
-using IXRARIX.ConcreteBending.Utility;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Geometry;

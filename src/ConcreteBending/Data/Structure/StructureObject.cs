@@ -1,6 +1,4 @@
-using IXRARIX.ConcreteBending.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Actions;
 using IXRARIX.FEA.Model;
 using System;
 using System.IO;

@@ -1,9 +1,7 @@
-using IXRARIX.Core.Utility.ComponentModel;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using IXRARIX.Data;
-using IXRARIX.Core.Utility.WPF;
 using IXRARIX.Core.Utility.Reflection;
 
 namespace IXRARIX.ConcreteBending.Data.Structure

@@ -1,11 +1,8 @@
 using IXRARIX.Core.Utility;
-using IXRARIX.Core.Graphics;
 using IXRARIX.Data;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Design.Members;
-using IXRARIX.Design.Forces;
-using IXRARIX.Design.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using System.IO;
 using IXRARIX.Design.Members.Results;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.ConcreteBending.Data.Design.Demands;
 using IXRARIX.ConcreteBending.Data.Results;
-using IXRARIX.Design.Core;
 using IXRARIX.Design.Model;
-using IXRARIX.Design.Plates.Controller;
 using IXRARIX.Design.Plates.Results;
 using IXRARIX.Design.Plates.Model;
 using IXRARIX.Core.Engineering.Plate;

@@ -8,7 +8,6 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
-using IXRARIX.Data.Materials.Concretes;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.Design.Plates.Model;

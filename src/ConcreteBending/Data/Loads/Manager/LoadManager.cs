@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Data.Structure.Imperfection;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;

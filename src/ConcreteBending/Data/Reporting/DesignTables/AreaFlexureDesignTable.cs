@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design.Plates;
-using IXRARIX.ConcreteBending.Data.Design.Plates.Flexure;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.IO;
-using IXRARIX.Core.Interfaces.WriteRead;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
 {

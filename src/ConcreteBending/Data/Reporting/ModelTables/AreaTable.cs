@@ -6,7 +6,6 @@ using IXRARIX.Data.Report;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using System.Linq;
-using UnitSet = IXRARIX.Data.Unit.UnitSet;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
 {
@@ -78,7 +77,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
                     tr.AddCell(column++, area.Mesh.Thickness);
                     // Self weight shows "Yes" only when it is enabled on the mesh and the project
                     // type is Building.
-                    tr.AddCell(column++, area.Mesh.IncludeSelfWeight && report.Project.Criteria.ProjectType == ETProjectType.Building ? "Yes" : "No");
+                    tr.AddCell(column++, area.Mesh.IncludeSelfWeight && report.Project.Criteria.ProjectType == ETProjectType.UseSelfWeight ? "Yes" : "No");
                     tr.AddCell(column++, report.Concrete.ShortName);
                     tr.AddCell(column++, area.SlabReinforcement.ReportReinforcement());
                 }

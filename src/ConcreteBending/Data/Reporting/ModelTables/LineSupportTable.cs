@@ -4,7 +4,6 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Report;
-using IXRARIX.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using System.Linq;

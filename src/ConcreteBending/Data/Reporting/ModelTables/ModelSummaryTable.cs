@@ -3,7 +3,6 @@ using System.Linq;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
-using IXRARIX.Data.Structure;
 using IXRARIX.Data.TwoD;
 using IXRARIX.ConcreteBending.Data.Loads;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
 using IXRARIX.Data;
-using IXRARIX.Data.Globals;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Report;
 using IXRARIX.Data.TwoD;

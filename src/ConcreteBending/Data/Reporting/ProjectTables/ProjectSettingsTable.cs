@@ -5,7 +5,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Design;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
 {

@@ -1,12 +1,10 @@
 using System;
-using IXRARIX.ConcreteBending.Database.ModelObjects.Results;
 using IXRARIX.ConcreteBending.Data.Results;
 
 using IXRARIX.Data.Report;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Data.BaseObjects;
 using System.Linq;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.ResultTables

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using IXRARIX.ConcreteBending.Database.ModelObjects.Results;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 

@@ -6,8 +6,6 @@ using IXRARIX.Data.Report;
 using IXRARIX.Core.Units;
 using IXRARIX.FEA.Results;
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Database;
-using IXRARIX.ConcreteBending.Database.ModelObjects.Results;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.ResultTables
 {

@@ -10,7 +10,6 @@ using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Loads;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.TwoD;

@@ -15,7 +15,6 @@ using IXRARIX.Core.Mesher;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
-using IXRARIX.Data.Loads;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Preferences;
@@ -1374,8 +1373,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                         //mesh issues
                         if (area1.Mesh.IncludeSelfWeight != area2.Mesh.IncludeSelfWeight)
                         {
-                            // Differing self weight only matters for vertical analysis projects.
-                            if (!handledMesh && mCriteria.ProjectType == ProjectType.VerticalAnalysis)
+                            // Differing self weight only matters for projects that use self weight.
+                            if (!handledMesh && mCriteria.ProjectType == ETProjectType.UseSelfWeight)
                             {
                                 handledMesh = true;
                                 all.Add("Boundaries overlap and also have different self weight settings.  The self weight settings must be the same to handle the overlap.");

@@ -1,0 +1,10 @@
+namespace IXRARIX.ConcreteBending.Data.Loads
+{
+    /// <summary>
+    /// Provides a read only view of the project's load cases, combinations and loads, for the
+    /// pipeline stages that run beside the user's edits.
+    /// </summary>
+    public interface IReadonlyLoadManager
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace IXRARIX.ConcreteBending.Data.Meshing
+{
+	/// <summary>
+	/// The mesh density the user picks; UserDefined keeps the element count as set.
+	/// </summary>
+	public enum MeshDensityType
+	{
+		Coarse,
+		Normal,
+		Fine,
+		UserDefined
+	}
+}
