@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Controls;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units.Support;
 
@@ -226,7 +225,7 @@ namespace IXRARIX.Core.Units
         /// </summary>
         /// <param name="u"></param>
         /// <returns></returns>
-        public static string showUnit(ETUnit u)
+        public static string showUnit(this ETUnit u)
         {
             Debugging.CheckCondition(mSystemIsInitialized);
             return mAvailableUnitStyles.CurrentStyle.UnitName(u);
