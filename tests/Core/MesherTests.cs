@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Mesher;
 using Xunit;
 
@@ -98,6 +99,25 @@ namespace ConcreteBending.Tests.Core
 			// centroid per triangle: a midpoint made twice would show as extra nodes.
 			var corners = quads.Nodes.Count(n => n.Mark != -1 && quads.Elements.Any(e => e.Node(2) == n));
 			Assert.Equal(corners + (corners + triangles) + triangles, quads.NodeCount);
+		}
+
+		[Fact]
+		public void Mesher3DJoinsAdjacentSlabsOnSharedNodes()
+		{
+			var left = Slab(0.5);
+			var right = new MeshArea(8, "Right", Polygon3D.TryConstructRectangle(10, 16, 0, 6), null, 0.2);
+			right.MeshElementMaximumArea = 0.5;
+			var mesher = new Mesher3D(new[] { left, right }, new IPoint3D[0], new IPoint3D[0], new ILine3D[0], 1e-4, Cartesian.Z, 100, false);
+			mesher.ProgressReporter = null;
+
+			Assert.True(mesher.MeshIt(null, out Mesh mesh));
+
+			Assert.Equal(57, mesh.Elements.Where(e => e.OwnerID == 7).Sum(e => e.Area), 9);
+			Assert.Equal(36, mesh.Elements.Where(e => e.OwnerID == 8).Sum(e => e.Area), 9);
+			// Each node on the common side is one node that elements of both slabs use.
+			var joint = mesh.Nodes.Where(n => Math.Abs(n.X - 10) < 1e-9).ToList();
+			Assert.True(joint.Count > 2);
+			Assert.All(joint, n => Assert.Equal(2, mesh.Elements.Where(e => e.CornerPoints.Contains(n)).Select(e => e.OwnerID).Distinct().Count()));
 		}
 	}
 }
