@@ -17,6 +17,17 @@ namespace IXRARIX.Design.Model
       {
          get { return mCasesAndFactors; }
       }
+      /// <summary>
+      /// Seismic and live content come from the load sources of the cases; a null case list means
+      /// no cases.
+      /// </summary>
+      public ParentCombination(string name, int resultTag, bool isSeismicOS, double? liveLoadReduction = null,
+         DeflectionCaseType deflectionType = DeflectionCaseType.Other, CombinationType combinationType = CombinationType.Strength,
+         bool constructionStage = false, IEnumerable<CombinationCase> cases = null)
+         : base(name, resultTag, AnySeismic(cases), isSeismicOS, AnyLive(cases), liveLoadReduction, deflectionType, combinationType, constructionStage)
+      {
+         mCasesAndFactors = cases?.ToList() ?? new List<CombinationCase>();
+      }
       private static bool AnySeismic(IEnumerable<CombinationCase> casesAndFactors)
       {
          return Any(casesAndFactors, LoadUtilities.IsSeismic);

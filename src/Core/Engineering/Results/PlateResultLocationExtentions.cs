@@ -15,7 +15,7 @@ namespace IXRARIX.Core.Engineering.Results
 	{
 		#region Forces
 
-		public static double CalcGlobalForce(IBasicPlateResultLocation location, PlateGlobalForce type, ImmutableTransformation transform)
+		public static double CalcGlobalForce(this IBasicPlateResultLocation location, PlateGlobalForce type, ImmutableTransformation transform)
 		{
 			switch (type)
 			{

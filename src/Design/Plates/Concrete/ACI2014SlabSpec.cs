@@ -649,7 +649,7 @@ namespace IXRARIX.Design.Plates.Concrete
                            ? null
                            : new SpecCapacity("The spacing between stirrups (" + input.Reinforcement.Spacing.ShowWithUnit(ETUnit.LENGTH_SMALL_UNIT) + ") exceeds the max allowed distance of d/2 = " + (0.5*slab.d).ShowWithUnit(ETUnit.LENGTH_SMALL_UNIT), ETUnit.FORCE_UNIT, "8.7.6.3");
             else
-                return new SpecCapacity("Stirrup reinforcement is not permitted when d < " + ETUnit.LENGTH_SMALL_UNIT.show(6.0) + ".", ETUnit.FORCE_UNIT, "22.6.7.1");
+                return new SpecCapacity("Stirrup reinforcement is not permitted when d < " + Unit.show(ETUnit.LENGTH_SMALL_UNIT, 6.0) + ".", ETUnit.FORCE_UNIT, "22.6.7.1");
         }
 
         private SpecCapacity VsDetailingShearStuds(TwoWayShearInput input, TwoWayShearSlab slab, double phiPunch, double Vu)

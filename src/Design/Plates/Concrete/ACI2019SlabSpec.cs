@@ -539,7 +539,7 @@ namespace IXRARIX.Design.Plates.Concrete
         /// <returns>The punching capacity of a direct shear check from PhiVc</returns>
         private static SpecCapacity PhiVcPunchingNoReinf(double phiPunch, IXRARIX.Data.Materials.Concrete concrete, PunchingLocation location, double d, double bo, double beta, bool neglectSizeEffect)
         {
-            var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, quiet: true);
+            var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, isLimitMax: true);
 
             var (lss, lssSpec) = ACI2019Spec.SizeEffectFactor(d, neglectSizeEffect);
 
@@ -567,7 +567,7 @@ namespace IXRARIX.Design.Plates.Concrete
 
         private static SpecCapacity PhiVcPunchingWithReinf(double phiPunch, IXRARIX.Data.Materials.Concrete concrete, PunchingReinforcement reinf, PunchingLocation location, double d, double bo, double beta, bool inner, bool neglectSizeEffect)
         {
-            var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, quiet: true);
+            var (sqrtFc, sqrtFcLimited) = ConcreteUtility.SqrtFcWithLimit(concrete.Fc, limit: 0.1, isLimitMax: true);
 
             var (lss, lssSpec) = SizeEffect();
 

@@ -168,10 +168,10 @@ namespace IXRARIX.Design.Plates.Concrete {
 			Debugging.AssertCondition(thickness > 0.0, "Thickness sent to CheckMinimumSteel must be positive");
 			Debugging.AssertObject(parameters, "parameters sent to CheckMinimumSteel cannot be null");
 
-			// A two-mat layout with all the minimum steel on one face, or with no face given for a
-			// wall, fails outright with a unity of 1.0.
+			// A two-mat layout with all the minimum steel on the bottom face fails outright with a
+			// unity of 1.0.
 			if (parameters.MinimumSteelOption != MinimumSteelOption.None && parameters.Reinforcement is TwoMatReinforcement) {
-				if (parameters.MinimumSteelPlacement == MinimumSteelPlacement.AllBottom || parameters.MinimumSteelPlacement == MinimumSteelPlacement.Wall_FaceUnspecified) {
+				if (parameters.MinimumSteelPlacement == MinimumSteelPlacement.AllBottom) {
 					return new CheckUnity(1.0, ETUnit.LENGTH_SMALL_UNIT, "ACI 7.12.2.2", "Must provide S/T reinforcement on both faces.");
 				}
 			}

@@ -328,12 +328,12 @@ namespace IXRARIX.Design.Plates.Concrete
 
             // All three punching expressions share the term λ·√f'c·bo·d·k; the smallest capacity
             // controls, and each result is already scaled by ϕc = 0.65.
-            return (new[]
+            return SpecCapacityComparer.Controlling(new[]
             {
                 new SpecCapacity(0.65 * MetricUtility.ToKips((1 + 2 / input.beta) * 0.19 * nT1), ETUnit.FORCE_UNIT, "13.3.4.1a"),
                 new SpecCapacity(0.65 * MetricUtility.ToKips((alphaS * d / bO + 0.19) * nT1), ETUnit.FORCE_UNIT, "13.3.4.1b"),
                 new SpecCapacity(0.65 * MetricUtility.ToKips(0.38 * nT1), ETUnit.FORCE_UNIT, "13.3.4.1c")
-            }).Controlling().WithDetail("ϕc", ETUnit.UNITLESS_UNIT, 0.65).WithDetail("d", ETUnit.LENGTH_SMALL_UNIT, slab.d).WithDetail("β", ETUnit.UNITLESS_UNIT, input.beta)
+            }).WithDetail("ϕc", ETUnit.UNITLESS_UNIT, 0.65).WithDetail("d", ETUnit.LENGTH_SMALL_UNIT, slab.d).WithDetail("β", ETUnit.UNITLESS_UNIT, input.beta)
                 .WithDetail($"αs ({input.InnerClassification.GetNiceName()})", ETUnit.UNITLESS_UNIT, alphaS)
                 .MapIf(!DoubleUtility.Equals(lam, 1.0), sc => sc.WithDetail("λ", ETUnit.UNITLESS_UNIT, lam))
                 .MapIf(rootFc > 8.0, sc => sc.WithDetail(new TextDetail("Concrete compressive stress limited by section 13.3.4.2")));

@@ -1,4 +1,6 @@
+using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
+using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Core.Utility.Reporting;
 using System;
@@ -21,6 +23,7 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             // Constructor
             public SizeProp(UISlabBars parent, Location location)
+                : base(parent.Size(location), location + "Size", parent.SizeName(location), parent.SizeDescription(location), Category(location), null)
             {
                 // Each property edits one mat and direction, given by location, and writes back
                 // through its parent.
@@ -62,6 +65,8 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             // Constructor
             public SpacingProp(UISlabBars parent, Location location) 
+                : base(new UnitsAttribute(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.POSITIVE_VALUE), parent.Spacing(location), location + "Spacing",
+                       parent.SpacingName(location), parent.SpacingDescription(location), Category(location))
             { 
                 mParent = parent;
                 mLocation = location; 

@@ -96,7 +96,7 @@ namespace IXRARIX.Design.Plates.Concrete
                                                         .CalculateUnityChecks())
                                         .TeeSequence(cancel.ThrowIfCancellationRequested)
                                         .Where(r => r != null)
-                                        .Max(DesignCheckComparer.Instance);
+                                        .Max<PlateCheck>(DesignCheckComparer.Instance);
                     return new ReinforcementTrial(current.Reinforcement, check, current.UnitySuccessLimit);
                 })
                 .TakeUntilInclusive(trial => trial.Acceptable)

@@ -430,7 +430,7 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             // Validation builds the immutable object first, so its own checks run before the
             // builder-only ones; the first error found is the one returned.
-            string ret = ToImmutable().IsValid();
+            string ret = ToImmutable().IsValid(null);
             if (ret != null) { return ret; }
 
             ret = mOptimizationSettings.Error();
@@ -616,9 +616,9 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             return SingleMatReinforcement.Default
                 .WithMat(ReinforcingMat.FoursAtTwelve
-                    .WithXBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("TopXBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithXBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "TopXBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "TopXBarSpacing")))
-                    .WithYBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("TopYBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithYBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "TopYBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "TopYBarSpacing")))
                     .WithXOnTop(XML.ParseBool(xConcreteSlabParameters, "MatOrientation"))
                 )
@@ -631,17 +631,17 @@ namespace IXRARIX.Design.Plates.Concrete
             return TwoMatReinforcement.Default
                 .WithTopCover(XML.ParseDouble(xConcreteSlabParameters, "TopCover"))
                 .WithTopMat(ReinforcingMat.FoursAtTwelve
-                    .WithXBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("TopXBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithXBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "TopXBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "TopXBarSpacing")))
-                    .WithYBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("TopYBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithYBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "TopYBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "TopYBarSpacing")))
                     .WithXOnTop(XML.ParseBool(xConcreteSlabParameters, "MatOrientation"))
                 )
                 .WithBottomCover(XML.ParseDouble(xConcreteSlabParameters, "BottomCover"))
                 .WithBottomMat(ReinforcingMat.FoursAtTwelve
-                    .WithXBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("BottomXBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithXBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "BottomXBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "BottomXBarSpacing")))
-                    .WithYBars(new SlabRebarSet(xReinforcementDetails.MapLegacyEnum<RebarSize>("BottomYBarSize", ConcreteParametersBuilder.RebarSizeMap),
+                    .WithYBars(new SlabRebarSet(ParametersBuilder.MapLegacyEnum<RebarSize>(xReinforcementDetails, "BottomYBarSize", ConcreteParametersBuilder.RebarSizeMap),
                                                 XML.ParseDouble(xReinforcementDetails, "BottomYBarSpacing")))
                     .WithXOnTop(!XML.ParseBool(xConcreteSlabParameters, "MatOrientation"))
                 )

@@ -194,7 +194,7 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             var test = mModelBoundary.HitTest(point);
             // Points that miss the slab or land in a hole are invalid perimeter corners.
-            return test == ETAreaHit.MISS || test == ETAreaHit.HOLE_HIT;
+            return test == ETAreaHit.NO_HIT || test == ETAreaHit.HOLE_HIT;
         }
     }
 

@@ -1,7 +1,5 @@
 namespace IXRARIX.Design.Plates.Concrete
 {
-   // MoreLinq's MaxBy, MinBy, Max and Min rather than System.Linq's
-   using IXRARIX.Core.Utility;
    using System;
    using System.Collections.Generic;
    using System.Collections.Immutable;
@@ -327,7 +325,7 @@ namespace IXRARIX.Design.Plates.Concrete
       {
          // The ordering comes from DesignCheckComparer applied to each trial's worst check.
          // Callers make sure the list is not empty first.
-         return trials.MinBy<ReinforcementTrial, IDesignCheck>(t => t.WorstCheck, DesignCheckComparer.Instance);
+         return MoreLinq.MinBy<ReinforcementTrial, IDesignCheck>(trials, t => t.WorstCheck, DesignCheckComparer.Instance);
       }
 
       /// <summary>

@@ -207,7 +207,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		public SingleMatReinforcement(BinaryReader stream)
 		{
 			// Reads the fields in exactly the order Write puts them.
-			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "SingleMatReinforcement", SingleMatReinforcement.FileVersion);
+			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "SingleMatReinforcement", (int)SingleMatReinforcement.FileVersion);
 			
 			this.mat = new ReinforcingMat(stream);		
 			this.fy = stream.ReadDouble();

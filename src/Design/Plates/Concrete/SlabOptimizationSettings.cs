@@ -306,7 +306,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		public SlabOptimizationSettings(BinaryReader stream)
 		{
 			// Note that version 1 was called ConcreteOptimizationParams
-			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "ConcreteOptimizationParams", SlabOptimizationSettings.FileVersion);
+			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "ConcreteOptimizationParams", (int)SlabOptimizationSettings.FileVersion);
 			
 			this.optimizeTopX = stream.ReadBoolean();
 			this.optimizeTopY = stream.ReadBoolean();

@@ -140,7 +140,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		/// </summary>
 		public SlabRebarSet(BinaryReader stream)
 		{
-			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "SlabRebarSet", SlabRebarSet.FileVersion);
+			int version = IXRARIX.Core.Interfaces.ReadFile.CheckVersion(stream, "SlabRebarSet", (int)SlabRebarSet.FileVersion);
 			
 			this.barSize = (RebarSize)stream.ReadInt32();			
 			this.barSpacing = stream.ReadDouble();

@@ -744,11 +744,11 @@ namespace IXRARIX.Design.Plates.Concrete
 			if (propertyName == "EnviroParameters")
 			{
 				// Environmental settings are shown only for ACI 350 specifications.
-				return IsACI350Spec(mOriginal.CodeType);
+				return ConcreteCodes.IsACI350Spec(mOriginal.CodeType);
 			}
 			if (propertyName == "HighSeismic")
 			{
-				return IsACI318Spec(mOriginal.CodeType) || IsACI350Spec(mOriginal.CodeType);
+				return ConcreteCodes.IsACI318Spec(mOriginal.CodeType) || ConcreteCodes.IsACI350Spec(mOriginal.CodeType);
 			}
 			return base.Visible(propertyName, categoryName);
 		}
