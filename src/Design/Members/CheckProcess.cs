@@ -623,7 +623,7 @@ namespace IXRARIX.Design.Members {
         private string MissingCaseError() {
             // This comes before the empty-results test, so a DAM result blocks ASD even when other
             // matching cases exist.
-            if (Parameters.SpecLevel == SpecificationLevel.AsdLevel && Member.AnalysisResults.Any(r => r.IsDAM)) {
+            if (Parameters.SpecLevel == SpecificationLevel.Allowable && Member.AnalysisResults.Any(r => r.IsDAM)) {
                 return "ASD design cannot be used with AISC Direct Analysis (DAM) results.";
             }
 

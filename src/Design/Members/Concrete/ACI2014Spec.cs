@@ -88,7 +88,7 @@ namespace IXRARIX.Design.Members.Concrete
 			var steelArea = isPositive ? section.BottomBarArea : section.TopBarArea;
 			if (DoubleUtility.IsZero(steelArea))
 				return new SpecCapacity("Section is missing required bending reinforcement.", ETUnit.MOMENT_UNIT, "ACI Chapter 22");
-			if (!ConcreteBeamFitGuide.RebarFitsInBeam(section, isPositive, MinimumParallelBarSpacing, MinimumLayerSpacing))
+			if (!ConcreteBeamFitGuide.RebarFitsInBeam(section, isPositive, MinimumParallelBarSpacing, MinimumLayerSpacing, 2))
 				return new SpecCapacity("Reinforcement doesn't fit in cross-section", ETUnit.MOMENT_UNIT, "ACI Chapter 25");
 
 			return PhiMn(section, steelArea, isPositive);

@@ -14,7 +14,7 @@ namespace IXRARIX.Design.Members.Concrete
     using IXRARIX.Core.Utility;
     using Concrete = IXRARIX.Data.Materials.Concrete;
 
-    public class ConcreteBeamSection
+    public partial class ConcreteBeamSection
     {
         /// <summary>
         /// Smallest cover used only when probing a shape, so the cover checks fail only for a shape

@@ -81,8 +81,8 @@ namespace IXRARIX.Design.Members.Concrete {
         private double MaxKL_r() {
             // The strong axis uses Rz and the weak axis uses Ry. The larger of the two ratios
             // governs.
-            return Math.Max(KFactor(weakAxis: false)*Member.Length/mColumnShape.Rz,
-                            KFactor(weakAxis: true)*Member.Length/mColumnShape.Ry);
+            return Math.Max(KFactor(isWeak: false)*Member.Length/mColumnShape.Rz,
+                            KFactor(isWeak: true)*Member.Length/mColumnShape.Ry);
         }
 
         private IEnumerable<CheckResult> CheckMaxMinSteelAndFit() {
@@ -237,7 +237,7 @@ namespace IXRARIX.Design.Members.Concrete {
 
         private CheckResult CheckShearHere(CheckPoint pt, MemberForce direction) {
             var f = new ShearForceSet(pt, direction);
-            return new CheckResult(f.IsWeakShear ? CheckType.WeakShear : CheckType.Shear, pt, mSpec.CheckShear(mColumnShape, f, Parameters.HighSeismic));
+            return new CheckResult(f.IsWeakShear ? CheckType.WeakShear : CheckType.StrongShear, pt, mSpec.CheckShear(mColumnShape, f, Parameters.HighSeismic));
         }
 
         private IEnumerable<CheckResult> CheckBiaxialShear() {
@@ -265,8 +265,8 @@ namespace IXRARIX.Design.Members.Concrete {
 
         private IEnumerable<Detail> AxialDetails() {
             return new List<Detail> {
-                       new PhysicalDetail("KLz", ETUnit.LENGTH_LARGE_UNIT, KFactor(weakAxis: false)*Member.Length),
-                       new PhysicalDetail("KLy", ETUnit.LENGTH_LARGE_UNIT, KFactor(weakAxis: true)*Member.Length)
+                       new PhysicalDetail("KLz", ETUnit.LENGTH_LARGE_UNIT, KFactor(isWeak: false)*Member.Length),
+                       new PhysicalDetail("KLy", ETUnit.LENGTH_LARGE_UNIT, KFactor(isWeak: true)*Member.Length)
                    };
         }
 

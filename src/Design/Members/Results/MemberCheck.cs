@@ -21,6 +21,13 @@ namespace IXRARIX.Design.Members.Results
         { }
 
         /// <summary>
+        /// A member that could not be checked, with the reason.
+        /// </summary>
+        public MemberCheck(int memberID, string error)
+            : this(memberID, null, null, new[] { error })
+        { }
+
+        /// <summary>
         /// Null results, warnings or errors become empty arrays, so callers never see a null list.
         /// </summary>
         private MemberCheck(int memberID, IEnumerable<CheckResult> results,
