@@ -181,7 +181,7 @@ namespace IXRARIX.UI.Controls
             {
                 // Spans below one millionth are shown in scientific notation; otherwise both end
                 // labels could format to the same text.
-                mUnitFormat = (_wMax - _wMin) < 0.000001 ? ETUnitFormat.SCIENTIFIC_10 : ETUnitFormat.AUTO;
+                mUnitFormat = (_wMax - _wMin) < 0.000001 ? ETUnitFormat.SCIENTIFIC_UNIT : ETUnitFormat.NICE_UNIT;
                 rangeSliderStartValue.Text = IXRARIX.Core.Units.Unit.show(mUnits, _wMin, mUnitFormat);
                 rangeSliderEndValue.Text = IXRARIX.Core.Units.Unit.show(mUnits, _wMax, mUnitFormat);
             }
@@ -258,7 +258,7 @@ namespace IXRARIX.UI.Controls
             {
                 // Spans below one millionth are shown in scientific notation so the end labels
                 // stay distinguishable.
-                mUnitFormat = (_wMax - _wMin) < 0.000001 ? ETUnitFormat.SCIENTIFIC_10 : ETUnitFormat.AUTO;
+                mUnitFormat = (_wMax - _wMin) < 0.000001 ? ETUnitFormat.SCIENTIFIC_UNIT : ETUnitFormat.NICE_UNIT;
                 rangeSliderStartValue.Text = IXRARIX.Core.Units.Unit.show(mUnits, _wMin, mUnitFormat);
                 rangeSliderEndValue.Text = IXRARIX.Core.Units.Unit.show(mUnits, _wMax, mUnitFormat);
             }

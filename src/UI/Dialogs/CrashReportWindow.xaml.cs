@@ -4,7 +4,6 @@ namespace IXRARIX.UI.Dialogs
 	using IXRARIX.Core.Licensing;
 	using IXRARIX.UI.Utilities;
 	using IXRARIX.Licensing;
-	using PLUS_Management;
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Documents;

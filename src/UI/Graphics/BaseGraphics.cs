@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 using Ab3d.DirectX.Client.Settings;
 using Ab3d.DirectX.Controls;
 using IXRARIX.Core.Geometry;

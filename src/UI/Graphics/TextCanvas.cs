@@ -15,7 +15,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Preferences;
 using IXRARIX.UI.Utilities;
-using ArrayExtensions = IXRARIX.Data.Bases.ArrayExtensions;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
 

@@ -6,6 +6,8 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
+using Point3D = System.Windows.Media.Media3D.Point3D;
+using Quaternion = System.Windows.Media.Media3D.Quaternion;
 using CoreVector3D = IXRARIX.Core.Geometry.Vector3D;
 
 namespace IXRARIX.UI.Graphics

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Net;
 using System.IO;
 using IXRARIX.Core.Utility;
+using Reflection = IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Units;
 using IXRARIX.Data;
