@@ -30,7 +30,7 @@ namespace IXRARIX.UI.Dialogs
 			Title = "About " + Product.Information.Name;
 
 			// Beta, educational and trial licences show their expiry in place of the build number;
-			// maintenance and unknown types show the build number.
+			// other types show the build number.
 			switch (LicenseeInformation.License)
 			{
 				case LicenseType.BetaTest:
@@ -45,7 +45,6 @@ namespace IXRARIX.UI.Dialogs
 					mBuildNumber = "Free Trial, Expires " + LicenseeInformation.Expiration;
 					mTypeAndOwner = "Registered To: " + LicenseeInformation.Email;
 					break;
-				case LicenseType.Maintenance:
 				default:
 					mBuildNumber = "Build Number: " + Product.Information.BuildNumber;
 					mTypeAndOwner = "Licensed To: " + LicenseeInformation.Company + ", " + LicenseeInformation.Engineer;

@@ -19,6 +19,17 @@ public class GridInspector : SingleInspector
 {
     private readonly UIGridManager mGrid;
 
+    /// <param name="broadCaster">Called after a grid change has been accepted.</param>
+    /// <param name="xyOnly">Whether grids are edited in the XY plane only.</param>
+    public GridInspector(Action broadCaster, bool xyOnly) : this(new UIGridManager(broadCaster, xyOnly))
+    {
+    }
+
+    private GridInspector(UIGridManager grid) : base(grid)
+    {
+        mGrid = grid;
+    }
+
     /// <summary>
     /// Informs the Grid Manager that a modification to a grid has been made.
     /// </summary>

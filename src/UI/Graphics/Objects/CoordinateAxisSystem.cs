@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Ab3d.Utilities;
-using Common.Utility;
 using System.Windows;
 
 using IXRARIX.UI.Graphics;

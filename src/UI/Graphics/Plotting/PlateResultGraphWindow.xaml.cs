@@ -16,7 +16,6 @@ using IXRARIX.Core.Units.Support;
 using IXRARIX.Core.Utility;
 using IXRARIX.UI.Inspector;
 using IXRARIX.UI.Utilities;
-using IXRARIX.UI.Utilities.Printers;
 
 namespace IXRARIX.UI.Graphics.Plotting;
 
