@@ -79,9 +79,9 @@ namespace IXRARIX.UI.Controls
                 {
                     result = Unit.parse(mUnitType, input, mUnitRange);
                 }
-                // Only EPC_PARSE_NO_VALUE counts as success. Any other code leaves Value unchanged
+                // Only NO_UNIT_ERROR counts as success. Any other code leaves Value unchanged
                 // and raises no TextValue change, so the typed text stays in the box.
-                HasError = Unit.LastParseError != ETUnitParseCode.EPC_PARSE_NO_VALUE;
+                HasError = Unit.LastParseError != ETUnitError.NO_UNIT_ERROR;
                 if (!HasError)
                 {
                     mUnitValue = result;

@@ -10,6 +10,11 @@ namespace IXRARIX.UI.Dialogs.Materials {
     public class MaterialTree : DatabaseTree<UICategory<UIMaterial>> {
         #region Construction
 
+        /// <summary>
+        /// The tree starts empty; FilterTree fills it.
+        /// </summary>
+        public MaterialTree() : base(new List<UICategory<UIMaterial>>()) { }
+
         public Func<Material, bool> CurrentFilter { get; private set; }
         public void SetSelectedMaterial(Material material) {
             // A material that is null or was filtered out of the tree falls back to the first

@@ -31,7 +31,7 @@ namespace IXRARIX.UI.Dialogs.Materials
         /// </summary>
         public override Boolean TryGetMember(GetMemberBinder binder, out Object result)
         {
-            result = mBuilder.DisplayValue(binder.Name);
+            result = mBuilder.DisplayValue(binder.Name, false);
             return true;
         }
     }
