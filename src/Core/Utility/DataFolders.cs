@@ -64,7 +64,9 @@ namespace IXRARIX.Core.Utility
 		{
 			Debugging.AssertString(fileName, "fileName must be provided");
 			var path = Path.Combine(AllUserIXRARIXPath, fileName);
-			return path;
+			// Without an installed copy, the file shipped beside the program (Core's Internal
+			// folder) is read.
+			return File.Exists(path) ? path : Path.Combine(AppContext.BaseDirectory, "Internal", fileName);
 		}
 
 		public static string GetCustomerFilePath(string fileName)
@@ -175,6 +177,12 @@ namespace IXRARIX.Core.Utility
 		static void CopyInstalledFileToLocal(string fileName, string customerPath)
 		{
 			string mainFilePath = Path.Combine(AllUserCustomerPath, fileName);
+			if (!File.Exists(mainFilePath))
+			{
+				// Without an installed copy, the default shipped beside the program (Core's
+				// Customer folder) is copied.
+				mainFilePath = Path.Combine(AppContext.BaseDirectory, "Customer", fileName);
+			}
 			if (File.Exists(mainFilePath))
 			{
 				Directory.CreateDirectory(LocalCustomerPath);
