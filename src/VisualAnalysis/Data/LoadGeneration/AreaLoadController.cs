@@ -39,7 +39,7 @@ namespace IXRARIX.VisualAnalysis.Data.LoadGeneration
 			string errors = input.Model.ValidateAreas();
 			if (errors != null)
 			{
-				return new LoadGenerationResult(errors);
+				return new LoadGenerationResult(new PipelineError(errors));
 			}
 
 			Performance level = PerformanceLevel(input.Criteria);
@@ -54,7 +54,7 @@ namespace IXRARIX.VisualAnalysis.Data.LoadGeneration
 			// The licence only blocks the run when there are area loads; an empty load list
 			// succeeds with no loads at this level.
 			if (generators.Any() && LicenseeInformation.VALevel == ProductLevel.TwoDDesign)
-				return new LoadGenerationResult("Load generation is not available at your license level.");
+				return new LoadGenerationResult(new PipelineError("Load generation is not available at your license level."));
 
 			// Only members with normal one-way action take area load, and plates marked
 			// membrane-only are left out; bracing is flagged here so each area can drop it later.

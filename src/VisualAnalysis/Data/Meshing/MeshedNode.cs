@@ -6,6 +6,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.VisualAnalysis.Data.Meshing;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using IXRARIX.Core.Engineering;
 
 namespace IXRARIX.VisualAnalysis.Data.Meshing
 {
@@ -62,7 +63,7 @@ namespace IXRARIX.VisualAnalysis.Data.Meshing
         protected override bool SideSupportApplies(AreaSide side)
         {
             // A side support applies to meshed nodes whenever it restrains at least one freedom.
-            return side.Support.DOFs != ieDOFs.None;
+            return side.Support.DOFs != SupportDOFs.None;
         }
         #endregion
   

@@ -1,3 +1,4 @@
+using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.VisualAnalysis.Data.Structure;
 using System.Collections.Immutable;
@@ -12,6 +13,15 @@ namespace IXRARIX.VisualAnalysis.Data.Results
         {
             Debugging.AssertObject(modelObject, "modelObject sent to Result of T");
             mModelObject = modelObject;
+        }
+
+        /// <summary>
+        /// A copy that refers to the model object with the same ID in the reference, so a cloned
+        /// result points into the cloned model.
+        /// </summary>
+        protected Result(IReadReference reference, Result<ModelType> toClone) : base(toClone.Name)
+        {
+            mModelObject = reference.FindObjectByID<ModelType>(toClone.mModelObject.ID);
         }
 
         public override void PrivateProjectSelect(SelectAction action)

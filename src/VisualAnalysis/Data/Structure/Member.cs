@@ -1057,19 +1057,19 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             // Legacy releases are per-end SupportDOFs bit sets, mapped one flag at a time onto the
             // combined EndReleases flags.
             SupportDOFs vr = (SupportDOFs)XML.ParseInt(xData, "Release1");
-            Set(EndReleases.Dx1, (int)(vr & SupportDOFs.Dx) > 0);
-            Set(EndReleases.Dy1, (int)(vr & SupportDOFs.Dy) > 0);
-            Set(EndReleases.Dz1, (int)(vr & SupportDOFs.Dz) > 0);
-            Set(EndReleases.Rx1, (int)(vr & SupportDOFs.Rx) > 0);
-            Set(EndReleases.Ry1, (int)(vr & SupportDOFs.Ry) > 0);
-            Set(EndReleases.Rz1, (int)(vr & SupportDOFs.Rz) > 0);
+            Set(EndReleases.Dx1, (int)(vr & SupportDOFs.DX) > 0);
+            Set(EndReleases.Dy1, (int)(vr & SupportDOFs.DY) > 0);
+            Set(EndReleases.Dz1, (int)(vr & SupportDOFs.DZ) > 0);
+            Set(EndReleases.Rx1, (int)(vr & SupportDOFs.RX) > 0);
+            Set(EndReleases.Ry1, (int)(vr & SupportDOFs.RY) > 0);
+            Set(EndReleases.Rz1, (int)(vr & SupportDOFs.RZ) > 0);
             vr = (SupportDOFs)XML.ParseInt(xData, "Release2");
-            Set(EndReleases.Dx2, (int)(vr & SupportDOFs.Dx) > 0);
-            Set(EndReleases.Dy2, (int)(vr & SupportDOFs.Dy) > 0);
-            Set(EndReleases.Dz2, (int)(vr & SupportDOFs.Dz) > 0);
-            Set(EndReleases.Rx2, (int)(vr & SupportDOFs.Rx) > 0);
-            Set(EndReleases.Ry2, (int)(vr & SupportDOFs.Ry) > 0);
-            Set(EndReleases.Rz2, (int)(vr & SupportDOFs.Rz) > 0);
+            Set(EndReleases.Dx2, (int)(vr & SupportDOFs.DX) > 0);
+            Set(EndReleases.Dy2, (int)(vr & SupportDOFs.DY) > 0);
+            Set(EndReleases.Dz2, (int)(vr & SupportDOFs.DZ) > 0);
+            Set(EndReleases.Rx2, (int)(vr & SupportDOFs.RX) > 0);
+            Set(EndReleases.Ry2, (int)(vr & SupportDOFs.RY) > 0);
+            Set(EndReleases.Rz2, (int)(vr & SupportDOFs.RZ) > 0);
             mAction = (OneWayAction)XML.ParseInt(xData, "OneWay");
             mConnectCrossings = XML.ParseBool(xData, "ConnectCrossings");
             // Legacy framing codes: 10 is beam, 20 is column, and any other value becomes bracing.

@@ -111,7 +111,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
             // This runs after all nodes are loaded, so every node that was read is taken into
             // account.
-            SetAreaSides(mNodes);
+            SetAreaSides(mNodes, false);
 
             // Read in Springs
             foreach (XElement xSpring in xModel.Descendants("Spring"))
