@@ -10,12 +10,15 @@ using IXRARIX.Data.Shapes.Database;
 using IXRARIX.FEA.Load;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using MemberLoadType = IXRARIX.VisualAnalysis.Data.Loads.MemberLoadType;
 using PlateLoad = IXRARIX.VisualAnalysis.Data.Loads.PlateLoad;
 using MemberLoad = IXRARIX.VisualAnalysis.Data.Loads.MemberLoad;
 using LoadCase = IXRARIX.VisualAnalysis.Data.Loads.LoadCase;
 
 namespace IXRARIX.VisualAnalysis.Data
 {
+	// MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	public class TextExport
 	{
 		public class Options
@@ -458,7 +461,7 @@ namespace IXRARIX.VisualAnalysis.Data
 			// Point, uniform and temperature loads have no distinct end value, so the start
 			// magnitude is repeated in the Mag 2 column, keeping every member load row at the same
 			// column count.
-			if (ml.LoadType == MemberLoadType.Point || ml.LoadType == MemberLoadType.Uniform || ml.LoadType == MemberLoadType.TempChange || ml.LoadType == MemberLoadType.TempGradient)
+			if (ml.LoadType == MemberLoadType.SinglePoint || ml.LoadType == MemberLoadType.Uniform || ml.LoadType == MemberLoadType.TempChange || ml.LoadType == MemberLoadType.TempGradient)
 			{
 				return ml.StartMagnitude;
 			}
@@ -469,7 +472,7 @@ namespace IXRARIX.VisualAnalysis.Data
 		{
 			// A point load acts at a single position, so its end offset echoes the start offset;
 			// for a point at 2.5 both Start at and End at read 2.5.
-			if (ml.LoadType == MemberLoadType.Point)
+			if (ml.LoadType == MemberLoadType.SinglePoint)
 			{
 				return ml.StartOffset;
 			}

@@ -32,6 +32,8 @@ using Spring = IXRARIX.VisualAnalysis.Data.Structure.Spring;
 
 namespace IXRARIX.VisualAnalysis.Data.Analysis
 {
+   // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+   using IXRARIX.Core.Utility;
    public class SaveAsVAP
    {
       private readonly string mFilePath;
@@ -522,7 +524,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
             select (Info: info, StaticCase: fea) into pair
             group pair by pair.Info.Name
             into name
-            select MoreLinq.DistinctBy(name, pair => pair.StaticCase.ProductID).First();
+            select name.DistinctBy(pair => pair.StaticCase.ProductID).First();
 
          foreach ((CombinationCase info, StaticLoadCase feaCase) in consistentFactors)
          {

@@ -61,12 +61,12 @@ namespace IXRARIX.VisualAnalysis.Data.Pipeline
 
                 // Wait for the cancelled run to finish unwinding before starting the next, so two
                 // runs never share mProgress or the project results at once.
-                await mPipelineTask.AwaitCatchCancel();
+                await TaskHelpers.AwaitCatchCancel(mPipelineTask);
             }
 
             mPipelineTask = DoAsyncWork(currentSource);
 
-            await mPipelineTask.AwaitCatchCancel();
+            await TaskHelpers.AwaitCatchCancel(mPipelineTask);
         }
 
         #region Functions

@@ -10,6 +10,8 @@ using System.Linq;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {
+    // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Table showing detailed results for all design group checks
     /// </summary>

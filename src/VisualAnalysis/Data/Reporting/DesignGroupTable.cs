@@ -8,6 +8,8 @@ using IXRARIX.Core.Utility;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {
+	// MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	/// <summary>
 	/// One row per member design group, with its worst unity, shared shape and material, and design
 	/// settings.

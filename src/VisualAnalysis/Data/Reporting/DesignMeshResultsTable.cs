@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace IXRARIX.VisualAnalysis.Data.Reporting
 {
+    // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     internal class DesignMeshResultsTable : VAReportTable
     {
         public const string TITLE = "Plate Design Results";

@@ -9,6 +9,8 @@ using IXRARIX.Data;
 using System.Linq;
 
 namespace IXRARIX.VisualAnalysis.Data.Design.Connections {
+    // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
 
     /// <summary>
     /// This is a list of connection possibilities based on what was selected. This is an immutable

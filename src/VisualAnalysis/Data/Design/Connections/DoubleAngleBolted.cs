@@ -7,6 +7,8 @@ using IXRARIX.Data.Shapes;
 
 namespace IXRARIX.VisualAnalysis.Data.Design.Connections
 {
+    // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Double-angle bolted framing check; one shared instance, reached through Instance, because
     /// the type holds no state.

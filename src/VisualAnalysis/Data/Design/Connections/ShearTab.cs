@@ -6,6 +6,8 @@ using IXRARIX.Data.Shapes;
 
 namespace IXRARIX.VisualAnalysis.Data.Design.Connections
 {
+    // MoreLinq's MaxBy, MinBy and DistinctBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     /// <summary>
     /// Shear tab framing check; one shared instance, reached through Instance, because the type
     /// holds no state.

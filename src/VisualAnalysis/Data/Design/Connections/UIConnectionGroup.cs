@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using IXRARIX.Core.Utility;
+using Reflection = IXRARIX.Core.Utility.Reflection;
 using static IXRARIX.Data.UIObject;
 
 namespace IXRARIX.VisualAnalysis.Data.Design.Connections
