@@ -37,7 +37,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
             if (member.Material.IsConcrete())
             {
                 if (member.Section is IRectangle)
-                    result = member.Member.GetOrientation(vertDir) == Member.Orientation.Vertical
+                    result = member.Member.GetOrientation(vertDir) == Member.Orientation.Column
                         ? MemberDesignType.ConcreteColumn
                         : MemberDesignType.ConcreteBeam;
                 else if (member.Section is ICircle)

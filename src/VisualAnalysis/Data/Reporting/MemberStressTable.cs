@@ -131,7 +131,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
         {
             // The table is offered only when some result case has a member result for a member
             // that is not a rigid link.
-            return project.Results.Any(r => r.MemberResults.Any(mr => !mr.DataObject.IsARigidLink));
+            return project.Results.Any(r => r.MemberResults.Any(mr => !mr.ModelObject.IsARigidLink));
         }
     }
 }
