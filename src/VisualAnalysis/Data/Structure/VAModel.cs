@@ -11,6 +11,7 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.FEA.Engine;
 using IXRARIX.Data.Management;
 using IXRARIX.VisualAnalysis.Data.Meshing;
+using IXRARIX.Core.Units;
 
 namespace IXRARIX.VisualAnalysis.Data.Structure
 {
@@ -21,29 +22,29 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 		#region preferences - static fields
 
 		/// <summary>	The preferred name for new instances of the Area structure. </summary>
-		public static readonly StringPreference DefaultAreaNamePrefix = new StringPreference ( true, "Area Name", "A" );
+		public static readonly StringPreference DefaultAreaNamePrefix = new StringPreference ( "Area Name", "A" );
 
 		/// <summary> Indicates whether new Plates, if created on closed Areas, should become
 		/// </summary>
 		/// <remarks>placeholders to individually designable AreaSide objects</remarks>
-		public static readonly BoolPreference DefaultGenerateAreaSides = new BoolPreference ( true, "Generate area sides", true );
+		public static readonly BoolPreference DefaultGenerateAreaSides = new BoolPreference ( "Generate area sides", true, BoolPreference.Display.YesNo );
 
 		/// <summary>	The preferred name for new instances of the AreaSide structure. </summary>
-		public static readonly StringPreference DefaultAreaSideNamePrefix = new StringPreference ( true, "AreaSide Name", "AS" );
+		public static readonly StringPreference DefaultAreaSideNamePrefix = new StringPreference ( "AreaSide Name", "AS" );
 
 
 		/// <summary>	The naming prefix for member instances in the structure. </summary>
-		public static readonly StringPreference DefaultMemberNamePrefix = new StringPreference ( true, "Member Name", "M" );
-		public static readonly BoolPreference NameMembersByOrientation = new BoolPreference ( true, "NameMembersByOrientation", false );
+		public static readonly StringPreference DefaultMemberNamePrefix = new StringPreference ( "Member Name", "M" );
+		public static readonly BoolPreference NameMembersByOrientation = new BoolPreference ( "NameMembersByOrientation", false, BoolPreference.Display.YesNo );
 
 		/// <summary>	The naming prefix for node instances in the structure. </summary>
-		public static readonly StringPreference DefaultNodeNamePrefix = new StringPreference ( true, "Node Name", "N" );
+		public static readonly StringPreference DefaultNodeNamePrefix = new StringPreference ( "Node Name", "N" );
 
 		/// <summary>	The naming prefix for plate elements in the structure. </summary>
-		public static readonly StringPreference DefaultPlateNamePrefix = new StringPreference ( true, "Plate Name", "P" );
+		public static readonly StringPreference DefaultPlateNamePrefix = new StringPreference ( "Plate Name", "P" );
 
 		/// <summary>	The naming prefix for spring elements in the structure. </summary>
-		public static readonly StringPreference DefaultSpringNamePrefix = new StringPreference ( true, "Spring Name", "S" );
+		public static readonly StringPreference DefaultSpringNamePrefix = new StringPreference ( "Spring Name", "S" );
 
 		/// <summary>	Indicates whether new objects copy the properties of the last one. </summary>
 		public static readonly BoolPreference DefaultPersistantProperties;
@@ -55,11 +56,10 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 		public static readonly StringPreference DefaultMemberDBShapeName;
 
 		/// <summary>	The preferred plate material. </summary>
-		public static readonly StringPreference DefaultPlateMaterial = new StringPreference ( true, "Plate Material", "" );
+		public static readonly StringPreference DefaultPlateMaterial = new StringPreference ( "Plate Material", "" );
 
 		/// <summary>	Default thickness of the plate. </summary>
-		public static readonly PhysicalPreference DefaultPlateThickness = new PhysicalPreference(true, "PlateThickness", 
-			"Plate thickness", "Thickness", 1.0, PhysicalPreference.Types.Distance );
+		public static readonly PhysicalPreference DefaultPlateThickness = new PhysicalPreference("Plate thickness", 1.0, ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.POSITIVE_VALUE );
 
 		#endregion
 
