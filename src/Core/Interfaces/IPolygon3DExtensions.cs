@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Interfaces
 {
@@ -64,5 +65,46 @@ namespace IXRARIX.Core.Interfaces
 				return polygon.Centroid;
 			return plane.LocalToGlobal(bestX, bestY);
 		}
-	}
+	
+
+		/// <summary>
+		/// The same outline without repeated corners and without corners that lie on the straight
+		/// line between their neighbours.
+		/// </summary>
+		public static IPolygon3D Simplify(this IPolygon3D polygon)
+		{
+			var corners = polygon.CornerPoints.ToList();
+			bool removed = true;
+			while (removed && corners.Count > 3)
+			{
+				removed = false;
+				for (int i = 0; i < corners.Count && corners.Count > 3; i++)
+				{
+					var prev = corners[(i + corners.Count - 1) % corners.Count];
+					var next = corners[(i + 1) % corners.Count];
+					var toCorner = new Vector3D(corners[i], prev);
+					var toNext = new Vector3D(next, corners[i]);
+					double lengths = toCorner.Length * toNext.Length;
+					if (toCorner.IsZeroLength() || toNext.IsZeroLength() || toCorner.Cross(toNext).Length <= 1e-8 * lengths && toCorner.Dot(toNext) > 0)
+					{
+						corners.RemoveAt(i);
+						removed = true;
+						i--;
+					}
+				}
+			}
+			return new Polygon3D(corners);
+		}
+
+		/// <summary>
+		/// The points where the line segment crosses or touches the boundary, from its start to its
+		/// end.
+		/// </summary>
+		public static IEnumerable<IPoint3D> Intersect(this IPolygon3D polygon, ILine3D line)
+		{
+			return polygon.GetAllBoundaryCrossings(line, true)
+				.Where(r => r >= -DoubleUtility.Tolerance && r <= 1 + DoubleUtility.Tolerance)
+				.Select(r => (IPoint3D)line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r));
+		}
+}
 }
