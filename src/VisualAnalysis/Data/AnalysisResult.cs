@@ -28,6 +28,10 @@ namespace IXRARIX.VisualAnalysis.Data
             mResults = ImmutableList<ResultCase>.Empty;
         }
 
+        public AnalysisResult(string error, AnalysisInformation stats) : this(new PipelineError(error), stats)
+        {
+        }
+
         public AnalysisResult(IEnumerable<ResultCase> results, IEnumerable<string> warnings, AnalysisInformation stats)
         {
             mTaskInfo = new AnalysisTaskInfo(warnings ?? Enumerable.Empty<string>(), stats);

@@ -21,6 +21,8 @@ using IXRARIX.VisualAnalysis.Data.Structure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EnvelopeResultCase = IXRARIX.VisualAnalysis.Data.Results.EnvelopeResultCase;
+using LinearStaticResultCase = IXRARIX.VisualAnalysis.Data.Results.LinearStaticResultCase;
 using AreaSideLoad = IXRARIX.VisualAnalysis.Data.Loads.AreaSideLoad;
 using ResultCase = IXRARIX.FEA.Results.Engine.ResultCase;
 using VACase = IXRARIX.VisualAnalysis.Data.Results.ResultCase;

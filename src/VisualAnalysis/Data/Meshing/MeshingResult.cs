@@ -47,6 +47,10 @@ namespace IXRARIX.VisualAnalysis.Data.Meshing
             mMesh = null;
         }
 
+        public MeshingResult( string error ) : this( new PipelineError( error ) )
+        {
+        }
+
         public MeshingResult( MeshData mesh )
         {
             Debugging.AssertObject( mesh, "mesh sent to MeshingResult" );

@@ -10,6 +10,12 @@ using IXRARIX.FEA.Results.Engine;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Results;
 using IXRARIX.VisualAnalysis.Data.Structure;
+using TimeHistoryResultCase = IXRARIX.VisualAnalysis.Data.Results.TimeHistoryResultCase;
+using ModeShapeResultCase = IXRARIX.VisualAnalysis.Data.Results.ModeShapeResultCase;
+using EnvelopeResultCase = IXRARIX.VisualAnalysis.Data.Results.EnvelopeResultCase;
+using LinearStaticResultCase = IXRARIX.VisualAnalysis.Data.Results.LinearStaticResultCase;
+using InfluenceLineResultCase = IXRARIX.VisualAnalysis.Data.Results.InfluenceLineResultCase;
+using ResultCase = IXRARIX.VisualAnalysis.Data.Results.ResultCase;
 
 namespace IXRARIX.VisualAnalysis.Data.Pipeline
 {
