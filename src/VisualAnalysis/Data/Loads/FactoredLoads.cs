@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using VisualAnalysis = IXRARIX.VisualAnalysis.Data;
-using FEA = IXRARIX.FEA.Load.Combined;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads
 {
+	// Inside the namespace, so these aliases come before the IXRARIX.VisualAnalysis and IXRARIX.FEA namespaces
+	using VisualAnalysis = IXRARIX.VisualAnalysis.Data;
+	using FEA = IXRARIX.FEA.Load.Combined;
+
 	public class FactoredLoads : LoadCase
 	{
 		public FactoredLoads(string name) : base(name, false) { }
