@@ -1,6 +1,8 @@
+using System.Linq;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 using IXRARIX.VisualAnalysis.Data.Structure;
 
 namespace IXRARIX.VisualAnalysis.Data
@@ -19,6 +21,17 @@ namespace IXRARIX.VisualAnalysis.Data
         protected override string Validate(StickeyNote iObject, StickeyNote jObject)
         {
             return null;
+        }
+
+        /// <summary>
+        /// Removes the notes that results placed, such as the note beside an analysis error.
+        /// </summary>
+        public void RemoveResultNotes(Change change)
+        {
+            foreach (var note in this.Where(n => n.ViewType == StickeyNote.NoteView.ResultViewNote).ToList())
+            {
+                Remove(note, change);
+            }
         }
 
         protected override string DefaultPrefix
