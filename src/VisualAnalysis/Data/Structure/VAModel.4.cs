@@ -170,13 +170,13 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
         public int UIElementsAt(Node n)
         {
-            return Members.Count(m => m.AllNodes.Contains(n)) + Plates.Count(p => p.ReferencedNodes.Contains(n)) + Springs.Count(s => s.Node == n)
+            return Members.Count(m => m.Node1 == n || m.Node2 == n) + Plates.Count(p => p.ReferencedNodes.Contains(n)) + Springs.Count(s => s.Node == n)
                 + Cables.Count(c => c.Node1 == n || c.Node2 == n) + MeshedPlates.Count(mp => mp.ReferencedNodes.Contains(n));
         }
 
         public IEnumerable<StructureObject> UIElementsConnectedTo(Node n)
         {
-            return Members.Where(m => m.AllNodes.Contains(n)).
+            return Members.Where(m => m.Node1 == n || m.Node2 == n).
                 Concat<StructureObject>(Plates.Where(p => p.ReferencedNodes.Contains(n))).
                 Concat(Springs.Where(s => s.Node == n)).
                 Concat(Cables.Where(c => c.Node1 == n || c.Node2 == n)).
