@@ -236,7 +236,35 @@ namespace IXRARIX.Core.Interfaces
 		/// <summary>
 		/// True when any two of the points lie within the tolerance of each other.
 		/// </summary>
-		public static bool HasClosePoints(IEnumerable<IPoint3D> points, double tolerance)
+		/// <summary>
+		/// The first point of the set that lies within tolerance of pt; null (default) when none does.
+		/// </summary>
+		public static T FirstAt<T>(this IEnumerable<T> points, IPoint3D pt, double tolerance) where T : IPoint3D
+		{
+			foreach (T p in points)
+			{
+				if (p != null && p.IsClose(pt, tolerance))
+					return p;
+			}
+			return default(T);
+		}
+
+		public static bool AnyAt<T>(this IEnumerable<T> points, IPoint3D pt) where T : IPoint3D
+		{
+			return points.AnyAt(pt, DoubleUtility.Tolerance);
+		}
+
+		public static bool AnyAt<T>(this IEnumerable<T> points, IPoint3D pt, double tolerance) where T : IPoint3D
+		{
+			return points.Any(p => p != null && p.IsClose(pt, tolerance));
+		}
+
+		public static bool NoneAt<T>(this IEnumerable<T> points, IPoint3D pt, double tolerance) where T : IPoint3D
+		{
+			return !points.AnyAt(pt, tolerance);
+		}
+
+		public static bool HasClosePoints(this IEnumerable<IPoint3D> points, double tolerance)
 		{
 			var list = points.ToList();
 			for (int i = 0; i < list.Count; i++)
