@@ -60,6 +60,22 @@ namespace IXRARIX.Core.Geometry
 			set { mEnd.MoveTo(value); }
 		}
 
+		/// <summary>
+		/// The start point (as the line files name it).
+		/// </summary>
+		public IPoint3D P0
+		{
+			get { return StartPoint; }
+		}
+
+		/// <summary>
+		/// The end point (as the line files name it).
+		/// </summary>
+		public IPoint3D P1
+		{
+			get { return EndPoint; }
+		}
+
 		public double X => mEnd.X - mStart.X;
 		public double Y => mEnd.Y - mStart.Y;
 		public double Z => mEnd.Z - mStart.Z;

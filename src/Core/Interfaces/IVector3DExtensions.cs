@@ -148,5 +148,81 @@ namespace IXRARIX.Core.Interfaces
 			if (Math.Abs(v.Z) > tolerance) components++;
 			return components > 1;
 		}
+
+		public static string PrintDirection(this VectorDirection d)
+		{
+			switch (d)
+			{
+			case VectorDirection.PlusX: return "+X";
+			case VectorDirection.PlusY: return "+Y";
+			case VectorDirection.PlusZ: return "+Z";
+			case VectorDirection.MinusX: return "-X";
+			case VectorDirection.MinusY: return "-Y";
+			case VectorDirection.MinusZ: return "-Z";
+			default: return "Skewed";
+			}
+		}
+
+		/// <summary>
+		/// The vector as "&lt;x, y, z&gt;", rounded to the given decimals unless they are negative.
+		/// </summary>
+		public static string PrintVector(this IVector3D v, int decimals = -1)
+		{
+			Func<double, double> round = d => decimals < 0 ? d : Math.Round(d, decimals);
+			return "<" + round(v.X) + ", " + round(v.Y) + ", " + round(v.Z) + ">";
+		}
+
+		public static double Component(this IVector3D v, Cartesian dir)
+		{
+			switch (dir)
+			{
+			case Cartesian.X: return v.X;
+			case Cartesian.Y: return v.Y;
+			default: return v.Z;
+			}
+		}
+
+		/// <summary>
+		/// True when the vector points along a global axis, in either sense.
+		/// </summary>
+		public static bool IsGlobalDirection(this IVector3D v)
+		{
+			return v.Direction() != VectorDirection.Skewed;
+		}
+
+		/// <summary>
+		/// The global axis of the vector's largest component; isPositive tells whether the vector
+		/// points along that axis or against it.
+		/// </summary>
+		public static Cartesian CartesianDirection(this IVector3D v, out bool isPositive)
+		{
+			Cartesian axis = Cartesian.X;
+			if (Math.Abs(v.Y) > Math.Abs(v.Component(axis))) axis = Cartesian.Y;
+			if (Math.Abs(v.Z) > Math.Abs(v.Component(axis))) axis = Cartesian.Z;
+			isPositive = v.Component(axis) > 0;
+			return axis;
+		}
+
+		/// <summary>
+		/// True when the vector lies along the global axis; against it as well when eitherSense.
+		/// </summary>
+		public static bool IsAligned(this IVector3D v, Cartesian axis, bool eitherSense)
+		{
+			var global = Vector3D.GlobalVector(axis);
+			return eitherSense ? v.IsParallel(global) : v.IsSameDirection(global);
+		}
+
+		/// <summary>
+		/// True when the vector lies in one of the global planes XY, YZ or ZX (a component is zero).
+		/// </summary>
+		public static bool IsInGlobalPlane(this IVector3D v)
+		{
+			return DoubleUtility.IsZero(v.X) || DoubleUtility.IsZero(v.Y) || DoubleUtility.IsZero(v.Z);
+		}
+
+		public static bool IsSameVector(this IVector3D v1, IVector3D v2)
+		{
+			return v1.IsSame(v2);
+		}
 }
 }
