@@ -638,6 +638,19 @@ namespace IXRARIX.Core.Geometry
 		}
 
 		/// <summary>
+		/// The axis aligned box around the corners.
+		/// </summary>
+		public IBox3D Bounds => this.GetBounds();
+
+		/// <summary>
+		/// True when the polygons touch or share area (see Overlaps).
+		/// </summary>
+		public bool Intersects(IPolygon3D polygon)
+		{
+			return Overlaps(polygon);
+		}
+
+		/// <summary>
 		/// True when the polygons share some area: one holds a corner of the other, or their sides
 		/// cross.
 		/// </summary>

@@ -106,5 +106,39 @@ namespace IXRARIX.Core.Interfaces
 				.Where(r => r >= -DoubleUtility.Tolerance && r <= 1 + DoubleUtility.Tolerance)
 				.Select(r => (IPoint3D)line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r));
 		}
+
+		/// <summary>
+		/// A copy with every corner moved toward the centroid by the factor of its distance, so
+		/// 0.15 takes 15% off each size.
+		/// </summary>
+		public static Polygon3D Shrink(this IPolygon3D polygon, double factor)
+		{
+			var c = polygon.Centroid;
+			return new Polygon3D(polygon.CornerPoints.Select(p => (IPoint3D)new Point3D(p.X + factor * (c.X - p.X), p.Y + factor * (c.Y - p.Y), p.Z + factor * (c.Z - p.Z))));
+		}
+
+		/// <summary>
+		/// True for four corners with right angles between all sides.
+		/// </summary>
+		public static bool IsARectangle(this IPolygon3D polygon)
+		{
+			var sides = polygon.Sides.ToList();
+			if (polygon.CornerPoints.Count != 4 || sides.Count != 4)
+				return false;
+			for (int i = 0; i < 4; i++)
+			{
+				if (!sides[i].IsOrthogonal(sides[(i + 1) % 4]))
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The unit vector in the polygon's plane, square to the side, that points into the polygon.
+		/// </summary>
+		public static IVector3D SideInwardNormalDirection(this IPolygon3D polygon, IVector3D side)
+		{
+			return polygon.Normal.Cross(side).Normalized();
+		}
 }
 }
