@@ -132,6 +132,50 @@ namespace IXRARIX.Core.Geometry
 			return ETAreaHit.AREA_HIT;
 		}
 
+		/// <summary>
+		/// True when the point is inside the boundary (holes not counted), or on it when
+		/// includeSides; details tell which side or corner of the boundary was hit.
+		/// </summary>
+		public bool IsPointInArea(IPoint3D point, bool includeSides, double tolerance, out HitDetails details)
+		{
+			return IsPointIn(mBoundary, -1, point, includeSides, tolerance, out details);
+		}
+
+		public bool IsPointInHole(IPoint3D point, bool includeSides)
+		{
+			HitDetails details;
+			return IsPointInHole(point, includeSides, mBoundary.CloseTolerance, out details);
+		}
+
+		/// <summary>
+		/// True when the point is inside a hole, or on its boundary when includeSides; details give
+		/// the first such hole's index and the side or corner hit.
+		/// </summary>
+		public bool IsPointInHole(IPoint3D point, bool includeSides, double tolerance, out HitDetails details)
+		{
+			for (int i = 0; i < mHoles.Count; i++)
+			{
+				if (IsPointIn(mHoles[i], i, point, includeSides, tolerance, out details))
+					return true;
+			}
+			details = new HitDetails();
+			return false;
+		}
+
+		static bool IsPointIn(IPolygon3D polygon, int itemIndex, IPoint3D point, bool includeSides, double tolerance, out HitDetails details)
+		{
+			bool side, corner;
+			int index;
+			bool inside = polygon.IsPointContained(point, includeSides, out side, out corner, out index, tolerance);
+			details = new HitDetails { ItemIndex = itemIndex, SideIndex = index, HitCorner = corner, HitBoundary = side || corner };
+			return inside;
+		}
+
+		public TEmbed Embed(int index)
+		{
+			return index >= 0 && index < mEmbeds.Count ? mEmbeds[index] : null;
+		}
+
 		#region Advanced queries
 
 		public IPolygon3D Hole(int index)
