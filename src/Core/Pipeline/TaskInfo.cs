@@ -30,6 +30,7 @@ namespace IXRARIX.Core.Pipeline
 		public IReadOnlyList<string> Warnings => mWarnings;
 		public PipelineLog Log => mLog;
 		public bool HasError => mError != null;
+		public bool HasWarning => mWarnings.Count > 0;
 
 		/// <summary>
 		/// The same information with another log; this instance when the log is the same.
@@ -42,6 +43,14 @@ namespace IXRARIX.Core.Pipeline
 		public virtual TaskInfo WithError(string heading)
 		{
 			return new TaskInfo(new PipelineError(heading), mWarnings, mLog);
+		}
+
+		/// <summary>
+		/// The same information with one more warning.
+		/// </summary>
+		public virtual TaskInfo WithWarning(string warning)
+		{
+			return new TaskInfo(mError, mWarnings.Concat(new[] { warning }), mLog);
 		}
 
 		readonly PipelineError mError;

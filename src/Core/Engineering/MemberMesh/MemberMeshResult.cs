@@ -29,6 +29,10 @@ namespace IXRARIX.Core.Engineering.MemberMesh
 			public IPoint3D Location { get; }
 			public int MemberID { get; }
 			public int OtherID { get; }
+			/// <summary>
+			/// The ID of what crosses the member here (member, plate or node): OtherID.
+			/// </summary>
+			public int CrossingObjectID => OtherID;
 			public bool PlateCrossing { get; }
 		}
 
@@ -58,6 +62,23 @@ namespace IXRARIX.Core.Engineering.MemberMesh
 		public TaskInfo TaskInfo => mTaskInfo;
 
 		public IReadOnlyList<MemberMeshItem> Items => mItems;
+
+		/// <summary>
+		/// The crossings found (the same as Items).
+		/// </summary>
+		public IReadOnlyList<MemberMeshItem> Information => mItems;
+
+		public bool HasCrossings => mItems.Count > 0;
+
+		/// <summary>
+		/// The members that the mesher splits at the point, that is that have a split ratio
+		/// whose location along the member lies within tolerance of it.
+		/// </summary>
+		public IEnumerable<T> MembersAt<T>(IPoint3D point, IEnumerable<T> members, double tolerance) where T : IMember
+		{
+			return members.Where(m => (Results(m.ID) ?? new double[0]).Any(ratio =>
+				point.IsClose(m.StartPoint.WithOffset(ratio * m.Length, m), tolerance)));
+		}
 
 		/// <summary>
 		/// The split ratios of a member, ascending; null for a member the mesher didn't see.
