@@ -202,7 +202,7 @@ namespace IXRARIX.Core.Interfaces
 		/// A point from cylindrical coordinates about an axis: theta (radians) is measured in the
 		/// plane normal to the axis from the next axis (X-&gt;Y, Y-&gt;Z, Z-&gt;X).
 		/// </summary>
-		public static Point3D SetCylindrical(Cartesian axis, double radius, double theta, double axial)
+		public static Point3D SetCylindrical(this Cartesian axis, double radius, double theta, double axial = 0)
 		{
 			double a = radius * Math.Cos(theta);
 			double b = radius * Math.Sin(theta);
@@ -221,6 +221,38 @@ namespace IXRARIX.Core.Interfaces
 		public static Point3D SetSpherical(this double radius, double theta, double phi)
 		{
 			return new Point3D(radius * Math.Sin(phi) * Math.Cos(theta), radius * Math.Sin(phi) * Math.Sin(theta), radius * Math.Cos(phi));
+		}
+
+		/// <summary>
+		/// The distance from the origin, the radius of SetSpherical.
+		/// </summary>
+		public static double SphericalRho(this IPoint3D p)
+		{
+			return Math.Sqrt(p.X * p.X + p.Y * p.Y + p.Z * p.Z);
+		}
+
+		/// <summary>
+		/// The angle (radians) from X in the XY plane, the theta of SetSpherical.
+		/// </summary>
+		public static double SphericalTheta(this IPoint3D p)
+		{
+			return Math.Atan2(p.Y, p.X);
+		}
+
+		/// <summary>
+		/// True for a point that is there and has numbers for all its coordinates.
+		/// </summary>
+		public static bool Exists(this IPoint3D p)
+		{
+			return p != null && !p.IsUndefined();
+		}
+
+		/// <summary>
+		/// True for a point in the XY plane (z = 0), as local plate coordinates are.
+		/// </summary>
+		public static bool AreXYOnly(this IPoint3D p)
+		{
+			return DoubleUtility.IsZero(p.Z);
 		}
 
 		public static string Print(this IPoint3D p)
