@@ -25,7 +25,7 @@ public static class SpacialComparison
     }
 
     public static IEnumerable<TResult> IterateSerial<T, TResult>(
-        IReadOnlyList<T> sorted,
+        this IReadOnlyList<T> sorted,
         Cartesian sortDirection,
         double tolerance,
         Func<T, T, TResult> compare,
@@ -39,7 +39,7 @@ public static class SpacialComparison
     }
 
     public static IEnumerable<TResult> IterateParallel<T, TResult>(
-        IReadOnlyList<T> sorted,
+        this IReadOnlyList<T> sorted,
         Cartesian sortDirection,
         double tolerance,
         Func<T, T, TResult> compare,

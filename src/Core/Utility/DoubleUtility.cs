@@ -110,7 +110,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="b">second double</param>
     /// <param name="hardTolerance">absolute tolerance value</param>
     /// <returns>true if a == b within tolerancs</returns>
-    public static bool EqualsWithTolerance(double? a, double? b, double hardTolerance)
+    public static bool EqualsWithTolerance(this double? a, double? b, double hardTolerance)
     {
       // A zero or negative hardTolerance makes every pair of values unequal, since no difference
       // lies strictly inside the band.
@@ -230,7 +230,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="expected">expected value to swap to</param>
     /// <param name="tolerance">tolerance to test</param>
     /// <returns>expected if close to tolerance, real if not</returns>
-    public static double SwapIfClose(double actual, double expected, double tolerance)
+    public static double SwapIfClose(this double actual, double expected, double tolerance)
     {
       // Unlike the Equals family, this bound is inclusive (<=).
       Debugging.AssertCondition(tolerance > Tolerance, "tolerance must be positive and not too small");
@@ -242,7 +242,7 @@ namespace IXRARIX.Core.Utility
     /// </summary>
     /// <param name="a">double to test</param>
     /// <returns>true when zero within tolerance</returns>
-    public static bool IsZero(double? a)
+    public static bool IsZero(this double? a)
     {
       // A null value never counts as zero.
       return a.HasValue && IsZero(a.Value);
@@ -291,7 +291,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="tolerance">Tolerance value</param>
     /// <returns>true when not zero within tolerance</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static bool NotZeroWithTolerance(double a, double tolerance)
+    public static bool NotZeroWithTolerance(this double a, double tolerance)
     {
       return a > tolerance || a < -tolerance;
     }
@@ -482,7 +482,7 @@ namespace IXRARIX.Core.Utility
     /// The y coordinate of the line at x3.
     /// </returns>
     /// <exception cref="System.ArgumentOutOfRangeException">Thrown when x1 is equal to x2.</exception>
-    public static double LinearInterpolateY3(double x1, double y1, double x2, double y2, double x3)
+    public static double LinearInterpolateY3(this double x1, double y1, double x2, double y2, double x3)
     {
       // Equal x values are checked with the 1e-10 tolerance, so nearly equal x values are rejected
       // as well.
@@ -715,7 +715,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="upper">Upper bound.</param>
     /// <param name="tolerance">Maximum amount to change by.</param>
     /// <returns>Modified x.</returns>
-    public static double CorrectForRange2(double x, double lower, double upper, double tolerance = -1)
+    public static double CorrectForRange2(this double x, double lower, double upper, double tolerance = -1)
     {
       CorrectForRange(ref x, lower, upper, tolerance);
       return x;
@@ -771,7 +771,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="rowCount">Row count.</param>
     /// <param name="colCount">Column count.</param>
     /// <returns>MULTIDIM array.</returns>
-    public static double[,] ArrayConverter(double[] array, int rowCount, int colCount)
+    public static double[,] ArrayConverter(this double[] array, int rowCount, int colCount)
     {
       // This is only checked in debug builds; the same test below returns null in release builds.
       Debugging.AssertCondition(array != null && array.Length == (rowCount * colCount), "Error array dimnsions are incorrect.");

@@ -390,7 +390,7 @@ namespace IXRARIX.Core.Utility {
         /// <summary>Get count evenly spaced values from start to end inclusive.
         /// Hence, count equal to 1 gives the start value only.</summary>
         [System.Diagnostics.Contracts.Pure]
-        public static IEnumerable<double> InclusiveRange_Count(double start, double end, int count) {
+        public static IEnumerable<double> InclusiveRange_Count(this double start, double end, int count) {
             if (count < 0)
                 throw new ArgumentOutOfRangeException(nameof(count), "count must be positive");
 

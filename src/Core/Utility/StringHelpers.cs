@@ -202,7 +202,7 @@ namespace IXRARIX.Core.Utility
         /// Shortens a path to about maxLength by putting "...\" in place of middle folders and
         /// keeping the root and the file name. Null gives an empty string.
         /// </summary>
-        public static string ShortenPathname(string pathname, int maxLength)
+        public static string ShortenPathname(this string pathname, int maxLength)
         {
             if (pathname == null)
             {
@@ -344,7 +344,7 @@ namespace IXRARIX.Core.Utility
         /// <summary>
         /// Null and empty come back unchanged rather than as a pair of quotes.
         /// </summary>
-        public static string Quote(string s)
+        public static string Quote(this string s)
         {
             if (!string.IsNullOrEmpty(s))
             {
@@ -452,7 +452,7 @@ namespace IXRARIX.Core.Utility
             return trueOrFalse ? "Yes" : "No";
         }
 
-        public static string NullIfWhiteSpace(string s)
+        public static string NullIfWhiteSpace(this string s)
         {
             return string.IsNullOrWhiteSpace(s) ? null : s;
         }

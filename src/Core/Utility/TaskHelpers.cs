@@ -13,7 +13,7 @@ namespace IXRARIX.Core.Utility
         /// </summary>
         /// <param name="task">The task.</param>
         /// <returns></returns>
-        public static async Task AwaitCatchCancel(Task task)
+        public static async Task AwaitCatchCancel(this Task task)
         {
             // Only cancellation is swallowed; other exceptions from the task still reach the
             // caller, and a null task completes at once.

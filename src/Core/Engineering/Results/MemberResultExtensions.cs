@@ -129,7 +129,7 @@ namespace IXRARIX.Core.Engineering.Results
             return GeometricVx(vy, vz, principalAngle);
         }
 
-        public static Double GeometricVx(Double vy, Double vz, Double principalAngle)
+        public static Double GeometricVx(this Double vy, Double vz, Double principalAngle)
         {
             // Rotates the local shears by principalAngle in radians; at 0 this gives vz, at pi/2
             // it gives vy.
@@ -143,7 +143,7 @@ namespace IXRARIX.Core.Engineering.Results
             return GeometricVy(vy, vz, principalAngle);
         }
 
-        public static Double GeometricVy(Double vy, Double vz, Double principalAngle)
+        public static Double GeometricVy(this Double vy, Double vz, Double principalAngle)
         {
             // At 0 this gives -vy, so a zero angle also flips the sign of the local y shear.
             return -Math.Cos(principalAngle) * vy + Math.Sin(principalAngle) * vz;
@@ -156,7 +156,7 @@ namespace IXRARIX.Core.Engineering.Results
             return GeometricMx(my, mz, principalAngle);
         }
 
-        public static Double GeometricMx(Double my, Double mz, Double principalAngle)
+        public static Double GeometricMx(this Double my, Double mz, Double principalAngle)
         {
             // Moments use the opposite sign pattern to the shears: at 0 this gives -mz, at pi/2 it
             // gives my.
@@ -170,7 +170,7 @@ namespace IXRARIX.Core.Engineering.Results
             return GeometricMy(my, mz, principalAngle);
         }
 
-        public static Double GeometricMy(Double my, Double mz, Double principalAngle)
+        public static Double GeometricMy(this Double my, Double mz, Double principalAngle)
         {
             // At 0 this gives my unchanged; at pi/2 it gives mz.
             return Math.Cos(principalAngle) * my + Math.Sin(principalAngle) * mz;

@@ -10,39 +10,39 @@ namespace IXRARIX.Core.Units.Support
     {
         // this should only get used in displaying numbers
         // not for any internal calculations!
-        public static double ToMPa(double ksi)
+        public static double ToMPa(this double ksi)
         {
             // These factors are for display conversions only. 1 ksi = 6.89475729 MPa, 1 in = 25.4
             // mm and 1 kip = 4448.22162 N.
             return ksi * 6.89475729;
         }
         
-        public static double ToKSI(double mpa)
+        public static double ToKSI(this double mpa)
         {
             return mpa / 6.89475729;
         }
 
-        public static double ToMM(double inches)
+        public static double ToMM(this double inches)
         {
             return 25.4 * inches;
         }
 
-        public static double ToInches(double mm)
+        public static double ToInches(this double mm)
         {
             return mm / 25.4;
         }
 
-        public static double ToNewtons(double kips)
+        public static double ToNewtons(this double kips)
         {
             return kips * 4448.22162;
         }
 
-        public static double ToKips(double newtons)
+        public static double ToKips(this double newtons)
         {
             return newtons / 4448.22162;
         }
 
-        public static double ToMM2(double inches2)
+        public static double ToMM2(this double inches2)
         {
             return Math.Pow(25.4, 2) * inches2;
         }
@@ -52,14 +52,14 @@ namespace IXRARIX.Core.Units.Support
             return mm2 / Math.Pow(25.4, 2);
         }
         
-        public static double ToKipInches(double Nmm)
+        public static double ToKipInches(this double Nmm)
         {
             // Converts N·mm to kip·in by dividing by the force factor and by 25.4. For example,
             // 112984.8 N·mm gives about 1 kip·in.
             return (Nmm / 4448.22162) / 25.4;
         }
 
-        public static double ToKipPerInch(double NPerMM)
+        public static double ToKipPerInch(this double NPerMM)
         {
             // A per-length value scales the opposite way. For example, 1 N/mm × 25.4 / 4448.22
             // gives 0.00571 kip/in.
