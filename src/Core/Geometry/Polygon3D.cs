@@ -592,7 +592,7 @@ namespace IXRARIX.Core.Geometry
 		/// The ratios (0 at the start, 1 at the end) along the line where it crosses the boundary,
 		/// in ascending order and without repeats.
 		/// </summary>
-		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides)
+		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides = true)
 		{
 			var ratios = new List<double>();
 			double tol = CloseTolerance;

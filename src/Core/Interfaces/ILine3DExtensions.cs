@@ -337,7 +337,7 @@ namespace IXRARIX.Core.Interfaces
 		/// Computes a ratio of distance from start to point / total distance and returns it.  It will not go negative unless canReturnNegative is true
 		/// </summary>
 		//-------------------------------------------------------------
-		public static double RatioFromStart(this ILine3D line, IPoint3D pointOnLine, bool canReturnNegative)
+		public static double RatioFromStart(this ILine3D line, IPoint3D pointOnLine, bool canReturnNegative = false)
 		{
 			Debugging.AssertObject(line, "line sent to ILine3DExtensions.RatioFromStart");
 			Debugging.AssertObject(pointOnLine, "pointOnLine sent to ILine3DExtensions.RatioFromStart");
@@ -579,7 +579,7 @@ namespace IXRARIX.Core.Interfaces
 		/// returns an intersection point on the infinite IVector3Ds of me and line.  Returns null if the lines are parallel or skewed
 		/// </summary>
 		//--------------------------------------------------------------
-		public static Point3D InfiniteIntersection(this ILine3D me, ILine3D line, double distanceTolerance)
+		public static Point3D InfiniteIntersection(this ILine3D me, ILine3D line, double distanceTolerance = 1E-10)
 		{
 			Debugging.AssertObject(me, "me sent to ILine3DExtensions.InfiniteIntersection");
 			Debugging.AssertObject(line, "line sent to ILine3DExtensions.InfiniteIntersection");
@@ -680,7 +680,7 @@ namespace IXRARIX.Core.Interfaces
 		/// returns an intercept point of me with segment.  Returns null if the segments are parallel or do not intersect
 		/// </summary>
 		//--------------------------------------------------------------
-		public static Point3D SegmentIntersection(this ILine3D me, ILine3D segment, bool includeEndPoints, double? distToleranceOverride)
+		public static Point3D SegmentIntersection(this ILine3D me, ILine3D segment, bool includeEndPoints = true, double? distToleranceOverride = null)
 		{
 			Debugging.AssertObject(me, "me sent to ILine3DExtensions.SegmentIntersection");
 			Debugging.AssertObject(segment, "segment sent to ILine3DExtensions.SegmentIntersection");

@@ -36,7 +36,7 @@ namespace IXRARIX.Core.Mesher
         // Default constructor.
         //</summary>
         public Mesher3D(IEnumerable<MeshArea> theAreas, IEnumerable<IPoint3D> theNodes,
-                        IEnumerable<IPoint3D> thePlatesNodes, IEnumerable<ILine3D> theMembers, double nodeTolerance, Cartesian verticalDirection, double maxModelSize, bool useQuads, bool cleanBoundaries = true)
+                        IEnumerable<IPoint3D> thePlatesNodes, IEnumerable<ILine3D> theMembers, double nodeTolerance, Cartesian verticalDirection, double maxModelSize, bool useQuads = false, bool cleanBoundaries = true)
         {
             mSegmentArray = new List<CommonSegment>();
             mPointArray = new List<CommonPoint>();

@@ -838,7 +838,7 @@ namespace IXRARIX.Core.Utility
     /// </summary>
     /// <param name="tolerance">tolerance to use</param>
     /// <returns>equality compariosn</returns>
-    public static IEqualityComparer<double> GetEqualComparer(double tolerance)
+    public static IEqualityComparer<double> GetEqualComparer(double tolerance = 1E-10)
     {
       return new EqualDoubles(tolerance);
     }

@@ -182,7 +182,7 @@ namespace IXRARIX.Core.Engineering.Results
         /// <param name="y">The y coordinate.</param>
         /// <param name="z">The z coordinate.</param>
 		/// <returns>The plate result.</returns>
-        public static IPlateResultLocation ResultAtPoint(this IPlateResult result, double x, double y, double z)
+        public static IPlateResultLocation ResultAtPoint(this IPlateResult result, double x, double y, double z = 0)
         {
             Debugging.AssertObject(result, "result sent to PlateResultExtensions.ResultAtPoint");
 
