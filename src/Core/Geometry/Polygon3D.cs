@@ -80,6 +80,24 @@ namespace IXRARIX.Core.Geometry
 			return TryConstructPolygon(corners);
 		}
 
+		/// <summary>
+		/// As TryConstructPolygon3D, and null as well when two neighbouring corners are within
+		/// closeTolerance (when given) of each other.
+		/// </summary>
+		public static Polygon3D TryConstructPolygon3D(IEnumerable<IPoint3D> corners, double? closeTolerance)
+		{
+			var polygon = TryConstructPolygon(corners);
+			if (polygon == null || closeTolerance == null)
+				return polygon;
+			var c = polygon.mCorners;
+			for (int i = 0; i < c.Count; i++)
+			{
+				if (c[i].DistanceTo(c[(i + 1) % c.Count]) <= closeTolerance.Value)
+					return null;
+			}
+			return polygon;
+		}
+
 		public static Polygon3D TryConstructRectangle(double xmin, double xmax, double ymin, double ymax)
 		{
 			return TryConstructPolygon(new IPoint3D[]

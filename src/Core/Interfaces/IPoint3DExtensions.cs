@@ -266,6 +266,14 @@ namespace IXRARIX.Core.Interfaces
 		}
 
 		/// <summary>
+		/// "(x, y)" rounded to the given decimals unless they are negative.
+		/// </summary>
+		public static string PrintXY(this IPoint3D p, int decimals)
+		{
+			return decimals < 0 ? p.PrintXY() : "(" + Math.Round(p.X, decimals) + ", " + Math.Round(p.Y, decimals) + ")";
+		}
+
+		/// <summary>
 		/// True when any two of the points lie within the tolerance of each other.
 		/// </summary>
 		/// <summary>

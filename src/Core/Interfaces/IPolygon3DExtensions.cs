@@ -108,6 +108,14 @@ namespace IXRARIX.Core.Interfaces
 		}
 
 		/// <summary>
+		/// True for a point strictly inside the polygon, not on its sides.
+		/// </summary>
+		public static bool IsPointContained(this IPolygon3D polygon, IPoint3D pt)
+		{
+			return polygon.IsPointContained(pt, false);
+		}
+
+		/// <summary>
 		/// A copy with every corner moved toward the centroid by the factor of its distance, so
 		/// 0.15 takes 15% off each size.
 		/// </summary>
