@@ -269,6 +269,14 @@ namespace IXRARIX.Core.Interfaces
 			return best;
 		}
 
+		/// <summary>
+		/// The first item within the tolerance of the point; null when none is.
+		/// </summary>
+		public static T FirstAt<T>(this IEnumerable<T> items, IPoint3D pt, double tolerance) where T : class, IPoint3D
+		{
+			return items.FirstOrDefault(i => i.IsClose(pt, tolerance));
+		}
+
 		public static ImmutableBox Bounds(this IEnumerable<IPoint3D> points)
 		{
 			return new ImmutableBox(points);

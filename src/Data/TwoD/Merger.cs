@@ -4,11 +4,12 @@ using System.Collections.Immutable;
 using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Utility;
 using IXRARIX.Data.Management;
 
 namespace IXRARIX.Data.TwoD
 {
+	// MoreLinq's MaxBy rather than System.Linq's
+	using IXRARIX.Core.Utility;
 	public class Merger
 	{
 		public static void Merge(IReadOnlyList<IVertex> verts, IReadOnlyList<IArea> areas, double tolerance, Func<IPoint3D, IChange, IVertex> findOrCreateVertex, Action<IPolygon3D, IChange> addHole, ITrackingChange change)

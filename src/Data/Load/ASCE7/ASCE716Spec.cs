@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Units;
-using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load.ASCE7.Wind;
 
 namespace IXRARIX.Data.Load.ASCE7
 {
+    // MoreLinq's MaxBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public class ASCE716Spec
     {
         private static readonly ASCE716Spec mInstance = new ASCE716Spec();
