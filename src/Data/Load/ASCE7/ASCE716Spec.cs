@@ -585,8 +585,8 @@ namespace IXRARIX.Data.Load.ASCE7
         }
 
         /// <summary>
-        /// The simplified design SDs is 0.7·SDs, limited to the range 0.7·SDs to 1.0. For example,
-        /// SDs = 1.2 gives 0.84.
+        /// The simplified design SDs is 1.0, limited to the range 0.7·SDs to SDs. For example,
+        /// SDs = 1.2 gives 1.0 and SDs = 2.0 gives 1.4.
         /// </summary>
         private static double SdsDesign(DesignCategory dc)
         {
