@@ -854,7 +854,7 @@ public class AnalysisElementCalculations
 		{
 			NullCheck(memberLoad);
 			// Only point, uniform and linear member loads on this member are considered.
-			if (memberLoad.Member != pM || (memberLoad.LoadType != MemberLoadType.MEMBER_POINT && memberLoad.LoadType != MemberLoadType.MEMBER_UNIFORM && memberLoad.LoadType != MemberLoadType.MEMBER_LINEAR))
+			if (memberLoad.Member != pM || (memberLoad.LoadType != MemberLoadType.MEMBER_CONCENTRATED && memberLoad.LoadType != MemberLoadType.MEMBER_UNIFORM && memberLoad.LoadType != MemberLoadType.MEMBER_LINEAR))
 			{
 				continue;
 			}

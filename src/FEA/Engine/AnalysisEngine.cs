@@ -830,7 +830,7 @@ namespace IXRARIX.FEA.Engine
                 double totalTime = 0.0, cfactor = 0.0;
                 ResultCase pSR = theProject.Results.GetOrCreateTimeHistoryCase( pLC, totalTime );
                 this.NullCheck( pSR );
-                if( pLC.AnalysisType == TimeHistoryAnalysisType.SDOF ||
+                if( pLC.AnalysisType == TimeHistoryAnalysisType.DIRECT_INTEGRATION_HARMONIC ||
                     pLC.AnalysisType == TimeHistoryAnalysisType.DIRECT_INTEGRATION_AMPLITUDE_FILE )
                 {
                     // loop over each DOF
@@ -960,7 +960,7 @@ namespace IXRARIX.FEA.Engine
                         this.structureCalculator.DoReloadLinearStiffness();
                     }
                     totalTime += h;
-                    if( pLC.AnalysisType == TimeHistoryAnalysisType.SDOF )
+                    if( pLC.AnalysisType == TimeHistoryAnalysisType.DIRECT_INTEGRATION_HARMONIC )
                     {
                         cfactor = pLC.Ao * Math.Sin( pLC.Omega * totalTime );
                         this.loadCalculator.DoSetupScaledLoadVector( cfactor, this.displacementCalculator.d(), this.nodeCalculator, this.structureCalculator, pLC );
@@ -1269,12 +1269,12 @@ namespace IXRARIX.FEA.Engine
                 }
                 if( noStiffnessIssues )
                 {
-                    throw new FEAStopException( new[]
+                    throw new FEAStopException( MoreLinq.Enumerate( new[]
 {
 "Your model is unstable and cannot be analyzed.",
 "We have attempted to show the unstable mechanism by doing a modal analysis.",
 "You can use the mode shape to establish where you need more structural support.",
-"You might want to animate the view to better visualize the instability." }.Enumerate().Map( lines => string.Join( " ", lines ) ), ETTaskError.NONPOSITIVE_DEFINITE_STIFFNESS, null );
+"You might want to animate the view to better visualize the instability." } ).Map( lines => string.Join( " ", lines ) ), ETTaskError.NONPOSITIVE_DEFINITE_STIFFNESS, null );
                 }
                 this.PutUpMessage( "Stiffness has been reduced." );
             }

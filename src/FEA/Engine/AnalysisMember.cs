@@ -11,6 +11,44 @@ namespace IXRARIX.FEA.Engine
 		private static double[] mIntegrationWeight;
 		private static double[] mIntegrationLocations;
 
+		/// <summary>
+		/// The 12-point Gauss-Legendre rule on [-1, 1] used for the tapered-member integrals: the
+		/// roots of P12 by Newton's method and their weights 2 / ((1 - x²)·P12'(x)²).
+		/// </summary>
+		static AnalysisMember()
+		{
+			// Packed position of each diagonal term of the 12x12 upper triangle, stored row by row.
+			mDiagLocs = new int[12];
+			for (int i = 1; i < 12; i++)
+				mDiagLocs[i] = mDiagLocs[i - 1] + (12 - (i - 1));
+
+			const int n = 12;
+			mIntegrationLocations = new double[n];
+			mIntegrationWeight = new double[n];
+			for (int i = 0; i < n; i++)
+			{
+				double x = System.Math.Cos(System.Math.PI * (i + 0.75) / (n + 0.5));
+				double dp = 0.0;
+				for (int iter = 0; iter < 100; iter++)
+				{
+					double p0 = 1.0, p1 = x;
+					for (int k = 2; k <= n; k++)
+					{
+						double pk = ((2 * k - 1) * x * p1 - (k - 1) * p0) / k;
+						p0 = p1;
+						p1 = pk;
+					}
+					dp = n * (x * p1 - p0) / (x * x - 1.0);
+					double dx = p1 / dp;
+					x -= dx;
+					if (System.Math.Abs(dx) < 1e-15)
+						break;
+				}
+				mIntegrationLocations[i] = x;
+				mIntegrationWeight[i] = 2.0 / ((1.0 - x * x) * dp * dp);
+			}
+		}
+
 		public AnalysisMember(AnalysisEngine theEngine, Model.Member M) : base(theEngine)
 		{
 			mt = new double[3, 3];
@@ -216,7 +254,7 @@ namespace IXRARIX.FEA.Engine
 
 			// Plane-frame and truss structure types pre-release the out-of-plane rotations at both
 			// ends.
-			if(theEngine.theModel.StructureType == Model.StructureType.Frame)
+			if(theEngine.theModel.StructureType == Model.StructureType.PlaneFrame)
 			{
 				rFlag[5] = 1; NR = NR + 1;
 				rFlag[11] = 1; NR = NR + 1;
@@ -554,7 +592,7 @@ namespace IXRARIX.FEA.Engine
 			{
 				for(int i = 0; i < 78; i++)
 				{
-					if(MatrixStiffnessType(i) == StiffnessType.A)
+					if(MatrixStiffnessType(i) == StiffnessType.Ax)
 					{
 						kGeo[i] = kGeo[i] - kLocal[i] * (1.0 - m_AISCDAM_A_REDUCTION);
 					}

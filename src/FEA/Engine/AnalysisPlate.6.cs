@@ -929,7 +929,7 @@ namespace IXRARIX.FEA.Engine
 
             // For space structures the drilling rotation at each node is released; index 23
             // applies only when a fourth node exists.
-            if (theEngine.theModel.StructureType == StructureType.SpaceStructure)
+            if (theEngine.theModel.StructureType == StructureType.SpaceTruss)
             {
                 releaseFlags[5] = 1;
                 releaseFlags[11] = 1;
@@ -1029,7 +1029,7 @@ namespace IXRARIX.FEA.Engine
         {
             // For space trusses and space structures every rotation counts as released, whatever
             // the plate flags say.
-            if (theEngine.theModel.StructureType == StructureType.SpaceTruss || theEngine.theModel.StructureType == StructureType.SpaceStructure)
+            if (theEngine.theModel.StructureType == StructureType.SpaceTruss || theEngine.theModel.StructureType == StructureType.PlaneTruss)
             {
                 if (d == GlobalDOF.RX || d == GlobalDOF.RY || d == GlobalDOF.RZ)
                 {

@@ -340,7 +340,7 @@ namespace IXRARIX.FEA.Engine
 			StaticLoadCase lc = massCase == null ? null : theProject.StaticLoadCases.FirstOrDefault(c => c.ProductID == massCase);
 			if (lc != null)
 			{
-				foreach (NodalLoad l in lc.NodalLoads.Where(l => l.IsForce && l.Direction == DegreesOfFreedom.CartesianToGlobalDOF(massDirection)))
+				foreach (NodalLoad l in lc.NodalLoads.Where(l => l.IsForce && l.Direction == IXRARIX.Core.Engineering.DegreesOfFreedom.CartesianToGlobalDOF(massDirection)))
 				{
 					int node = theModel.Index(l.Node);
 					for (int dof = 0; dof < 3; dof++)

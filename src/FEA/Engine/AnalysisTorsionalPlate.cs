@@ -3,6 +3,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Load;
 using IXRARIX.FEA.ShapeAnalysis;
+using IXRARIX.FEA.Support;
 
 
 namespace IXRARIX.FEA.Engine

@@ -8,5 +8,6 @@ namespace IXRARIX.FEA.Engine
 		THIN_DKT_W_SPECT,    
 		THICK_XU,            
 		THICK_DST, 
+		QUAD_SALI,
 	}
 }

@@ -127,7 +127,7 @@ namespace IXRARIX.FEA.Engine
             }
             // A missing entry or a reversed pair fails the check instead of returning a wrong
             // slot.
-            IXRARIX.FEA.Engine.Check.ConditionCheck(false);
+            IXRARIX.FEA.Check.ConditionCheck(false);
             return -1; // Never get here
         }
 

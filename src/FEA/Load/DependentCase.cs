@@ -96,7 +96,7 @@ namespace IXRARIX.FEA.Load
             {
                 // The method names the result only for DEAD and FactoredCombination. Any other
                 // method value falls through to "Undefined".
-                if (mType == SuperpositionCaseType.DEAD || mType == SuperpositionCaseType.FactoredCombination)
+                if (mType == SuperpositionCaseType.ServiceCase || mType == SuperpositionCaseType.FactoredCombination)
                 {
                     if (mMemberAnalysisMethod == StaticAnalysisMethod.AISCDirect)
                     {
@@ -139,9 +139,9 @@ namespace IXRARIX.FEA.Load
             {
                 return false;
             }
-            if (c.Type != SuperpositionCaseType.DEAD && c.Type != SuperpositionCaseType.FactoredCombination)
+            if (c.Type != SuperpositionCaseType.ServiceCase && c.Type != SuperpositionCaseType.FactoredCombination)
             {
-                if (mType != SuperpositionCaseType.DEAD && mType != SuperpositionCaseType.FactoredCombination)
+                if (mType != SuperpositionCaseType.ServiceCase && mType != SuperpositionCaseType.FactoredCombination)
                 {
                     if (c.Type != mType)
                     {
@@ -150,7 +150,7 @@ namespace IXRARIX.FEA.Load
                 }
             }
 
-            if (mType == SuperpositionCaseType.FactoredCombination || mType == SuperpositionCaseType.DEAD)
+            if (mType == SuperpositionCaseType.FactoredCombination || mType == SuperpositionCaseType.ServiceCase)
             {
                 if (c.Method != Method)
                 {

@@ -24,5 +24,13 @@ namespace IXRARIX.FEA.Load
             // Starts with no combination attached; readers must allow for null until one is set.
             CaseInfo = null;                              // no case information
         }
+
+        /// <summary>
+        /// A copy under the same name and combination.
+        /// </summary>
+        protected Load(Load other) : base(other.ProductID)
+        {
+            CaseInfo = other.CaseInfo;
+        }
     }
 }

@@ -125,7 +125,7 @@ namespace IXRARIX.FEA.Load
                                 GlobalDOF d = (GlobalDOF)i;
                                 if (this.theModel.CanNodesDisplace(d) && !loadNode1.IsFixed(d))
                                 {
-                                    NodalLoad nl = new NodalLoad(this.objectName, loadNode1, 1D, d);
+                                    NodalLoad nl = new NodalLoad(this.objectName, loadNode1, 1D, d, false);
                                     NodalLoadInfluence _item;
                                     _item.NodalLoad = nl;
                                     _item.ResultCase = new LinearStaticResultCase(this);
@@ -141,7 +141,7 @@ namespace IXRARIX.FEA.Load
                                 GlobalDOF d = (GlobalDOF)i;
                                 if (this.theModel.CanNodesDisplace(d) && !loadNode2.IsFixed(d))
                                 {
-                                    NodalLoad nl = new NodalLoad(this.objectName, loadNode2, 1D, d);
+                                    NodalLoad nl = new NodalLoad(this.objectName, loadNode2, 1D, d, false);
                                     NodalLoadInfluence _item;
                                     _item.NodalLoad = nl;
                                     _item.ResultCase = new LinearStaticResultCase(this);
@@ -165,7 +165,7 @@ namespace IXRARIX.FEA.Load
                     StaticLoadCase sc = new StaticLoadCase(string.Format("Influence Case for Member {0} at X = {1}",
                                                                          _pM.ProductID, xCoord.ToString()), this.theModel);
                     MemberLoad ml = new MemberLoad(this.objectName, _pM, MemberLoadType.MEMBER_CONCENTRATED, 1D, 1D,
-                        xCoord, xCoord, GlobalDOF.DY);
+                        xCoord, xCoord, GlobalDOF.DY, false, false);
                     sc.AddMemberLoad(ml);
                     // make the result
                     InfluenceLineResultCase ilr = new InfluenceLineResultCase(sc, this.theModel, _pM, xCoord, i);
@@ -569,7 +569,7 @@ namespace IXRARIX.FEA.Load
                     if (truckLocation(pMovingCase, time, axlOffset, out pL, out lOffset, out isReversed))
                     {
                         this.NullCheck(pL);
-                        MemberLoad m = new MemberLoad(this.objectName, pL.Member, MemberLoadType.MEMBER_CONCENTRATED, pAxle.Magnitude, pAxle.Magnitude, lOffset, lOffset, GlobalDOF.DY);
+                        MemberLoad m = new MemberLoad(this.objectName, pL.Member, MemberLoadType.MEMBER_CONCENTRATED, pAxle.Magnitude, pAxle.Magnitude, lOffset, lOffset, GlobalDOF.DY, false, false);
                         pTempSC.AddMemberLoad(m);
                     }
                 }

@@ -243,7 +243,7 @@ namespace IXRARIX.FEA.Load
             foreach (var member in mMemberLoads)
             {
                 if ((member.Member == pM) &&
-                    (member.LoadType == MemberLoadType.MEMBER_FORCE))
+                    (member.LoadType == MemberLoadType.MEMBER_CONCENTRATED))
                 {
                     return true;
                 }

@@ -150,7 +150,7 @@ namespace IXRARIX.FEA.LoadGeneration
 							++pI;
 						}
 
-						Vector3D platePlaneNormal = thePlate.Normal();
+						Vector3D platePlaneNormal = new Vector3D( thePlate.Normal );
 
 						if( platePlaneNormal.IsParallel( mAreaNormal ) )
 						{
@@ -188,7 +188,7 @@ namespace IXRARIX.FEA.LoadGeneration
 									IPoint3D point = mAreaLoad.Boundary.Corner( areaCorner );
 									if( point != null )
 									{
-										if( pyg.IsPointContained( point ) )
+										if( pyg.IsPointContained( point, true ) )
 										{
 											inPlateCount++;
 										}
@@ -333,7 +333,7 @@ namespace IXRARIX.FEA.LoadGeneration
 											continue;
 										}
 
-										if( pyg.IsPointContained( pnt ) )
+										if( pyg.IsPointContained( pnt, true ) )
 										{
 											double pointLoadValue = loadIntensity * dotIncrement * crossDotIncrement;
 											loadSum += pointLoadValue;
@@ -1869,7 +1869,7 @@ namespace IXRARIX.FEA.LoadGeneration
 
 				   double lineToleranceExpansedByDefaultInPlanePointTolerance()
 				   {
-					   return new[] { line, side }.Enumerate().Select( l => l.LineTolerance() ).Append( mInPlaneTolerance ?? 0.00 ).Max();
+					   return MoreLinq.Enumerate( new[] { line, side } ).Select( l => l.LineTolerance() ).Append( mInPlaneTolerance ?? 0.00 ).Max();
 				   }
 			   } );
 		}

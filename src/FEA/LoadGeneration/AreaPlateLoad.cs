@@ -145,7 +145,7 @@ namespace IXRARIX.FEA.LoadGeneration
 		public double ResultantOverBoundary(IPolygon3D boundary)
 		{
 			List<Polygon3D> results;
-			if (Polygon3DClipper.Default.Intersect(Plate, boundary, out results))
+			if (Polygon3DClipper.Default.Intersect(new Polygon3D(Plate), boundary, out results))
 			{
 				// Uses the mean node magnitude times the clipped area, so a varying load is
 				// treated as uniform over the part inside the boundary.

@@ -107,7 +107,7 @@ namespace IXRARIX.FEA.Model
                 && Nu.EqualsWithTolerance(other.Nu, 0.0001)
                 && ThermalCoefficient.EqualsWithTolerance(other.ThermalCoefficient, 0.000000001)
                 && Gamma.EqualsWithTolerance(other.Gamma, 0.00000001)
-                && SteelFy.EqualsWithTolerance(other.SteelFy, 0.01);
+                && SteelFy.HasValue == other.SteelFy.HasValue && (!SteelFy.HasValue || SteelFy.Value.EqualsWithTolerance(other.SteelFy.Value, 0.01));
         }
 
 

@@ -56,6 +56,26 @@ namespace IXRARIX.FEA.Model
         /// </summary>
         private AreaSide[] mAreaSides;
 
+        /// <summary>
+        /// A plate on the given nodes (a triangle leaves the fourth one out or null), with the
+        /// shape and thickness of plate and the end releases of each node.
+        /// </summary>
+        public Plate(ImmutablePlate plate, Node[] nodes, Material material, bool isMembraneOnly, IEnumerable<PlateReleases> releases)
+            : base(plate.Name)
+        {
+            Debugging.AssertObject(material, "material sent to Plate");
+            mImmutablePlate = plate;
+            mNodes = nodes.Where(n => n != null).ToImmutableArray();
+            mMaterial = material;
+            mIsMembraneOnly = isMembraneOnly;
+            var r = (releases ?? Enumerable.Empty<PlateReleases>()).ToList();
+            while (r.Count < 4)
+                r.Add(default(PlateReleases));
+            mReleases = r.ToImmutableList();
+            mBounds = new Lazy<ImmutableBox>(() => new ImmutableBox(mNodes.Cast<IPoint3D>()));
+            mAreaSides = new AreaSide[4];
+        }
+
 
         public double Thickness
         {

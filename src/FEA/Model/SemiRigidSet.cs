@@ -115,7 +115,7 @@ namespace IXRARIX.FEA.Model
 
         public static System.Collections.Generic.IEnumerable<Location> Locations()
         {
-            return System.Linq.Enumerable.Range(0, 2).SelectMany(iEnd => new GlobalDOF[] { GlobalDOF.RY, GlobalDOF.RZ }.Enumerate().Select(dof => new Location(iEnd, dof)));
+            return System.Linq.Enumerable.Range(0, 2).SelectMany(iEnd => MoreLinq.Enumerate(new GlobalDOF[] { GlobalDOF.RY, GlobalDOF.RZ }).Select(dof => new Location(iEnd, dof)));
         }
 
         /// <summary>

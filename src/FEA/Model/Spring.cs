@@ -41,7 +41,7 @@ namespace IXRARIX.FEA.Model
             mNode = node;
             mType = type;
             // Direction is stored normalized, so Cosine returns the direction cosine on each axis.
-            mDirection = direction.ToImmutable().Normalized();
+            mDirection = direction.Normalized().ToImmutable();
             mStiffness = stiffness;
             mOneWayAction = action;
             mIsInfinite = false;

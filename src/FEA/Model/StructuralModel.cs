@@ -329,7 +329,7 @@ namespace IXRARIX.FEA.Model
         {
             // Squared distance gives the same ordering as true distance while avoiding a square
             // root.
-            return mNodes.MinBy(existing => existing.DistanceSquaredTo(p));
+            return MoreLinq.MinBy(mNodes, existing => existing.DistanceSquaredTo(p));
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ namespace IXRARIX.FEA.Model
 		/// <summary>
 		/// Used for cross-section torsion analysis rather than for a frame model.
 		/// </summary>
-		TorsionShape
+		TorsionShape,
+		SectionCapacity
 	}
 }

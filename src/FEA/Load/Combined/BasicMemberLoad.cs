@@ -56,7 +56,7 @@ namespace IXRARIX.FEA.Load.Combined
         private IEnumerable<double> Magnitudes()
         {
             yield return StartMagnitude;
-            if (LoadType != MemberLoadType.MEMBER_FORCE)
+            if (LoadType != MemberLoadType.MEMBER_CONCENTRATED)
             {
                 yield return EndMagnitude;
             }

@@ -25,7 +25,7 @@ namespace IXRARIX.FEA.Load.Combined
             {
                 var id = modelID (feaLoad);
                 return ! id.HasValue? null: 
-                    new BasicNodeLoad (feaLoad.Magnitude, id.Value, feaLoad.Direction, feaLoad.IsSettlement);
+                    new BasicNodeLoad (feaLoad.Magnitude, new BasicNodeLoad.Location (id.Value, feaLoad.Direction, feaLoad.IsSettlement));
             });
             return unchecked_nls.Where (l => l != null);
         }
@@ -96,9 +96,9 @@ namespace IXRARIX.FEA.Load.Combined
         {
             switch (type)
             {
-                case PlateLoadType.HydroStatic:
+                case PlateLoadType.Hydrostatic:
                 case PlateLoadType.Linear:
-                case PlateLoadType.Pressure:
+                case PlateLoadType.LinearMesh:
                 case PlateLoadType.Uniform: return true;
                 case PlateLoadType.TemperatureChange:
                 case PlateLoadType.ThermalGradient: return false;
@@ -212,11 +212,11 @@ namespace IXRARIX.FEA.Load.Combined
                 // the member is never resampled beyond it.
                 var length = Math.Min (loads.Max (l => l.Location.EndOffset), loads [0].Location.MemberLength);
                 var offsets =
-                    loads.Min (l => l.Location.StartOffset)
-                            .InclusiveRange_Count (length, 100);
+                    MoreLinq.InclusiveRange_Count (loads.Min (l => l.Location.StartOffset),
+                            length, 100);
                 // Each pair of neighbouring sample offsets becomes one linear segment. The end is
                 // clamped to the capped length again so that the last segment stays on the member.
-                var zips = offsets.Zip (offsets.Skip (1), (a, b) => new ox<double,double> (a, Math.Min (length, b)));
+                var zips = offsets.Zip (offsets.Skip (1), (a, b) => (Start: a, End: Math.Min (length, b)));
 
                 foreach (var tuple in zips) {
                     yield return new BasicMemberLoad (MemberLoadType.MEMBER_LINEAR,
@@ -287,7 +287,7 @@ namespace IXRARIX.FEA.Load.Combined
             {
                 return 0.0;
             }
-            return load.Location.StartOffset.LinearInterpolateY3 (load.StartMagnitude, load.Location.EndOffset, load.EndMagnitude, offset);
+            return DoubleUtility.LinearInterpolateY3 (load.Location.StartOffset, load.StartMagnitude, load.Location.EndOffset, load.EndMagnitude, offset);
         }
 
         static bool Continuous(BasicMemberLoad a, BasicMemberLoad b)
@@ -312,7 +312,7 @@ namespace IXRARIX.FEA.Load.Combined
                 // straight line, so the first segment's line, extended to the next segment's end
                 // offset, must give the next segment's end magnitude. For example, 0→2 over 0..1
                 // joins 2→4 over 1..2, but not 2→3.
-                return Equ (a.EndMagnitude, b.StartMagnitude) && Equ (a.Location.StartOffset.LinearInterpolateY3 (a.StartMagnitude, a.Location.EndOffset, a.EndMagnitude, b.Location.EndOffset), b.EndMagnitude);
+                return Equ (a.EndMagnitude, b.StartMagnitude) && Equ (DoubleUtility.LinearInterpolateY3 (a.Location.StartOffset, a.StartMagnitude, a.Location.EndOffset, a.EndMagnitude, b.Location.EndOffset), b.EndMagnitude);
             }
         }
     }

@@ -221,7 +221,7 @@ namespace IXRARIX.FEA.Results.Engine
 
 		internal void SetRawDisplacements( double[] displacements )
 		{
-			this.SetRawDisplacements( displacements.ArrayConverter( Locations, MemberResultExtensions.Displacements.Count() ) );
+			this.SetRawDisplacements( DoubleUtility.ArrayConverter( displacements, Locations, MemberResultExtensions.Displacements.Count() ) );
 		}
 
 		internal double[,] GetRawForces()
@@ -261,7 +261,7 @@ namespace IXRARIX.FEA.Results.Engine
 
 		internal void SetRawForces( double[] forces )
 		{
-            SetRawForces(forces.ArrayConverter( Locations, MemberResultExtensions.Forces.Count() ) );
+            SetRawForces(DoubleUtility.ArrayConverter( forces, Locations, MemberResultExtensions.Forces.Count() ) );
 		}
 
 		internal void SetRawResult( double value, MemberForce mf, int iLoc )
