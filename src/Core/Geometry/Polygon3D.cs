@@ -38,6 +38,40 @@ namespace IXRARIX.Core.Geometry
 		}
 
 		/// <summary>
+		/// The polygon through a chain of arcs: each straight arc gives its start, each curved arc
+		/// its start and points along it, at least predictedSize segments per curve and no chord
+		/// further than maximumError from the arc (10 degree steps when neither is given). An open
+		/// chain also gets the end of its last arc.
+		/// </summary>
+		public Polygon3D(IEnumerable<IArc2D> arcs, int? predictedSize = null, double? maximumError = null, bool isClosed = true, bool ignoreZeroLengthSegments = false)
+		{
+			Debugging.AssertObject(arcs, "arcs sent to Polygon3D");
+			mCorners = new List<Point3D>();
+			IArc2D last = null;
+			foreach (var arc in arcs)
+			{
+				last = arc;
+				if (ignoreZeroLengthSegments && arc.ArcLength <= DoubleUtility.Tolerance)
+					continue;
+				mCorners.Add(new Point3D(arc.StartPoint.X, arc.StartPoint.Y, arc.StartPoint.Z));
+				if (arc.IsStraightLine)
+					continue;
+				double sweep = arc.SweepAngle;
+				int segments = (int)Math.Ceiling(sweep / (10.0 * Math.PI / 180.0));
+				if (maximumError.HasValue && maximumError.Value > 0 && maximumError.Value < arc.Radius)
+					segments = (int)Math.Ceiling(sweep / (2.0 * Math.Acos(1.0 - maximumError.Value / arc.Radius)));
+				segments = Math.Max(segments, predictedSize ?? 1);
+				var center = arc.CenterPoint;
+				double start = Math.Atan2(arc.StartPoint.Y - center.Y, arc.StartPoint.X - center.X);
+				double step = (arc.SweepDirection == Sweep.CounterClockwise ? sweep : -sweep) / segments;
+				for (int i = 1; i < segments; i++)
+					mCorners.Add(new Point3D(center.X + arc.Radius * Math.Cos(start + i * step), center.Y + arc.Radius * Math.Sin(start + i * step), arc.StartPoint.Z));
+			}
+			if (!isClosed && last != null && (mCorners.Count == 0 || !mCorners[0].IsSameLocation(last.EndPoint)))
+				mCorners.Add(new Point3D(last.EndPoint.X, last.EndPoint.Y, last.EndPoint.Z));
+		}
+
+		/// <summary>
 		/// A regular polygon of the given number of sides around a center, in the plane normal to
 		/// the given vector; its corners lie on the circle of the given radius.
 		/// </summary>

@@ -49,7 +49,7 @@ namespace IXRARIX.Data.Shapes
 					// default to W16x31; but if it can't be found, use something that's guaranteed to exist
 					shape = ShapeDatabase.DB.FindShape("W16x31", true, true);
 					if (shape == null)
-						shape = ShapeDatabase.CreateDefaultShape(typeof(WShape));
+						shape = ShapeDatabase.CreateDefaultShape(typeof(DB_IShape));
 					break;
 				case ShapeSource.RigidLink:
 					shape = new RigidLinkSection();

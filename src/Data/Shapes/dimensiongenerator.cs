@@ -204,13 +204,13 @@ namespace IXRARIX.Data.Shapes
             double arrowSize = mArrowTipSize / Math.Sqrt(scale);
             double a = Math.Atan2(p2.Y - p1.Y, p2.X - p1.X);
             //  ang is a 30 deg angle
-            a += ConstMath.PI / 6;
+            a += Math.PI / 6;
             double xO = arrowSize * Math.Cos(a);
             double yO = arrowSize * Math.Sin(a);
             tip.Add(new Tuple<double, double>(p1.X, p1.Y));
             tip.Add(new Tuple<double, double>(p1.X + xO, p1.Y + yO));
             // Subtracting 60 degrees moves from +30 to -30 around the line direction.
-            a -= ConstMath.PI / 3;
+            a -= Math.PI / 3;
             xO = arrowSize * Math.Cos(a);
             yO = arrowSize * Math.Sin(a);
             tip.Add(new Tuple<double, double>(p1.X + xO, p1.Y + yO));
@@ -232,13 +232,13 @@ namespace IXRARIX.Data.Shapes
             {
                 // Atan2 returns at most PI, so this branch only changes the exact PI case, which
                 // becomes 0. The sign flip below handles all other leftward directions.
-                if (angH >= ConstMath.PI)
+                if (angH >= Math.PI)
                 {
-                    angH -= ConstMath.PI;
+                    angH -= Math.PI;
                 }
             }
             acrossVector = new Vector3D(Math.Cos(angH), Math.Sin(angH), 0);
-            angH += ConstMath.PI/2;
+            angH += Math.PI/2;
             textUpVector = new Vector3D(Math.Cos(angH), Math.Sin(angH), 0);
             //  if the across vector is pointing left, then make a negative vector so the across is always pointing to the right
             if (acrossVector.X < 0)

@@ -230,7 +230,7 @@ namespace IXRARIX.Data.Shapes.Database
                 sb.AppendLine("//Current Unit Style = " + IXRARIX.Core.Units.Unit.UnitStyle);
 
                 sb.AppendLine();
-                sb.AppendLine("//" + DB_Base.ConstructPath(db.IsCustom, db.DatabaseName, category.DatabaseShapeCategory));
+                sb.AppendLine("//" + DB_Base.ConstructPath(db.IsCustom, db.DatabaseName, category.DatabaseShapeCategory, null));
                 sb.AppendLine("//Shape Type = " + ReflectionUtility.DisplayName(category.ContainedShapeType));
                 // The result is null for a shape type not listed in getHeader. The export is then
                 // written without a column header line.

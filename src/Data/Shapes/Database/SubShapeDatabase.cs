@@ -111,7 +111,7 @@ namespace IXRARIX.Data.Shapes.Database
 					if (string.Equals(materialName, "wood", StringComparison.InvariantCultureIgnoreCase))
 					{
 						// special case, wood materials that aren't listed as such
-						primaryMaterial = typeof(Material_Wood);
+						primaryMaterial = typeof(IWood);
 						break;
 					}
 				}

@@ -264,7 +264,7 @@ namespace IXRARIX.Data.Shapes.Parametric
         protected override void CalculateProperties()
         {
             CalculatePropertiesUsingShapeCalculator();
-            double J = TeeCalculator.J(mDepth, mWidth, mFlangeThickness, mFlangeThickness, mWebThicknessTop, mWebThicknessBottom);
+            double J = TeeCalculator.J(mDepth, mWidth, mFlangeThickness, mFlangeThickness, mWebThicknessTop, mWebThicknessBottom, 0);
             SetCalculatedJ(J);
 
             // Horizontal change of one web face per unit of web height. With the defaults: (5 -

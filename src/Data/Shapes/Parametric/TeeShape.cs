@@ -218,7 +218,7 @@ namespace IXRARIX.Data.Shapes.Parametric {
         protected override void CalculateProperties()
         {
             CalculatePropertiesUsingShapeCalculator();
-            double J = TeeCalculator.J(mDepth, mWidth, mFlangeThickness, mFlangeThickness, mWebThickness, mWebThickness);
+            double J = TeeCalculator.J(mDepth, mWidth, mFlangeThickness, mFlangeThickness, mWebThickness, mWebThickness, 0);
             SetCalculatedJ(J);
             // The web is uniform, so the tee warping formula always applies here, unlike in the
             // tapered tee.
