@@ -39,7 +39,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             mWebThickness = stemThickness;
             mFlangeThickness = flangeThickness;
 
-            SetupShape ( forceFullCalculation: true );
+            SetupShape ( requireValid: true );
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             mWebThickness = toCopy.mWebThickness;
             mFlangeThickness = toCopy.mFlangeThickness;
 
-            SetupShape ( forceFullCalculation: true );
+            SetupShape ( requireValid: true );
         }
 
         public SpandrelShape () : base ("Spandrel")
@@ -63,7 +63,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             mWebThickness = 10;
             mFlangeThickness = 5;
 
-            SetupShape ( forceFullCalculation: true );
+            SetupShape ( requireValid: true );
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace IXRARIX.Data.Shapes.Parametric
 			{
 				return ParametricFromName.DetailedName(
 					name: Name,
-					mandatoryDimensions: new double[] { mDepth, mWebThickness, mFlangeWidth, mFlangeThickness }
+					dimensions: new double[] { mDepth, mWebThickness, mFlangeWidth, mFlangeThickness }
 				);
 			}
 		}
@@ -108,9 +108,9 @@ namespace IXRARIX.Data.Shapes.Parametric
 		public static SpandrelShape BuildFromName(string detailedName)
 		{
 			return ParametricFromName.Parse<SpandrelShape>(
-				name: "Spandrel",
+				prefix: "Spandrel",
 				detailedName: detailedName,
-				applyConstructor: (d, tw, w, tf) => TryConstruct(d, w, tw, tf)
+				ctor: (d, tw, w, tf) => TryConstruct(d, w, tw, tf)
 			);
 		}
 
@@ -120,26 +120,26 @@ namespace IXRARIX.Data.Shapes.Parametric
 			{
 				return ParametricFromName.NameFormat (
 					type: typeof (SpandrelShape),
-					mandatoryDimensions: new string[] { "Depth", "WebThickness", "Width", "FlangeThickness" }
+					propertyNames: new string[] { "Depth", "WebThickness", "Width", "FlangeThickness" }
 				);
 			}
 		}
 
 		public override double Depth {
             get { return mDepth; }
-            set { mDepth = value; SetupShape ( forceFullCalculation: false ); }
+            set { mDepth = value; SetupShape ( requireValid: false ); }
         }
 
         public override double Width {
             get { return mFlangeWidth; }
-            set { mFlangeWidth = value; SetupShape ( forceFullCalculation: false ); }
+            set { mFlangeWidth = value; SetupShape ( requireValid: false ); }
         }
 
         [Units ( ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.POSITIVE_VALUE )]
         [Category ( "Dimensions" ), DisplayName ( "Web Thickness, tw" ), Description ( "Thickness of the web, length units." )]
         public double WebThickness {
             get { return mWebThickness; }
-            set { mWebThickness = value; SetupShape ( forceFullCalculation: false ); }
+            set { mWebThickness = value; SetupShape ( requireValid: false ); }
         }
 
         [Category ( "Dimensions" )]
@@ -147,7 +147,7 @@ namespace IXRARIX.Data.Shapes.Parametric
         [DisplayName ( "Flange Thickness, tf" ), Description ( "Thickness of the flange, length units." )]
         public double FlangeThickness {
             get { return mFlangeThickness; }
-            set { mFlangeThickness = value; SetupShape ( forceFullCalculation: false ); }
+            set { mFlangeThickness = value; SetupShape ( requireValid: false ); }
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace IXRARIX.Data.Shapes.Parametric
 
             ReadFile.DoubleCheckVersion(stream, nv);
             // Geometry is not stored, so it is rebuilt from the dimensions that were just read.
-            SetupShape(forceFullCalculation: true);
+            SetupShape(requireValid: true);
         }
 
         public override bool IsSameShape(BaseParametricShape shape)
