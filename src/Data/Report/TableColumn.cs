@@ -34,7 +34,7 @@ namespace IXRARIX.Data.Report
             Justification = BaseTextReport.ColumnJustificationText.Current;
         }
 
-        public TableColumn(String title, IXRARIX.Core.Units.ETUnit unitType, Boolean isDefault, Boolean extremeResults, String tip = null)
+        public TableColumn(String title, IXRARIX.Core.Units.ETUnit unitType, Boolean isDefault = true, Boolean extremeResults = false, String tip = null)
         {
             Debugging.AssertString(title, "Header is required.");
             mHeader = title;

@@ -7,6 +7,8 @@ using IXRARIX.Data.Load.ASCE7.Wind;
 
 namespace IXRARIX.Data.Load.ASCE7
 {
+    // MoreLinq's MaxBy rather than System.Linq's
+    using IXRARIX.Core.Utility;
     public class ASCE716Spec
     {
         private static readonly ASCE716Spec mInstance = new ASCE716Spec();

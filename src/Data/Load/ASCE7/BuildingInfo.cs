@@ -294,6 +294,8 @@ public class BuildingInfo : IASCE7Data
         /// <summary>
         /// The lists are copied, so edits made in the Builder never change the source BuildingInfo.
         /// </summary>
+        public Builder() : this(BuildingInfo.Default) { }
+
         public Builder(BuildingInfo data)
         {
             mNumberOfStores = data.N;

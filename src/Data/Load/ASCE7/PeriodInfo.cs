@@ -208,6 +208,8 @@ namespace IXRARIX.Data.Load.ASCE7
 			/// The fields are first given working defaults, and then overwritten with the values
 			/// from p.
 			/// </summary>
+			public Builder() : this(PeriodInfo.Default) { }
+
 			public Builder(PeriodInfo p)
 			{
 				//  Set defaults to a single 120 ft long wall

@@ -154,6 +154,8 @@ namespace IXRARIX.Data.Load.ASCE7
         [DisplayName( "Seismic Force Resisting System" )]
         public class Builder : UIObject, IReadWrite
         {
+            public Builder() : this(SFRSInfo.Default) { }
+
             public Builder( SFRSInfo data )
             {
                 // Sets the field directly so the HasStructuralIrregularity setter does not run

@@ -171,6 +171,8 @@ namespace IXRARIX.Data.Load.ASCE7
       /// The constructor copies every value from data, so a new builder starts equal to that
       /// instance.
       /// </summary>
+      public Builder() : this(SiteInfo.Default) { }
+
       public Builder(SiteInfo data)
       {
         Ss = 1;

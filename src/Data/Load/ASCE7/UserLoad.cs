@@ -35,6 +35,14 @@ namespace IXRARIX.Data.Load.ASCE7
       Debugging.AssertCondition(Components.Any(), "User load must have at least one component");
     }
 
+    /// <summary>
+    /// A load of one component, named as the load.
+    /// </summary>
+    public UserLoad(LoadSource source, string name, double magnitude)
+      : this(source, name, new[] { new ComponentLoad(name, magnitude) })
+    {
+    }
+
     public LoadSource Source { get { return mSource; } }
     public String Name { get { return mName; } }
     public IReadOnlyList<ComponentLoad> Components { get { return mComponents; } }

@@ -231,6 +231,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         [DisplayName("Building Information")]
         public class Builder : UIObject, IReadWrite
         {
+            public Builder() : this(BuildingParameters.Default) { }
+
             public Builder(BuildingParameters data) { Copy(data); }
 
             public void Copy(BuildingParameters data)

@@ -50,6 +50,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// Copies every wall and roof area from the immutable enclosure so it can be edited;
             /// the source stays unchanged.
             /// </summary>
+            public Builder() : this(CalcEnclosure.Default) { }
+
             public Builder(CalcEnclosure data)
             {
                 AgN = data.Ag[CardinalDirection.North];

@@ -72,6 +72,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind {
             /// Both enclosure builders are always filled, the unused one with defaults, so
             /// switching mode in the editor always has values to show.
             /// </summary>
+            public Builder() : this(EnclosureParameters.Default) { }
+
             public Builder(EnclosureParameters data) {
                 IsOverrideEnclosure = data.EnclosureData is OverrideEnclosure ? "Override" : "Calculate - See Section 26.2";
                 OverrideEncl = (data.EnclosureData as OverrideEnclosure)?.ToBuilder() ?? OverrideEnclosure.Default.ToBuilder();

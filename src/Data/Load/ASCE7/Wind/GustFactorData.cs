@@ -27,6 +27,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             [BooleanText("Yes", "No")]
             public bool UsePoint85 { get; set; }
 
+            public Builder() : this(GustRigid.Default) { }
+
             public Builder(GustRigid data)
             {
                 UsePoint85 = data.UsePoint85;
@@ -155,6 +157,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             [Units(ETUnit.UNITLESS_UNIT, ETUnitRange.SPECIFIED_RANGE, 0, 1)]
             [Description("The damping ratio, percent critical for the building in the wind direction under consideration.\r\n(e.g. for 2% damping, enter 0.02)")]
             public double Beta { get; set; }
+
+            public Builder() : this(GustFlexible.Default) { }
 
             public Builder(GustFlexible data)
             {

@@ -44,7 +44,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         /// Protected, so only subclasses such as GustFlexibleResult can construct this type
         /// directly.
         /// </summary>
-        protected GustRigidResult(CodeValue g, double? _c, double? _zbar, double? iz, double? lz, double? q)
+        public GustRigidResult(CodeValue g, double? _c = null, double? _zbar = null, double? iz = null, double? lz = null, double? q = null)
             : base(g)
         {
             mC = _c;

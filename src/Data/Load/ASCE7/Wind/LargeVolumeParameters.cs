@@ -49,6 +49,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// placeholders (Ri 1.0, Aog 144.0) so the grid has a value to edit if the option is
             /// switched.
             /// </summary>
+            public Builder() : this(LargeVolumeParameters.Default) { }
+
             public Builder(LargeVolumeParameters data)
             {
                 RiOption = data.Option.UseOption;
@@ -158,18 +160,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
 
         public static LargeVolumeParameters Default { get { return smDefault; } }
 
-        /// <summary>
-        /// The stored integers (0, 1, 2) are part of the saved-file layout.
-        /// </summary>
-        public enum UseOption
-        {
-            [Description("Do not use large volume factor at all.\r\nRi = 1.0")]
-            Ignore = 0,
-            [Description("Use the large volume factor calculated per ASCE 7 Eq. 26.11-8 (Rigid) or Eq. 26.11-11 (Flexible).")]
-            Calculate = 1,
-            [Description("Use custom input value for the large volume factor, Ri.")]
-            Override = 2
-        }
         private readonly FactorInfo mOption;
 
         public FactorInfo Option { get { return mOption; } }

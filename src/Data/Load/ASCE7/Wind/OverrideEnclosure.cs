@@ -31,6 +31,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// Copies the four direction entries out of the immutable enclosure so they can be
             /// edited; the source object is left unchanged.
             /// </summary>
+            public Builder() : this(OverrideEnclosure.Default) { }
+
             public Builder(OverrideEnclosure data)
             {
                 N = data.Enclosure[CardinalDirection.North];

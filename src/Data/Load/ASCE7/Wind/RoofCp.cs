@@ -70,6 +70,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         [DisplayName("Roof Pressure Coefficients")]
         public class Builder : UIObject, IReadWrite
         {
+            public Builder() : this(RoofCp.Default) { }
+
             public Builder(RoofCp data)
             {
                 mNumberOfRegions = data.Regions.Count;

@@ -108,6 +108,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         [DisplayName("Site Information")]
         public class Builder : UIObject, IReadWrite
         {
+            public Builder() : this(SiteParameters.Default) { }
+
             public Builder(SiteParameters data)
             {
                 V = data.V;

@@ -184,7 +184,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// <summary>
             /// Creates the forces for a story level.
             /// </summary>
-            public StoryLevelForce (DesignWindLC windCase, BuildingParameters.SingleStory story, CardinalDirection primaryDirection, double primaryForce, CardinalDirection? secondaryDirection, double? secondaryForce, double? moment)
+            public StoryLevelForce (DesignWindLC windCase, BuildingParameters.SingleStory story, CardinalDirection primaryDirection, double primaryForce, CardinalDirection? secondaryDirection = null, double? secondaryForce = null, double? moment = null)
             {
                 // Store the data.
                 Case                = windCase;

@@ -31,6 +31,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// When the stored factor carries no value, the override field starts at 1.0, so
             /// switching to Override begins from a neutral Kzt.
             /// </summary>
+            public Builder() : this(TopoParameters.Default) { }
+
             public Builder(TopoParameters data)
             {
                 KztOption = data.Option.UseOption;

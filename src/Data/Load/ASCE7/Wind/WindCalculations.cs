@@ -11,7 +11,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
     public class WindCalculations : Directional<WindCalc>
     {
         public WindCalculations(WindCalc n, WindCalc s, WindCalc e, WindCalc w)
-            : base(n, s, e, w) { }
+            : base(new[] { n, s, e, w }) { }
 
         /// <summary>
         /// The first non-null error in the order the Directions dictionary enumerates. Null when

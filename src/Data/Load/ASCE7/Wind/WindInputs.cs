@@ -111,15 +111,19 @@ namespace IXRARIX.Data.Load.ASCE7.Wind {
         public static bool operator !=(DirectionData a, DirectionData b) => !(a == b);
 
         public class NorthBuilder : Builder {
+            public NorthBuilder() : base(DirectionData.Default) { }
             public NorthBuilder(DirectionData data) : base(data) { }
         }
         public class SouthBuilder : Builder {
+            public SouthBuilder() : base(DirectionData.Default) { }
             public SouthBuilder(DirectionData data) : base(data) { }
         }
         public class EastBuilder : Builder {
+            public EastBuilder() : base(DirectionData.Default) { }
             public EastBuilder(DirectionData data) : base(data) { }
         }
         public class WestBuilder : Builder {
+            public WestBuilder() : base(DirectionData.Default) { }
             public WestBuilder(DirectionData data) : base(data) { }
         }
 
@@ -318,6 +322,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind {
             private DirectionData.Builder mSouth;
             private DirectionData.Builder mEast;
             private DirectionData.Builder mWest;
+
+            public Builder() : this(DirectionParameters.Default) { }
 
             public Builder(DirectionParameters data) {
                 North = data.Directions[CardinalDirection.North].ToBuilder(CardinalDirection.North);
