@@ -156,7 +156,7 @@ namespace IXRARIX.Design.Members.Concrete
             // The sign of mu selects the tension face: a positive or zero moment means tension at
             // the bottom.
             double PhiMnIndependentOf(double steel) => PhiMn(section, steel, mu >= 0).Capacity;
-            return ConcreteUtility.AsRequired(PhiMnIndependentOf, AsMax(section, mu >= 0), mu, warn: false);
+            return ConcreteUtility.AsRequired(PhiMnIndependentOf, AsMax(section, mu >= 0), mu, perInchBasis: false);
         }
 
         public double AsMax(ConcreteBeamSection section, bool isPositive)

@@ -338,8 +338,8 @@ namespace IXRARIX.Design.Members.Concrete
     // Input and results ------------------------------------------------------
     public sealed class ConcreteBeamCover
     {
-        public static readonly IXRARIX.Data.Preferences.PhysicalPreference DefaultCover = new IXRARIX.Data.Preferences.PhysicalPreference("Concrete Cover", defaultv:1.5, ETUnit.LENGTH_SMALL_UNIT, minv: 0.5, maxv: 10);
-        public static readonly IXRARIX.Data.Preferences.PhysicalPreference DefaultSideCover = new IXRARIX.Data.Preferences.PhysicalPreference("Concrete Side Cover", defaultv: 1.5, ETUnit.LENGTH_SMALL_UNIT, minv: 0.5, maxv: 10);
+        public static readonly IXRARIX.Data.Preferences.PhysicalPreference DefaultCover = new IXRARIX.Data.Preferences.PhysicalPreference("Concrete Cover", defaultValue:1.5, ETUnit.LENGTH_SMALL_UNIT, minValue: 0.5, maxValue: 10);
+        public static readonly IXRARIX.Data.Preferences.PhysicalPreference DefaultSideCover = new IXRARIX.Data.Preferences.PhysicalPreference("Concrete Side Cover", defaultValue: 1.5, ETUnit.LENGTH_SMALL_UNIT, minValue: 0.5, maxValue: 10);
         public static ConcreteBeamCover Default => mDefault;
         /// <summary>
         /// Top and bottom both come from DefaultCover; only the side has its own preference.

@@ -41,7 +41,7 @@ namespace IXRARIX.Design.Members.Concrete
                 // gives null, and 1 is shown instead.
                 return "Bottom Reinf. = " + Bending.BarSet(BeamBarLocation.BottomContinuous).Text(true) +
                        " \nTop Reinf. = " + Bending.BarSet(BeamBarLocation.TopContinuous).Text(true) +
-                       " \nShear Av/s = " + Unit.show(ETUnit.STRESS_FORCE_UNIT,
+                       " \nShear Av/s = " + Unit.show(ETUnit.LENGTH_SMALL_UNIT,
                            Shear.Stirrup.Av / Shear?.Spacing(BeamRegion.Center) ?? 1,
                            ETUnitFormat.NICE_UNIT, -1, ETShowUnit.SHOW_UNIT) +
                        " \nUnity = " + Unit.show(ETUnit.UNITLESS_UNIT, Check.WorstUnity,
