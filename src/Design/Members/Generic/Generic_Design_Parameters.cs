@@ -424,7 +424,7 @@ namespace IXRARIX.Design.Members.Generic
                                                  : new[] { ETStressCorner.PXPY, ETStressCorner.MXPY, ETStressCorner.MXMY, ETStressCorner.PXMY}.Enumerate().
                                                         Select(c => CornerCheckUnity(shape, c, Fx, Mz, My, tensionLimit, compressionLimit));
 
-            return checks.MaxBy(u => u, Results.CheckUnityComparer.Instance);
+            return MoreLinq.MaxBy(checks, u => u, Results.CheckUnityComparer.Instance);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace IXRARIX.Design.Members.KFactors
         /// A shared static preference; GetPrefered reads its current value on every call.
         /// </summary>
         private static readonly BoolPreference DefaultSideSwayFramesPreference =new BoolPreference(
-         displayName:"Frames Sidesway?",
+         name:"Frames Sidesway?",
          defaultValue:false,
          display:BoolPreference.Display.YesNo);
 

@@ -326,7 +326,7 @@ namespace IXRARIX.Design.Members.Model
         /// </summary>
         private static bool IsWeak(BraceLocation location)
         {
-            return location == BraceLocation.Top || location == BraceLocation.BottomLateral;
+            return location == BraceLocation.TopLateral || location == BraceLocation.BottomLateral;
         }
 
         public override bool Equals(object obj)
