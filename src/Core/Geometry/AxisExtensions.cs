@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Geometry
@@ -51,6 +52,22 @@ namespace IXRARIX.Core.Geometry
 			}
 			return true;
 		}
+
+		/// <summary>
+		/// True when the two vectors have the same components within DoubleUtility's tolerance.
+		/// </summary>
+		public static bool IsSameVector(this IVector3D a, IVector3D b)
+			=> ReferenceEquals(a, b) ||
+			   a != null && b != null && DoubleUtility.Equals(a.X, b.X) && DoubleUtility.Equals(a.Y, b.Y) && DoubleUtility.Equals(a.Z, b.Z);
+
+		/// <summary>
+		/// The components as text, e.g. "(1, 0, 0)".
+		/// </summary>
+		public static string PrintVector(this IVector3D vector, ETUnitFormat format, int decimals, ETShowUnit showUnit)
+			=> "(" + string.Join(", ", new[] { vector.X, vector.Y, vector.Z }.Select(c => Unit.show(ETUnit.UNITLESS_UNIT, c, format, decimals, showUnit))) + ")";
+
+		public static string PrintVector(this IVector3D vector, int decimals = -1)
+			=> PrintVector(vector, ETUnitFormat.NICE_UNIT, decimals, ETShowUnit.NO_UNIT);
 
 		private static double Dot(IPoint3D p, IVector3D v) => p.X*v.X + p.Y*v.Y + p.Z*v.Z;
 	}

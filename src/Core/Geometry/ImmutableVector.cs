@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using IXRARIX.Core.Interfaces;
 
 namespace IXRARIX.Core.Geometry
@@ -31,6 +32,20 @@ namespace IXRARIX.Core.Geometry
 
 		public ImmutableVector(IVector3D v) : this(v.X, v.Y, v.Z)
 		{
+		}
+
+		/// <summary>
+		/// Reads the three components in the order Write puts them.
+		/// </summary>
+		public ImmutableVector(BinaryReader stream) : this(stream.ReadDouble(), stream.ReadDouble(), stream.ReadDouble())
+		{
+		}
+
+		public void Write(BinaryWriter stream)
+		{
+			stream.Write(mX);
+			stream.Write(mY);
+			stream.Write(mZ);
 		}
 
 		public double X => mX;

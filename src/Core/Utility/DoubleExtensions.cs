@@ -15,12 +15,12 @@ namespace IXRARIX.Core.Utility
 			return DoubleUtility.NotZero(a);
 		}
 
-		public static bool IsZeroWithTolerance(this double a, double tolerance)
+		public static bool IsZeroWithTolerance(this double a, double tolerance = 1E-10)
 		{
 			return DoubleUtility.IsZeroWithTolerance(a, tolerance);
 		}
 
-		public static bool EqualsWithTolerance(this double a, double b, double hardTolerance)
+		public static bool EqualsWithTolerance(this double a, double b, double hardTolerance = 1E-10)
 		{
 			return DoubleUtility.EqualsWithTolerance(a, b, hardTolerance);
 		}

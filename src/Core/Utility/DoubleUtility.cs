@@ -291,7 +291,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="tolerance">Tolerance value</param>
     /// <returns>true when not zero within tolerance</returns>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static bool NotZeroWithTolerance(double a, double tolerance)
+    public static bool NotZeroWithTolerance(this double a, double tolerance)
     {
       return a > tolerance || a < -tolerance;
     }
@@ -715,7 +715,7 @@ namespace IXRARIX.Core.Utility
     /// <param name="upper">Upper bound.</param>
     /// <param name="tolerance">Maximum amount to change by.</param>
     /// <returns>Modified x.</returns>
-    public static double CorrectForRange2(double x, double lower, double upper, double tolerance = -1)
+    public static double CorrectForRange2(this double x, double lower, double upper, double tolerance = -1)
     {
       CorrectForRange(ref x, lower, upper, tolerance);
       return x;
@@ -838,9 +838,18 @@ namespace IXRARIX.Core.Utility
     /// </summary>
     /// <param name="tolerance">tolerance to use</param>
     /// <returns>equality compariosn</returns>
-    public static IEqualityComparer<double> GetEqualComparer(double tolerance)
+    public static IEqualityComparer<double> GetEqualComparer(this double tolerance)
     {
       return new EqualDoubles(tolerance);
+    }
+
+    /// <summary>
+    /// Returns the generic comparer for doubles that uses the default tolerance for equality.
+    /// </summary>
+    /// <returns>equality compariosn</returns>
+    public static IEqualityComparer<double> GetEqualComparer()
+    {
+      return EqualityComparer;
     }
 
     /// <summary>
