@@ -77,7 +77,7 @@ namespace IXRARIX.Design.Members.Model
 		public static IEnumerable<CheckPoint> CheckPoints(this IEnumerable<MemberDemands> results)
 		{
 			Debugging.AssertObject(results, "results sent to CheckPoints");
-			return results.CheckPoints(c => c.Locations());
+			return CheckPoints(results, c => c.Locations());
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
+using IXRARIX.Core.Interfaces;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
