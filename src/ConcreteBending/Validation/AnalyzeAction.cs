@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXRARIX.ConcreteBending.Data;
 using static IXRARIX.ConcreteBending.Management.CB;
-using static IXRARIX.ConcreteBending.Management.CB.Controller;
 
 namespace IXRARIX.ConcreteBending.Validation
 {

@@ -9,7 +9,6 @@ using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Design.Members.Results;
 using IXRARIX.Design.Plates.Results;
 
-using static IXRARIX.ConcreteBending.Management.CB.Controller;
 
 namespace IXRARIX.ConcreteBending.Validation
 {

@@ -5,6 +5,7 @@ using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Preferences;
 using System.IO;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Validation
 { /// <summary>

@@ -8,7 +8,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Design.Plates.Concrete;
-using UIInterface;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {

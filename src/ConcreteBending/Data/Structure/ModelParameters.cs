@@ -313,6 +313,10 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 		/// </summary>
 		public static Action<LoadPoint> GraphicsFactory;
 
+		public LoadPoint() : base("serialization load point", new Point3D(0, 0, 0))
+		{
+		}
+
 		public LoadPoint(string name, IPoint3D node)
 			: base(name, node)
 		{

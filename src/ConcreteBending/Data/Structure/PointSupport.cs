@@ -85,6 +85,10 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             mLastRy = Fixed;
         }
 
+        public PointSupport() : this("serialization point support", new Point3D(0, 0, 0))
+        {
+        }
+
         public PointSupport(string name, IPoint3D node) : base (name, node)
         {
             // Starts from the last restraints set through DZ, RX or RY on any support, or Fixed

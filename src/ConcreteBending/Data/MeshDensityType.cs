@@ -1,4 +1,4 @@
-namespace IXRARIX.ConcreteBending.Data.Meshing
+namespace IXRARIX.ConcreteBending.Data
 {
 	/// <summary>
 	/// The mesh density the user picks; UserDefined keeps the element count as set.
