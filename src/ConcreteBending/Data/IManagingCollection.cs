@@ -1,4 +1,5 @@
 using System;
+using IXRARIX.Core.Interfaces;
 
 namespace IXRARIX.ConcreteBending.Data
 {
@@ -16,6 +17,17 @@ namespace IXRARIX.ConcreteBending.Data
         string NextName();
 
         /// <summary>
+        /// If the passed in string is valid, then it is returned as is.  Otherwise a suffix
+        /// is appended to create a new unique name.
+        /// </summary>
+        string NextNameFromSuggestion(string suggestedName);
+
+        /// <summary>
+        /// Gets the maximum name index for a given name pattern.
+        /// </summary>
+        int MaxNameIndex(string prefix);
+
+        /// <summary>
         /// Resets the name prefix back to the default.
         /// </summary>
         void ResetNamePrefix();
@@ -24,5 +36,21 @@ namespace IXRARIX.ConcreteBending.Data
         /// Gets the type for this collection.
         /// </summary>
         Type DataType { get; }
+
+        /// <summary>
+        /// Check if the collection is valid.
+        /// </summary>
+        /// <returns>A null or empty string if valid, otherwise the error message.</returns>
+        string IsValid();
+
+        /// <summary>
+        /// Writes data to the provided output.
+        /// </summary>
+        void Write(System.IO.BinaryWriter stream);
+
+        /// <summary>
+        /// Reads data from the provided input, linking references through the project.
+        /// </summary>
+        void Read(System.IO.BinaryReader stream, IReadReference project);
     }
 }

@@ -1202,7 +1202,7 @@ namespace IXRARIX.ConcreteBending.Data
         {
             var change = StartModelChange();
 
-            mModel.AddPointSupport(p1, change, null);
+            mModel.AddPointSupport(p1, change);
 
             FinishModelChange(change);
 
@@ -1240,7 +1240,7 @@ namespace IXRARIX.ConcreteBending.Data
         {
             var change = StartModelChange();
 
-            mModel.AddLoadPoint(p1, change, null);
+            mModel.AddLoadPoint(p1, change);
 
             FinishModelChange(change);
 

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using IXRARIX.ConcreteBending.Data.Design.Plates;
+using IXRARIX.ConcreteBending.Data.Design.Beams;
+
 namespace IXRARIX.ConcreteBending.Data.Design
 {
     /// <summary>
@@ -5,5 +9,10 @@ namespace IXRARIX.ConcreteBending.Data.Design
     /// </summary>
     public interface IReadOnlyDesignProject
     {
+        IEnumerable<DesignPlate> DesignPlates { get; }
+        IEnumerable<DesignMember> DesignMembers { get; }
+        IEnumerable<DesignPunchingGroup> DesignPunchingGroups { get; }
+        bool HavePlateChecks { get; }
+        bool HaveMemberChecks { get; }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace IXRARIX.ConcreteBending.Data.Loads
 {
     /// <summary>
@@ -6,5 +8,11 @@ namespace IXRARIX.ConcreteBending.Data.Loads
     /// </summary>
     public interface IReadonlyLoadManager
     {
+        IReadOnlyList<ServiceCase> ServiceCases { get; }
+        IEnumerable<FactoredCombination> FactoredCombinations { get; }
+        IEnumerable<Load> AllLoads { get; }
+        IEnumerable<string> Problems();
+        IEnumerable<string> BuildingCodeNames { get; }
+        bool IsCodeEnabled(string codeName);
     }
 }

@@ -41,9 +41,9 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 					);
 				}
 
-				var _points = model.LoadPoints.Concat<IRefine>(
+				var _points = Refine.Work(model.LoadPoints.Concat<IRefine>(
 					model.PointSupports
-				).Work().ToArray();
+				)).ToArray();
 
 				List<MeshArea> _areas = 
 					model.Boundary.MeshAreas.Select(b => WithMeshOptions(b, input.Criteria.MesherOptions))
@@ -56,7 +56,8 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 					model.AllMembers,
 					input.Criteria.NodalTolerance,
 					input.Criteria.VerticalDirection,
-					(new double[]{model.Size.X,model.Size.Y,model.Size.Z}).Max()
+					(new double[]{model.Size.X,model.Size.Y,model.Size.Z}).Max(),
+					false
 				) {
 					ProgressReporter = progress
 				};
@@ -256,7 +257,7 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 				name: $"{template.NamePrefix}{plateCount}",
 				nodes: nodes,
 				thickness: template.Thickness,
-				isVoid: false,
+				membraneOnly: false,
 				material: template.Material,
 				areaIDs: template.AreaOwners
 			);

@@ -23,6 +23,10 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 			mMesh = null;
 		}
 
+		public MeshingResult(string error) : this(new PipelineError(error))
+		{
+		}
+
 		public MeshingResult(MeshData mesh)
 		{
 			Debugging.AssertObject(mesh, "mesh sent to MeshingResult");

@@ -41,6 +41,11 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             mWidth = 12.0;
         }
 
+        public Member(MemberSource source) : this()
+        {
+            mSource = source;
+        }
+
         public Member(string name, Node n1, Node n2, double h, double w, MemberSource source) : base(name)
         {
             mLineSupportSpringStiffness = 180.0 / Math.PI;

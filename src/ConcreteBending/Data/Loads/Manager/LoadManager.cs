@@ -770,7 +770,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
       {
         // Turns ID checks off only around the self-weight assignment.
         x.PrivateProjectSuppressIDCheck(true);
-        x.SelfWeightType = mCriteria.ProjectType == ProjectType.Concrete ? ServiceCase.SelfWeight.SelfWeight_Off : ServiceCase.SelfWeight.SelfWeight_Include;
+        x.SelfWeightType = mCriteria.ProjectType == ETProjectType.NoSelfWeight ? ServiceCase.SelfWeight.Exclude : ServiceCase.SelfWeight.VerticalDirection;
         x.PrivateProjectSuppressIDCheck(false);
       }
     }

@@ -222,8 +222,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
 
             public void MoveArea(Area original, IPoint3D moveAmount, Change change)
             {
-                Debugging.AssertCondition(original.Type != Area.AreaType.User, "Can modify customized area center");
-                if (original.Type == Area.AreaType.User)
+                Debugging.AssertCondition(original.Type != Area.AreaType.CustomizedVertexList, "Can modify customized area center");
+                if (original.Type == Area.AreaType.CustomizedVertexList)
                 {
                     change.ErrorMsg = "Tried to modify a customized area's center";
                     return;
@@ -297,8 +297,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                             if (change.ErrorMsg != null) return;
                         }
 
-                        var boundBox = Areas.Where(a => a.Type == Area.AreaType.User && a.UsesVertex(orig));
-                        foreach (var pa in Areas.Where(a => a.Type != Area.AreaType.User && a.UsesVertex(orig)))
+                        var boundBox = Areas.Where(a => a.Type == Area.AreaType.CustomizedVertexList && a.UsesVertex(orig));
+                        foreach (var pa in Areas.Where(a => a.Type != Area.AreaType.CustomizedVertexList && a.UsesVertex(orig)))
                         {
                             // A shaped area is moved once even when several of its vertices
                             // change, using the first offset found.

@@ -846,7 +846,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                     }
                 }
                 // Non-user shapes pass true so the area is treated as changing type.
-                newArea.ModifyOutsideBoundary(newVert, area.Type != Area.AreaType.User);
+                newArea.ModifyOutsideBoundary(newVert, area.Type != Area.AreaType.CustomizedVertexList);
                 mAreaModel.ModifyArea(area, newArea, change);
                 if (change.ErrorMsg != null) return;
             }
@@ -1130,7 +1130,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             {
                 foreach (var vert in vertices)
                 {
-                    if (area.Type != Area.AreaType.User && area.UsesVertex(vert))
+                    if (area.Type != Area.AreaType.CustomizedVertexList && area.UsesVertex(vert))
                     {
                         areaMods.Add(new ModificationPair<Area>(area, new Area(area)));
                         if (change.ErrorMsg != null) return;
@@ -1239,7 +1239,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                 {
                     if (!vertices.Contains(vert)) vertices.Add(vert);
                 }
-                if (area.Type != Area.AreaType.User && area.Center != null && !vertices.Contains(area.Center))
+                if (area.Type != Area.AreaType.CustomizedVertexList && area.Center != null && !vertices.Contains(area.Center))
                 {
                     vertices.Add(area.Center);
                 }
@@ -1697,8 +1697,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             }
             else
             {
-                // Any line support that is not two-dimensional counts as enough on its own.
-                bool adequate = LineSupports.Any(w => w.LineSupportType != ETLineSupportType.TwoDimensional);
+                // Any line support that is not pinned counts as enough on its own.
+                bool adequate = LineSupports.Any(w => w.LineSupportType != LineSupportType.Pinned);
                 if (!adequate)
                 {
                     Func<GlobalDOF, bool> isSet = dof => PointSupports.Any(s => s.GetSupport(dof).Type != PointSupportType.Free);
@@ -2083,7 +2083,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                 var original = o as Area;
                 // User areas copy their corners; shaped areas copy center and control points so
                 // they stay parametric.
-                if (original.Type == Area.AreaType.User)
+                if (original.Type == Area.AreaType.CustomizedVertexList)
                 {
                     List<IPoint3D> newPoints = new List<IPoint3D>();
                     foreach (var v in original.Vertices)
@@ -2381,7 +2381,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                 double d = x * i;
                 IPolygon3D pN = new Polygon3D(a.Vertices);
                 spinChain(ref pN, copy, d);
-                if (a.Type != Area.AreaType.User)
+                if (a.Type != Area.AreaType.CustomizedVertexList)
                 {
                     Vertex c = mAreaModel.FindOrCreateVertex(pN.Centroid, change);
 
