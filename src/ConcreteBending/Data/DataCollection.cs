@@ -13,6 +13,12 @@ namespace IXRARIX.ConcreteBending.Data
         private List<T> mData;
 
 
+        public DataCollection()
+            : base(typeof(T).Name + " collection")
+        {
+            mData = new List<T>();
+        }
+
         public DataCollection(IEnumerable<T> items)
             : this()
         {

@@ -6,6 +6,7 @@ using IXRARIX.ConcreteBending.Data.Design.Plates;
 using IXRARIX.ConcreteBending.Data.Design.Beams;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;

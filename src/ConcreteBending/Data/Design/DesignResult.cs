@@ -25,6 +25,10 @@ namespace IXRARIX.ConcreteBending.Data.Design
         /// <summary>
         /// Error form; the empty lists keep every unity property evaluable without null checks.
         /// </summary>
+        public DesignResult( string error ) : this( new PipelineError( error ) )
+        {
+        }
+
         public DesignResult( PipelineError error )
         {
             Debugging.AssertObject( error, "error sent to DesignResult" );

@@ -258,7 +258,7 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 				nodes: nodes,
 				thickness: template.Thickness,
 				membraneOnly: false,
-				material: template.Material,
+				mat: template.Material,
 				areaIDs: template.AreaOwners
 			);
 

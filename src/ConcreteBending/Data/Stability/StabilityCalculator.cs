@@ -97,13 +97,13 @@ namespace IXRARIX.ConcreteBending.Data.Stability
             // self weight.
             if (!doesALoadExist)
             {
-                doesALoadExist = (mCriteria.ProjectType == StructureType.Floors) && mModel.Areas.Any(a => a.Mesh.IncludeSelfWeight);
+                doesALoadExist = (mCriteria.ProjectType == ETProjectType.UseSelfWeight) && mModel.Areas.Any(a => a.Mesh.IncludeSelfWeight);
             }
             if (!doesALoadExist)
             {
                 // The line supports and beams are joined into one list only to test whether any
                 // member needs self weight; other project types get no self-weight credit.
-                doesALoadExist = (mCriteria.ProjectType == StructureType.Floors)
+                doesALoadExist = (mCriteria.ProjectType == ETProjectType.UseSelfWeight)
                                  && ((ImmutableList<Member>.Empty.AddRange(mModel.LineSupports).AddRange(mModel.Beams))).Any(m => m.NeedSelfWeight);
             }
 

@@ -799,7 +799,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             var areas = AreasAt(pt).ToArray();
             if (!areas.Any()) return null;
             // Where areas overlap, the smallest area by gross area supplies the reinforcement.
-            return areas.MinBy(a => a.GrossArea).SlabReinforcement;
+            return Enumerable.MinBy(areas, a => a.GrossArea).SlabReinforcement;
         }
 
         public void ResetBoundary()

@@ -19,7 +19,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
         {
             // Yields point supports first, then load points, then line supports; callers relying
             // on position see that order, and the sequence is lazy.
-            return model.PointSupports.Concat(model.LoadPoints).Concat(model.LineSupports);
+            return model.PointSupports.Concat<StructureObject>(model.LoadPoints).Concat(model.LineSupports);
         }
     }
 }
