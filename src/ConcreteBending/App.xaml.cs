@@ -3,14 +3,12 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Threading;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.UI;
 using IXRARIX.ConcreteBending.Validation;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 using IXRARIX.Licensing;
 using IXRARIX.UI.Controls;
 using IXRARIX.UI.Utilities;
-using IXRARIX.UI.Validation.Validator;
 
 namespace IXRARIX.ConcreteBending
 {

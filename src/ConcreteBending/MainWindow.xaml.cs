@@ -14,14 +14,11 @@ using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Data.Report;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Dialogs;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Reporting;
-using IXRARIX.ConcreteBending.Scripting;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
@@ -43,7 +40,6 @@ using IXRARIX.UI.Scripting;
 using IXRARIX.UI.Utilities;
 using Microsoft.Win32;
 
-using EngineSupportLink;
 
 using Window = System.Windows.Window;
 using Application = System.Windows.Forms.Application;

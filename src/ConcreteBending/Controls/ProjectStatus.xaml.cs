@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Extensions;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Loads;

@@ -1,6 +1,5 @@
 #region using directives
 
-using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;

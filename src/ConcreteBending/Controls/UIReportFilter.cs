@@ -4,7 +4,6 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
-using IXRARIX.Data.Xml.Report;
 using IXRARIX.ConcreteBending.Dialogs;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.ConcreteBending.Data.Reporting.ProjectTables;

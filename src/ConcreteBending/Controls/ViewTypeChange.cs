@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 
-using ActiproSoftware.Windows.Extensions;
 
 using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Data;

@@ -1,11 +1,7 @@
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Data.LoadBehavior;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Input.RotateModel.Commands;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.Core.Commands;
 using IXRARIX.Core.Geometry;
-using IXRARIX.Core.Geometry.Planar;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility.Reflection;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using ActiproSoftware.Windows.Extensions;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Meshing;
 using IXRARIX.ConcreteBending.Data.Results;

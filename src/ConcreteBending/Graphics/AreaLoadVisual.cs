@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Data.Sections;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Geometry;

@@ -8,7 +8,6 @@ using System.Windows.Media.Media3D;
 using System.Windows.Media;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Data.PropertiesControl;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Engineering;
@@ -19,11 +18,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;
-using IXRARIX.UI.Information;
-using IXRARIX.UI.Commands;
-using IXRARIX.ConcreteBending.UI;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.UI.Interfaces;
 using static IXRARIX.UI.Graphics.GraphicObjectLayer;
 // ReSharper disable SuggestVarOrType_SimpleTypes SuggestVarOrType_Elsewhere
 

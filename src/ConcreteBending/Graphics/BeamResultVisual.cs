@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using IXRARIX.ConcreteBending.Data.Results;
-using IXRARIX.ConcreteBending.Data.Shapes;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Filters;
 using static IXRARIX.ConcreteBending.Filters.ResultFilter;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using IXRARIX.ConcreteBending.Data.View;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.UI.Utilities;
@@ -12,7 +11,6 @@ using System.Windows;
 using IXRARIX.Core.Units;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Data.Materials;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

@@ -2,7 +2,6 @@ namespace IXRARIX.ConcreteBending.Graphics
 {
     using System;
     using System.Collections.Generic;
-    using IXRARIX.Core.Database;
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
@@ -22,8 +21,6 @@ namespace IXRARIX.ConcreteBending.Graphics
     using IXRARIX.UI.Graphics;
     using IXRARIX.ConcreteBending.Graphics.Layers.Results;
     using IXRARIX.ConcreteBending.Data.Results;
-    using IXRARIX.ConcreteBending.Tools;
-    using IXRARIX.UI.Document;
     using IXRARIX.UI.Graphics.Objects;
     using IXRARIX.UI.Utilities;
 

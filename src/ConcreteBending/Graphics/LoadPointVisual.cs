@@ -7,16 +7,11 @@ using System.Windows;
 using IXRARIX.Core.Geometry;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Data.Calculations;
-using IXRARIX.ConcreteBending.Data.Calculations.Member;
-using IXRARIX.ConcreteBending.Graphics.FemModel;
 using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Extrude;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.Core.Units;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.Data.Calculations;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.UI.Utilities;
 

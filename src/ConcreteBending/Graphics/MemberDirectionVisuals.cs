@@ -4,7 +4,7 @@ using System.Windows.Media.Media3D;
 using Ab3d.Meshes;
 using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Interfaces;

@@ -18,10 +18,9 @@ using Ab3d.Controls;
 using IXRARIX.UI.Utilities;
 using Ab3d.Utilities;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.ConcreteBending.Graphics.GPUShaders;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
-using IXRARIX.ConcreteBending.Filters.ResultFilter;
+using static IXRARIX.ConcreteBending.Filters.ResultFilter;
 using Point3D = IXRARIX.Core.Geometry.Point3D;
 namespace IXRARIX.ConcreteBending.Graphics
 {

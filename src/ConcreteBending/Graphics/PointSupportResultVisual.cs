@@ -9,15 +9,12 @@ using IXRARIX.ConcreteBending.Management;
 
 
 using IXRARIX.Core.Engineering;
-using IXRARIX.Core.Exceptions;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.BaseVisual3D;
-using IXRARIX.UI.Graphics.GraphicObjectLayer;
 using IXRARIX.UI.Utilities;
 
 using System;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System;
-using IXRARIX.ConcreteBending.Finite_Element_Analysis;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Structure;

@@ -5,17 +5,12 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Ab3d.Meshes;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Data.Geometry;
-using IXRARIX.ConcreteBending.Data.Results.Types;
 
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.UI.Enumerators;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.BaseVisual3D;
 using IXRARIX.UI.Utilities;
-using IXRARIX.Core.Data;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;

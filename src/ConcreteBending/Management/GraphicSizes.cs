@@ -1,4 +1,4 @@
-using IXRARIX.ConcreteBending.Data.Preferences;
+using static IXRARIX.ConcreteBending.Data.Preferences;
 
 namespace IXRARIX.ConcreteBending.Management
 {

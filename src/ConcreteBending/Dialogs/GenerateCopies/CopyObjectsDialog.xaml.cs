@@ -5,7 +5,6 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Utilities;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Inspector;
 

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 
 using IXRARIX.ConcreteBending.Management.ViewModels.Loads;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Dialogs.BaseClasses;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.UI.Inspector;
 namespace IXRARIX.ConcreteBending.Dialogs.LC

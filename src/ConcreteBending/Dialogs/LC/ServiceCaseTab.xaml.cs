@@ -8,17 +8,13 @@ using System.Windows.Input;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Graphics;
-using IXRARIX.ConcreteBending.Graphics.ViewModel;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Structure.Load;
-using IXRARIX.Data.Utilities;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Utility;
 
 namespace IXRARIX.ConcreteBending.Dialogs.LC
    {

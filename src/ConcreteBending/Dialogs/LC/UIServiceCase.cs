@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Graphics.ViewModel;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Management;
-using IXRARIX.Data.Utilities;
-using IXRARIX.UI.Utility;
 
 namespace IXRARIX.ConcreteBending.Dialogs.LC
    {

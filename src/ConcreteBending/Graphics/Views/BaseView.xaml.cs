@@ -1,14 +1,9 @@
 using Ab3d.Cameras;
 using Ab3d.Visuals;
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Enum;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Global;
 using IXRARIX.ConcreteBending.Graphics.Objects;
-using IXRARIX.ConcreteBending.Graphics.Views.AddIn;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.Management.Commands;
-using IXRARIX.ConcreteBending.Management.Core.EventArgs;
 using IXRARIX.ConcreteBending.Properties;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;

@@ -5,13 +5,12 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Plotting;
-using IXRARIX.UI.Views;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Media3D;
-using IXRARIX.ConcreteBending.Filters.DesignFilter;
+using static IXRARIX.ConcreteBending.Filters.DesignFilter;
 using IXRARIX.ConcreteBending.Data;
 using System;
 

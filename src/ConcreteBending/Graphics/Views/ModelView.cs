@@ -3,7 +3,6 @@ using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Dialogs;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Graphics.Helpers;
 using static IXRARIX.ConcreteBending.Management.CB;
 using System;
 using System.Collections.Generic;

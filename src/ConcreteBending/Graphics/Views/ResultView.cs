@@ -4,14 +4,13 @@ using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Geometry;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Plotting;
-using IXRARIX.UI.Utilities.Printers;
 using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using PlateResultGraphFilter = IXRARIX.UI.Graphics.Plotting.PlateResultGraphFilter;
-using IXRARIX.ConcreteBending.Filters.ResultFilter;
+using static IXRARIX.ConcreteBending.Filters.ResultFilter;
 
 namespace IXRARIX.ConcreteBending.Graphics.Views
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design;
 using static IXRARIX.ConcreteBending.Management.CB;
-using IXRARIX.ConcreteBending.Management.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Loads;
-using IXRARIX.Core.Interfaces.Inspector;
 using IXRARIX.Data;
 using IXRARIX.UI.Inspector;
 

@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Data;
 

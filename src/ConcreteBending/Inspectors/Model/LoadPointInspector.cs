@@ -4,7 +4,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Model
     using System.Linq;
     using Data;
     using Data.Structure;
-    using Filters.ModelFilter;
+    using static Filters.ModelFilter;
     using IXRARIX.Data;
     using static Management.CB;
     using UI.Inspector;

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using IXRARIX.ConcreteBending.Filters.ModelFilter;
+using static IXRARIX.ConcreteBending.Filters.ModelFilter;
 using IXRARIX.ConcreteBending.Management;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Model;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Interfaces.Inspector;
 using IXRARIX.Core.Units;
 using IXRARIX.Data;
 using IXRARIX.UI.Inspector;

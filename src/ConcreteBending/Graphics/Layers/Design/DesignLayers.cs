@@ -15,17 +15,13 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.UI.Controls;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Numerics;
 using CB = IXRARIX.ConcreteBending.Management.CB;
 using System.ComponentModel;
-using IXRARIX.Core.SupportStatic;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Language;
 using IXRARIX.Core.Units;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.UI.Graphics.OpenGL;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
 {

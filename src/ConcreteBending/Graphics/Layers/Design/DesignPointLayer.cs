@@ -1,10 +1,5 @@
 using System.ComponentModel;
 using Ab3d.Visuals;
-using IXRARIX.Design.Code;
-using IXRARIX.Design.CSDManagement;
-using IXRARIX.Design.Input;
-using IXRARIX.Design.Managers;
-using IXRARIX.Properties;
 using IXRARIX.UI.Graphics;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using IXRARIX.Design.Code;
 using IXRARIX.UI.Graphics;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design

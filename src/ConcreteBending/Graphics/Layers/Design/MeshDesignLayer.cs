@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using IXRARIX.Design.Managers;
-using IXRARIX.Properties;
 using IXRARIX.UI.Graphics;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design

@@ -1,13 +1,10 @@
 using Ab3d.Visuals;
-using IXRARIX.ConcreteBending.Data.Diagrams;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Data.Load;
-using IXRARIX.Data.Results;
 using IXRARIX.Data.UI;
 using IXRARIX.UI.Graphics;
-using IXRARIX.Utilities.Domain;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
 

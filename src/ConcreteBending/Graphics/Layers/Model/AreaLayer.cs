@@ -4,9 +4,6 @@ using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
-using IXRARIX.UI.Graphics.Visuals;
-using IXRARIX.ConcreteBending.Data.Common;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 {

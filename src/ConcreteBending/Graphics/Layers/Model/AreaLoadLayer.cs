@@ -4,7 +4,6 @@ using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
 using IXRARIX.ConcreteBending.Management;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model

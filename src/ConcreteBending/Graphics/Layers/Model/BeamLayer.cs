@@ -1,10 +1,8 @@
 using System.Drawing;
 using System.Windows.Media.Media3D;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Visuals;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
 using IXRARIX.ConcreteBending.Management;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model

@@ -1,7 +1,6 @@
 using System.Windows.Media.Media3D;
 using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Filters;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 {

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Media.Media3D;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Visuals;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Filters;

@@ -1,9 +1,7 @@
 using System.Windows.Media.Media3D;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Visuals;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Data.Structure;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 {

@@ -3,7 +3,6 @@ using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Graphics.Visuals.Model;
 using IXRARIX.ConcreteBending.Management;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Model

@@ -1,6 +1,5 @@
 using System.Linq;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Visuals;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Filters;

@@ -8,7 +8,6 @@ using System.Windows;
 
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Graphics;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.UI.Graphics;
@@ -16,11 +15,9 @@ using IXRARIX.UI.Controls;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Meshing;
-using IXRARIX.ConcreteBending.Data.Loading;
 using IXRARIX.ConcreteBending.Filters;
 using static IXRARIX.ConcreteBending.Filters.ResultFilter;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.ScriptReader.Support;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Results
 {

@@ -4,7 +4,6 @@ using IXRARIX.Core;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using IXRARIX.ConcreteBending.Data.Loading;
 using IXRARIX.Core.Units;
 
 namespace IXRARIX.ConcreteBending.Management.ViewModels.Results

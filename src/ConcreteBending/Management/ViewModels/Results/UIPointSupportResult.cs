@@ -1,7 +1,6 @@
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.Core.Engineering.Results;
-using IXRARIX.Core.Engineering.Supports;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using IXRARIX.Core.Results;
 
 namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
 {

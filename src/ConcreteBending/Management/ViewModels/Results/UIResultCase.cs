@@ -4,7 +4,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
-using IXRARIX.FEA.Loads;
 using IXRARIX.FEA.Results;
 using System.Collections.Generic;
 using System.ComponentModel;
