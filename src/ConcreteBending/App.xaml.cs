@@ -9,6 +9,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Licensing;
 using IXRARIX.UI.Controls;
 using IXRARIX.UI.Utilities;
+using static IXRARIX.UI.Validation.Validator;
 
 namespace IXRARIX.ConcreteBending
 {

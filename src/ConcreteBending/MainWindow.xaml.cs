@@ -62,6 +62,7 @@ using IXRARIX.ConcreteBending.Data.Pipeline;
 using IXRARIX.ConcreteBending.Data.Pipeline.DoublePipeline;
 using IXRARIX.Core.Geometry;
 using WPFGenerateCopiesControl = IXRARIX.ConcreteBending.Dialogs.GenerateCopies.WPFGenerateCopiesControl;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending {
 	/// <summary>

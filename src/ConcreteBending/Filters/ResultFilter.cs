@@ -15,6 +15,7 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.UI.Utilities;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

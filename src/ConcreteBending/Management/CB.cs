@@ -22,6 +22,7 @@ using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.Core.Units;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
 using IXRARIX.UI.Utilities;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Management
 {

@@ -16,6 +16,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
     using IXRARIX.Core.Utility;
     using IXRARIX.Data.Management;
     using IXRARIX.UI.Graphics.Plotting;
+    using Change = IXRARIX.ConcreteBending.Data.Change;
 
     /// <summary>
     /// The graph used for shear/torsion along a member.
