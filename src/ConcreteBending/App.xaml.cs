@@ -39,6 +39,7 @@ namespace IXRARIX.ConcreteBending
 			// its last window closes. Every exit path therefore has to call Shutdown explicitly.
 			Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 			UIAssignment.SetUI();
+			DXFSupport.SetInstance(new DXFFileSupport());
 		    Product.Construct(IXRARIXProduct.CB, "ConcreteBending", 8, "8.00.0002", new DateTime(2024, 12, 1), "B0CD");
 		    LicensingServices.CommercialStartup(false);
 
