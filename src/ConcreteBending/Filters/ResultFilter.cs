@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using ActiproSoftware.Windows.Extensions;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Meshing;
 using IXRARIX.ConcreteBending.Data.Results;
@@ -16,6 +15,7 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.UI.Utilities;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

@@ -838,9 +838,26 @@ namespace IXRARIX.Core.Utility
     /// </summary>
     /// <param name="tolerance">tolerance to use</param>
     /// <returns>equality compariosn</returns>
-    public static IEqualityComparer<double> GetEqualComparer(double tolerance = 1E-10)
+    public static IEqualityComparer<double> GetEqualComparer(this double tolerance)
     {
       return new EqualDoubles(tolerance);
+    }
+
+    /// <summary>
+    /// Equality comparison within 1E-10.
+    /// </summary>
+    public static IEqualityComparer<double> GetEqualComparer()
+    {
+      return GetEqualComparer(1E-10);
+    }
+
+    /// <summary>
+    /// Returns the generic comparer for doubles that uses the default tolerance for equality.
+    /// </summary>
+    /// <returns>equality compariosn</returns>
+    public static IEqualityComparer<double> GetEqualComparer()
+    {
+      return EqualityComparer;
     }
 
     /// <summary>

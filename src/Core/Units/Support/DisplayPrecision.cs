@@ -47,7 +47,7 @@ namespace IXRARIX.Core.Units.Support
             return Math.Pow(25.4, 2) * inches2;
         }
 
-        public static double ToInches2(double mm2)
+        public static double ToInches2(this double mm2)
         {
             return mm2 / Math.Pow(25.4, 2);
         }

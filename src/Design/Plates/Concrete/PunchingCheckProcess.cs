@@ -1,6 +1,7 @@
 using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
+using IXRARIX.Core.Interfaces;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
@@ -194,7 +195,7 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             var test = mModelBoundary.HitTest(point);
             // Points that miss the slab or land in a hole are invalid perimeter corners.
-            return test == ETAreaHit.MISS || test == ETAreaHit.HOLE_HIT;
+            return test == ETAreaHit.NO_HIT || test == ETAreaHit.HOLE_HIT;
         }
     }
 
