@@ -239,22 +239,6 @@ namespace IXRARIX.Core.Interfaces
 			return Math.Atan2(p.Y, p.X);
 		}
 
-		/// <summary>
-		/// True for a point that is there and has numbers for all its coordinates.
-		/// </summary>
-		public static bool Exists(this IPoint3D p)
-		{
-			return p != null && !p.IsUndefined();
-		}
-
-		/// <summary>
-		/// True for a point in the XY plane (z = 0), as local plate coordinates are.
-		/// </summary>
-		public static bool AreXYOnly(this IPoint3D p)
-		{
-			return DoubleUtility.IsZero(p.Z);
-		}
-
 		public static string Print(this IPoint3D p)
 		{
 			return "(" + p.X + ", " + p.Y + ", " + p.Z + ")";
@@ -337,14 +321,6 @@ namespace IXRARIX.Core.Interfaces
 			return best;
 		}
 
-		/// <summary>
-		/// The first item within the tolerance of the point; null when none is.
-		/// </summary>
-		public static T FirstAt<T>(this IEnumerable<T> items, IPoint3D pt, double tolerance) where T : class, IPoint3D
-		{
-			return items.FirstOrDefault(i => i.IsClose(pt, tolerance));
-		}
-
 		public static ImmutableBox Bounds(this IEnumerable<IPoint3D> points)
 		{
 			return new ImmutableBox(points);
@@ -389,7 +365,6 @@ namespace IXRARIX.Core.Interfaces
 				return 0;
 			}
 		}
-	
 
 		/// <summary>
 		/// The distance from the axis, the radius of SetCylindrical.

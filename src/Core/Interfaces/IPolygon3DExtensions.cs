@@ -65,7 +65,6 @@ namespace IXRARIX.Core.Interfaces
 				return polygon.Centroid;
 			return plane.LocalToGlobal(bestX, bestY);
 		}
-	
 
 		/// <summary>
 		/// The same outline without repeated corners and without corners that lie on the straight
@@ -123,22 +122,6 @@ namespace IXRARIX.Core.Interfaces
 		{
 			var c = polygon.Centroid;
 			return new Polygon3D(polygon.CornerPoints.Select(p => (IPoint3D)new Point3D(p.X + factor * (c.X - p.X), p.Y + factor * (c.Y - p.Y), p.Z + factor * (c.Z - p.Z))));
-		}
-
-		/// <summary>
-		/// True for four corners with right angles between all sides.
-		/// </summary>
-		public static bool IsARectangle(this IPolygon3D polygon)
-		{
-			var sides = polygon.Sides.ToList();
-			if (polygon.CornerPoints.Count != 4 || sides.Count != 4)
-				return false;
-			for (int i = 0; i < 4; i++)
-			{
-				if (!sides[i].IsOrthogonal(sides[(i + 1) % 4]))
-					return false;
-			}
-			return true;
 		}
 
 		/// <summary>

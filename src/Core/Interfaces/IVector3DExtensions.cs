@@ -125,7 +125,6 @@ namespace IXRARIX.Core.Interfaces
 		{
 			return v as ImmutableVector ?? new ImmutableVector(v);
 		}
-	
 
 		/// <summary>
 		/// The angle between two vectors in radians, 0 to pi.
@@ -149,39 +148,6 @@ namespace IXRARIX.Core.Interfaces
 			return components > 1;
 		}
 
-		public static string PrintDirection(this VectorDirection d)
-		{
-			switch (d)
-			{
-			case VectorDirection.PlusX: return "+X";
-			case VectorDirection.PlusY: return "+Y";
-			case VectorDirection.PlusZ: return "+Z";
-			case VectorDirection.MinusX: return "-X";
-			case VectorDirection.MinusY: return "-Y";
-			case VectorDirection.MinusZ: return "-Z";
-			default: return "Skewed";
-			}
-		}
-
-		/// <summary>
-		/// The vector as "&lt;x, y, z&gt;", rounded to the given decimals unless they are negative.
-		/// </summary>
-		public static string PrintVector(this IVector3D v, int decimals = -1)
-		{
-			Func<double, double> round = d => decimals < 0 ? d : Math.Round(d, decimals);
-			return "<" + round(v.X) + ", " + round(v.Y) + ", " + round(v.Z) + ">";
-		}
-
-		public static double Component(this IVector3D v, Cartesian dir)
-		{
-			switch (dir)
-			{
-			case Cartesian.X: return v.X;
-			case Cartesian.Y: return v.Y;
-			default: return v.Z;
-			}
-		}
-
 		/// <summary>
 		/// True when the vector points along a global axis, in either sense.
 		/// </summary>
@@ -203,26 +169,5 @@ namespace IXRARIX.Core.Interfaces
 			return axis;
 		}
 
-		/// <summary>
-		/// True when the vector lies along the global axis; against it as well when eitherSense.
-		/// </summary>
-		public static bool IsAligned(this IVector3D v, Cartesian axis, bool eitherSense)
-		{
-			var global = Vector3D.GlobalVector(axis);
-			return eitherSense ? v.IsParallel(global) : v.IsSameDirection(global);
-		}
-
-		/// <summary>
-		/// True when the vector lies in one of the global planes XY, YZ or ZX (a component is zero).
-		/// </summary>
-		public static bool IsInGlobalPlane(this IVector3D v)
-		{
-			return DoubleUtility.IsZero(v.X) || DoubleUtility.IsZero(v.Y) || DoubleUtility.IsZero(v.Z);
-		}
-
-		public static bool IsSameVector(this IVector3D v1, IVector3D v2)
-		{
-			return v1.IsSame(v2);
-		}
 }
 }

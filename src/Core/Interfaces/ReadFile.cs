@@ -390,7 +390,6 @@ namespace IXRARIX.Core.Interfaces
         public static Int32? ReadNullInt32(this BinaryReader stream) => ReadFile.ReadNullInt32(stream);
         public static Boolean? ReadNullBool(this BinaryReader stream) => ReadFile.ReadNullBool(stream);
         public static String ReadNullString(this BinaryReader stream) => ReadFile.ReadNullString(stream);
-        public static T ReadNull<T>(this BinaryReader stream, Func<T> read) where T : class => ReadFile.ReadNull(read, stream);
         public static void WriteBlock(this BinaryWriter stream, Action<BinaryWriter> writeFunction) => ReadFile.WriteBlock(stream, writeFunction);
         public static T ReadBlock<T>(this BinaryReader stream, Boolean skipBlock, Func<BinaryReader, T> blockRead, T skipValue) => ReadFile.ReadBlock(stream, skipBlock, blockRead, skipValue);
         public static void WriteSeq(this BinaryWriter stream, IEnumerable<Int32> values) => ReadFile.WriteSeq(stream, values);

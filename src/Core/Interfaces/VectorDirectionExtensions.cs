@@ -45,11 +45,11 @@ namespace IXRARIX.Core.Interfaces
 		}
 
 		/// <summary>
-		/// "&lt;x, y, z&gt;" with the given number of decimals.
+		/// "&lt;x, y, z&gt;" with the given number of decimals; all of them when negative.
 		/// </summary>
-		public static string PrintVector(this IVector3D v, int decimals = 3)
+		public static string PrintVector(this IVector3D v, int decimals = -1)
 		{
-			string f = "F" + Math.Max(0, decimals).ToString(CultureInfo.InvariantCulture);
+			string f = decimals < 0 ? "R" : "F" + decimals.ToString(CultureInfo.InvariantCulture);
 			return "<" + v.X.ToString(f) + ", " + v.Y.ToString(f) + ", " + v.Z.ToString(f) + ">";
 		}
 

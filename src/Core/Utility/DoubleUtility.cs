@@ -844,14 +844,6 @@ namespace IXRARIX.Core.Utility
     }
 
     /// <summary>
-    /// Equality comparison within 1E-10.
-    /// </summary>
-    public static IEqualityComparer<double> GetEqualComparer()
-    {
-      return GetEqualComparer(1E-10);
-    }
-
-    /// <summary>
     /// Returns the generic comparer for doubles that uses the default tolerance for equality.
     /// </summary>
     /// <returns>equality compariosn</returns>

@@ -22,14 +22,4 @@ namespace IXRARIX.Core.Engineering.Plate
 		Node1, Node2, Node3, Node4, Centroid
 	}
 
-	public static class PlanarLocationExtensions
-	{
-		/// <summary>
-		/// The zero-based index of the plate node at the location; -1 for the centroid.
-		/// </summary>
-		public static int NodeIndex(this PlanarLocation location)
-		{
-			return location == PlanarLocation.Centroid ? -1 : (int)location;
-		}
-	}
 }
