@@ -46,6 +46,14 @@ namespace IXRARIX.Core.Pipeline
 		}
 
 		/// <summary>
+		/// The warnings as one text, one to a line.
+		/// </summary>
+		public string CombinedWarning()
+		{
+			return string.Join("\n", mWarnings);
+		}
+
+		/// <summary>
 		/// The same information with one more warning.
 		/// </summary>
 		public virtual TaskInfo WithWarning(string warning)

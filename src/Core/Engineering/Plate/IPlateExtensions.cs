@@ -53,6 +53,14 @@ namespace IXRARIX.Core.Engineering.Plate
 			return (PlanarLocation)zeroBasedNode;
 		}
 
+		/// <summary>
+		/// The node of the plate nearest to the point.
+		/// </summary>
+		public static IPoint3D NearestPoint(this IPlate plate, IPoint3D point)
+		{
+			return plate.NodeLocations().Select(l => plate.Location(l)).OrderBy(n => n.DistanceTo(point)).First();
+		}
+
 		public static IPoint3D Location(this IPlate plate, PlanarLocation location)
 		{
 			if (location == PlanarLocation.Centroid)
