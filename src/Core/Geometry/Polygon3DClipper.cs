@@ -93,6 +93,16 @@ namespace IXRARIX.Core.Geometry
 		}
 
 		/// <summary>
+		/// True when the polygons overlap or share part of a side, so that their union is one
+		/// piece (what merging them needs).
+		/// </summary>
+		public bool AppearToIntersect(IPolygon3D a, IPolygon3D b)
+		{
+			List<Polygon3D> merged;
+			return Merge(a, b, out merged, false);
+		}
+
+		/// <summary>
 		/// True when inner lies within outer; touching the sides counts only with includeSides.
 		/// </summary>
 		public bool IsPolygonContained(IPolygon3D inner, IPolygon3D outer, bool includeSides)
