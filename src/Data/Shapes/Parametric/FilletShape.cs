@@ -6,7 +6,6 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
-using SCLib2;
 
 
 namespace IXRARIX.Data.Shapes.Parametric
