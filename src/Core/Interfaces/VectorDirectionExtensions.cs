@@ -44,15 +44,6 @@ namespace IXRARIX.Core.Interfaces
 			}
 		}
 
-		/// <summary>
-		/// "&lt;x, y, z&gt;" with the given number of decimals.
-		/// </summary>
-		public static string PrintVector(this IVector3D v, int decimals = 3)
-		{
-			string f = "F" + Math.Max(0, decimals).ToString(CultureInfo.InvariantCulture);
-			return "<" + v.X.ToString(f) + ", " + v.Y.ToString(f) + ", " + v.Z.ToString(f) + ">";
-		}
-
 		public static double Component(this IVector3D v, Cartesian dir)
 		{
 			switch (dir)
