@@ -121,6 +121,13 @@ namespace IXRARIX.Core.Interfaces
 			}
 		}
 
+		/// <summary>
+		/// The components as text, e.g. "(1, 0, 0)" (here, in Core.Interfaces, where every caller
+		/// of the short form looks).
+		/// </summary>
+		public static string PrintVector(this IVector3D vector, int decimals = -1)
+			=> AxisExtensions.PrintVector(vector, Units.ETUnitFormat.NICE_UNIT, decimals, Units.ETShowUnit.NO_UNIT);
+
 		public static ImmutableVector ToImmutable(this IVector3D v)
 		{
 			return v as ImmutableVector ?? new ImmutableVector(v);
