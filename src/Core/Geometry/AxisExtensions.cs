@@ -66,9 +66,6 @@ namespace IXRARIX.Core.Geometry
 		public static string PrintVector(this IVector3D vector, ETUnitFormat format, int decimals, ETShowUnit showUnit)
 			=> "(" + string.Join(", ", new[] { vector.X, vector.Y, vector.Z }.Select(c => Unit.show(ETUnit.UNITLESS_UNIT, c, format, decimals, showUnit))) + ")";
 
-		public static string PrintVector(this IVector3D vector, int decimals = -1)
-			=> PrintVector(vector, ETUnitFormat.NICE_UNIT, decimals, ETShowUnit.NO_UNIT);
-
 		private static double Dot(IPoint3D p, IVector3D v) => p.X*v.X + p.Y*v.Y + p.Z*v.Z;
 	}
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Mesher;
 
 namespace IXRARIX.Design.Plates.Concrete
 {
