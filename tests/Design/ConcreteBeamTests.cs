@@ -1,0 +1,60 @@
+using IXRARIX.Data.Shapes.Parametric;
+using IXRARIX.Design.Members.Concrete;
+using IXRARIX.Design.Results;
+using Xunit;
+using Concrete = IXRARIX.Data.Materials.Concrete;
+
+namespace ConcreteBending.Tests.Design
+{
+    public class ConcreteBeamTests
+    {
+        private static readonly Concrete FourKsi = new Concrete(3605, 0.17, 5.5e-6, 8.68e-5, "4 ksi", 4.0, true);
+
+        // The checks write bar and stirrup text in the current units.
+        public ConcreteBeamTests() => ConcreteBending.Tests.Data.Databases.InitializeUnits();
+
+        // 12 in wide, 24 in deep, 3 #8 bottom and 2 #4 top, #3 closed stirrups with 2 legs at
+        // 10 in, 1.5 in cover to the stirrups, fy = fyt = 60 ksi. d = 24 - 1.5 - 0.375 - 1.0/2.
+        private const double D = 21.625;
+
+        private static ConcreteBeamSection Beam()
+            => new ConcreteBeamSection(new RectangleShape(24.0, 12.0), FourKsi,
+                                       new[] { new RebarSet(2, RebarSize.REBAR_4) },
+                                       new[] { new RebarSet(3, RebarSize.REBAR_8) },
+                                       RebarSet.Empty, 60.0, ConcreteBeamCover.Default.WithTop(1.5).WithBottom(1.5).WithSide(1.5),
+                                       new Stirrup(RebarSize.REBAR_3, 2, 60.0, true), 10.0, true);
+
+        [Fact]
+        public void Aci2019BeamFlexureUnityUsesPhiMnOfTheTensionSteel()
+        {
+            var beam = Beam();
+            double As = beam.BottomBarArea;
+            double a = As*60.0/(0.85*4.0*12.0);
+            double expected = 0.9*As*60.0*(D - a/2); // about 2545 kip-in
+
+            var phiMn = ACI2019Spec.Instance.PhiMn(beam, true);
+            var unity = new CheckUnity(2000.0, 1.0, phiMn);
+
+            Assert.Null(phiMn.Error);
+            Assert.Equal(expected, phiMn.Capacity, 0);
+            Assert.Equal(2000.0/expected, unity.Ratio, 3);
+            Assert.True(new CheckUnity(3000.0, 1.0, phiMn).Ratio > 1.0);
+        }
+
+        [Fact]
+        public void Aci2019BeamShearUnityAddsConcreteAndStirrups()
+        {
+            var beam = Beam();
+            double vc = 2.0*System.Math.Sqrt(4000.0)/1000.0*12.0*D; // 22.5.5.1(a) controls over (b)
+            double vs = 2*0.11*60.0*D/10.0;
+            double expected = 0.75*(vc + vs); // about 46.0 kips
+
+            var phiVn = ACI2019Spec.Instance.PhiVn(beam, 40.0, 1000.0, 0.0, 0.0, false);
+
+            Assert.Null(phiVn.Error);
+            Assert.Equal(expected, phiVn.Capacity, 2);
+            Assert.True(new CheckUnity(40.0, 1.0, phiVn).Ratio < 1.0);
+            Assert.True(new CheckUnity(60.0, 1.0, phiVn).Ratio > 1.0);
+        }
+    }
+}
