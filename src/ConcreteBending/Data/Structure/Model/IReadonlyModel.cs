@@ -1,27 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
-using System.IO;
-using System.Linq;
-using System.Windows;
 using IXRARIX.ConcreteBending.Data.Loads;
-using IXRARIX.ConcreteBending.Data.Meshing;
-using IXRARIX.Core.Engineering;
+using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
-using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Mesher;
-using IXRARIX.Core.Units;
-using IXRARIX.Core.Utility;
-using IXRARIX.Data;
-using IXRARIX.Data.Management;
 using IXRARIX.Data.Materials;
-using IXRARIX.Data.Preferences;
-using IXRARIX.Data.Shapes;
-using IXRARIX.Data.TwoD;
-using IXRARIX.Data.UI;
-using IXRARIX.ConcreteBending.Data.Structure;
 
 namespace IXRARIX.ConcreteBending.Data.Structure.Model
 {
