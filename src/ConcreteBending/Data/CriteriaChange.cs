@@ -1,3 +1,5 @@
+using IXRARIX.Data.Management;
+
 namespace IXRARIX.ConcreteBending.Data
 {
     public class CriteriaChange : Change

@@ -4,6 +4,7 @@ using System.Windows;
 using IXRARIX.Core.Utility;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.ConcreteBending.Data {
     public static class Selection {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXRARIX.ConcreteBending.Data;
 using static IXRARIX.ConcreteBending.Management.CB;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 namespace IXRARIX.ConcreteBending.Validation
 {
@@ -69,7 +70,7 @@ namespace IXRARIX.ConcreteBending.Validation
                     // run and keeps waiting.
                     return change.ErrorMsg != null
                                ? RunState.Failed
-                               : (Project.DesignInfo == null
+                               : (Controller.Project.DesignInfo == null
                                       ? RunState.Waiting // The analysis was cancelled.
                                       : RunState.Success);
                 default:

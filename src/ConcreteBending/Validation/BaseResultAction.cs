@@ -49,12 +49,12 @@ namespace IXRARIX.ConcreteBending.Validation
         {
             // Name match is case-insensitive under the current culture; null when no case has that
             // name.
-            return Project.Results.FirstOrDefault(rc => rc.FullName.Equals(resultCaseName, StringComparison.CurrentCultureIgnoreCase));
+            return Controller.Project.Results.FirstOrDefault(rc => rc.FullName.Equals(resultCaseName, StringComparison.CurrentCultureIgnoreCase));
         }
 
         protected T ObjectByName<T>(string name) where T : BaseData
         {
-            return Project.AllSelectableObjects.OfType<T>().FirstOrDefault(obj => NameComparer.AreEqual(obj, name, false));
+            return Controller.Project.AllSelectableObjects.OfType<T>().FirstOrDefault(obj => NameComparer.AreEqual(obj, name, false));
         }
 
         protected T GetResult<T>(ResultCase resultCase, BaseData modelObject) where T : Result

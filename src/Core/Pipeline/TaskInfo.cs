@@ -44,6 +44,11 @@ namespace IXRARIX.Core.Pipeline
 			return new TaskInfo(new PipelineError(heading), mWarnings, mLog);
 		}
 
+		public virtual TaskInfo WithWarning(string warning)
+		{
+			return new TaskInfo(mError, mWarnings.Concat(new[] { warning }), mLog);
+		}
+
 		readonly PipelineError mError;
 		readonly IReadOnlyList<string> mWarnings;
 		readonly PipelineLog mLog;

@@ -16,7 +16,7 @@ namespace IXRARIX.FEA.Model
     /// </summary>
     public static class PlateReleaseExtensions
     {
-        public static PlateReleases ReleaseFromDOF(GlobalDOF dof)
+        public static PlateReleases ReleaseFromDOF(this GlobalDOF dof)
         {
             switch (dof)
             {

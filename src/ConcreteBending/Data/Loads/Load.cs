@@ -36,6 +36,10 @@ namespace IXRARIX.ConcreteBending.Data.Loads
         {
             mElement = null;
         }
+        public Load(T obj) : base("load")
+        {
+            Subscribe(obj);
+        }
         public Load(Load<T> toCopy) : base(toCopy)
         {
             Copy(toCopy);
@@ -314,7 +318,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
         {
             // Only the DZ resultant counts, and only when the member midpoint lies inside the
             // boundary or on its edge.
-            return boundary.IsPointContained(LoadLocation(), inclusive: true) ? Resultant(GlobalDOF.DZ) : 0;
+            return boundary.IsPointContained(LoadLocation(), includeSides: true) ? Resultant(GlobalDOF.DZ) : 0;
         }
         public void SetResultant(GlobalDOF dof, double resultant)
         {
@@ -490,7 +494,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
                     feaMember,
                     FEA.Load.MemberLoadType.MEMBER_UNIFORM,
                     mag, mag, 0, feaMember.Length,
-                    dof);
+                    dof, false, false);
             }
         }
 

@@ -24,6 +24,15 @@ namespace IXRARIX.ConcreteBending.Data.Results
         }
 
         /// <summary>
+        /// The copy for a copied project: its model object is the one with the same ID there.
+        /// </summary>
+        protected Result(IReadReference reference, Result<ModelType> toClone)
+            : base(toClone)
+        {
+            mModelObject = reference.FindObjectByID<ModelType>(toClone.mModelObject.ID);
+        }
+
+        /// <summary>
         /// Selecting a result selects its model object, so both show the same selection state.
         /// </summary>
         public override void PrivateProjectSelect(IXRARIX.Data.BaseData.SelectAction action)

@@ -12,6 +12,11 @@ namespace IXRARIX.ConcreteBending.Data.Results
         {
         }
 
+        protected Result(Result toClone)
+            : base(toClone)
+        {
+        }
+
         /// <summary>
         /// Null means no validation error.
         /// </summary>

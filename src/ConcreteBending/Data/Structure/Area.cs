@@ -469,7 +469,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
       // Uses only the cached outline, so it reports no hit until OutsideBoundary or a rebuild has
       // built the polygon.
       if (mGeometry != null)
-        if (mGeometry.IsPointContained(global))
+        if (mGeometry.IsPointContained(global, true))
           return ETAreaHit.AREA_HIT;
       return ETAreaHit.NO_HIT;
     } //HitTest

@@ -94,7 +94,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 			Plate p;
 			if (nodes != null)
 			{
-				p = new Plate(name, nodes);
+				p = new Plate(name, nodes, template.mThickness, template.mMembraneOnly, template.mMaterial);
 			}
 			else
 			{
@@ -251,8 +251,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 
 		private Polygon3D TryConstructPolygon3D()
 		{
-			// 0.1 is the closeness tolerance passed for polygon construction.
-			return Polygon3D.TryConstructPolygon3D(mReferencedNodes, 0.1);
+			return Polygon3D.TryConstructPolygon3D(mReferencedNodes);
 		}
 
 		// ensure calculated properties are calculated. readonly. not saved

@@ -20,6 +20,12 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         /// Gets the longest side.
         /// </summary>
         double LongestSide { get; }
+
+        /// <summary>
+        /// The punching offset override read from files of older versions, until the project moves
+        /// it to the design point.
+        /// </summary>
+        double? OldOffsetOverride { get; set; }
     }
 
     /// <summary>

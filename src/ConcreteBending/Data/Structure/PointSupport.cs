@@ -326,7 +326,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         public const string MomentXName = "RxMomentXName";
         public const string MomentYName = "RyMomentYName";
 
-        internal IEnumerable<Spring> ToFEA(Node feaNode)
+        internal IEnumerable<Spring> ToFEA(IXRARIX.FEA.Model.Node feaNode)
         {
             // Free directions produce no spring and are filtered out, so a support free in all
             // three directions gives an empty sequence.
@@ -338,7 +338,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             }.Where(s => s != null);
         }
 
-        private Spring BuildSpring(string dirName, Node feaNode, IVector3D dir, DOFType type, Support support)
+        private Spring BuildSpring(string dirName, IXRARIX.FEA.Model.Node feaNode, IVector3D dir, DOFType type, Support support)
         {
             if (support.Type == PointSupportType.Free)
                 return null;

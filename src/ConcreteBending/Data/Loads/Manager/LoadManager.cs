@@ -697,9 +697,9 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
       var hash = new NameComparer(GetNames(false));
       foreach(FactoredCombination combo in mCodeManager.CodeCombinations)
       {
-        combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !hash.Contains(name));
+        combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !hash.Contains(name, false));
         // Added to the set so that two code combos with the same name are also told apart.
-        hash.Add(combo.Name);
+        hash.Add(combo.Name, false);
         change.Add(combo);
       }
 
@@ -836,7 +836,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
     }
     private string NextName(string baseName, bool alwaysAddNumber, IEnumerable<string> existingNames)
     {
-      return NameGenerator.Generate(baseName, existingNames, includeFirst: true, forceNumber: alwaysAddNumber);
+      return NameGenerator.Generate(baseName, existingNames, false, alwaysAddNumber);
     }
     private string Prefix<T>() where T : BaseData
     {
@@ -867,7 +867,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
     {
       // Renaming to the same name, as NameComparer judges it, is not treated as a duplicate of
       // itself.
-      if(!NameComparer.AreEqual(oldName, newName))
+      if(!NameComparer.AreEqual(oldName, newName, false, false))
       {
         return ValidateAddedName(newName);
       }
@@ -876,7 +876,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
 
     private string ValidateAddedName(string name)
     {
-      if(NameComparer.WouldDuplicate(GetNames(true), name))
+      if(NameComparer.WouldDuplicate(GetNames(true), name, false, false))
       {
         return "Names must be unique.";
       }
@@ -1336,7 +1336,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
     private void Move(bool onlySelected, Func<IPoint3D, IPoint3D> newCenter, Change change)
     {
       ModificationSet<AreaLoad> changes = mServiceCases.SelectMany(sc => sc.AreaLoads).Where(load => load.IsSelected || !onlySelected)
-        .Where(load => load.Type != AreaLoad.AreaLoadType.OtherPointsLoad && load.Type != AreaLoad.AreaLoadType.AllBoundariesLoad)
+        .Where(load => load.Type != AreaLoad.AreaLoadType.AreaSpecificLoad && load.Type != AreaLoad.AreaLoadType.AllBoundariesLoad)
         .Select(load => ModificationPair.Create(load, new AreaLoad(load) { Center = newCenter(load.Center) })).ToModificationSet();
       if(changes.Any())
       {
