@@ -19,6 +19,15 @@ namespace IXRARIX.Core.Geometry
             mWasReset = false;
         }
 
+        /// <summary>
+        /// The box of the given lengths centered on the point.
+        /// </summary>
+        public Box3D(IPoint3D center, double xLength, double yLength, double zLength)
+            : this(new Point3D(center.X - xLength / 2, center.Y - yLength / 2, center.Z - zLength / 2),
+                   new Point3D(center.X + xLength / 2, center.Y + yLength / 2, center.Z + zLength / 2))
+        {
+        }
+
         public Box3D(IBox3D box)
         {
             // The box gets its own points and copies only the coordinates, so later changes to the

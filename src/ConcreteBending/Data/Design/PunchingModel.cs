@@ -487,7 +487,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
          if (pr == null) return null;  // no reinforcement selected for design point
          // An override on the design point wins; otherwise half the effective depth is used, e.g.
          // d = 200 gives 100.
-         double offset = mDesignPoints.FirstOrDefault(p=> p.Item == obj)?.OverridePunchingOffset ?? 0.5 * mModel.MinD(dataPoint);     // punching offset, PunchingOffset is not specified for the reinforcement.
+         double offset = mDesignPoints.FirstOrDefault(p=> p.Item == obj)?.OverridePunchingOffset ?? 0.5 * mModel.MinD(dataPoint, false);     // punching offset, PunchingOffset is not specified for the reinforcement.
          // When the critical offset already reaches past the reinforcement, no outer perimeter is
          // built.
          if (offset >= pr.OffsetDistance) return null;   // offset is greater than reinforcement offset distance, ignore this
@@ -630,12 +630,12 @@ namespace IXRARIX.ConcreteBending.Data.Design
          if (p.Shape == PointSupportShape.Circle)
             BoundaryCreator.CreateCircle(new Point3D(p.X, p.Y), p.Radius + dOffset, ref boundary, 25);
          else if (p.Shape == PointSupportShape.Rectangle)
-            BoundaryCreator.CreateRectangle(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, p.Height + 2 * dOffset, ref boundary);
+            BoundaryCreator.CreateRectangle(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, p.Height + 2 * dOffset, ref boundary, 0);
          else if (p.Shape == PointSupportShape.Square)
-            BoundaryCreator.CreateSquare(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, ref boundary);
+            BoundaryCreator.CreateSquare(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, ref boundary, 0);
          else if (p.Shape == PointSupportShape.IShape)
          {
-            BoundaryCreator.CreateRectangle(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, p.Height + 2 * dOffset, ref boundary);
+            BoundaryCreator.CreateRectangle(new Point3D(p.X, p.Y), p.Width + 2 * dOffset, p.Height + 2 * dOffset, ref boundary, 0);
          }
          // Fully inside, the raw perimeter is used. Outside any slab, it is empty. Near an edge or
          // corner, it is clipped, and an empty list with an assert follows if clipping fails.
@@ -787,8 +787,8 @@ namespace IXRARIX.ConcreteBending.Data.Design
       }
       #region Readonly Access
       private ModelBoundary Boundary => mModel.Boundary;
-      private double MinD(IPoint3D pt) => mModel.MinD(pt);
-      private double MinD(ILine3D l) => mModel.MinD(l);
+      private double MinD(IPoint3D pt) => mModel.MinD(pt, false);
+      private double MinD(ILine3D l) => mModel.MinD(l.MidPoint(), false);
       #endregion
       internal static IEnumerable<IPoint3D> Points(IBox3D box)
       {

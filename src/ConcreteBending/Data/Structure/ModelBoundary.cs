@@ -8,6 +8,7 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Engineering;
 using MoreLinq = IXRARIX.Core.Utility.MoreLinq;
+using IXRARIX.Core.Mason;
 using IXRARIX.Data.Materials;
 using IXRARIX.Core.Utility;
 
@@ -217,7 +218,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
                 // concrete, and no later area is tried.
                 if (mbArea.IsPointInArea(pt, includeOnBoundary, DoubleUtility.Tolerance, out hd))
                 {
-                    if (mbArea.IsPointInHole(pt, false))
+                    if (mbArea.IsPointInHole(pt, false, DoubleUtility.Tolerance, out hd))
                         return false;
                     else
                         return true;

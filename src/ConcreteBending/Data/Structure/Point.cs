@@ -26,6 +26,11 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         /// it to the design point.
         /// </summary>
         double? OldOffsetOverride { get; set; }
+
+        /// <summary>
+        /// The points of the shape's local section.
+        /// </summary>
+        IEnumerable<IPoint3D> LocalSection { get; }
     }
 
     /// <summary>

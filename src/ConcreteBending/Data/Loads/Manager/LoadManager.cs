@@ -697,7 +697,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
       var hash = new NameComparer(GetNames(false));
       foreach(FactoredCombination combo in mCodeManager.CodeCombinations)
       {
-        combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !hash.Contains(name, false));
+        combo.Name = NameGenerator.Generate(combo.Name, combo.Name + " ({0})", name => !hash.Contains(name, false), 1);
         // Added to the set so that two code combos with the same name are also told apart.
         hash.Add(combo.Name, false);
         change.Add(combo);
