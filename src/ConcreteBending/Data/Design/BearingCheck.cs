@@ -83,7 +83,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
         /// Returns null on an empty list, since MaxBy is only reached when at least one check
         /// exists.
         /// </summary>
-        public CheckResult WorstCheck => Checks.Any() ? Checks.MaxBy(cr => cr.Unity) : null;
+        public CheckResult WorstCheck => Checks.Any() ? Enumerable.MaxBy(Checks, cr => cr.Unity) : null;
 
         /// <summary>
         ///     Augment with an warning message. Useful for responding to a past error.

@@ -57,13 +57,13 @@ namespace IXRARIX.ConcreteBending.Data.Design
                 // well-defined checks that Centroid applies.
                 var poly = new Polygon3D(Boundary);
                 if (nPileSupports == nTotal) {
-                    return "Pile Group @ " + poly.Centroid.PrintXY(-1);
+                    return "Pile Group @ " + poly.Centroid.PrintXY();
                 } else if (nLoadPoints == nTotal) {
-                    return "Load Point Group @ " + poly.Centroid.PrintXY(-1);
+                    return "Load Point Group @ " + poly.Centroid.PrintXY();
                 } else if (nWalls == nTotal) {
-                    return "Line Support Group @ " + poly.Centroid.PrintXY(-1);
+                    return "Line Support Group @ " + poly.Centroid.PrintXY();
                 } else {
-                    return "Mixed Group @ " + poly.Centroid.PrintXY(-1);
+                    return "Mixed Group @ " + poly.Centroid.PrintXY();
                 }
             }
         }

@@ -37,7 +37,7 @@ namespace IXRARIX.ConcreteBending.Data.LoadGeneration
         internal LoadGenerationResult Generate( LoadGenerationInput input )
         {
             var analyzers = input.Loads
-                                 .Select( a => new AreaLoadGenerator<AreaLoad, IDLine, IDPlate>( a, criteria: input.Criteria ) )
+                                 .Select( a => new AreaLoadGenerator<AreaLoad, IDLine, IDPlate>( a, inPlaneTolerance: null, criteria: input.Criteria ) )
                                  .ToList();
 
             StartProgress( analyzers.Count );

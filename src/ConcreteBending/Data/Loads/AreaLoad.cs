@@ -871,15 +871,15 @@ namespace IXRARIX.ConcreteBending.Data.Loads
         #region Inertia
         private double CalculateInertiaX()
         {
-            return CalculateInertia((c, b) => c.Ix(b));
+            return CalculateInertia((c, b) => c.Ix());
         }
         private double CalculateInertiaY()
         {
-            return CalculateInertia((c, b) => c.Iy(b));
+            return CalculateInertia((c, b) => c.Iy());
         }
         private double CalculateInertiaXY()
         {
-            return CalculateInertia((c, b) => c.Ixy(b));
+            return CalculateInertia((c, b) => c.Ixy());
         }
 
         private double CalculateInertia(Func<SCalculator, bool, double> func)

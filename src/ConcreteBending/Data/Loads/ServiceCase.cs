@@ -236,7 +236,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
 
 		public bool IsUserDefined => mIsUserDefined;
 
-		public string LoadSourceName => LoadSource.LoadSourceNameLong();
+		public string LoadSourceName => LoadUtilities.LoadSourceNameLong(LoadSource);
 
 		/// <summary>
 		/// Each of these getters first rebuilds the cached values from the current area loads. The

@@ -68,7 +68,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             mParameters = parameters;
 
             // Update the specified bar set
-            SpecifiedReinforcing = new UISlabBars(parameters.UseOneLayer, GetBars());
+            SpecifiedReinforcing = new UISlabBars(parameters.UseOneLayer, GetBars(), null);
         }
 
 

@@ -77,7 +77,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 					else
 					{
 						//do straight axis transitions
-						mNormal.MoveTo(mAxisMap[value]);
+						mNormal.MoveTo(Vector3D.GlobalVector(mAxisMap[value]));
 					}
 				}
 			}

@@ -237,7 +237,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
             var holeOrThickness = mInput.Model.Areas.Where(a => !a.IsHole && a.HitTest(pt) == ETAreaHit.AREA_HIT).ToArray();
             if (!holeOrThickness.Any())
                 throw new IXRARIXException("huh?");
-            return holeOrThickness.MinBy(a => a.GrossArea).ID;
+            return Enumerable.MinBy(holeOrThickness, a => a.GrossArea).ID;
         }
 
         /// <summary>
