@@ -3,14 +3,13 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Threading;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.ConcreteBending.UI;
 using IXRARIX.ConcreteBending.Validation;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 using IXRARIX.Licensing;
 using IXRARIX.UI.Controls;
 using IXRARIX.UI.Utilities;
-using IXRARIX.UI.Validation.Validator;
+using static IXRARIX.UI.Validation.Validator;
 
 namespace IXRARIX.ConcreteBending
 {
@@ -40,6 +39,7 @@ namespace IXRARIX.ConcreteBending
 			// its last window closes. Every exit path therefore has to call Shutdown explicitly.
 			Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 			UIAssignment.SetUI();
+			DXFSupport.SetInstance(new DXFFileSupport());
 		    Product.Construct(IXRARIXProduct.CB, "ConcreteBending", 8, "8.00.0002", new DateTime(2024, 12, 1), "B0CD");
 		    LicensingServices.CommercialStartup(false);
 
