@@ -5,6 +5,7 @@ using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Structure.Model;
 using IXRARIX.Core.Pipeline;
+using IXRARIX.Data;
 using IXRARIX.Data.UI;
 
 namespace IXRARIX.ConcreteBending.Data
@@ -28,6 +29,7 @@ namespace IXRARIX.ConcreteBending.Data
         IReadOnlyList<ServiceCase> ServiceCases { get; }
         IReadOnlyList<ResultCase> Results { get; }
         IEnumerable<Load> Loads { get; }
+        IEnumerable<BaseData> AllSelectableObjects { get; }
         ColumnLines ColumnLines { get; }
         bool UseOneLayer { get; }
 

@@ -8,6 +8,7 @@ using System.Collections.Immutable;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Design.Members.Results;
 using IXRARIX.Design.Plates.Results;
+using static IXRARIX.ConcreteBending.Management.CB;
 
 
 namespace IXRARIX.ConcreteBending.Validation

@@ -1,6 +1,7 @@
 using IXRARIX.ConcreteBending.Data.Design.Beams;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Design.Members.Results;
+using IXRARIX.Design.Results;
 
 using System;
 using System.Collections.Generic;
@@ -15,6 +16,11 @@ namespace IXRARIX.ConcreteBending.Validation
     /// </summary>
     public class BeamDesignAction : BaseDesignAction
     {
+        /// <summary>
+        /// Registered as ValBeamDesign when validating and as GetBeamDesign when only reporting.
+        /// </summary>
+        public BeamDesignAction(bool validate) : base(validate ? "ValBeamDesign" : "GetBeamDesign") { }
+
         /// <summary>
         /// Verify that the user input is properly formatted. Allows for multiple syntax. See below.
         /// GetBeamDesign GravityBeam Unity Test

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IXRARIX.ConcreteBending.Data.Results;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA.Results;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Data.Design.Plates;
 
 namespace IXRARIX.ConcreteBending.Validation

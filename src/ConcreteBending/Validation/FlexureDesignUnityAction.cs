@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Data.Design.Plates;
 
 namespace IXRARIX.ConcreteBending.Validation
@@ -68,7 +68,7 @@ namespace IXRARIX.ConcreteBending.Validation
                     // With no check at the point, an expected value of zero still passes by
                     // comparing zero against zero, so an unloaded spot can be asserted without a
                     // design check.
-                    if (expected.IsZero())
+                    if (expected.Value.IsZero())
                     {
                         return ValidateValue(expected.Value, 0);
                     }

@@ -1,5 +1,5 @@
 using IXRARIX.ConcreteBending.Data.Design;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.Design.Plates.Concrete.SlabDesign.Punching;
 using IXRARIX.Design.Results;

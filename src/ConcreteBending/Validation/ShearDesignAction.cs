@@ -92,7 +92,7 @@ namespace IXRARIX.ConcreteBending.Validation
       // Null when no plate lies at the point; Map passes the null through instead of throwing.
       return GetPlateFromPoint(point)
                 .Map(plate => plate?.Check.ShearFactors.Select(unity => unity.Item2)
-                                                       .Extreme(true));
+                                                       .Max());
     }
 
     /// <summary>
@@ -102,7 +102,7 @@ namespace IXRARIX.ConcreteBending.Validation
     private double? GetShearUnity(bool wantMax)
     {
       return GetShearResults().Select(pair => pair.Item2)
-                              .Map(unity => unity.Extreme(wantMax));
+                              .Map(unity => wantMax ? unity.Max() : unity.Min());
     }
 
     /// <summary>
