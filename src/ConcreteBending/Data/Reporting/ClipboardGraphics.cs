@@ -17,6 +17,10 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
     /// </summary>
     private static string mName = "Clipboard Graphics";
 
+    public ClipboardGraphics()
+    {
+    }
+
     public ClipboardGraphics(string name, BitmapSource source) 
       : base(name, TableGroup.Graphic)
     {

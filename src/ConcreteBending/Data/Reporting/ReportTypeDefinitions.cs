@@ -2,6 +2,16 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
 {
   using System;
 
+  using IXRARIX.ConcreteBending.Data.Design.Beams;
+  using IXRARIX.ConcreteBending.Data.Design.Plates;
+  using IXRARIX.ConcreteBending.Data.Loads;
+  using IXRARIX.ConcreteBending.Data.Reporting.DesignTables;
+  using IXRARIX.ConcreteBending.Data.Reporting.LoadTables;
+  using IXRARIX.ConcreteBending.Data.Reporting.ModelTables;
+  using IXRARIX.ConcreteBending.Data.Reporting.ProjectTables;
+  using IXRARIX.ConcreteBending.Data.Reporting.ResultTables;
+  using IXRARIX.ConcreteBending.Data.Results;
+  using IXRARIX.ConcreteBending.Data.Structure;
   using IXRARIX.Data.Report;
 
   /// <summary>
@@ -11,67 +21,80 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
   public class ReportTypeDefinitions
   {
     /// <summary>
-    /// Filter option types, with ReportTable first as the common base.
+    /// The types a report filters by, with ReportTable first as the common base.
     /// </summary>
     internal static readonly Type[] FilterTypes = new Type[]
     {
       typeof(ReportTable),
-      typeof(LoadCaseFilterOption),
-      typeof(PointSupportFilterOption),
-      typeof(ClippingSurfaceFilterOption),
-      typeof(ComponentFilterOption),
-      typeof(ComponentGroupFilterOption),
-      typeof(SteelMaterialFilterOption)
+      typeof(Area),
+      typeof(Vertex),
+      typeof(Member),
+      typeof(Beam),
+      typeof(Column),
+      typeof(PointSupport),
+      typeof(LoadPoint),
+      typeof(AreaLoad),
+      typeof(MemberLoad),
+      typeof(PointLoad),
+      typeof(PlateResult),
+      typeof(MemberResult),
+      typeof(PointSupportResult),
+      typeof(LineSupportResult),
+      typeof(DesignPlate),
+      typeof(DesignMember)
     };
 
     /// <summary>
-    /// Every selectable table type. Adding a new table class means adding it here;
-    /// PointSupportFilterTable appears twice, so consumers see it repeated unless they remove
-    /// duplicates.
+    /// Every selectable table type. Adding a new table class means adding it here.
     /// </summary>
     public static Type[] TableTypes = new Type[]
     {
-      typeof(AreaQuantityFilterTable),
-      typeof(AreaQuantityFilterAndTotalsTable),
-      typeof(AreaQuantityTable),
-      typeof(AreaQuantityTotalsTable),
-      typeof(ClippingSurfaceFilterTable),
-      typeof(ComponentFilterTable),
-      typeof(ComponentGroupFilterTable),
-      typeof(DisplacementFilterTable),
-      typeof(ForceResultFilterTable),
-      typeof(FreeBodyDiagramFilterTable),
-      typeof(LoadCaseFilterTable),
-      typeof(MaterialStressStrainPointTable),
-      typeof(PlatePropertiesTable),
-      typeof(PointSupportFilterTable),
+      typeof(ModelSummaryTable),
+      typeof(AreaTable),
+      typeof(VertexTable),
+      typeof(BeamTable),
+      typeof(LineSupportTable),
       typeof(PointSupportTable),
-      typeof(PointSupportFilterTable),
-      typeof(PostTensionPropertyCheckTable),
-      typeof(PostTensionPropertyTable),
-      typeof(ReactionFilterTable),
-      typeof(RebarAreaFilterTable),
-      typeof(RebarAreaFilterAndTotalsTable),
-      typeof(RebarAreaTable),
-      typeof(RebarAreaTotalsTable),
-      typeof(RebarLengthWeightFilterTable),
-      typeof(RebarLengthWeightFilterAndTotalsTable),
-      typeof(RebarLengthWeightTable),
-      typeof(RebarLengthWeightTotalsTable),
-      typeof(SteelMaterialFilterTable),
-      typeof(StressResultByPositionFilterTable),
-      typeof(StressResultFilterTable),
-      typeof(StateAndLocationFilterTable),
-      typeof(TendonAreaFilterTable),
-      typeof(TendonAreaFilterAndTotalsTable),
-      typeof(TendonAreaTable),
-      typeof(TendonAreaTotalsTable),
-      typeof(TensionResultFilterTable),
-      typeof(TendonLengthFilterTable),
-      typeof(TendonLengthFilterAndTotalsTable),
-      typeof(TendonLengthTable),
-      typeof(TendonLengthTotalsTable),
-      typeof(TransferResultFilterTable),
+      typeof(LoadPointTable),
+      typeof(ProjectSettingsTable),
+      typeof(ServiceCaseTable),
+      typeof(FactoredCombinationTable),
+      typeof(ResultCaseTable),
+      typeof(WarningsTable),
+      typeof(UniformAreaLoadTable),
+      typeof(LinearAreaLoadTable),
+      typeof(BeamLoadTable),
+      typeof(PointLoadTable),
+      typeof(AnalysisLogTable),
+      typeof(StaticsCheckTable),
+      typeof(PlateGlobalForcesTable),
+      typeof(PlateLocalDisplacementsTable),
+      typeof(BeamForcesTable),
+      typeof(BeamDisplacementsTable),
+      typeof(PointSupportResultTable),
+      typeof(LineSupportResultTable),
+      typeof(AreaFlexureDesignTable),
+      typeof(ColumnLineFlexureDesignTable),
+      typeof(DesignSettingsTable),
+      typeof(DesignSummaryTable),
+      typeof(TopXFlexureDesignTable),
+      typeof(TopYFlexureDesignTable),
+      typeof(BottomXFlexureDesignTable),
+      typeof(BottomYFlexureDesignTable),
+      typeof(SingleXFlexureDesignTable),
+      typeof(SingleYFlexureDesignTable),
+      typeof(ShearDesignTable),
+      typeof(PunchingShearDesignTable),
+      typeof(PlateDesignErrors),
+      typeof(BeamDesignParametersTable),
+      typeof(BeamDesignSummaryTable),
+      typeof(BeamLimitStateSummaryTable),
+      typeof(BeamFlexureStrengthTable),
+      typeof(BeamShearStrengthTable),
+      typeof(BeamTorsionStrengthTable),
+      typeof(BeamMinSteelTable),
+      typeof(BeamTransverseMinSteelAreaTable),
+      typeof(BeamTransverseMinSteelSpacingTable),
       typeof(TableOfContentsTable),
       typeof(ClipboardGraphics)
     };

@@ -7,6 +7,7 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
 using IXRARIX.Design.Members.Results;
+using IXRARIX.Design.Results;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
 {

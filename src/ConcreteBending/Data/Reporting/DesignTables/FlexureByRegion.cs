@@ -278,7 +278,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             // result is null, and RowsForBoundary then drops that row.
             return info
                 .Where(i => i.PositiveM == positiveM && i.IsXDirection == xDirection)
-                .Map(checks => !checks.Any() ? null : checks.MaxBy(c => c, CompareChecks.Instance));
+                .Map(checks => !checks.Any() ? null : Enumerable.MaxBy(checks, c => c, CompareChecks.Instance));
         }
 
         private static bool FilterByResultCase(

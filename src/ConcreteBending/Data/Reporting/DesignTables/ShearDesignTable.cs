@@ -140,7 +140,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             if (!checks.Any())
                 return null;
 
-            return checks.MaxBy(c => c.Unity);
+            return Enumerable.MaxBy(checks, c => c.Unity);
         }
 
         static IEnumerable<PlateShearCheck> VisibleShearChecks(DesignPlate plate, IProgramTextReport report)

@@ -76,7 +76,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.LoadTables
                     int cell = 0;
                     // Only slab-type loads with an attached area show a slab name; all others
                     // print "N.A.".
-                    if (al.Type == AreaLoad.LoadType.Slab && al.Area != null)
+                    if (al.Type == AreaLoad.AreaLoadType.AreaSpecificLoad && al.Area != null)
                     {
                         r.AddCell(cell++, al.Area.Name);
                     }

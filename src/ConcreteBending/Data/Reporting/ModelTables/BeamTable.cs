@@ -80,11 +80,11 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
                 r.AddCell(cell++, report.Concrete.ShortName);
                 // Self weight counts only when the beam asks for it and the project is a Building;
                 // otherwise "No" is printed.
-                r.AddCell(cell++, b.NeedSelfWeight && report.Project.Criteria.ProjectType == ProjectType.Building ? "Yes" : "No");
+                r.AddCell(cell++, b.NeedSelfWeight && report.Project.Criteria.ProjectType == ETProjectType.UseSelfWeight ? "Yes" : "No");
                 r.AddCell(cell++, b.Length);
                 // Weight uses the same condition as the Self Weight column, so the two always
                 // agree, and is 0 when excluded.
-                r.AddCell(cell++, b.NeedSelfWeight && report.Project.Criteria.ProjectType == ProjectType.Building ? b.Weight(report.Concrete.Gamma) : 0);
+                r.AddCell(cell++, b.NeedSelfWeight && report.Project.Criteria.ProjectType == ETProjectType.UseSelfWeight ? b.Weight(report.Concrete.Gamma) : 0);
                 r.AddCell(cell++, b.Node1.X);
                 r.AddCell(cell++, b.Node1.Y);
                 r.AddCell(cell++, b.Node2.X);

@@ -5,6 +5,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
 using IXRARIX.Data.TwoD;
 using IXRARIX.ConcreteBending.Data.Loads;
+using IXRARIX.ConcreteBending.Data.Structure.Model;
 
 namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
 {

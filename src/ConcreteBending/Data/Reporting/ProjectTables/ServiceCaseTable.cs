@@ -64,7 +64,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
             // The enum name is split at capitals to make a readable label.
             lRow.AddCell(i++, serviceCase.LoadSource.ToString().SplitCamelCase());
             // Any self weight setting other than None counts as Yes.
-            lRow.AddCell(i++, serviceCase.SelfWeightType == ServiceSelfWeight.None ? "No" : "Yes");
+            lRow.AddCell(i++, serviceCase.SelfWeightType == ServiceCase.SelfWeight.Exclude ? "No" : "Yes");
             lRow.AddCell(i++, serviceCase.LoadCount);
             lRow.AddCell(i++, serviceCase.LoadPattern);
             lRow.AddCell(i++, serviceCase.IncludeInBuildingCodes ? "Yes" : "No");

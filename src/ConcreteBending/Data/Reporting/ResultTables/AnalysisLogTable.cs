@@ -65,7 +65,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ResultTables {
             // neither.
             if (info.Error is PipelineError error) {
                 return ErrorHeading(error);
-            } else if (!info.HasWarning) {
+            } else if (!info.Warnings.Any()) {
                 return SuccessHeading(info);
             } else {
                 return WarningHeading(info);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Results;
+using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
 using IXRARIX.Core.Engineering.Results;
