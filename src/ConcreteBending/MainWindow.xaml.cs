@@ -63,6 +63,7 @@ using IXRARIX.ConcreteBending.Data.Pipeline.DoublePipeline;
 using IXRARIX.Core.Geometry;
 using WPFGenerateCopiesControl = IXRARIX.ConcreteBending.Dialogs.GenerateCopies.WPFGenerateCopiesControl;
 using Change = IXRARIX.ConcreteBending.Data.Change;
+using ModelFilter = IXRARIX.ConcreteBending.Filters.ModelFilter;
 
 namespace IXRARIX.ConcreteBending {
 	/// <summary>

@@ -15,7 +15,7 @@ using IXRARIX.Data;
 using IXRARIX.Data.Management;
 using IXRARIX.Data.Report;
 using IXRARIX.UI.Graphics;
-using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
@@ -125,10 +125,10 @@ namespace IXRARIX.ConcreteBending.Controls
         /// </summary>
         public void SwitchToReport(IEnumerable<IReportTable> tables)
         {
-            var report = new TextReport(Controller.Project);
+            var report = new TextReport(CB.Controller.Project);
             foreach (var table in tables)
                 report.AddTable(table);
-            Controller.CreateReport(report);
+            CB.Controller.CreateReport(report);
             SelectedItem = mTabs[GraphicMode.ReportView];
         }
 
@@ -219,7 +219,7 @@ namespace IXRARIX.ConcreteBending.Controls
 
         public void CopyTextToClipboard(char delimiter)
         {
-            var text = (Controller.ActiveTextReport as ITextReport)?.AsDelimitedText(delimiter);
+            var text = (CB.Controller.ActiveTextReport as ITextReport)?.AsDelimitedText(delimiter);
             if (!string.IsNullOrEmpty(text))
                 Clipboard.SetText(text);
         }
@@ -229,7 +229,7 @@ namespace IXRARIX.ConcreteBending.Controls
         /// </summary>
         public void ReportPasteClipboard()
         {
-            Controller.ActiveReportAddTable(new ClipboardGraphics(ClippedImageName + "(clipboard)", Clipboard.GetImage()), mReportView.TableAtMousePosition);
+            CB.Controller.ActiveReportAddTable(new ClipboardGraphics(ClippedImageName + "(clipboard)", Clipboard.GetImage()), mReportView.TableAtMousePosition);
         }
 
         #endregion

@@ -5,6 +5,7 @@ using IXRARIX.Data.Management;
 using IXRARIX.Data.UI;
 using IXRARIX.UI.Inspector;
 using System.Windows;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Dialogs
 {

@@ -20,6 +20,7 @@ using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;
 using IXRARIX.ConcreteBending.Data;
 using static IXRARIX.UI.Graphics.GraphicObjectLayer;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 // ReSharper disable SuggestVarOrType_SimpleTypes SuggestVarOrType_Elsewhere
 
 namespace IXRARIX.ConcreteBending.Graphics

@@ -14,6 +14,7 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.Core.Units;
 using IXRARIX.UI.Utilities;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

@@ -21,6 +21,7 @@ using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 
 using Point3D = System.Windows.Media.Media3D.Point3D;
+using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

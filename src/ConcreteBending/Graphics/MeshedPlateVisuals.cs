@@ -18,6 +18,8 @@ using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;
+using Vector3D = System.Windows.Media.Media3D.Vector3D;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

@@ -13,6 +13,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Data.UI;
 using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Data.Structure;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 #endregion
 

@@ -6,7 +6,6 @@ using System.Windows;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.ConcreteBending.Data.Results;
-using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
 using IXRARIX.UI.Dialogs.Materials;
@@ -46,18 +45,18 @@ namespace IXRARIX.ConcreteBending.Management
         /// <summary>
         /// The service case whose loads the model view shows.
         /// </summary>
-        public LoadCase VisibleCase() => OnWindow(() => ModelFilter.Filter.VisibleServiceCase);
+        public LoadCase VisibleCase() => OnWindow(() => Filters.ModelFilter.Filter.VisibleServiceCase);
 
         /// <summary>
         /// The name of the concrete picked in the material dialog, or null when the user cancels.
         /// </summary>
-        public string PickConcrete() => OnWindow(() => MaterialDialog.ShowConcrete(null)?.Name);
+        public string PickConcrete() => OnWindow(() => MaterialDialog.ShowConcrete(null)?.ShortName);
 
         public void ZoomToObject(BaseData obj) => mWindow.Dispatcher.Invoke(() => mWindow.ZoomToObject(obj));
 
         public Task SetVisRC(ResultCase resultCase)
         {
-            return mWindow.Dispatcher.InvokeAsync(() => ResultFilter.Filter.VisibleResultCase = resultCase).Task;
+            return mWindow.Dispatcher.InvokeAsync(() => Filters.ResultFilter.Filter.VisibleResultCase = resultCase).Task;
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data.Loads;
 using static IXRARIX.ConcreteBending.Management.CB;
-using IXRARIX.Data.Management;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Inspector;
 
@@ -45,7 +44,7 @@ namespace IXRARIX.ConcreteBending.Dialogs.GenerateCopies
          string validated = this.mCopyData.IsValid ();
          if (validated != null)
             {
-            MessageBox.Show ( validated, Controller<Project, Change>.ProductName, MessageBoxButton.OK, MessageBoxImage.Warning );
+            MessageBox.Show ( validated, IXRARIX.Data.Management.Controller<Project, Change>.ProductName, MessageBoxButton.OK, MessageBoxImage.Warning );
             return;
             }
 

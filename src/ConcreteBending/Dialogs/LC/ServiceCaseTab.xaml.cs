@@ -13,7 +13,6 @@ using IXRARIX.ConcreteBending.Graphics;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Load;
-using IXRARIX.Data.Management;
 using IXRARIX.UI.Graphics;
 
 namespace IXRARIX.ConcreteBending.Dialogs.LC
@@ -266,7 +265,7 @@ namespace IXRARIX.ConcreteBending.Dialogs.LC
             }
          else 
             {
-            MessageBox.Show ( "Please enter a valid number of pattern cases to create (1-100)", Controller<Project, Change>.ProductName, MessageBoxButton.OK, MessageBoxImage.Warning );
+            MessageBox.Show ( "Please enter a valid number of pattern cases to create (1-100)", IXRARIX.Data.Management.Controller<Project, Change>.ProductName, MessageBoxButton.OK, MessageBoxImage.Warning );
             }
          }
 

@@ -13,6 +13,7 @@ using System.Windows.Media.Media3D;
 using static IXRARIX.ConcreteBending.Filters.DesignFilter;
 using IXRARIX.ConcreteBending.Data;
 using System;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace IXRARIX.ConcreteBending.Graphics.Views
 {
