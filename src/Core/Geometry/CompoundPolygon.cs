@@ -11,7 +11,7 @@ namespace IXRARIX.Core.Geometry
 	/// embeds are kept as their own polygons; the embeds are seen from outside as TIEmbed.
 	/// </summary>
 	public class CompoundPolygon<TEmbed, TIEmbed>
-		where TEmbed : Polygon3D, TIEmbed
+		where TEmbed : class, IPolygon3D, TIEmbed
 	{
 		public CompoundPolygon()
 		{
@@ -37,7 +37,7 @@ namespace IXRARIX.Core.Geometry
 			Debugging.AssertObject(toCopy, "toCopy sent to CompoundPolygon");
 			mBoundary = new Polygon3D(toCopy.mBoundary);
 			mHoles = toCopy.mHoles.Select(h => new Polygon3D(h)).ToList();
-			mEmbeds = toCopy.mEmbeds.Select(e => (e.Copy() as TEmbed) ?? e).ToList();
+			mEmbeds = toCopy.mEmbeds.Select(e => ((e as Polygon3D)?.Copy() as TEmbed) ?? e).ToList();
 		}
 
 		public IPolygon3D Boundary => mBoundary;
@@ -219,7 +219,7 @@ namespace IXRARIX.Core.Geometry
 		public int AdvancedCrossingData(ILine3D line, List<PointInformation> data)
 		{
 			var ratios = new List<double>();
-			foreach (var loop in new[] { mBoundary }.Concat(mHoles).Concat(mEmbeds))
+			foreach (var loop in new[] { mBoundary }.Concat(mHoles).Concat(mEmbeds.Select(e => e as Polygon3D ?? new Polygon3D(e))))
 			{
 				foreach (double ratio in loop.GetAllBoundaryCrossings(line, true))
 				{

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using IXRARIX.Core.Utility;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.VisualAnalysis.Data.Loads
 {

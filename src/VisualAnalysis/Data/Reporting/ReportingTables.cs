@@ -1,3 +1,4 @@
+using IXRARIX.FEA.Results;
 using System;
 using System.Linq;
 using IXRARIX.Core;

@@ -19,7 +19,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 	/// <summary>
 	/// This class completely describes a structural node
 	/// </summary>
-	public class Node : StructureObject, ISupportProvider, IMutablePoint3D, IBoundsProvider, IBox3D, IClone<Node>, Core.Engineering.MemberMesh.INode
+	public class Node : StructureObject, ISupportProvider, IMutablePoint3D, IBoundsProvider, IBox3D, IClone<Node>, Core.Engineering.MemberMesh.INode, INamedPoint
 	{
 		private readonly Point3D			mLocation;
 		private double						mTranslationalMass;

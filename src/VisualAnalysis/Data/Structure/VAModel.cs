@@ -77,7 +77,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
 		MeshData mMesh;
 
-		MemberMesh.MemberMeshResult mMemberMeshingResults;
+		IXRARIX.Core.Engineering.MemberMesh.MemberMeshResult mMemberMeshingResults;
 
 		readonly IModelCriteria mCriteria;
 
