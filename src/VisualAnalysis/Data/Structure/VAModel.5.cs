@@ -596,32 +596,32 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             //---------- MEMBERS ----------//
 
             {
-                MemberSection section = control.LinesMember;
+                Member section = control.LinesMember;
                 foreach (Tuple<Line3D, string> data in lines)
                 {
                     // transpose points!
-                    var p0 = new Point3D(data.Item1.P0.X, data.Item1.P0.Z, -1 * data.Item1.P0.Y);
+                    var p0 = new Point3D(data.Item1.StartPoint.X, data.Item1.StartPoint.Z, -1 * data.Item1.StartPoint.Y);
                     // File coordinates (x, y, z) map to model coordinates (x, z, -y). For example,
                     // (1, 2, 3) becomes (1, 3, -2). Every imported type uses this same mapping.
-                    var p1 = new Point3D(data.Item1.P1.X, data.Item1.P1.Z, -1 * data.Item1.P1.Y);
+                    var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.P0, line.P1, section, change);
+                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
             }
 
             {
-                MemberSection section = control.PolyLinesMember;
+                Member section = control.PolyLinesMember;
                 foreach (Tuple<Line3D, string> data in polylines)
                 {
                     // transpose points!
-                    var p0 = new Point3D(data.Item1.P0.X, data.Item1.P0.Z, -1 * data.Item1.P0.Y);
-                    var p1 = new Point3D(data.Item1.P1.X, data.Item1.P1.Z, -1 * data.Item1.P1.Y);
+                    var p0 = new Point3D(data.Item1.StartPoint.X, data.Item1.StartPoint.Z, -1 * data.Item1.StartPoint.Y);
+                    var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.P0, line.P1, section, change);
+                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
@@ -629,7 +629,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
             if (control.ImportCircles)
             {
-                MemberSection section = control.CirclesMember;
+                Member section = control.CirclesMember;
                 foreach (Tuple<Polygon3D, string> data in circles)
                 {
                     // transpose points!
@@ -661,7 +661,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
             if (control.ImportEllipse)
             {
-                MemberSection section = control.EllipsesMember;
+                Member section = control.EllipsesMember;
                 foreach (Tuple<Polygon3D, string> data in ellipses)
                 {
                     // transpose points!
@@ -687,15 +687,15 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             }
 
             {
-                MemberSection section = control.ArcsMember;
+                Member section = control.ArcsMember;
                 foreach (Tuple<Line3D, string> data in curves)
                 {
                     // transpose points!
-                    var p0 = new Point3D(data.Item1.P0.X, data.Item1.P0.Z, -1 * data.Item1.P0.Y);
-                    var p1 = new Point3D(data.Item1.P1.X, data.Item1.P1.Z, -1 * data.Item1.P1.Y);
+                    var p0 = new Point3D(data.Item1.StartPoint.X, data.Item1.StartPoint.Z, -1 * data.Item1.StartPoint.Y);
+                    var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.P0, line.P1, section, change);
+                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
