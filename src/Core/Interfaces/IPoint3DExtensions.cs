@@ -202,7 +202,7 @@ namespace IXRARIX.Core.Interfaces
 		/// A point from cylindrical coordinates about an axis: theta (radians) is measured in the
 		/// plane normal to the axis from the next axis (X-&gt;Y, Y-&gt;Z, Z-&gt;X).
 		/// </summary>
-		public static Point3D SetCylindrical(Cartesian axis, double radius, double theta, double axial)
+		public static Point3D SetCylindrical(this Cartesian axis, double radius, double theta, double axial = 0)
 		{
 			double a = radius * Math.Cos(theta);
 			double b = radius * Math.Sin(theta);
@@ -223,6 +223,22 @@ namespace IXRARIX.Core.Interfaces
 			return new Point3D(radius * Math.Sin(phi) * Math.Cos(theta), radius * Math.Sin(phi) * Math.Sin(theta), radius * Math.Cos(phi));
 		}
 
+		/// <summary>
+		/// The distance from the origin, the radius of SetSpherical.
+		/// </summary>
+		public static double SphericalRho(this IPoint3D p)
+		{
+			return Math.Sqrt(p.X * p.X + p.Y * p.Y + p.Z * p.Z);
+		}
+
+		/// <summary>
+		/// The angle (radians) from X in the XY plane, the theta of SetSpherical.
+		/// </summary>
+		public static double SphericalTheta(this IPoint3D p)
+		{
+			return Math.Atan2(p.Y, p.X);
+		}
+
 		public static string Print(this IPoint3D p)
 		{
 			return "(" + p.X + ", " + p.Y + ", " + p.Z + ")";
@@ -231,6 +247,14 @@ namespace IXRARIX.Core.Interfaces
 		public static string PrintXY(this IPoint3D p)
 		{
 			return "(" + p.X + ", " + p.Y + ")";
+		}
+
+		/// <summary>
+		/// "(x, y)" rounded to the given decimals unless they are negative.
+		/// </summary>
+		public static string PrintXY(this IPoint3D p, int decimals)
+		{
+			return decimals < 0 ? p.PrintXY() : "(" + Math.Round(p.X, decimals) + ", " + Math.Round(p.Y, decimals) + ")";
 		}
 
 		/// <summary>
@@ -341,7 +365,6 @@ namespace IXRARIX.Core.Interfaces
 				return 0;
 			}
 		}
-	
 
 		/// <summary>
 		/// The distance from the axis, the radius of SetCylindrical.

@@ -125,7 +125,6 @@ namespace IXRARIX.Core.Interfaces
 		{
 			return v as ImmutableVector ?? new ImmutableVector(v);
 		}
-	
 
 		/// <summary>
 		/// The angle between two vectors in radians, 0 to pi.
@@ -148,5 +147,27 @@ namespace IXRARIX.Core.Interfaces
 			if (Math.Abs(v.Z) > tolerance) components++;
 			return components > 1;
 		}
+
+		/// <summary>
+		/// True when the vector points along a global axis, in either sense.
+		/// </summary>
+		public static bool IsGlobalDirection(this IVector3D v)
+		{
+			return v.Direction() != VectorDirection.Skewed;
+		}
+
+		/// <summary>
+		/// The global axis of the vector's largest component; isPositive tells whether the vector
+		/// points along that axis or against it.
+		/// </summary>
+		public static Cartesian CartesianDirection(this IVector3D v, out bool isPositive)
+		{
+			Cartesian axis = Cartesian.X;
+			if (Math.Abs(v.Y) > Math.Abs(v.Component(axis))) axis = Cartesian.Y;
+			if (Math.Abs(v.Z) > Math.Abs(v.Component(axis))) axis = Cartesian.Z;
+			isPositive = v.Component(axis) > 0;
+			return axis;
+		}
+
 }
 }

@@ -209,7 +209,6 @@ namespace IXRARIX.Data.Load.ASCE7
 			/// from p.
 			/// </summary>
 			public Builder() : this(PeriodInfo.Default) { }
-
 			public Builder(PeriodInfo p)
 			{
 				//  Set defaults to a single 120 ft long wall

@@ -155,7 +155,6 @@ namespace IXRARIX.Data.Load.ASCE7
         public class Builder : UIObject, IReadWrite
         {
             public Builder() : this(SFRSInfo.Default) { }
-
             public Builder( SFRSInfo data )
             {
                 // Sets the field directly so the HasStructuralIrregularity setter does not run

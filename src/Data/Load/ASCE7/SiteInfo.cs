@@ -172,7 +172,6 @@ namespace IXRARIX.Data.Load.ASCE7
       /// instance.
       /// </summary>
       public Builder() : this(SiteInfo.Default) { }
-
       public Builder(SiteInfo data)
       {
         Ss = 1;

@@ -36,7 +36,7 @@ namespace IXRARIX.Data.Load.ASCE7
     }
 
     /// <summary>
-    /// A load of one component, named as the load.
+    /// A load of one total becomes a single component named after the load.
     /// </summary>
     public UserLoad(LoadSource source, string name, double magnitude)
       : this(source, name, new[] { new ComponentLoad(name, magnitude) })

@@ -232,7 +232,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         public class Builder : UIObject, IReadWrite
         {
             public Builder() : this(BuildingParameters.Default) { }
-
             public Builder(BuildingParameters data) { Copy(data); }
 
             public void Copy(BuildingParameters data)

@@ -51,7 +51,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// the source stays unchanged.
             /// </summary>
             public Builder() : this(CalcEnclosure.Default) { }
-
             public Builder(CalcEnclosure data)
             {
                 AgN = data.Ag[CardinalDirection.North];

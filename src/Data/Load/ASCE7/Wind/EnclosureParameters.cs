@@ -73,7 +73,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind {
             /// switching mode in the editor always has values to show.
             /// </summary>
             public Builder() : this(EnclosureParameters.Default) { }
-
             public Builder(EnclosureParameters data) {
                 IsOverrideEnclosure = data.EnclosureData is OverrideEnclosure ? "Override" : "Calculate - See Section 26.2";
                 OverrideEncl = (data.EnclosureData as OverrideEnclosure)?.ToBuilder() ?? OverrideEnclosure.Default.ToBuilder();

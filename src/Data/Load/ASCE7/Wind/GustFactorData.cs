@@ -28,7 +28,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             public bool UsePoint85 { get; set; }
 
             public Builder() : this(GustRigid.Default) { }
-
             public Builder(GustRigid data)
             {
                 UsePoint85 = data.UsePoint85;
@@ -159,7 +158,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             public double Beta { get; set; }
 
             public Builder() : this(GustFlexible.Default) { }
-
             public Builder(GustFlexible data)
             {
                 N1 = data.n1;

@@ -50,7 +50,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// switched.
             /// </summary>
             public Builder() : this(LargeVolumeParameters.Default) { }
-
             public Builder(LargeVolumeParameters data)
             {
                 RiOption = data.Option.UseOption;

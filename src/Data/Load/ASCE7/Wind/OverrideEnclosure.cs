@@ -32,7 +32,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// edited; the source object is left unchanged.
             /// </summary>
             public Builder() : this(OverrideEnclosure.Default) { }
-
             public Builder(OverrideEnclosure data)
             {
                 N = data.Enclosure[CardinalDirection.North];

@@ -71,7 +71,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         public class Builder : UIObject, IReadWrite
         {
             public Builder() : this(RoofCp.Default) { }
-
             public Builder(RoofCp data)
             {
                 mNumberOfRegions = data.Regions.Count;

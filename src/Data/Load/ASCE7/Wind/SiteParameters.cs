@@ -109,7 +109,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         public class Builder : UIObject, IReadWrite
         {
             public Builder() : this(SiteParameters.Default) { }
-
             public Builder(SiteParameters data)
             {
                 V = data.V;

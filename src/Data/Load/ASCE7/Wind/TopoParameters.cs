@@ -32,7 +32,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             /// switching to Override begins from a neutral Kzt.
             /// </summary>
             public Builder() : this(TopoParameters.Default) { }
-
             public Builder(TopoParameters data)
             {
                 KztOption = data.Option.UseOption;

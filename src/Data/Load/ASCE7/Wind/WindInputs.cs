@@ -324,7 +324,6 @@ namespace IXRARIX.Data.Load.ASCE7.Wind {
             private DirectionData.Builder mWest;
 
             public Builder() : this(DirectionParameters.Default) { }
-
             public Builder(DirectionParameters data) {
                 North = data.Directions[CardinalDirection.North].ToBuilder(CardinalDirection.North);
                 South = data.Directions[CardinalDirection.South].ToBuilder(CardinalDirection.South);
