@@ -155,7 +155,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 										}
 									}
 								}
-								Convex2DHull.HullPoint[] hull = convex2DHull.Hull;
+								var hull = convex2DHull.Hull;
 								List<IPoint3D> list = new List<IPoint3D>();
 								int num7 = convex2DHull.HPtArray.Count<Convex2DHull.HullPoint>();
 								// The hull may repeat its first point at the end to close the
@@ -435,7 +435,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 										}
 										// Reading Hull runs the hull computation, and HPtArray is
 										// read after it, so this line must not be removed.
-										Convex2DHull.HullPoint[] hull = convex2DHull.Hull;
+										var hull = convex2DHull.Hull;
 										List<IPoint3D> list2;
 										// Areas that cannot be chained into a closed boundary are
 										// skipped, unless the convex-hull fallback is enabled.
