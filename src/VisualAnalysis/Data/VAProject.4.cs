@@ -57,14 +57,8 @@ namespace IXRARIX.VisualAnalysis.Data
             // Preparing loads that needs to be replicated for the new splitted members
             var loadsToSplit = LoadManager.Loads.Where((Load load) =>
             {
-                return (load is MemberLoad && CheckLoad(load as MemberLoad, splitter.OriginalMembers)
-                    || load is NodeLoad && CheckLoad(load as NodeLoad, splitter.OriginalNodes)
-                    || load is PressureNodeLoad && CheckLoad(load as PressureNodeLoad, splitter.OriginalPlates)
-                    || load is PressureUniformLoad && CheckLoad(load as PressureUniformLoad, splitter.OriginalPlates)
-                    || load is TemperatureNodeLoad && CheckLoad(load as TemperatureNodeLoad, splitter.OriginalPlates)
-                    || load is TemperatureUniformLoad && CheckLoad(load as TemperatureUniformLoad, splitter.OriginalPlates)
-                    || load is TemperatureLinearLoad && CheckLoad(load as TemperatureLinearLoad, splitter.OriginalPlates)
-                    );
+                // Only member loads lie along the split members; node loads stay on their nodes.
+                return (load is MemberLoad && CheckLoad(load as MemberLoad, splitter.OriginalMembers));
             }).ToList();
             // Each entry pairs a moving load case with the split points of one original member on
             // its path. A case whose path crosses two original members therefore appears twice.
@@ -108,26 +102,8 @@ namespace IXRARIX.VisualAnalysis.Data
             // Preparing loads that needs to be replicated for the new combined member
             var loadsToReplicate = LoadManager.Loads.Where((Load load) => 
                 (load is MemberLoad && CheckLoad(load as MemberLoad, combiner))
-                || (load is NodeLoad && CheckLoad(load as NodeLoad, combiner))
-                || (load is PressureNodeLoad && CheckLoad(load as PressureNodeLoad, combiner))
-                || (load is PressureUniformLoad && CheckLoad(load as PressureUniformLoad, combiner))
-                || (load is TemperatureNodeLoad && CheckLoad(load as TemperatureNodeLoad, combiner))
-                || (load is TemperatureUniformLoad && CheckLoad(load as TemperatureUniformLoad, combiner))
-                || (load is TemperatureLinearLoad && CheckLoad(load as TemperatureLinearLoad, combiner)))
+                || (load is NodeLoad && CheckLoad(load as NodeLoad, combiner)))
                 .ToList();
-            // Self-weight and gravity loads go through a second filter that is joined onto the
-            // first list. A load that passes both filters is listed twice and is handled twice in
-            // the loop below.
-            loadsToReplicate.AddRange(LoadManager.Loads.Where((Load load) =>
-                (load is SelfWeightLoad || load is Gravity) && (CheckLoad(load as MemberLoad, combiner)
-                || CheckLoad(load as NodeLoad, combiner) 
-                || (load is PressureNodeLoad && CheckLoad(load as PressureNodeLoad, combiner))
-                || (load is PressureUniformLoad && CheckLoad(load as PressureUniformLoad, combiner))
-                || (load is TemperatureNodeLoad && CheckLoad(load as TemperatureNodeLoad, combiner))
-                || (load is TemperatureUniformLoad && CheckLoad(load as TemperatureUniformLoad, combiner))
-                || (load is TemperatureLinearLoad && CheckLoad(load as TemperatureLinearLoad, combiner))
-                )
-            ));
             // The loads are collected before IsValid runs. If validation fails, the change is
             // returned without calling FinishModelChange and nothing in the model is edited.
             var change = StartModelChange();
@@ -338,7 +314,7 @@ namespace IXRARIX.VisualAnalysis.Data
 
         public Change SetAreaSideGeneration(bool shouldAutoGenerate)
         {
-            return ModelCommand(m => m.SetAreaShouldAutoGenerate, shouldAutoGenerate);
+            return ModelCommand(m => m.SetAreaSideGeneration, shouldAutoGenerate);
         }
 
         public Change AddAreaSides()
@@ -348,7 +324,7 @@ namespace IXRARIX.VisualAnalysis.Data
 
         public Change ConvertAutoMeshToPlates(CancelTaskProgress progress)
         {
-            return ModelCommand(m => m.ConvertAreaMeshToPlates, Mesh, progress);
+            return ModelCommand(m => m.ConvertAutoMeshToPlates, Mesh, progress);
         }
 
         public Change MergeAreas(CancelTaskProgress progress)
@@ -460,6 +436,21 @@ namespace IXRARIX.VisualAnalysis.Data
             {
                 return new Change(ChangeType.Data) { ErrorMsg = "Please select a single foundation to design." };
             }
+        }
+
+        private static bool CheckLoad(MemberLoad load, IEnumerable<Member> members)
+        {
+            return members.Contains(load.Member);
+        }
+
+        private static bool CheckLoad(MemberLoad load, MemberCombiner combiner)
+        {
+            return combiner.MemberIDs.Contains(load.Member.Name);
+        }
+
+        private static bool CheckLoad(NodeLoad load, MemberCombiner combiner)
+        {
+            return combiner.NodeIDs.Contains(load.Node.Name);
         }
 
         /// <summary>
