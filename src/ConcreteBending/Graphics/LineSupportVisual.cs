@@ -8,14 +8,13 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Results;
-using IXRARIX.ConcreteBending.Graphics.FemModel;
 using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.UI.Graphics;
-using IXRARIX.UI.Graphics.Extrude;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.Core.Units;
 using IXRARIX.UI.Utilities;
+using Point3D = System.Windows.Media.Media3D.Point3D;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

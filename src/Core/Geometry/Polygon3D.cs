@@ -38,6 +38,40 @@ namespace IXRARIX.Core.Geometry
 		}
 
 		/// <summary>
+		/// The polygon through a chain of arcs: each straight arc gives its start, each curved arc
+		/// its start and points along it, at least predictedSize segments per curve and no chord
+		/// further than maximumError from the arc (10 degree steps when neither is given). An open
+		/// chain also gets the end of its last arc.
+		/// </summary>
+		public Polygon3D(IEnumerable<IArc2D> arcs, int? predictedSize = null, double? maximumError = null, bool isClosed = true, bool ignoreZeroLengthSegments = false)
+		{
+			Debugging.AssertObject(arcs, "arcs sent to Polygon3D");
+			mCorners = new List<Point3D>();
+			IArc2D last = null;
+			foreach (var arc in arcs)
+			{
+				last = arc;
+				if (ignoreZeroLengthSegments && arc.ArcLength <= DoubleUtility.Tolerance)
+					continue;
+				mCorners.Add(new Point3D(arc.StartPoint.X, arc.StartPoint.Y, arc.StartPoint.Z));
+				if (arc.IsStraightLine)
+					continue;
+				double sweep = arc.SweepAngle;
+				int segments = (int)Math.Ceiling(sweep / (10.0 * Math.PI / 180.0));
+				if (maximumError.HasValue && maximumError.Value > 0 && maximumError.Value < arc.Radius)
+					segments = (int)Math.Ceiling(sweep / (2.0 * Math.Acos(1.0 - maximumError.Value / arc.Radius)));
+				segments = Math.Max(segments, predictedSize ?? 1);
+				var center = arc.CenterPoint;
+				double start = Math.Atan2(arc.StartPoint.Y - center.Y, arc.StartPoint.X - center.X);
+				double step = (arc.SweepDirection == Sweep.CounterClockwise ? sweep : -sweep) / segments;
+				for (int i = 1; i < segments; i++)
+					mCorners.Add(new Point3D(center.X + arc.Radius * Math.Cos(start + i * step), center.Y + arc.Radius * Math.Sin(start + i * step), arc.StartPoint.Z));
+			}
+			if (!isClosed && last != null && (mCorners.Count == 0 || !mCorners[0].IsSameLocation(last.EndPoint)))
+				mCorners.Add(new Point3D(last.EndPoint.X, last.EndPoint.Y, last.EndPoint.Z));
+		}
+
+		/// <summary>
 		/// A regular polygon of the given number of sides around a center, in the plane normal to
 		/// the given vector; its corners lie on the circle of the given radius.
 		/// </summary>
@@ -78,6 +112,24 @@ namespace IXRARIX.Core.Geometry
 		public static Polygon3D TryConstructPolygon3D(IEnumerable<IPoint3D> corners)
 		{
 			return TryConstructPolygon(corners);
+		}
+
+		/// <summary>
+		/// As TryConstructPolygon3D, and null as well when two neighbouring corners are within
+		/// closeTolerance (when given) of each other.
+		/// </summary>
+		public static Polygon3D TryConstructPolygon3D(IEnumerable<IPoint3D> corners, double? closeTolerance)
+		{
+			var polygon = TryConstructPolygon(corners);
+			if (polygon == null || closeTolerance == null)
+				return polygon;
+			var c = polygon.mCorners;
+			for (int i = 0; i < c.Count; i++)
+			{
+				if (c[i].DistanceTo(c[(i + 1) % c.Count]) <= closeTolerance.Value)
+					return null;
+			}
+			return polygon;
 		}
 
 		public static Polygon3D TryConstructRectangle(double xmin, double xmax, double ymin, double ymax)
@@ -592,7 +644,7 @@ namespace IXRARIX.Core.Geometry
 		/// The ratios (0 at the start, 1 at the end) along the line where it crosses the boundary,
 		/// in ascending order and without repeats.
 		/// </summary>
-		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides)
+		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides = true)
 		{
 			var ratios = new List<double>();
 			double tol = CloseTolerance;
@@ -635,6 +687,19 @@ namespace IXRARIX.Core.Geometry
 					return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// The axis aligned box around the corners.
+		/// </summary>
+		public IBox3D Bounds => this.GetBounds();
+
+		/// <summary>
+		/// True when the polygons touch or share area (see Overlaps).
+		/// </summary>
+		public bool Intersects(IPolygon3D polygon)
+		{
+			return Overlaps(polygon);
 		}
 
 		/// <summary>

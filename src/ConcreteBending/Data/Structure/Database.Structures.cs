@@ -8,7 +8,6 @@ using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Design.Plates.Concrete;
-using UIInterface;
 
 namespace IXRARIX.ConcreteBending.Data.Structure
 {
@@ -69,7 +68,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             mParameters = parameters;
 
             // Update the specified bar set
-            SpecifiedReinforcing = new UISlabBars(parameters.UseOneLayer, GetBars());
+            SpecifiedReinforcing = new UISlabBars(parameters.UseOneLayer, GetBars(), null);
         }
 
 
