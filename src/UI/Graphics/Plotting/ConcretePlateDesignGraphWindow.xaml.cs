@@ -358,7 +358,7 @@ namespace IXRARIX.UI.Graphics.Plotting
         private void OnPrintClick(object sender, RoutedEventArgs e)
         {
             var bitmap = GetPlotAreaBitmap();
-            PrintPreview.ShowPreview(bitmap, true);
+            new PrintPreview().ShowPreview(bitmap, true);
         }
 
         private void CopyClick(object sender, RoutedEventArgs e)
@@ -523,8 +523,8 @@ namespace IXRARIX.UI.Graphics.Plotting
             // The slice spans from the smallest to the largest corner coordinate in the slice
             // direction. The other coordinate is fixed at the filter Location. For an X slice, Y
             // equals Location and X runs from the minimum to the maximum corner X.
-            var xBoundaryLeft = mBoundary.CornerPoints.MinBy(p => isXSlice ? p.X : p.Y);
-            var xBoundaryRight = mBoundary.CornerPoints.MaxBy(p => isXSlice ? p.X : p.Y);
+            var xBoundaryLeft = MoreLinq.MinBy(mBoundary.CornerPoints, p => isXSlice ? p.X : p.Y);
+            var xBoundaryRight = MoreLinq.MaxBy(mBoundary.CornerPoints, p => isXSlice ? p.X : p.Y);
             var pStart = new IXRARIX.Core.Geometry.Point3D(isXSlice ? xBoundaryLeft.X : ConcretePlateDesignGraphFilter.Filter.Location,
                                                        isXSlice ? ConcretePlateDesignGraphFilter.Filter.Location : xBoundaryLeft.Y);
             var pEnd = new IXRARIX.Core.Geometry.Point3D(isXSlice ? xBoundaryRight.X : ConcretePlateDesignGraphFilter.Filter.Location,

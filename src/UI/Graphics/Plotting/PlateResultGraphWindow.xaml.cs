@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Gigasoft.ProEssentials;
+using Enums = Gigasoft.ProEssentials.Enums;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
@@ -267,7 +268,7 @@ public partial class PlateResultGraphWindow : INotifyPropertyChanged
     #region PrintCopy Events
     private void OnPrintClick(object sender, RoutedEventArgs e)
     {
-        PrintPreview.ShowPreview(GetPlotAreaBitmap(), true);
+        new PrintPreview().ShowPreview(GetPlotAreaBitmap(), true);
     }
     private void CopyClick(object sender, RoutedEventArgs e)
     {
