@@ -24,14 +24,14 @@ namespace IXRARIX.ConcreteBending.Data.Design
         internal static IEnumerable<PunchingCheck> CheckPunching(DesignInput input, IReadOnlyList<PlateDesign> plateDesign, 
             CancellationToken cancel)
         {
-            var linePunchers = input.Model.LoadPoints.Select(lPoint => new Puncher(lPoint.Name, lPoint.ID, lPoint, true, criticalSectionOffsetFromLoadPoint: GetPunchingOffset(lPoint),
+            var linePunchers = input.Model.LoadPoints.Select(lPoint => new Puncher(lPoint.Name, lPoint.ID, lPoint, true, offsetOverride: GetPunchingOffset(lPoint),
                 reinforcement: GetPunchingReinforcement(lPoint), outline: lPoint.OutlineWithOffset(0), aspectRatio: null)).ToList();
             // Walls have no offset override or punching reinforcement, and their aspect ratio is
             // length over width. For example, 4 m by 0.25 m gives 16.
             var lineSupportPunchers = input.Model.LineSupports.Select(wall => new Puncher(wall.Name, wall.ID, wall.MidPoint(), false,
                 null, null, wall.Outline(), wall.Length / wall.Width)).ToList();
             var pointSupportPunchers = input.Model.PointSupports.Select(pile => new Puncher(pile.Name, pile.ID, pile, false,
-                criticalSectionOffsetFromLoadPoint: GetPunchingOffset(pile), GetPunchingReinforcement(pile), pile.OutlineWithOffset(0),
+                offsetOverride: GetPunchingOffset(pile), GetPunchingReinforcement(pile), pile.OutlineWithOffset(0),
                 aspectRatio: null)).ToList();
 
             var beams = input.Model.Beams.Select(x => x.Outline()).ToList();

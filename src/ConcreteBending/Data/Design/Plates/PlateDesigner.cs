@@ -82,12 +82,12 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
             return HandleFailedDesign(thisPlate, demands, slabResult);
         }
 
-        private SlabDesignResult DesignReinforcement(DesignPlate plate, PlateDemandSet demands)
+        private SlabDesignResult DesignReinforcement(IXRARIX.Design.Plates.Model.DesignPlate plate, PlateDemandSet demands)
         {
             return ConcreteSlabDesign.DesignReinforcement(plate, GetSlabParameters(plate), demands, ReinfParams(plate).BarPatterns, mDummyProgress, mCheckCancel, true);
         }
 
-        private ConcretePlateCheck CheckFinalConfiguration(DesignPlate plate, PlateDemandSet demands, ISlabReinforcement reinforcement)
+        private ConcretePlateCheck CheckFinalConfiguration(IXRARIX.Design.Plates.Model.DesignPlate plate, PlateDemandSet demands, ISlabReinforcement reinforcement)
         {
             // The final check always runs with all checks enabled and the chosen reinforcement,
             // separately from the design pass.
@@ -96,16 +96,16 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
         }
 
 
-        private DesignPlate MakePlate(Plate p)
+        private IXRARIX.Design.Plates.Model.DesignPlate MakePlate(Plate p)
         {
-            return new DesignPlate(
+            return new IXRARIX.Design.Plates.Model.DesignPlate(
               p.ID,
               mInput.Model.Concrete,
               p.ToImmutable()
             );
         }
 
-        private ConcreteSlabParameters GetSlabParameters(DesignPlate plate)
+        private ConcreteSlabParameters GetSlabParameters(IXRARIX.Design.Plates.Model.DesignPlate plate)
         {
             var crit = mInput.Criteria.ConcreteCriteria;
             return new ConcreteSlabParameters(
@@ -121,6 +121,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                 crit.CustomRhoMin, crit.CustomRhoMin,
                 crit.MinimumSteelPlacement,
                 ReinfParams(plate).InitializeSlabReinforcement(crit.Fy),
+                ImmutableVector.GlobalX,
                 GetEnviroParams(ref crit),
                 crit.NeglectSizeEffect);
         }
@@ -129,7 +130,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
         /// The four As,min values are passed in the order positive X, positive Y, negative X,
         /// negative Y. A missing minimum-steel check gives 0.
         /// </summary>
-        private PlateDesign BuildPlateDesign(ConcretePlateCheck baseResult, DesignPlate plate, PlateDemandSet demands,
+        private PlateDesign BuildPlateDesign(ConcretePlateCheck baseResult, IXRARIX.Design.Plates.Model.DesignPlate plate, PlateDemandSet demands,
           ISlabReinforcement reinf)
         {
             return new PlateDesign(
@@ -208,7 +209,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
             return crit.EnviroParameters;
         }
 
-        private PlateDesign HandleFailedDesign(DesignPlate plate, PlateDemandSet demands, SlabDesignResult result)
+        private PlateDesign HandleFailedDesign(IXRARIX.Design.Plates.Model.DesignPlate plate, PlateDemandSet demands, SlabDesignResult result)
         {
             // The closest trial reinforcement is checked when there is one. Otherwise the initial
             // reinforcement from the slab parameters is checked, so a failed plate still gets full
@@ -222,7 +223,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
               .WithFailure(new PlateDesignError(details, req, fromInput, slabReinf));
         }
 
-        private SlabReinforcement ReinfParams(DesignPlate plate)
+        private SlabReinforcement ReinfParams(IXRARIX.Design.Plates.Model.DesignPlate plate)
         {
             return mInput.Model.Reinforcement(((IPlate)plate).Centroid);
         }
@@ -231,7 +232,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
         /// Returns the ID of the smallest non-hole area containing the plate centroid, which is the
         /// innermost one when areas are nested. It throws if no such area exists.
         /// </summary>
-        public int Parent(DesignPlate plate)
+        public int Parent(IXRARIX.Design.Plates.Model.DesignPlate plate)
         {
             var pt = ((IPlate)plate).Centroid;
             var holeOrThickness = mInput.Model.Areas.Where(a => !a.IsHole && a.HitTest(pt) == ETAreaHit.AREA_HIT).ToArray();
