@@ -3,6 +3,7 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Engineering.MemberMesh;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Utility;
 
 namespace IXRARIX.ConcreteBending.Data
 {
@@ -17,6 +18,14 @@ namespace IXRARIX.ConcreteBending.Data
         public static T FirstAt<T>(this IEnumerable<T> items, IPoint3D pt, double tolerance) where T : class, IPoint3D
         {
             return items.FirstOrDefault(item => item.IsClose(pt, tolerance));
+        }
+
+        /// <summary>
+        /// True when a point of the list lies at the point, within the default tolerance.
+        /// </summary>
+        public static bool AnyAt(this IEnumerable<IPoint3D> points, IPoint3D pt)
+        {
+            return points.Any(p => p.IsClose(pt, DoubleUtility.Tolerance));
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace IXRARIX.ConcreteBending.Data.LoadGeneration
                 if ( !worker.GenerateLoads( safePlates,
                                       Enumerable.Empty<IDLine>(),
                                       Performance.Normal,
-                                      checkCancel: () => CheckCancel() ) )
+                                      checkStopFlag: () => CheckCancel() ) )
                     loop.Stop();
 
                 return subtotal + 1;
@@ -265,6 +265,10 @@ namespace IXRARIX.ConcreteBending.Data.LoadGeneration
         /// <summary>
         /// The failure form carries the error and an empty plate load list, never null.
         /// </summary>
+        public LoadGenerationResult( string error ) : this( new PipelineError( error ) )
+        {
+        }
+
         public LoadGenerationResult( PipelineError error )
         {
             Debugging.AssertObject( error, "error sent to LoadGenerationResult" );

@@ -11,7 +11,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
 {
     public class PlateDesign
 	{
-		private readonly DesignPlate mBasePlate;
+		private readonly IXRARIX.Design.Plates.Model.DesignPlate mBasePlate;
 
 		private readonly ISlabReinforcement mReinforcement;
 
@@ -31,7 +31,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
 
 		public PlateDesign(
             int parent,
-            DesignPlate plate,
+            IXRARIX.Design.Plates.Model.DesignPlate plate,
 			ISlabReinforcement reinforcement,
 			double minPositiveX,
 			double minPositiveY,
@@ -147,7 +147,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
 	    public double ReinforcementWeight()
 	    {
 	        if (mReinforcement != null)
-	            return RebarSets().Sum(set => set.AreaPerInch) * mBasePlate.Area() * IXRARIX.Data.Materials.Steel.Default.Gamma;
+	            return RebarSets().Sum(set => set.AreaPerInch) * ((IXRARIX.Core.Engineering.Plate.IPlate)mBasePlate).Area * IXRARIX.Data.Materials.Steel.Default.Gamma;
             return double.NaN;
 	    }
 
@@ -212,7 +212,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
 		{
 			// Points within 0.001 of each other share a group, matching the tolerance in
 			// AsMinOnly, so min-steel and check entries for the same location merge.
-			return allValues.GroupBy(pair => pair.Item1, pair => pair.Item2, IPoint3DExtensions.GetComparer<IPoint3D>(0.001)).Select(pair => Tuple.Create(pair.Key, pair.Max()));
+			return allValues.GroupBy(pair => pair.Item1, pair => pair.Item2, IPoint3DExtensions.GetComparer(0.001)).Select(pair => Tuple.Create(pair.Key, pair.Max()));
 		}
 
         /// <summary>

@@ -25,6 +25,13 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             mLayer = (ETBarLayer)99;
         }
 
+        protected FlexureDesignTable(ETBarLayer layer, Cartesian direction)
+            : this()
+        {
+            mLayer = layer;
+            mDirection = direction;
+        }
+
         /// <summary>
         /// Gets the description for this table.
         /// </summary>
