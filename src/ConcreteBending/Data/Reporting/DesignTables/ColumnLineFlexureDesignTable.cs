@@ -50,7 +50,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
 
     public override Type DataType
     {
-      get { return typeof(FlexureDesignResult); }
+      get { return typeof(DesignPlate); }
     }
 
     protected override bool GenerateTable(IProgramTextReport report, bool testOnly)
@@ -126,7 +126,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
       // dropped.
       return new FlexureByRegion.Input(
         report.Project.ColumnLines.NamedBoxes().Where(boundary => boundary.Item2 != null)
-          .Select(box => new FlexureByRegion.NamedBoundary(box.Item1, box.Item2)),
+          .Select((box, i) => new FlexureByRegion.NamedBoundary(box.Item1, box.Item2, i)),
         from p in report.Project.Design.DesignPlates select p.Check,
         from rc in report.ResultCases select rc.FullName,
         report.Project.UseOneLayer);

@@ -124,7 +124,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             {
                 mLocation = location;
                 mChecks = checks.ToImmutableArray();
-                mBounds = new ImmutableBox(location);
+                mBounds = new ImmutableBox(location, location);
             } 
         }
         private class CompareChecks : System.Collections.Generic.IComparer<FlexureInfo>
@@ -170,19 +170,11 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             var min = bnd.Bounds.MinimumPoint.X;
 
             // Locations are ordered by X, so every location more than 0.1 to the left of the
-            // boundary's minimum X can be skipped before the sweep begins. The 0.1 here matches
-            // the sweep distance below, so points lying on the left edge are still tested.
+            // boundary's minimum X can be skipped; points lying on the left edge are still tested.
             var b = cases.SkipWhile(c => c.Location.X < min - 0.1);
-            // This sweeps along X from the boundary. Locations outside the polygon map to null and
-            // are filtered out in the next step. The true argument is passed to IsPointContained
-            // together with the point.
-            var checkLoc = SpacialComparison.Iterate(
-                    item           : bnd, 
-                    values         : b, 
-                    direction      : Cartesian.X, 
-                    distance       : 0.1,
-                    selector       : (p,c) => p.Boundary.IsPointContained(c.Location, true) ? c : null
-                );
+            // Locations outside the polygon map to null and are filtered out in the next step. The
+            // true argument is passed to IsPointContained together with the point.
+            var checkLoc = b.Select(c => bnd.Boundary.IsPointContained(c.Location, true) ? c : null);
             var checkLocation = from p in checkLoc where p != null from r in p.Checks select r;
 
 
@@ -454,7 +446,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             public string Name => mName;
 
             public IPolygon3D Boundary => mBoundary;
-            public IBox3D Bounds => mBoundary.Bounds;
+            public IBox3D Bounds => new ImmutableBox(mBoundary.CornerPoints);
 
             /// <summary>
             /// The outline is stored as a new Polygon3D built from the argument.

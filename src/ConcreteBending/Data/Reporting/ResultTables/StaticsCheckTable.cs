@@ -37,7 +37,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ResultTables
       ResetTableDefaults();
     }
 
-    public override System.Type DataType => typeof(ResultCaseStaticsCheck);
+    public override System.Type DataType => typeof(StaticsCheck);
 
     public override string Description => "Displays information about the applied forces and moments versus the support reactions.";
 
