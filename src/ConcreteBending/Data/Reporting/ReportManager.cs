@@ -1,9 +1,18 @@
+using IXRARIX.ConcreteBending.Data.Design;
+using IXRARIX.ConcreteBending.Data.Design.Beams;
+using IXRARIX.ConcreteBending.Data.Design.Plates;
+using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Reporting.ProjectTables;
 using IXRARIX.ConcreteBending.Data.Reporting.ResultTables;
+using IXRARIX.ConcreteBending.Data.Results;
+using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using IXRARIX.Data.Management;
 using IXRARIX.Data.Report;
+using IXRARIX.Data.UI;
+using IXRARIX.FEA.Results;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -85,12 +94,11 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
 
                 case ChangeType.Data:
                     // A Data change dirties the report if any included table depends on a changed
-                    // object's type. It also dirties the report if any table depends on
-                    // ISettableId or IModelBasePosition, whatever changed.
+                    // object's type. It also dirties the report if any table depends on the column
+                    // lines, whatever changed.
                     return mActiveTextReport.IncludedTables.Any(tb => change.AddedModifiedOrRemoved.Any(
-                      d => tb.TableContains(d.GetType()))
-                        || tb.TableContains(typeof(ISettableId))          //the refresh on everything if user moves a control line, etc
-                        || tb.TableContains(typeof(IModelBasePosition))); //the refresh on everything if user moves several stories, etc
+                      d => tb.TableContains(d.GetType(), true))
+                        || tb.TableContains(typeof(ColumnLines), true));          //the refresh on everything if user moves a control line, etc
 
                 case ChangeType.Selection:
                     return mActiveTextReport.HasSelectionFilter;//if user changed the selection, that affects the Selected tables
@@ -166,18 +174,16 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
 
                 case ChangeType.Data:
                     retval = includedTables.Any(tb => change.AddedModifiedOrRemoved.Any(
-                        d => tb.TableContains(d.GetType())) //only updates values relevant to dependent table
-                        || tb.TableContains(typeof(ISettableId))//the refresh on everything if user moves a control line, etc
-                        || tb.TableContains(typeof(IModelBasePosition)));//the refresh on everything if user moves several stories, etc
+                        d => tb.TableContains(d.GetType(), true)) //only updates values relevant to dependent table
+                        || tb.TableContains(typeof(ColumnLines), true));//the refresh on everything if user moves a control line, etc
                     break;
 
                 case ChangeType.MeshingDone:
-                    retval = includedTables.Any(tb => tb.TableContains(typeof(CPoint)));
-                    retval |= includedTables.Any(tb => tb.TableContains(typeof(WallShell)));
+                    retval = includedTables.Any(tb => tb.TableContains(typeof(Plate), true));
                     break;
 
                 case ChangeType.MemberMeshingDone:
-                    retval = includedTables.Any(tb => tb.TableContains(typeof(CM)));
+                    retval = includedTables.Any(tb => tb.TableContains(typeof(Member), true));
                     break;
 
                 case ChangeType.ReportSettings:
@@ -186,20 +192,20 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
                     break;
 
                 case ChangeType.AreaLoadsDone:
-                    retval = includedTables.Any(tb => tb.TableContains(typeof(CAreaPressure)));
+                    retval = includedTables.Any(tb => tb.TableContains(typeof(GeneratedPlateLoad), true));
                     break;
 
                 case ChangeType.AnalysisDone:
-                    retval = includedTables.Any(tb => tb.TableContains(typeof(CJoint)))
-                        || includedTables.Any(tb => tb.TableContains(typeof(CCheck)));
+                    retval = includedTables.Any(tb => tb.TableContains(typeof(Result), true))
+                        || includedTables.Any(tb => tb.TableContains(typeof(StaticsCheck), true));
                     break;
 
                 case ChangeType.DesignDone:
                     // testBaseTypes is false, so only tables that depend on these exact types
                     // match, not tables that depend on a base type of them.
-                    retval = includedTables.Any(tb => tb.TableContains(typeof(ColAreaDesign), testBaseTypes: false))
-                        || includedTables.Any(tb => tb.TableContains(typeof(ColAreaDesignDesc), testBaseTypes: false))
-                        || includedTables.Any(tb => tb.TableContains(typeof(CAreaNoFail), testBaseTypes: false));
+                    retval = includedTables.Any(tb => tb.TableContains(typeof(DesignPlate), allowIsDerivedFrom: false))
+                        || includedTables.Any(tb => tb.TableContains(typeof(DesignMember), allowIsDerivedFrom: false))
+                        || includedTables.Any(tb => tb.TableContains(typeof(DesignPunchingGroup), allowIsDerivedFrom: false));
                     break;
 
                 case ChangeType.Project:
@@ -212,22 +218,17 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
             }
 
             //delete causes special change sets
-            retval |= change.DeleteAnalysisResults && includedTables.Any(tb => tb.TableContains(typeof(CJoint)));
+            retval |= change.DeleteAnalysisResults && includedTables.Any(tb => tb.TableContains(typeof(Result), true));
             retval |= change.DeleteAnalysisResults && includedTables.Any(tb => tb is StaticsCheckTable);
 
-            retval |= change.DeleteUnityChecks && includedTables.Any(tb => tb.TableContains(typeof(ColAreaDesign), testBaseTypes: false));//unity and design results are combined into one row
-            retval |= change.DeleteUnityChecks && includedTables.Any(tb => tb.TableContains(typeof(ColAreaDesignDesc), testBaseTypes: false));
-            // Deleting unity checks also dirties tables that depend exactly on CPoint.
-            // testBaseTypes is false here, unlike the DeleteMesh test on CPoint.
-            retval |= change.DeleteUnityChecks && includedTables.Any(tb => tb.TableContains(typeof(CPoint), testBaseTypes: false));
+            retval |= change.DeleteUnityChecks && includedTables.Any(tb => tb.TableContains(typeof(DesignPlate), allowIsDerivedFrom: false));//unity and design results are combined into one row
+            retval |= change.DeleteUnityChecks && includedTables.Any(tb => tb.TableContains(typeof(DesignMember), allowIsDerivedFrom: false));
 
-            retval |= change.DeleteAreaLoads && includedTables.Any(tb => tb.TableContains(typeof(CAreaPressure)));
+            retval |= change.DeleteAreaLoads && includedTables.Any(tb => tb.TableContains(typeof(GeneratedPlateLoad), true));
 
-            retval |= change.DeleteMemberMesh && includedTables.Any(tb => tb.TableContains(typeof(CM), testBaseTypes: false));
+            retval |= change.DeleteMemberMesh && includedTables.Any(tb => tb.TableContains(typeof(Member), allowIsDerivedFrom: false));
 
-            retval |= change.DeleteMesh && includedTables.Any(tb => tb.TableContains(typeof(CPoint)));
-
-            retval |= change.DeleteMesh && includedTables.Any(tb => tb.TableContains(typeof(WallShell)));
+            retval |= change.DeleteMesh && includedTables.Any(tb => tb.TableContains(typeof(Plate), true));
             return retval;
         }
         #endregion
