@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using IXRARIX.ConcreteBending.Data.Reporting.DesignTables;
+using IXRARIX.ConcreteBending.Data.Reporting.LoadTables;
 using IXRARIX.ConcreteBending.Data.Reporting.ModelTables;
 using IXRARIX.ConcreteBending.Data.Reporting.ResultTables;
 using IXRARIX.Core.Utility;
@@ -23,52 +24,52 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
         /// </summary>
         private static readonly Type[] mTables =
 			{
-				typeof(BeamForcesTable),
-				typeof(CapacityTable),
-				typeof(CriticalSummaryTable),
-				typeof(DammageSummaryTable),
-				typeof(DeadLoadTable),
-				typeof(DesignCombinationTable),
-				typeof(DuctilitySummaryTable),
-				typeof(DuctilityTable),
-				typeof(LiveLoadTable),
-				typeof(LoadSummaryTable),
-				typeof(LoadReductionTable),
-				typeof(ModelSummaryTable),			
+				typeof(ModelSummaryTable),
+				typeof(AreaTable),
+				typeof(VertexTable),
+				typeof(BeamTable),
+				typeof(LineSupportTable),
+				typeof(PointSupportTable),
+				typeof(LoadPointTable),
 				typeof(ProjectSettingsTable),
-				typeof(ResultsTable),
 				typeof(ServiceCaseTable),
-				typeof(ServiceCombinationTable),
-				typeof(SoilBearingPressureTable),
-				typeof(SpectrumAnalysisSummaryTable),
-				typeof(SpectrumResultsTable),
-				typeof(SpectrumLoadTable),
-				typeof(StaticAnalysisSummaryTable),
-				typeof(StaticResultsTable),
-				typeof(StaticSettingsTable),
-				typeof(StaticLoadTable),
-				typeof(TributaryLoadTable),
+				typeof(FactoredCombinationTable),
+				typeof(ResultCaseTable),
 				typeof(WarningsTable),
-				typeof(DesignSummaryTable),
-				typeof(DesignSettingsTable),
-				typeof(SummaryTable),
-				typeof(BeamSummaryTable),
+				typeof(UniformAreaLoadTable),
+				typeof(LinearAreaLoadTable),
+				typeof(BeamLoadTable),
+				typeof(PointLoadTable),
+				typeof(AnalysisLogTable),
+				typeof(StaticsCheckTable),
+				typeof(PlateGlobalForcesTable),
+				typeof(PlateLocalDisplacementsTable),
 				typeof(BeamForcesTable),
-				typeof(BeamReinforcementTable),
-				typeof(DeflectionCostTable),
-				typeof(BeamDetailTable),
-				typeof(ColumnSummaryTable),
-				typeof(ColumnReinforcementTable),
-				typeof(ColumnDetailTable),
-				typeof(JointSummaryTable),
-				typeof(JointReinforcementTable),
-				typeof(JointForcesTable),
-				typeof(WallSummaryTable),
-				typeof(WallReinforcementTable),
-				typeof(WallDetailTable),
-				typeof(SoilSupportSummaryTable),
-				typeof(SoilSupportReinforcementTable),
-				typeof(SoilSupportForcesTable)
+				typeof(BeamDisplacementsTable),
+				typeof(PointSupportResultTable),
+				typeof(LineSupportResultTable),
+				typeof(AreaFlexureDesignTable),
+				typeof(ColumnLineFlexureDesignTable),
+				typeof(DesignSettingsTable),
+				typeof(DesignSummaryTable),
+				typeof(TopXFlexureDesignTable),
+				typeof(TopYFlexureDesignTable),
+				typeof(BottomXFlexureDesignTable),
+				typeof(BottomYFlexureDesignTable),
+				typeof(SingleXFlexureDesignTable),
+				typeof(SingleYFlexureDesignTable),
+				typeof(ShearDesignTable),
+				typeof(PunchingShearDesignTable),
+				typeof(PlateDesignErrors),
+				typeof(BeamDesignParametersTable),
+				typeof(BeamDesignSummaryTable),
+				typeof(BeamLimitStateSummaryTable),
+				typeof(BeamFlexureStrengthTable),
+				typeof(BeamShearStrengthTable),
+				typeof(BeamTorsionStrengthTable),
+				typeof(BeamMinSteelTable),
+				typeof(BeamTransverseMinSteelAreaTable),
+				typeof(BeamTransverseMinSteelSpacingTable)
 			};
 
         public FullReport(IReadOnlyProject project, IDictionary<Type, IEnumerable<BitmapSource>> images,
@@ -104,7 +105,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
 
         private void AddProjectImage(IDictionary<Type, IEnumerable<BitmapSource>> images)
         {
-            var lImages = GetImages(images, typeof(ProjectGraphic));
+            var lImages = GetImages(images, typeof(GraphicTable));
             // GetImages returns null when no image exists for the type, so the plot is skipped
             // instead of failing.
             if (lImages != null)
