@@ -79,6 +79,10 @@ namespace IXRARIX.ConcreteBending.Management
         private static readonly Lazy<CB> mInstance = new Lazy<CB>(() => new CB());
 
         public static CB Controller => mInstance.Value;
+
+        private CB() : base(FileExtension)
+        {
+        }
         #endregion
 
         #region Overrides of Controller
@@ -276,7 +280,7 @@ namespace IXRARIX.ConcreteBending.Management
         /// name, otherwise "Untitled". With no project open the title step gives null, so the file
         /// name or "Untitled" is used.
         /// </summary>
-        public string SmartProjectTitle => (mCurrentProject?.Criteria.ProjectTitle.NullIfWhiteSpace() ?? CurrentFileName) ?? "Untitled";
+        public string SmartProjectTitle => (StringHelpers.NullIfWhiteSpace(mCurrentProject?.Criteria.ProjectTitle) ?? CurrentFileName) ?? "Untitled";
 
         #endregion
 
