@@ -65,7 +65,6 @@ namespace IXRARIX.Core.Interfaces
 				return polygon.Centroid;
 			return plane.LocalToGlobal(bestX, bestY);
 		}
-	
 
 		/// <summary>
 		/// The same outline without repeated corners and without corners that lie on the straight
@@ -105,6 +104,32 @@ namespace IXRARIX.Core.Interfaces
 			return polygon.GetAllBoundaryCrossings(line, true)
 				.Where(r => r >= -DoubleUtility.Tolerance && r <= 1 + DoubleUtility.Tolerance)
 				.Select(r => (IPoint3D)line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r));
+		}
+
+		/// <summary>
+		/// True for a point strictly inside the polygon, not on its sides.
+		/// </summary>
+		public static bool IsPointContained(this IPolygon3D polygon, IPoint3D pt)
+		{
+			return polygon.IsPointContained(pt, false);
+		}
+
+		/// <summary>
+		/// A copy with every corner moved toward the centroid by the factor of its distance, so
+		/// 0.15 takes 15% off each size.
+		/// </summary>
+		public static Polygon3D Shrink(this IPolygon3D polygon, double factor)
+		{
+			var c = polygon.Centroid;
+			return new Polygon3D(polygon.CornerPoints.Select(p => (IPoint3D)new Point3D(p.X + factor * (c.X - p.X), p.Y + factor * (c.Y - p.Y), p.Z + factor * (c.Z - p.Z))));
+		}
+
+		/// <summary>
+		/// The unit vector in the polygon's plane, square to the side, that points into the polygon.
+		/// </summary>
+		public static IVector3D SideInwardNormalDirection(this IPolygon3D polygon, IVector3D side)
+		{
+			return polygon.Normal.Cross(side).Normalized();
 		}
 }
 }

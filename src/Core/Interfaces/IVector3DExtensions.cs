@@ -121,11 +121,17 @@ namespace IXRARIX.Core.Interfaces
 			}
 		}
 
+		/// <summary>
+		/// The components as text, e.g. "(1, 0, 0)" (here, in Core.Interfaces, where every caller
+		/// of the short form looks).
+		/// </summary>
+		public static string PrintVector(this IVector3D vector, int decimals = -1)
+			=> AxisExtensions.PrintVector(vector, Units.ETUnitFormat.NICE_UNIT, decimals, Units.ETShowUnit.NO_UNIT);
+
 		public static ImmutableVector ToImmutable(this IVector3D v)
 		{
 			return v as ImmutableVector ?? new ImmutableVector(v);
 		}
-	
 
 		/// <summary>
 		/// The angle between two vectors in radians, 0 to pi.
@@ -148,5 +154,27 @@ namespace IXRARIX.Core.Interfaces
 			if (Math.Abs(v.Z) > tolerance) components++;
 			return components > 1;
 		}
+
+		/// <summary>
+		/// True when the vector points along a global axis, in either sense.
+		/// </summary>
+		public static bool IsGlobalDirection(this IVector3D v)
+		{
+			return v.Direction() != VectorDirection.Skewed;
+		}
+
+		/// <summary>
+		/// The global axis of the vector's largest component; isPositive tells whether the vector
+		/// points along that axis or against it.
+		/// </summary>
+		public static Cartesian CartesianDirection(this IVector3D v, out bool isPositive)
+		{
+			Cartesian axis = Cartesian.X;
+			if (Math.Abs(v.Y) > Math.Abs(v.Component(axis))) axis = Cartesian.Y;
+			if (Math.Abs(v.Z) > Math.Abs(v.Component(axis))) axis = Cartesian.Z;
+			isPositive = v.Component(axis) > 0;
+			return axis;
+		}
+
 }
 }

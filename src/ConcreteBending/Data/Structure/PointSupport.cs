@@ -85,6 +85,10 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             mLastRy = Fixed;
         }
 
+        public PointSupport() : this("serialization point support", new Point3D(0, 0, 0))
+        {
+        }
+
         public PointSupport(string name, IPoint3D node) : base (name, node)
         {
             // Starts from the last restraints set through DZ, RX or RY on any support, or Fixed
@@ -322,7 +326,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         public const string MomentXName = "RxMomentXName";
         public const string MomentYName = "RyMomentYName";
 
-        internal IEnumerable<Spring> ToFEA(Node feaNode)
+        internal IEnumerable<Spring> ToFEA(IXRARIX.FEA.Model.Node feaNode)
         {
             // Free directions produce no spring and are filtered out, so a support free in all
             // three directions gives an empty sequence.
@@ -334,7 +338,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             }.Where(s => s != null);
         }
 
-        private Spring BuildSpring(string dirName, Node feaNode, IVector3D dir, DOFType type, Support support)
+        private Spring BuildSpring(string dirName, IXRARIX.FEA.Model.Node feaNode, IVector3D dir, DOFType type, Support support)
         {
             if (support.Type == PointSupportType.Free)
                 return null;
