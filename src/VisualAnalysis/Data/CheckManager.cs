@@ -2190,7 +2190,7 @@ namespace IXRARIX.VisualAnalysis.Data
                     MemberLoad load = loadCase.MemberLoads[i];
                     if (load != null)
                     {
-                        if (load.Member.Action != ETOneWayAction.TwoWay)
+                        if (load.Member.Action != OneWayAction.Normal)
                         {
                             buffer = string.Format("The load case '{0}' has member loads on one-way member '{1}'.", loadCase.Name, load.Member.Name);
                             // The first one-way load problem opens an entry, and later ones add

@@ -86,7 +86,7 @@ namespace IXRARIX.VisualAnalysis.Data
 							// A plate is split only when the point lies inside it and is not
 							// within tolerance of one of its existing nodes. Otherwise a split
 							// would create a duplicate or degenerate node.
-							if (plate.IsPointContained(point) && !plate.ReferencedNodes.Any(x => x.Position.SquaredDistance(point) < closeSquared))
+							if (plate.IsPointContained(point) && !plate.ReferencedNodes.Any(x => x.DistanceSquaredTo(point) < closeSquared))
 							{
 								SplitPlate(plate, point, ret, ref numUnableSplit);
 							}
@@ -124,7 +124,7 @@ namespace IXRARIX.VisualAnalysis.Data
 					}
 				}
 
-				BaseData[] bds = CheckManager.StrayVertices(Model);
+				BaseData[] bds = CheckManager.StrayVertices(Model).ToArray();
 				ret.RemoveRange(bds);
 			}
 			catch (Exception exc)
@@ -214,7 +214,7 @@ namespace IXRARIX.VisualAnalysis.Data
 			if (mModel.Nodes.AnyAt(destination, mCriteria.NodalTolerance))
 			{
 				// shifting a node to a position where another node is
-				DataUtilities.ModifyData(node, x => x.PrivateMoveTo(destination));
+				DataUtilities.ModifyData(node, x => x.MoveTo(destination));
 				NodeConsolidator nc = new NodeConsolidator(mModel.Nodes, mCriteria.NodalTolerance, new List<Vertex>());
 				Change ret = ConsolidateCloseNodes(nc);
 				ret.Modify(node);

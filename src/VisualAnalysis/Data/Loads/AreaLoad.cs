@@ -1364,9 +1364,9 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
                 var encl = wind.EnclosureCategory;
                 // Only the three listed enclosure categories map to a coefficient. Any other
                 // category throws.
-                if (encl == WindLoadParameters.WindEnclosure.EnclosedOrPartiallyEnclosed)
+                if (encl == WindLoadParameters.WindEnclosure.PartiallyEnclosed)
                     return 0.55;
-                else if (encl == WindLoadParameters.WindEnclosure.Open || encl == WindLoadParameters.WindEnclosure.PartiallyOpen) 
+                else if (encl == WindLoadParameters.WindEnclosure.Enclosed || encl == WindLoadParameters.WindEnclosure.PartiallyOpen) 
                     return 0.18;
 
                 throw new IXRARIXException("Added a new WindEnclosure type.");

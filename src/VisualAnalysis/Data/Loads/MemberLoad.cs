@@ -344,13 +344,13 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             if (DoubleUtility.IsZero(mStartMagnitude) && DoubleUtility.IsZero(mEndMagnitude))
                 return "Member loads must have non-zero magnitude";
 
-            if (Member.Action != MemberAction.TwoWay)
+            if (Member.Action != OneWayAction.Normal)
                 return "Member loads can not be placed on one-way members";
 
             // Wind-on-ice needs a wind service case and ice weight needs an ice-weight case;
             // parents that are not service cases are not checked.
             if (mLoadType == MemberLoadType.WindOnIce &&
-                Parent is ServiceCase && !((ServiceCase)Parent).LoadSource.IsWind())
+                Parent is ServiceCase && !LoadUtilities.IsWind(((ServiceCase)Parent).LoadSource))
                 return "Wind on ice loads are only allowed in wind service cases";
 
             if (mLoadType == MemberLoadType.IceWeight &&

@@ -910,7 +910,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
 		public MeshArea ToMeshArea(double globalElementArea)
 		{
-			var ma = new MeshArea(ID, Name, OutsideBoundary, null);
+			var ma = new MeshArea(ID, Name, OutsideBoundary, null, Mesh.Thickness);
 
 			// Without an override, the area and each meshable embed use the project-wide maximum
 			// element area passed in.
@@ -957,11 +957,11 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 			MeshArea ma;
 			if (shrinkFactor.IsZero())
 			{
-				ma = new MeshArea(ID, Name, OutsideBoundary, null);
+				ma = new MeshArea(ID, Name, OutsideBoundary, null, Mesh.Thickness);
 			}
 			else
 			{
-				ma = new MeshArea(ID, Name, OutsideBoundary.Shrink(shrinkFactor), null);
+				ma = new MeshArea(ID, Name, OutsideBoundary.Shrink(shrinkFactor), null, Mesh.Thickness);
 			}
 
 			// For the drawing mesh every embed is cut out, not just holes, so load and mesh embeds
@@ -1301,7 +1301,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
 					// Points are snapped to the nearest existing vertex, so nearby points in the
 					// file can resolve to the same Vertex, which IsValid will then reject.
-					var v = vertices.Closest(new Point3D(x, y, z));
+					var v = (Vertex)vertices.Closest(new Point3D(x, y, z));
 
 					verts.Add(v);
 				}

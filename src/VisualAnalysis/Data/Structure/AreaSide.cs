@@ -300,12 +300,12 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             // to the nearest existing vertex.
             double x1 = XML.ParseDouble(xSide, "X1"), y1 = XML.ParseDouble(xSide, "Y1"), z1 = XML.ParseDouble(xSide, "Z1");
             Point3D p1 = new Point3D(x1, y1, z1);
-            Vertex v1 = vertices.Closest(p1);
+            Vertex v1 = (Vertex)vertices.Closest(p1);
             Subscribe(ref mV1, v1);
 
             double x2 = XML.ParseDouble(xSide, "X2"), y2 = XML.ParseDouble(xSide, "Y2"), z2 = XML.ParseDouble(xSide, "Z2");
             Point3D p2 = new Point3D(x2, y2, z2);
-            Vertex v2 = vertices.Closest(p2);
+            Vertex v2 = (Vertex)vertices.Closest(p2);
             Subscribe(ref mV2, v2);
 
             mSupport.DOFs = (SupportDOFs)XML.ParseInt(xSide, "SupportCode");
@@ -438,22 +438,22 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
         public double Length
         {
-            get { return this.CalculateLength(); }
+            get { return ILine3DExtensions.CalculateLength(this); }
         }
 
         public double X
         {
-            get { return this.CalculateDeltaX(); }
+            get { return ILine3DExtensions.CalculateDeltaX(this); }
         }
 
         public double Y
         {
-            get { return this.CalculateDeltaY(); }
+            get { return ILine3DExtensions.CalculateDeltaY(this); }
         }
 
         public double Z
         {
-            get { return this.CalculateDeltaZ(); }
+            get { return ILine3DExtensions.CalculateDeltaZ(this); }
         }
         #endregion
 

@@ -88,7 +88,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     }
                     else
                     {
-                        mNormal.MoveTo(mAxisMap[value]);
+                        mNormal.MoveTo(new Vector3D(mAxisMap[value]));
                     }
                 }
             }

@@ -926,7 +926,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 		{
 			bool result = false;
 			chain = new List<IPoint3D>();
-			Convex2DHull.HullPoint[] hPtArray = hull.HPtArray;
+			var hPtArray = hull.HPtArray;
 			int num = hPtArray.Count<Convex2DHull.HullPoint>();
 			bool flag = DoubleUtility.Equals(hull.HPtArray[0].X, hull.HPtArray[num - 1].X) && DoubleUtility.Equals(hull.HPtArray[0].Y, hull.HPtArray[num - 1].Y);
 			if (flag)

@@ -227,7 +227,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 if (value == VectorDirection.Skewed)
                     mDirection.MoveTo(-0.5, -0.5, 0, true);
                 else
-                    mDirection.MoveTo(value);
+                    mDirection.MoveTo(new Vector3D(value));
             }
         }
         #endregion

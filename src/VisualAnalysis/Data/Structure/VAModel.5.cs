@@ -606,7 +606,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
+                    AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
@@ -621,7 +621,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
+                    AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
@@ -645,7 +645,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     {
                         // The index wraps round with modulo, so the last corner joins back to the
                         // first and the circle stays closed. N corners give N members.
-                        Member member = AddMember(corners[i], corners[(i + 1) % corners.Count], section, change);
+                        AddMember(corners[i], corners[(i + 1) % corners.Count], section, change);
                         if (change.ErrorMsg != null)
                             errorMessages.Add(change.ErrorMsg);
                     }
@@ -674,7 +674,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
                     for (int i = 0; i < corners.Count; i++)
                     {
-                        Member member = AddMember(corners[i], corners[(i + 1) % corners.Count], section, change);
+                        AddMember(corners[i], corners[(i + 1) % corners.Count], section, change);
                         if (change.ErrorMsg != null)
                             errorMessages.Add(change.ErrorMsg);
                     }
@@ -695,7 +695,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     var p1 = new Point3D(data.Item1.EndPoint.X, data.Item1.EndPoint.Z, -1 * data.Item1.EndPoint.Y);
 
                     var line = new Line3D(p0, p1);
-                    Member member = AddMember(line.StartPoint, line.EndPoint, section, change);
+                    AddMember(line.StartPoint, line.EndPoint, section, change);
                     if (change.ErrorMsg != null)
                         errorMessages.Add(change.ErrorMsg);
                 }
