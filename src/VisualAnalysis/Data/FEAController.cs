@@ -753,7 +753,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 IVector3D dir = spring.Direction;
                 // A translational spring must have no Z component. A rotational spring must act
                 // about Z only.
-                if(spring.Type == ETSpringType.TRANSLATIONAL)
+                if(spring.Type == DOFType.Translation)
                     return IsZero(dir.Z);
                 else
                     return IsZero(dir.Y) && IsZero(dir.X);
@@ -1016,7 +1016,7 @@ namespace IXRARIX.VisualAnalysis.Data
             if (node == null)
                 return;
 
-            var existingSpring = feaProject.theModel.Springs.FirstOrDefault(sp => sp.Type == ETSpringType.TRANSLATIONAL &&
+            var existingSpring = feaProject.theModel.Springs.FirstOrDefault(sp => sp.Type == DOFType.Translation &&
                 sp.Node.IsClose(pt, 0.001) && sp.Direction.IsSameDirection(dir, 0.001));
             if (existingSpring != null)
             {

@@ -359,7 +359,7 @@ namespace IXRARIX.VisualAnalysis.Data
                     var spring = semiRigid.Get(semiRigidStiffness.End, semiRigidStiffness.DOF);
                     // Linear springs survive when non-linear behaviour is ignored. Every other
                     // spring type is dropped, which makes that DOF follow the release alone.
-                    if (spring != null && spring.Type != SpringType.Linear)
+                    if (spring != null && spring.Type != SemiRigid.Constant)
                     {
                         spring = null;
                     }

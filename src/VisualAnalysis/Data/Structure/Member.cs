@@ -1129,7 +1129,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 }
             }
             mTaper = null;
-            string taperType = XML.ParseString(xData, "TaperType", nullOkay: true);
+            string taperType = XML.ParseString(xData, "TaperType", optional: true);
             // A taper that fails validation is dropped with a project warning rather than failing
             // the whole load.
             if (taperType != null && taperType != "None")
