@@ -44,15 +44,6 @@ namespace IXRARIX.Core.Interfaces
 			}
 		}
 
-		/// <summary>
-		/// "&lt;x, y, z&gt;" with the given number of decimals; all of them when negative.
-		/// </summary>
-		public static string PrintVector(this IVector3D v, int decimals = -1)
-		{
-			string f = decimals < 0 ? "R" : "F" + decimals.ToString(CultureInfo.InvariantCulture);
-			return "<" + v.X.ToString(f) + ", " + v.Y.ToString(f) + ", " + v.Z.ToString(f) + ">";
-		}
-
 		public static double Component(this IVector3D v, Cartesian dir)
 		{
 			switch (dir)
