@@ -35,6 +35,25 @@ namespace IXRARIX.Data.Shapes.Database
         /// Create a non-parameterized shape builder
         /// </summary>
         /// <returns></returns>
+        public DB_AnalysisBlob(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double area, double i1, double i2, double j,
+            double s1plus, double s1minus, double s2plus, double s2minus, double shearArea1, double shearArea2, double principalAngle,
+            System.Collections.Generic.IEnumerable<System.Collections.Generic.IEnumerable<Arc2D>> outlines, System.Collections.Generic.IEnumerable<System.Collections.Generic.IEnumerable<Arc2D>> holes)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, area, i1, i2, j, principalAngle, null, s1plus, s1minus, s2plus, s2minus, shearArea1, shearArea2)
+        {
+            mOutlines = ImmutableList<ImmutableList<Arc2D>>.Empty;
+            mHoles = ImmutableList<ImmutableList<Arc2D>>.Empty;
+            foreach (var outline in outlines ?? Enumerable.Empty<System.Collections.Generic.IEnumerable<Arc2D>>())
+                mOutlines = AddOutline(outline);
+            foreach (var hole in holes ?? Enumerable.Empty<System.Collections.Generic.IEnumerable<Arc2D>>())
+                mHoles = AddHole(hole);
+            mPolygonOutlines = Lazy(MakeOutlinePolygons);
+            mPolygonHoles = Lazy(MakeHolesPolygons);
+
+            string error = IsValid();
+            if (error != null)
+                throw new IXRARIXException(error);
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_AnalysisBlobBuilder(this);

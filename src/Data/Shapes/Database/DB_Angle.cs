@@ -38,6 +38,24 @@ namespace IXRARIX.Data.Shapes.Database
         /// Create a non-parameterized shape builder
         /// </summary>
         /// <returns></returns>
+        /// <summary>
+        /// A library angle: its published section properties and the dimensions of its outline.
+        /// I1 follows from Ix + Iy = I1 + I2.
+        /// </summary>
+        public DB_Angle(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2, double i2,
+            double width, double depth, double centroidX, double centroidY, double cw, double principalAngle, double zx, double zy, double thickness, double kdes, double centerFillet, double edgeFillet)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, a, ix + iy - i2, i2, j, principalAngle, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            mParametricShape = new RolledAngleShape(depth, width, thickness, centerFillet, edgeFillet);
+            mCentroidX = centroidX;
+            mCentroidY = centroidY;
+            mKdes = kdes;
+
+            string error = IsValid();
+            if (error != null)
+                throw new IXRARIXException(error);
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_AngleBuilder(this);

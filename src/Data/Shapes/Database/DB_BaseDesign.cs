@@ -34,6 +34,21 @@ namespace IXRARIX.Data.Shapes.Database
             mMods = new Lazy<Mods>(CalculateSectionModuli);
         }
 
+        /// <summary>
+        /// A shape made from its dimensions alone: its section properties come from BaseShape.
+        /// </summary>
+        protected DB_BaseDesign(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double sa1, double sa2, double depth)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, 0, 0, 0, 0, 0, null, sa1, sa2, 0, 0, 0, 0)
+        {
+            mFromShape = true;
+        }
+
+        private readonly bool mFromShape;
+        public override double Area { get { return mFromShape ? BaseShape.Area : base.Area; } }
+        public override double I1 { get { return mFromShape ? BaseShape.I1 : base.I1; } }
+        public override double I2 { get { return mFromShape ? BaseShape.I2 : base.I2; } }
+        public override double? J { get { return mFromShape ? BaseShape.J : base.J; } }
+
         private Mods CalculateSectionModuli()
         {
             // Each modulus is scaled by the ratio of library to parametric inertia. S = c/I times
@@ -53,8 +68,8 @@ namespace IXRARIX.Data.Shapes.Database
 
         public double Width { get { return BaseShape.Width; } }
         public double Depth { get { return BaseShape.Depth; } }
-        public virtual double Ix { get { return mIx; } }
-        public virtual double Iy { get { return mIy; } }
+        public virtual double Ix { get { return mFromShape ? BaseShape.Ix : mIx; } }
+        public virtual double Iy { get { return mFromShape ? BaseShape.Iy : mIy; } }
         public virtual double Ixy { get { return 0; } }
         /// <summary>
         /// The centroid is taken at mid-width and mid-depth, which assumes a doubly symmetric
@@ -62,8 +77,8 @@ namespace IXRARIX.Data.Shapes.Database
         /// </summary>
         public virtual double CentroidX { get { return Width/2; } }
         public virtual double CentroidY { get { return Depth / 2; } }
-        public virtual double Zx { get { return mZx; } }
-        public virtual double Zy { get { return mZy; } }
+        public virtual double Zx { get { return mFromShape ? BaseShape.Zx : mZx; } }
+        public virtual double Zy { get { return mFromShape ? BaseShape.Zy : mZy; } }
         public virtual double? ShearCenterX { get { return 0; } }
         public virtual double? ShearCenterY { get { return 0; } }
 

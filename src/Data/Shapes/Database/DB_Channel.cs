@@ -333,16 +333,8 @@ namespace IXRARIX.Data.Shapes.Database
                 : base(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, depth)
         {
             // The parametric shape must be assigned before IsValid runs below, because validation
-            // reads its thicknesses. The edge fillet is passed as -1.0.
-            this.mParametricShape = new Parametric.RolledChannelShape(
-                W_parameter: width,
-                thick_parameter: webT,
-                tf_parameter: flgTK,
-                web_tc_parameter: flgTM,
-                web_te_parameter: flgTE,
-                r_t_parameter:  webKdes,
-                r_e_parameter:  -1.0,
-                adgWC: this);
+            // reads its thicknesses. Both fillet radii are taken as zero.
+            this.mParametricShape = new Parametric.RolledChannelShape(depth, width, webT, flgTM, flgTE, 0, 0);
             // Set before validation, which compares these two fields against the flange
             // thicknesses.
             this.mFlangeThickness = flgTK;
@@ -357,6 +349,27 @@ namespace IXRARIX.Data.Shapes.Database
                 throw new Core.Utility.IXRARIXException(validationMessage);
             }
 
+        }
+
+        /// <summary>
+        /// A library channel: its published section properties and the dimensions of its outline.
+        /// </summary>
+        public DB_Channel(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2,
+            double scx, double width, double depth, double centroidX, double cw, double zx, double zy, double flangeThickness, double webThickness, double kdes, double? wno, double? swmax,
+            double flangeCenterThickness, double flangeEdgeThickness, double centerFillet, double edgeFillet)
+                : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy > ix ? Math.PI / 2 : 0, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            this.mParametricShape = new Parametric.RolledChannelShape(depth, width, webThickness, flangeCenterThickness, flangeEdgeThickness, centerFillet, edgeFillet);
+            this.mShearCenterX = scx;
+            this.mCentroidX = centroidX;
+            this.mFlangeThickness = flangeThickness;
+            this.mKdes = kdes;
+            this.mWno = wno;
+            this.mSwMax = swmax;
+
+            string validationMessage = this.IsValid();
+            if (validationMessage != null)
+                throw new Core.Utility.IXRARIXException(validationMessage);
         }
 
         #endregion

@@ -24,13 +24,6 @@ namespace IXRARIX.Data.Shapes.Database
         /// </value>
         private static readonly Lazy<DB_Circle> mDefault = new(() => new DB_CircleBuilder().ToCircle().Item);
 
-        /// <summary>
-        /// Backing fields for Area and Zx. The constructor shown never assigns them, so both keep
-        /// their default value unless set elsewhere.
-        /// </summary>
-        private readonly double mArea;
-        private readonly double mZx;
-
 
         /// <summary>
         /// Gets the base shape.
@@ -86,7 +79,7 @@ namespace IXRARIX.Data.Shapes.Database
         /// <value>
         /// The area.
         /// </value>
-        public override double Area => mArea;
+        public override double Area => mParametricShape.Area;
 
         /// <summary>
         /// Gets the moment of inertia about the centroidal X-axis.
@@ -135,7 +128,7 @@ namespace IXRARIX.Data.Shapes.Database
         /// The section modulus Zx.
         /// </value>
         /// <preliminary/>
-        public override double Zx => mZx;
+        public override double Zx => mParametricShape.Zx;
 
         /// <summary>
         /// Gets the Section Modulus about the Weak Axis.
@@ -243,12 +236,10 @@ namespace IXRARIX.Data.Shapes.Database
         {
             // The depth is used as the diameter. The shape must exist before IsValid runs.
             this.mParametricShape = new Parametric.CircleShape (
-                D_parameter: depth);
+                diameter: depth);
 
             //Validate The Shape - Throw if Invalid
-            string validationMessage = this.IsValid();
-            // When a subclass is constructed, this call already runs the subclass override of
-            // IsValid before the subclass constructor body has run.
+            string validationMessage = this.CircleIsValid();
             if (validationMessage != null)
             {
                 throw new Core.Utility.IXRARIXException(validationMessage);

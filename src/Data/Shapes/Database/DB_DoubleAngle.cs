@@ -217,16 +217,8 @@ namespace IXRARIX.Data.Shapes.Database
             double spacing)
                 : base(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, depth)
         {
-            // isDoubleLegged is fixed to true for this class. Both fillet parameters are passed as
-            // -1.0.
-            this.mParametricShape = new Parametric.RolledDoubleAngleShape (
-                thick_parameter: thickness,
-                W_parameter: width,
-                s_parameter: spacing,
-                r_t_parameter:  -1.0,
-                r_e_parameter:  -1.0,
-                isDoubleLegged: true,
-                adgDA: this);
+            // Both fillet radii are taken as zero.
+            this.mParametricShape = new Parametric.RolledDoubleAngleShape(depth, width, thickness, 0, 0, spacing);
 
             //Validate The Shape - Throw if Invalid
             string validationMessage = this.IsValid();
@@ -236,6 +228,24 @@ namespace IXRARIX.Data.Shapes.Database
                 throw new Core.Utility.IXRARIXException(validationMessage);
             }
 
+        }
+
+        /// <summary>
+        /// A library double angle: its published section properties and the dimensions of its
+        /// outline. The shear centre lies where the horizontal legs meet, half a thickness above
+        /// the heel.
+        /// </summary>
+        public DB_DoubleAngle(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2,
+            double width, double depth, double centroidY, double cw, double ro, double zx, double zy, double thickness, double spacing, double centerFillet, double edgeFillet)
+                : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy <= ix ? 0 : Math.PI / 2, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            this.mParametricShape = new Parametric.RolledDoubleAngleShape(depth, width, thickness, centerFillet, edgeFillet, spacing);
+            this.mCentroidY = centroidY;
+            this.mShearCenterY = -centroidY + thickness / 2;
+
+            string validationMessage = this.IsValid();
+            if (validationMessage != null)
+                throw new Core.Utility.IXRARIXException(validationMessage);
         }
 
         #endregion

@@ -175,6 +175,16 @@ namespace IXRARIX.Data.Shapes.Database
 
         }
 
+        public DB_Glulam(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double j, double? cw, double sa1, double sa2, int laminations)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, sa1, sa2)
+        {
+            this.mLaminations = laminations;
+
+            string validationMessage = this.IsValid();
+            if (validationMessage != null)
+                throw new Core.Utility.IXRARIXException(validationMessage);
+        }
+
         #endregion
     }
 } //Namespace

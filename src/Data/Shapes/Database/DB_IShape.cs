@@ -304,17 +304,8 @@ namespace IXRARIX.Data.Shapes.Database
             double kdes)
                 : base(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, depth)
         {
-            // Both fillet parameters are passed as -1.0. The shape must be assigned before IsValid
-            // runs.
-            this.mParametricShape = new Parametric.RolledIShape(
-                W_parameter: width,
-                thick_parameter: webThickness,
-                tf_parameter: flangeThickness,
-                tcenter_parameter: flgCenterThickness,
-                tedge_parameter:  flgEdgeThickness,
-                r_t_parameter:  -1.0,
-                r_e_parameter:  -1.0,
-                adgIShape: this);
+            // Both fillet radii are taken as zero. The shape must be assigned before IsValid runs.
+            this.mParametricShape = new Parametric.RolledIShape(depth, width, webThickness, flgCenterThickness, flgEdgeThickness, 0, 0);
             // Set before validation, which checks the flange thickness against the center and edge
             // values and checks Kdes.
             this.mFlangeThickness = flangeThickness;
@@ -328,6 +319,25 @@ namespace IXRARIX.Data.Shapes.Database
                 throw new Core.Utility.IXRARIXException(validationMessage);
             }
 
+        }
+
+        /// <summary>
+        /// A library I shape: its published section properties and the dimensions of its outline.
+        /// </summary>
+        public DB_IShape(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2,
+            double width, double depth, double cw, double flangeThickness, double webThickness, double zx, double zy, double kdes, double? wno, double? swmax,
+            double flangeCenterThickness, double flangeEdgeThickness, double centerFillet, double edgeFillet)
+                : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy <= ix ? 0 : Math.PI / 2, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            this.mParametricShape = new Parametric.RolledIShape(depth, width, webThickness, flangeCenterThickness, flangeEdgeThickness, centerFillet, edgeFillet);
+            this.mFlangeThickness = flangeThickness;
+            this.mKdes = kdes;
+            this.mWno = wno;
+            this.mSwMax = swmax;
+
+            string validationMessage = this.IsValid();
+            if (validationMessage != null)
+                throw new Core.Utility.IXRARIXException(validationMessage);
         }
 
         #endregion

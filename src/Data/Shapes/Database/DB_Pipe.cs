@@ -266,8 +266,8 @@ namespace IXRARIX.Data.Shapes.Database
             // Depth is not passed here; the geometry comes from thickness and outer diameter only.
             // The shape must exist before IsValid runs.
             this.mParametricShape = new Parametric.PipeShape(
-                thick_parameter: thickness,
-                Dou_parameter: outerDiameter);
+                outsideDiameter: outerDiameter,
+                insideDiameter: outerDiameter - 2 * thickness);
 
             //Validate The Shape - Throw if Invalid
             string validationMessage = this.IsValid();
@@ -277,6 +277,14 @@ namespace IXRARIX.Data.Shapes.Database
                 throw new Core.Utility.IXRARIXException(validationMessage);
             }
 
+        }
+
+        /// <summary>
+        /// A pipe from its wall thickness and outer diameter, which is also its depth.
+        /// </summary>
+        public DB_Pipe(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double sa1, double sa2, double thickness, double outerDiameter)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, outerDiameter, thickness, outerDiameter)
+        {
         }
 
         #endregion

@@ -49,6 +49,14 @@ namespace IXRARIX.Data.Shapes.Database
                 throw new IXRARIXException(error);
         }
 
+        /// <summary>
+        /// A rectangle from its shear areas and dimensions alone; J is that of the solid rectangle.
+        /// </summary>
+        protected DB_Rectangle(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double sa1, double sa2, double depth, double width)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, width, depth, new RectangleShape(depth, width).J ?? 0, null, sa1, sa2)
+        {
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_RectangleBuilder(this);

@@ -29,6 +29,20 @@ namespace IXRARIX.Data.Shapes.Database
             get { return mDefault.Value; }
         }
 
+        public DB_RectangularTube(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2,
+            double width, double depth, double? cw, double zx, double zy, double thickness, double c, double b_t, double ht_t, double insideFillet, double outsideFillet)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy > ix ? Math.PI/2 : 0, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            mParametricShape = new RolledTubeShape(depth, width, thickness, insideFillet, outsideFillet);
+            mC = c;
+            mBt = b_t;
+            mHtt = ht_t;
+
+            string error = IsValid();
+            if(error != null)
+                throw new IXRARIXException(error);
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_RectangleTubeBuilder(this);

@@ -21,6 +21,16 @@ namespace IXRARIX.Data.Shapes.Database
             get { return mDefault.Value; }
         }
 
+        public DB_SCL(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double cv, double j, double? cw, double sa1, double sa2)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, sa1, sa2)
+        {
+            mCv = cv;
+
+            string error = IsValid();
+            if (error != null)
+                throw new IXRARIXException(error);
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_SCLBuilder(this);

@@ -29,6 +29,24 @@ namespace IXRARIX.Data.Shapes.Database
             get { return mDefault.Value; }
         }
 
+        /// <summary>
+        /// A library tee: its published section properties and the dimensions of its outline.
+        /// </summary>
+        public DB_Tee(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2,
+            double width, double depth, double centroidY, double cw, double zx, double zy, double kdes, double flangeThickness, double flangeCenterThickness, double flangeEdgeThickness,
+            double topWebThickness, double bottomWebThickness, double centerFillet, double flangeFillet, double webFillet)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy > ix ? Math.PI / 2 : 0, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            mParametricShape = new RolledTeeShape(depth, width, topWebThickness, bottomWebThickness, flangeCenterThickness, flangeEdgeThickness, centerFillet, flangeFillet, webFillet);
+            mCentroidY = centroidY;
+            mFlangeThickness = flangeThickness;
+            mKdes = kdes;
+
+            string error = IsValid();
+            if (error != null)
+                throw new IXRARIXException(error);
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return new DB_TeeBuilder(this);

@@ -24,6 +24,27 @@ namespace IXRARIX.Data.Shapes.Database
         protected override BaseParametricShape BaseShape => mParametricShape;
         public static DB_VirtualJoistGirder Default => mDefault.Value;
 
+        /// <summary>
+        /// One section modulus per axis serves both sides. A joist girder is designed elastically,
+        /// so its elastic moduli also stand for Zx and Zy. Its chords are angles of the flange
+        /// thickness, which is also taken for the web.
+        /// </summary>
+        public DB_VirtualJoistGirder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j,
+            double sx, double sy, double flangeWidth, double depth, double cw, double flangeThickness, double angleLegLength)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, a, Math.Max(ix, iy), Math.Min(ix, iy), j, iy > ix ? Math.PI / 2 : 0, cw, 0, 0, ix, iy, sx, sy)
+        {
+            mParametricShape = new IShape(depth, flangeWidth, flangeThickness, flangeThickness);
+            AngleLegLength = angleLegLength;
+            SxPlus = SxMinus = sx;
+            SyPlus = SyMinus = sy;
+            S1Plus = S1Minus = ix >= iy ? sx : sy;
+            S2Plus = S2Minus = ix >= iy ? sy : sx;
+
+            var error = IsValid( );
+            if( error != null )
+                throw new IXRARIXException( error );
+        }
+
         public override DB_BaseBuilder ToBuilder()
         {
             return (new DB_VirtualJoistGirderBuilder( this ));

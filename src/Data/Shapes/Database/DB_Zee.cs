@@ -108,6 +108,22 @@ namespace IXRARIX.Data.Shapes.Database
             return true;
         }
 
+        /// <summary>
+        /// A library zee: its published section properties and the dimensions of its outline. I1
+        /// follows from Ix + Iy = I1 + I2; the outline is made as CalculateProperties makes it.
+        /// </summary>
+        public DB_Zee(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double a, double ix, double iy, double j, double sa1, double sa2, double i2,
+            double depth, double cw, double principalAngle, double zx, double zy, double thickness, double kdes, double flangeWidth, double centerFillet, double edgeFillet)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, a, ix + iy - i2, i2, j, principalAngle, cw, sa1, sa2, ix, iy, zx, zy)
+        {
+            mParametricShape = new RolledZeeShape(depth, flangeWidth * 2 - thickness, thickness, thickness, edgeFillet, centerFillet);
+            mKdes = kdes;
+
+            string error = IsValid();
+            if(error != null)
+                throw new IXRARIXException(error);
+        }
+
         private static readonly Lazy<DB_Zee> mDefault;
         private readonly double mKdes;
 

@@ -49,45 +49,77 @@ namespace IXRARIX.Data.Shapes.Parametric
             /// The position of each type in this array is presumably its key in saved files, so new
             /// types go at the end and existing entries are never reordered or removed.
             /// </summary>
+            public ParaCodedArrayWorker() : base(paraTypes) { }
+
             static readonly Type[] paraTypes = 
             {
                 typeof(RectangleShape),
-                typeof(RectangleShell),
-                typeof(ConcentricRectangles),
-                typeof(HorizontalRectangles),
-                typeof(UniformHorizontalRectangles),
-                typeof(EquispacedHorizontalRectangles),
+                typeof(BaseParametricShape), // RectangleShell: not in this version, its key is kept
+                typeof(BaseParametricShape), // ConcentricRectangles: not in this version, its key is kept
+                typeof(BaseParametricShape), // HorizontalRectangles: not in this version, its key is kept
+                typeof(BaseParametricShape), // UniformHorizontalRectangles: not in this version, its key is kept
+                typeof(BaseParametricShape), // EquispacedHorizontalRectangles: not in this version, its key is kept
                 typeof(CircleShape),
-                typeof(SquareShape),
-                typeof(Pentagon),
-                typeof(Hexagon),
-                typeof(Heptagon),
-                typeof(Octagon),
-                typeof(Nonagon),
-                typeof(Decagon),
+                typeof(BaseParametricShape), // SquareShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // Pentagon: not in this version, its key is kept
+                typeof(BaseParametricShape), // Hexagon: not in this version, its key is kept
+                typeof(BaseParametricShape), // Heptagon: not in this version, its key is kept
+                typeof(BaseParametricShape), // Octagon: not in this version, its key is kept
+                typeof(BaseParametricShape), // Nonagon: not in this version, its key is kept
+                typeof(BaseParametricShape), // Decagon: not in this version, its key is kept
                 typeof(TeeShape),
                 typeof(IShape),
-                typeof(UTubeShape),
-                typeof(YTubeShape),
+                typeof(BaseParametricShape), // UTubeShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // YTubeShape: not in this version, its key is kept
                 typeof(ZeeShape),
-                typeof(LadderShape),
-                typeof(MultiRectangleShape),
-                typeof(XTubeShape),
-                typeof(TubeShape),
-                typeof(TwoLegShape),
-                typeof(RectTubeShape),
-                typeof(OctagonalTubeShape),
-                typeof(OctStar),
-                typeof(DString),
-                typeof(HexString),
-                typeof(OctString),
-                typeof(CircleWithAddedChord),
-                typeof(CircleWithTwoChords),
-                typeof(ThickCircleWithChord),
-                typeof(CircleWithAddedWedge),
-                typeof(CircularArcShape),
-                typeof(EllipseShape),
-                typeof(PipeSectionShape)
+                typeof(BaseParametricShape), // LadderShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // MultiRectangleShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // XTubeShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // TubeShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // TwoLegShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // RectTubeShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // OctagonalTubeShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // OctStar: not in this version, its key is kept
+                typeof(BaseParametricShape), // DString: not in this version, its key is kept
+                typeof(BaseParametricShape), // HexString: not in this version, its key is kept
+                typeof(BaseParametricShape), // OctString: not in this version, its key is kept
+                typeof(BaseParametricShape), // CircleWithAddedChord: not in this version, its key is kept
+                typeof(BaseParametricShape), // CircleWithTwoChords: not in this version, its key is kept
+                typeof(BaseParametricShape), // ThickCircleWithChord: not in this version, its key is kept
+                typeof(BaseParametricShape), // CircleWithAddedWedge: not in this version, its key is kept
+                typeof(BaseParametricShape), // CircularArcShape: not in this version, its key is kept
+                typeof(BaseParametricShape), // EllipseShape: not in this version, its key is kept
+                typeof(PipeSectionShape),
+                typeof(AngleShape),
+                typeof(BentAngleLipsShape),
+                typeof(BentAngleShape),
+                typeof(BentChannelLipsShape),
+                typeof(BentChannelShape),
+                typeof(BentEaveStrutShape),
+                typeof(BentHatShape),
+                typeof(BentZeeLipsShape),
+                typeof(BentZeeShape),
+                typeof(ChannelShape),
+                typeof(DoubleAngleShape),
+                typeof(FilletShape),
+                typeof(HatShape),
+                typeof(IsoscelesTriangleShape),
+                typeof(PipeShape),
+                typeof(QuarterCircleShape),
+                typeof(RectangularTubeShape),
+                typeof(RegularPolygonShape),
+                typeof(RightTriangleShape),
+                typeof(RolledAngleShape),
+                typeof(RolledChannelShape),
+                typeof(RolledDoubleAngleShape),
+                typeof(RolledIShape),
+                typeof(RolledRectangleShape),
+                typeof(RolledTeeShape),
+                typeof(RolledTubeShape),
+                typeof(RolledZeeShape),
+                typeof(SpandrelShape),
+                typeof(TaperedTeeShape),
+                typeof(TrapezoidShape)
              };
         }
     }

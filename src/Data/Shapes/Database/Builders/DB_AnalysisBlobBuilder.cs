@@ -84,6 +84,15 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         }
 
 
+        public DB_AnalysisBlobBuilder(DB_AnalysisBlob shape)
+            : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.I1, shape.I2, shape.J ?? 0,
+                  shape.S1Plus, shape.S1Minus, shape.S2Plus, shape.S2Minus, shape.ShearArea1, shape.ShearArea2, shape.PrincipalAngle)
+        {
+            J = shape.J;
+            mOutlines = Enumerable.Range(0, shape.Outlines).Select(i => shape.Outline(i).Select(a => new Arc2D(a)).ToList()).ToList();
+            mHoles = Enumerable.Range(0, shape.Holes).Select(i => shape.Hole(i).Select(a => new Arc2D(a)).ToList()).ToList();
+        }
+
         public IXRARIX.Core.Utility.Return<DB_AnalysisBlob> ToAnalysisBlob()
         {
             // TryBuild turns construction failures into the Return error instead of throwing.

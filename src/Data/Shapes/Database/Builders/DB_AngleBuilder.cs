@@ -53,6 +53,28 @@ namespace IXRARIX.Data.Shapes.Database.Builders
          EdgeFillet = edgeFillet;
       }
 
+      /// <summary>
+      /// An angle given by its five dimensions; its section properties are calculated from them.
+      /// </summary>
+      public DB_AngleBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double depth, double width, double thickness, double centerFillet, double edgeFillet)
+         : base(name, isCustom, database, dbCategory, defaultMaterial)
+      {
+         Depth = depth;
+         Width = width;
+         Thickness = thickness;
+         CenterFillet = centerFillet;
+         EdgeFillet = edgeFillet;
+         CalculateProperties();
+      }
+
+      public DB_AngleBuilder(DB_Angle shape)
+         : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0, shape.ShearArea1, shape.ShearArea2, shape.I2,
+            shape.Width, shape.Depth, shape.CentroidX, shape.CentroidY, shape.Cw ?? 0, shape.PrincipalAngle, shape.Zx, shape.Zy, shape.Thickness, shape.Kdes, shape.CenterFillet, shape.EdgeFillet)
+      {
+         J = shape.J;
+         Cw = shape.Cw;
+      }
+
       public Return<DB_Angle> ToAngle()
       {
          // J and Cw are nullable here and are passed through CheckJ and CheckCw before DB_Angle is

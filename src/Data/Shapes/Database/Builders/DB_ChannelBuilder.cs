@@ -165,6 +165,34 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         }
 
         /// <summary>
+        /// A channel given by its seven dimensions; its section properties are calculated from
+        /// them. The default is a C10X15.3 with its average flange thickness.
+        /// </summary>
+        public DB_ChannelBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double depth, double width, double webThickness,
+            double flangeCenterThickness, double flangeEdgeThickness, double centerFillet, double edgeFillet) : base(name, isCustom, database, dbCategory, defaultMaterial)
+        {
+            Depth = depth;
+            Width = width;
+            WebThickness = webThickness;
+            FlangeCenterThickness = flangeCenterThickness;
+            FlangeEdgeThickness = flangeEdgeThickness;
+            CenterFillet = centerFillet;
+            EdgeFillet = edgeFillet;
+            CalculateProperties();
+        }
+
+        public DB_ChannelBuilder() : this("C10X15.3", true, "user", "C", "ASTM A36", 10.0, 2.6, 0.24, 0.436, 0.436, 0, 0) { }
+
+        public DB_ChannelBuilder(DB_Channel shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0,
+            shape.ShearArea1, shape.ShearArea2, shape.ShearCenterX ?? 0, shape.Width, shape.Depth, shape.CentroidX, shape.Cw ?? 0, shape.Zx, shape.Zy, shape.FlangeThickness, shape.WebThickness,
+            shape.Kdes, shape.Wno, shape.SwMax, shape.FlangeCenterThickness, shape.FlangeEdgeThickness, shape.CenterFillet, shape.EdgeFillet)
+        {
+            J = shape.J;
+            ShearCenterX = shape.ShearCenterX;
+            Cw = shape.Cw;
+        }
+
+        /// <summary>
         /// J, ShearCenterX and Cw are nullable here and pass through the check helpers before
         /// reaching DB_Channel. Wno and SwMax are passed on as they are and may stay null.
         /// </summary>

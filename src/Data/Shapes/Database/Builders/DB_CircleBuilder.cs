@@ -49,6 +49,12 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             ShearArea2  =  sa2;
             Diameter    =  diameter;
         }
+        public DB_CircleBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double diameter)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, 0, 0, diameter)
+        {}
+        public DB_CircleBuilder(DB_Circle shape)
+            : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.ShearArea1, shape.ShearArea2, shape.Diameter)
+        {}
         #endregion
         #region Methods
         public Return<DB_Circle> ToCircle()
@@ -172,8 +178,6 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 
                 double d    = l[0];
 
-                // This constructor call passes six arguments, and the only constructor shown takes
-                // eight.
                 return new DB_CircleBuilder(name, true, database, category, "ASTM A36", d).ToCircle();
             });
         }

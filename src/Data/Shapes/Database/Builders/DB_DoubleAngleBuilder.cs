@@ -256,6 +256,34 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         }
 
         /// <summary>
+        /// A double angle given by its dimensions, Ro, J and Cw, as the text form holds them; the
+        /// other section properties are calculated from the dimensions.
+        /// </summary>
+        public DB_DoubleAngleBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial,
+                                     double depth, double width, double thickness, double centerFillet, double edgeFillet, double spacing, double ro, double j, double cw)
+             : base(name, isCustom, database, dbCategory, defaultMaterial)
+        {
+            Depth = depth;
+            Width = width;
+            Thickness = thickness;
+            CenterFillet = centerFillet;
+            EdgeFillet = edgeFillet;
+            Spacing = spacing;
+            CalculateProperties();
+            Ro = ro;
+            J = j;
+            Cw = cw;
+        }
+
+        public DB_DoubleAngleBuilder(DB_DoubleAngle shape)
+            : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0, shape.ShearArea1, shape.ShearArea2,
+                  shape.Width, shape.Depth, shape.CentroidY, shape.Cw ?? 0, shape.Ro ?? 0, shape.Zx, shape.Zy, shape.Thickness, shape.Spacing, shape.CenterFillet, shape.EdgeFillet)
+        {
+            J = shape.J;
+            Cw = shape.Cw;
+        }
+
+        /// <summary>
         /// The build runs inside TryBuild, so a failure in the DB_DoubleAngle constructor comes
         /// back as an error in the Return instead of being thrown.
         /// </summary>

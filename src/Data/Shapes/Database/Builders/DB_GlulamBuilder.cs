@@ -13,6 +13,20 @@ namespace IXRARIX.Data.Shapes.Database.Builders
     {
         public DB_GlulamBuilder() : this("Glulam Default", true, "user", "Glulam (Southern Pine)", "16F-1.3E", 3.5, 5.5, 48.591667, 9.507613, 0, 0, 4) { }
 
+        public DB_GlulamBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double j, double? cw, double sa1, double sa2, int laminations)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, sa1, sa2)
+        {
+            Laminations = laminations;
+        }
+
+        public DB_GlulamBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double j, double? cw, int laminations)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, 0, 0, laminations) { }
+
+        public DB_GlulamBuilder(DB_Glulam shape) : base(shape)
+        {
+            Laminations = shape.Laminations;
+        }
+
         public Return<DB_Glulam> ToGlulam() => TryBuild<DB_Glulam>(() => new DB_Glulam(Name, IsCustom, Database, DbCategory, DefaultMaterial, Width, Depth, CheckJ(J), CheckCw(Cw), ShearArea1, ShearArea2, Laminations));
 
         public override Return<DB_Base> ToShape() => ToBase(ToGlulam());

@@ -38,6 +38,40 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         }
 
         /// <summary>
+        /// The default is the AISC W16x31.
+        /// </summary>
+        public DB_IShapeBuilder()
+            : this("W16X31", true, "user", "W", "ASTM A992 Grade 50", 9.13, 375, 12.4, 0.461, 0, 0, 5.53, 15.9, 739, 0.44, 0.275, 54.0, 7.03, 0.747, null, null, 0.44, 0.44, 0.307, 0)
+        {
+        }
+
+        /// <summary>
+        /// A shape given by its seven dimensions; its section properties are calculated from them.
+        /// </summary>
+        public DB_IShapeBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double depth, double width, double webThickness,
+            double flangeCenterThickness, double flangeEdgeThickness, double centerFillet, double edgeFillet)
+            : base(name, isCustom, database, dbCategory, defaultMaterial)
+        {
+            Depth = depth;
+            Width = width;
+            WebThickness = webThickness;
+            FlangeCenterThickness = flangeCenterThickness;
+            FlangeEdgeThickness = flangeEdgeThickness;
+            CenterFillet = centerFillet;
+            EdgeFillet = edgeFillet;
+            CalculateProperties();
+        }
+
+        public DB_IShapeBuilder(DB_IShape shape)
+            : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0, shape.ShearArea1, shape.ShearArea2,
+                  shape.Width, shape.Depth, shape.Cw ?? 0, shape.FlangeThickness, shape.WebThickness, shape.Zx, shape.Zy, shape.Kdes, shape.Wno, shape.SwMax,
+                  shape.FlangeCenterThickness, shape.FlangeEdgeThickness, shape.CenterFillet, shape.EdgeFillet)
+        {
+            J = shape.J;
+            Cw = shape.Cw;
+        }
+
+        /// <summary>
         /// J and Cw are nullable here and are passed through CheckJ and CheckCw before the shape is
         /// built.
         /// </summary>

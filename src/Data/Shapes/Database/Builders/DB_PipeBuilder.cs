@@ -33,6 +33,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 			OuterDiameter = outerDiameter;
 		}
 
+		public DB_PipeBuilder(DB_Pipe shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.ShearArea1, shape.ShearArea2, shape.Thickness, shape.OuterDiameter) { }
+
 		public Return<DB_Pipe> ToPipe()
 		{
 			return TryBuild(delegate ()

@@ -26,6 +26,11 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 			NominalDiameter = nominalDiameter;
 		}
 
+		public DB_PostBuilder(DB_Post shape) : base(shape)
+		{
+			NominalDiameter = shape.NominalDiameter;
+		}
+
 		public Return<DB_Post> ToPost()
 		{
 			return TryBuild(delegate ()

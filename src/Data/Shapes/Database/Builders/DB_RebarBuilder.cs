@@ -25,6 +25,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		public DB_RebarBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double sa1, double sa2, double diameter) :
 			base(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, diameter) { }
 
+		public DB_RebarBuilder(DB_Rebar shape) : base(shape) { }
+
 		public Return<DB_Rebar> ToRebar()
 		{
 			return TryBuild(delegate ()

@@ -35,6 +35,13 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		}
 
 		/// <summary>
+		/// The default is a 2 by 6 nominal (1.5 by 5.5) solid rectangle.
+		/// </summary>
+		public DB_RectangleBuilder() : this("Rectangle Default", true, "user", "Rectangle", "ASTM A36", 1.5, 5.5, new RectangleShape(5.5, 1.5).J ?? 0, null, 0, 0) { }
+
+		public DB_RectangleBuilder(DB_Rectangle shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Width, shape.Depth, shape.J ?? 0, shape.Cw, shape.ShearArea1, shape.ShearArea2) { }
+
+		/// <summary>
 		/// Builds inside TryBuild, so a constructor failure comes back in the Return and is not
 		/// thrown. J is passed through CheckJ before it reaches the shape.
 		/// </summary>

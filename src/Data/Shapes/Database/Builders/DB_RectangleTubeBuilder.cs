@@ -16,6 +16,19 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		{ Area = a; Ix = ix; Iy = iy; J = j; ShearArea1 = sa1; ShearArea2 = sa2; Width = width; Depth = depth; this.Cw = cw; Zx = zx; Zy = zy; Thickness = thickness; C = c; B_t = b_t; Ht_t = ht_t; InsideFillet = insideFillet; OutsideFillet = outsideFillet; }
 
 		/// <summary>
+		/// A tube given by its dimensions; its section properties are calculated from them. The
+		/// default is an HSS8X4X1/4 (design wall 0.233, inside corner radius t, outside 2t).
+		/// </summary>
+		public DB_RectangleTubeBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double thickness, double insideFillet, double outsideFillet) : base(name, isCustom, database, dbCategory, defaultMaterial)
+		{ Width = width; Depth = depth; Thickness = thickness; InsideFillet = insideFillet; OutsideFillet = outsideFillet; CalculateProperties(); }
+
+		public DB_RectangleTubeBuilder() : this("HSS8X4X1/4", true, "user", "HSS Rectangular", "ASTM A500 Grade B (Fy = 46ksi)", 4, 8, 0.233, 0.233, 0.466) { }
+
+		public DB_RectangleTubeBuilder(DB_RectangularTube shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0, shape.ShearArea1, shape.ShearArea2,
+			shape.Width, shape.Depth, shape.Cw, shape.Zx, shape.Zy, shape.Thickness, shape.C, shape.B_t, shape.Ht_t, shape.InsideFillet, shape.OutsideFillet)
+		{ J = shape.J; }
+
+		/// <summary>
 		/// Only J goes through CheckJ here; Cw is passed on as is and may be null.
 		/// </summary>
 		public Return<DB_RectangularTube> ToRectangularTube() { return TryBuild(() => new DB_RectangularTube(Name, IsCustom, Database, DbCategory, DefaultMaterial, Area, Ix, Iy, CheckJ(J), ShearArea1, ShearArea2, Width, Depth, Cw, Zx, Zy, Thickness, C, B_t, Ht_t, InsideFillet, OutsideFillet)); }

@@ -18,6 +18,9 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 
 		public DB_RodBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, string type, double sa1, double sa2, double diameter) : base(name, isCustom, database, dbCategory, defaultMaterial, sa1, sa2, diameter) { this.Type = type; }
 
+		public DB_RodBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, string type, double diameter) : this(name, isCustom, database, dbCategory, defaultMaterial, type, 0, 0, diameter) { }
+		public DB_RodBuilder(DB_Rod shape) : base(shape) { Type = shape.Type; }
+
 		public Return<DB_Rod> ToRod() { return TryBuild(() => new DB_Rod(Name, IsCustom, Database, DbCategory, DefaultMaterial, ShearArea1, ShearArea2, Diameter, Type)); }
 
 		public override Return<DB_Base> ToShape() { return ToBase<DB_Rod>(ToRod()); }

@@ -19,6 +19,20 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         public DB_SCLBuilder() : this("Default SCL", true, "User", "PSL 2.0E", "TimberStrand LSL 1.3E (Bm/Clm)",
             3.5, 9.25, 1.024, 102.18542, 132.05942, 0, 0) { }
 
+        public DB_SCLBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double cv, double j, double? cw, double sa1, double sa2)
+            : base(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, sa1, sa2)
+        {
+            Cv = cv;
+        }
+
+        public DB_SCLBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double cv, double j, double? cw)
+            : this(name, isCustom, database, dbCategory, defaultMaterial, width, depth, cv, j, cw, 0, 0) { }
+
+        public DB_SCLBuilder(DB_SCL shape) : base(shape)
+        {
+            Cv = shape.Cv;
+        }
+
         public IXRARIX.Core.Utility.Return<DB_SCL> ToSCL()
         {
             return TryBuild<DB_SCL>(() => new DB_SCL(this.Name, this.IsCustom, this.Database, this.DbCategory, this.DefaultMaterial, this.Width, this.Depth, this.Cv, CheckJ(this.J), CheckCw(this.Cw), this.ShearArea1, this.ShearArea2));

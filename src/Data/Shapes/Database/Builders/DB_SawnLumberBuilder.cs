@@ -22,6 +22,22 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		/// J and Cw pass through CheckJ and CheckCw before construction; any failure in the
 		/// constructor comes back inside the Return rather than being thrown.
 		/// </summary>
+		public DB_SawnLumberBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double nominalWidth, double nominalDepth, double j, double? cw, double sa1, double sa2)
+			: base(name, isCustom, database, dbCategory, defaultMaterial, width, depth, j, cw, sa1, sa2)
+		{
+			NominalWidth = nominalWidth;
+			NominalDepth = nominalDepth;
+		}
+
+		public DB_SawnLumberBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double nominalWidth, double nominalDepth, double j, double? cw)
+			: this(name, isCustom, database, dbCategory, defaultMaterial, width, depth, nominalWidth, nominalDepth, j, cw, 0, 0) { }
+
+		public DB_SawnLumberBuilder(DB_SawnLumber shape) : base(shape)
+		{
+			NominalWidth = shape.NominalWidth;
+			NominalDepth = shape.NominalDepth;
+		}
+
 		public Return<DB_SawnLumber> ToSawnLumber() { return TryBuild(() => new DB_SawnLumber(Name, IsCustom, Database, DbCategory, DefaultMaterial, Width, Depth, NominalWidth, NominalDepth, CheckJ(J), CheckCw(Cw), ShearArea1, ShearArea2)); }
 
 		public override Return<DB_Base> ToShape() { return ToBase<DB_SawnLumber>(ToSawnLumber()); }

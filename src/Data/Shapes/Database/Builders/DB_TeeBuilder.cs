@@ -46,6 +46,33 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             this.WebFillet = webFillet;
         }
 
+        /// <summary>
+        /// A tee given by the nine dimensions of its text form; its section properties are
+        /// calculated from them.
+        /// </summary>
+        public DB_TeeBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double depth, double width, double topWebThickness, double bottomWebThickness,
+            double flangeCenterThickness, double flangeEdgeThickness, double centerFillet, double flangeFillet, double webFillet) : base(name, isCustom, database, dbCategory, defaultMaterial)
+        {
+            this.Depth = depth;
+            this.Width = width;
+            this.TopWebThickness = topWebThickness;
+            this.BottomWebThickness = bottomWebThickness;
+            this.FlangeCenterThickness = flangeCenterThickness;
+            this.FlangeEdgeThickness = flangeEdgeThickness;
+            this.CenterFillet = centerFillet;
+            this.FlangeFillet = flangeFillet;
+            this.WebFillet = webFillet;
+            CalculateProperties();
+        }
+
+        public DB_TeeBuilder(DB_Tee shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0,
+            shape.ShearArea1, shape.ShearArea2, shape.Width, shape.Depth, shape.CentroidY, shape.Cw ?? 0, shape.Zx, shape.Zy, shape.Kdes, shape.FlangeThickness, shape.FlangeCenterThickness,
+            shape.FlangeEdgeThickness, shape.TopWebThickness, shape.BottomWebThickness, shape.CenterFillet, shape.FlangeFillet, shape.WebFillet)
+        {
+            this.J = shape.J;
+            this.Cw = shape.Cw;
+        }
+
         public IXRARIX.Core.Utility.Return<DB_Tee> ToTee()
         {
             // J and Cw are nullable here; CheckJ and CheckCw turn them into whatever the shape
@@ -147,10 +174,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
                 if (TryList.Error != null) return TryList.Error;
                 var list = TryList.Item;
 
-                // These nine values land in the constructor's first nine numeric slots (Area, Ix,
-                // Iy, J, ShearArea1, ShearArea2, Width, Depth, CentroidY), not in the dimension
-                // properties that StringFromBuilder writes out, so a row written and parsed back
-                // does not keep its meaning.
+                // The nine values are the dimensions that StringFromBuilder writes out.
                 return new DB_TeeBuilder(name, true, database, category, "ASTM A992 Grade 50", list[0], list[1], list[2], list[3], list[4], list[5], list[6], list[7], list[8]).ToTee();
             });
         }

@@ -34,6 +34,12 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             FlangeThickness = flangeThickness;
             AngleLegLength = angleLegLength;
         }
+        public DB_VirtualJoistGirderBuilder(DB_VirtualJoistGirder shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy,
+            shape.J ?? 0, shape.SxPlus, shape.SyPlus, shape.Width, shape.Depth, shape.Cw ?? 0, shape.FlangeThickness, shape.AngleLegLength)
+        {
+            J = shape.J;
+            Cw = shape.Cw;
+        }
         /// <summary>
         /// Only the plus-side moduli reach the finished shape. J and Cw pass through CheckJ and
         /// CheckCw because both can be null here. TryBuild wraps construction in a Return rather

@@ -47,6 +47,30 @@ namespace IXRARIX.Data.Shapes.Database.Builders
         }
 
         /// <summary>
+        /// A zee given by the five dimensions of its text form; its section properties are
+        /// calculated from them.
+        /// </summary>
+        public DB_ZeeBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial,
+            double depth, double flangeWidth, double thickness, double edgeFillet, double centerFillet)
+        : base(name, isCustom, database, dbCategory, defaultMaterial)
+        {
+            Depth = depth;
+            FlangeWidth = flangeWidth;
+            FlangeThickness = thickness;
+            EdgeFillet = edgeFillet;
+            CenterFillet = centerFillet;
+            CalculateProperties();
+        }
+
+        public DB_ZeeBuilder(DB_Zee shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0,
+            shape.ShearArea1, shape.ShearArea2, shape.I2, shape.Depth, shape.Cw ?? 0, shape.PrincipalAngle, shape.Zx, shape.Zy, shape.FlangeThickness, shape.Kdes, shape.FlangeWidth,
+            shape.CenterFillet, shape.EdgeFillet)
+        {
+            J = shape.J;
+            Cw = shape.Cw;
+        }
+
+        /// <summary>
         /// J and Cw are nullable on the builder and pass through CheckJ and CheckCw before the
         /// immutable DB_Zee is constructed. Any failure is captured by TryBuild instead of being
         /// thrown.
