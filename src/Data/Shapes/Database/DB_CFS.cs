@@ -98,6 +98,19 @@ namespace IXRARIX.Data.Shapes.Database
 
 		private readonly string _cfsPath;
 
+		public DB_CFS(string name, bool isCustom, string database, string dbCategory, string cfsPath, double area, double i1, double i2, double j,
+			double s1Plus, double s1Minus, double s2Plus, double s2Minus, double principalAngle, IEnumerable<IEnumerable<IArc2D>> geometry)
+			: base(name, isCustom, database, dbCategory, DefaultCFSMaterial, area, i1, i2, j, principalAngle, null, s1Plus, s1Minus, s2Plus, s2Minus, 0, 0)
+		{
+			_cfsPath = cfsPath;
+			mTotalGeometry = BuildGeometry(geometry);
+			mGeometry = LazyGeometry();
+
+			string error = IsValid();
+			if (error != null)
+				throw new IXRARIXException(error);
+		}
+
 		public override string IsValid()
 		{
 			var validResult = base.IsValid();

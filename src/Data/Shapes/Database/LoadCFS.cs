@@ -41,7 +41,7 @@ namespace IXRARIX.Data.Shapes.Database {
 
                 database.AddCategory(group.Name,
                                      group.Sections.Select(BuildShape).ToList(),
-                                     category: null,
+                                     imagePath: null,
                                      typeof(DB_CFS));
 
                 return database;
@@ -300,9 +300,11 @@ namespace IXRARIX.Data.Shapes.Database {
         /// <summary>
         /// A positive sweep angle means anticlockwise.
         /// </summary>
-        private static Arc2D BuildArc(ISimpleArc2D a) => new Arc2D(a.StartPoint.ToPoint3D(), a.EndPoint.ToPoint3D(), a.CenterPoint.ToPoint3D(), a.SweepAngle > 0 ? Sweep.AntiClockwise : Sweep.Clockwise);
+        private static Arc2D BuildArc(ISimpleArc2D a) => new Arc2D(a.StartPoint.ToPoint3D(), a.EndPoint.ToPoint3D(), a.CenterPoint.ToPoint3D(), a.SweepAngle > 0 ? Sweep.CounterClockwise : Sweep.Clockwise);
         private static bool HasLength(this ISimpleArc2D a) => !LoadCFS.SameLocation(a.StartPoint.ToPoint3D(), a.EndPoint.ToPoint3D());
         private static bool SameLocation(IPoint3D p1, IPoint3D p2) => p1.IsClose(p2, 1e-05);
+        private static bool IsSameLocation(this Arc2D a, Arc2D b) => (LoadCFS.SameLocation(a.StartPoint, b.StartPoint) && LoadCFS.SameLocation(a.EndPoint, b.EndPoint))
+            || (LoadCFS.SameLocation(a.StartPoint, b.EndPoint) && LoadCFS.SameLocation(a.EndPoint, b.StartPoint));
         private static Point3D ToPoint3D(this ISimplePoint p) => new Point3D(p.X, p.Y);
         private static bool IsLine(double sweepAngle) => sweepAngle.IsZero();
 
@@ -361,11 +363,11 @@ namespace IXRARIX.Data.Shapes.Database {
                         my: check.My,
                         dx: check.Dx,
                         dy: check.Dy,
-                        mxvy: check.MxVy,
-                        myvx: check.MyVx,
-                        pmxmy1: check.PMxMy1,
-                        pmxmy2: check.PMxMy2,
-                        flags: LoadCFS.FlagNotes(check.Flags),
+                        mxVy: check.MxVy,
+                        myVx: check.MyVx,
+                        pMxMy1: check.PMxMy1,
+                        pMxMy2: check.PMxMy2,
+                        warnings: LoadCFS.FlagNotes(check.Flags),
                         trace: check.Trace);
                 }
                 catch (Exception e) {

@@ -1,6 +1,3 @@
-using IXRARIX.CFS14.DTO;
-using IXRARIX.CFS14.FromCFS;
-using IXRARIX.CFS14.ToCFS;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
@@ -40,6 +37,22 @@ namespace IXRARIX.Data.Shapes.Database.Builders
       arcs.Add( new Arc2D( b, c ) );
       arcs.Add( new Arc2D( c, a ) );
       mGeometry.Add( arcs );
+    }
+
+    public DB_CFSBuilder( DB_CFS shape )
+        : base( shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial )
+    {
+      CFSPath = shape.CFSPath;
+      Area = shape.Area;
+      I1 = shape.I1;
+      I2 = shape.I2;
+      J = shape.J;
+      S1Plus = shape.S1Plus;
+      S1Minus = shape.S1Minus;
+      S2Plus = shape.S2Plus;
+      S2Minus = shape.S2Minus;
+      PrincipalAngle = shape.PrincipalAngle;
+      mGeometry = shape.TotalGeometry.Select( part => part.Select( a => new Arc2D( a ) ).ToList() ).ToList();
     }
 
     public Return<DB_CFS> ToCFS()
