@@ -114,6 +114,24 @@ namespace IXRARIX.Core.Geometry
 			return TryConstructPolygon(corners);
 		}
 
+		/// <summary>
+		/// As TryConstructPolygon3D, and null as well when two neighbouring corners are within
+		/// closeTolerance (when given) of each other.
+		/// </summary>
+		public static Polygon3D TryConstructPolygon3D(IEnumerable<IPoint3D> corners, double? closeTolerance)
+		{
+			var polygon = TryConstructPolygon(corners);
+			if (polygon == null || closeTolerance == null)
+				return polygon;
+			var c = polygon.mCorners;
+			for (int i = 0; i < c.Count; i++)
+			{
+				if (c[i].DistanceTo(c[(i + 1) % c.Count]) <= closeTolerance.Value)
+					return null;
+			}
+			return polygon;
+		}
+
 		public static Polygon3D TryConstructRectangle(double xmin, double xmax, double ymin, double ymax)
 		{
 			return TryConstructPolygon(new IPoint3D[]
@@ -626,7 +644,7 @@ namespace IXRARIX.Core.Geometry
 		/// The ratios (0 at the start, 1 at the end) along the line where it crosses the boundary,
 		/// in ascending order and without repeats.
 		/// </summary>
-		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides)
+		public List<double> GetAllBoundaryCrossings(ILine3D line, bool includeSides = true)
 		{
 			var ratios = new List<double>();
 			double tol = CloseTolerance;
@@ -669,6 +687,19 @@ namespace IXRARIX.Core.Geometry
 					return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// The axis aligned box around the corners.
+		/// </summary>
+		public IBox3D Bounds => this.GetBounds();
+
+		/// <summary>
+		/// True when the polygons touch or share area (see Overlaps).
+		/// </summary>
+		public bool Intersects(IPolygon3D polygon)
+		{
+			return Overlaps(polygon);
 		}
 
 		/// <summary>
