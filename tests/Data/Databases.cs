@@ -1,6 +1,7 @@
 using IXRARIX.Core.Units;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Materials;
+using IXRARIX.Data.Shapes.Database;
 using Xunit;
 
 namespace ConcreteBending.Tests.Data
@@ -30,6 +31,15 @@ namespace ConcreteBending.Tests.Data
 			{
 				if (!Unit.SystemIsInitialized)
 					Assert.DoesNotContain(Unit.InitializeUnitsStystem(), e => e.ProgramNeedsToClose);
+			}
+		}
+
+		public static void LoadShapes()
+		{
+			lock (mLock)
+			{
+				if (!ShapeDatabase.HasBeenLoaded)
+					Assert.Empty(ShapeDatabase.LoadDatabase());
 			}
 		}
 

@@ -17,12 +17,12 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 
 		/// <summary>
 		/// A tube given by its dimensions; its section properties are calculated from them. The
-		/// default is an HSS8X4X1/4 (design wall 0.233, inside corner radius t, outside 2t).
+		/// default is an HSS8X4X.250 (design wall 0.233, inside corner radius t, outside 2t).
 		/// </summary>
 		public DB_RectangleTubeBuilder(string name, bool isCustom, string database, string dbCategory, string defaultMaterial, double width, double depth, double thickness, double insideFillet, double outsideFillet) : base(name, isCustom, database, dbCategory, defaultMaterial)
 		{ Width = width; Depth = depth; Thickness = thickness; InsideFillet = insideFillet; OutsideFillet = outsideFillet; CalculateProperties(); }
 
-		public DB_RectangleTubeBuilder() : this("HSS8X4X1/4", true, "user", "HSS Rectangular", "ASTM A500 Grade B (Fy = 46ksi)", 4, 8, 0.233, 0.233, 0.466) { }
+		public DB_RectangleTubeBuilder() : this("HSS8X4X.250", true, "user", "HSS Rectangular", "ASTM A500 Grade B (Fy = 46ksi)", 4, 8, 0.233, 0.233, 0.466) { }
 
 		public DB_RectangleTubeBuilder(DB_RectangularTube shape) : this(shape.Name, shape.IsCustom, shape.Database, shape.DB_ShapeCategory, shape.DefaultMaterial, shape.Area, shape.Ix, shape.Iy, shape.J ?? 0, shape.ShearArea1, shape.ShearArea2,
 			shape.Width, shape.Depth, shape.Cw, shape.Zx, shape.Zy, shape.Thickness, shape.C, shape.B_t, shape.Ht_t, shape.InsideFillet, shape.OutsideFillet)
