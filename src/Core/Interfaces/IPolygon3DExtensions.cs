@@ -96,14 +96,20 @@ namespace IXRARIX.Core.Interfaces
 		}
 
 		/// <summary>
-		/// The points where the line segment crosses or touches the boundary, from its start to its
-		/// end.
+		/// The pieces of the line segment that lie inside the polygon or on its sides, from its
+		/// start to its end.
 		/// </summary>
-		public static IEnumerable<IPoint3D> Intersect(this IPolygon3D polygon, ILine3D line)
+		public static IEnumerable<ILine3D> Intersect(this IPolygon3D polygon, ILine3D line)
 		{
-			return polygon.GetAllBoundaryCrossings(line, true)
-				.Where(r => r >= -DoubleUtility.Tolerance && r <= 1 + DoubleUtility.Tolerance)
-				.Select(r => (IPoint3D)line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r));
+			var ratios = polygon.GetAllBoundaryCrossings(line, true)
+				.Where(r => r > DoubleUtility.Tolerance && r < 1 - DoubleUtility.Tolerance)
+				.Prepend(0.0).Append(1.0).ToList();
+			IPoint3D At(double r) => line.StartPoint.WithAdd(line.X * r, line.Y * r, line.Z * r);
+			for (int i = 1; i < ratios.Count; i++)
+			{
+				if (polygon.IsPointContained(At((ratios[i - 1] + ratios[i]) / 2), true))
+					yield return new Line3D(At(ratios[i - 1]), At(ratios[i]));
+			}
 		}
 
 		/// <summary>

@@ -29,8 +29,8 @@ public static class Utilities
     {
         if (boundary        is null) return false;
         if (punchingPerimeter is null) return false;
-        // A single crossing side does not count; the boundary must cross at least two sides of the
-        // simplified perimeter.
+        // A single side does not count; at least two sides of the simplified perimeter must lie
+        // at least partly inside the boundary.
         return punchingPerimeter.Simplify().Sides.Count(side => boundary.Intersect(side).Any()) > 1;
     }
 }
