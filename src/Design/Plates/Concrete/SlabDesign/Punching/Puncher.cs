@@ -15,7 +15,7 @@ namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching {
         private readonly double? mOffsetOverride;
         private readonly PunchingReinforcement mReinforcement;
 
-        public Puncher( string name, int iD, IPoint3D location, bool aboveSlab, double? offsetOverride,
+        public Puncher( string name, int iD, IPoint3D location, bool aboveSlab, double? criticalSectionOffsetFromLoadPoint,
                         PunchingReinforcement reinforcement, IPolygon3D outline, double? aspectRatio ) {
             // These are debugging assertions on the inputs. The fields below assume a non-null
             // location and outline.
@@ -28,7 +28,7 @@ namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching {
             // geometry can change afterwards without affecting this puncher.
             mLocation = location.ToImmutable();
             mAboveSlab = aboveSlab;
-            mOffsetOverride = offsetOverride;
+            mOffsetOverride = criticalSectionOffsetFromLoadPoint;
             mReinforcement = reinforcement;
             mOutline = new Core.Geometry.Polygon3D( outline );
             mAspectRatio = aspectRatio;
