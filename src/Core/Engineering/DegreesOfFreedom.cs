@@ -82,6 +82,23 @@ namespace IXRARIX.Core.Engineering
 		}
 
 		/// <summary>
+		/// True when the support fixes, in translation or rotation, every global axis that the
+		/// direction has a share of (beyond the tolerance of its unit vector).
+		/// </summary>
+		public static bool IsSupportedIn(this SupportDOFs support, IVector3D direction, DOFType type, double tolerance)
+		{
+			double length = Math.Sqrt(direction.X * direction.X + direction.Y * direction.Y + direction.Z * direction.Z);
+			double[] shares = { direction.X / length, direction.Y / length, direction.Z / length };
+			GlobalDOF first = type == DOFType.Rotation ? GlobalDOF.RX : GlobalDOF.DX;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(shares[i]) > tolerance && (support & GlobalToSupport(first + i)) == 0)
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// The single degree of freedom of a one-bit support flag.
 		/// </summary>
 		public static GlobalDOF SupportToGlobal(SupportDOFs support)

@@ -152,7 +152,7 @@ namespace IXRARIX.Design.Members.KFactors
 
         private static bool IsReleased(KMember member, bool isStart, bool isWeak)
         {
-            return member.Releases.IsReleased(isStart ? EndReleases.Start : EndReleases.End, isWeak ? GlobalDOF.Ry : GlobalDOF.Rz);
+            return member.Releases.IsReleased(isStart ? 0 : 1, isWeak ? GlobalDOF.RY : GlobalDOF.RZ);
         }
 
         /// <summary>
