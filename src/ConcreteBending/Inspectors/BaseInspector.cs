@@ -6,9 +6,8 @@ using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.ConcreteBending.Management.ViewModels.Model;
 using IXRARIX.Data;
 using IXRARIX.UI.Inspector;
-using IxrarixProperty = IXRARIX.Core.Pipeline.IXRARIXProperty;
 using Change = IXRARIX.ConcreteBending.Data.Change;
-using ChangeType = IXRARIX.ConcreteBending.Data.ChangeType;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 namespace IXRARIX.ConcreteBending.Inspectors
 {
