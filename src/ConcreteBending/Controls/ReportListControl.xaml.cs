@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Inspector;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;

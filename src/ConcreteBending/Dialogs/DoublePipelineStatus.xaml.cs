@@ -1,6 +1,7 @@
 using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data.Pipeline.DoublePipeline;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Utility;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,6 @@
 using IXRARIX.ConcreteBending.Data.Reporting;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data.Report;
 using System;

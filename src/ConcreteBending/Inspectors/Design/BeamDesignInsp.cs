@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using IXRARIX.ConcreteBending.Data.Design.Beams;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
 using IXRARIX.UI.Dialogs;

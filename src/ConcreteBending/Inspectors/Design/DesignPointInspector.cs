@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Design;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;

@@ -3,6 +3,7 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Filters;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Management.ViewModels.Results;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;

@@ -8,6 +8,7 @@ using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Filters;
 using static IXRARIX.ConcreteBending.Management.CB;
+using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Data.Load;
 using IXRARIX.UI.Graphics;
 
