@@ -7,6 +7,7 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
 using static IXRARIX.ConcreteBending.Filters.ModelFilter;
+using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;

@@ -15,6 +15,7 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.UI.Utilities;
 using Point3D = System.Windows.Media.Media3D.Point3D;
+using GeometryUtility = IXRARIX.UI.Utilities.PointUtility;
 
 namespace IXRARIX.ConcreteBending.Graphics
 {

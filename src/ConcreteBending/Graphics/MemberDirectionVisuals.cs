@@ -5,6 +5,7 @@ using Ab3d.Meshes;
 using IXRARIX.ConcreteBending.Controls;
 using IXRARIX.ConcreteBending.Data;
 using static IXRARIX.ConcreteBending.Filters.ModelFilter;
+using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Interfaces;

@@ -21,6 +21,7 @@ using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Units;
 using static IXRARIX.ConcreteBending.Filters.ResultFilter;
+using IXRARIX.ConcreteBending.Filters;
 using Point3D = IXRARIX.Core.Geometry.Point3D;
 namespace IXRARIX.ConcreteBending.Graphics
 {

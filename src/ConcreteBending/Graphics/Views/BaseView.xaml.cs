@@ -18,6 +18,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using Data = IXRARIX.ConcreteBending.Data;
+using GeometryUtility = IXRARIX.UI.Utilities.PointUtility;
 
 namespace IXRARIX.ConcreteBending.Graphics.Views
 {
