@@ -1,6 +1,7 @@
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
+using IXRARIX.Core.Extensions;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Licensing;

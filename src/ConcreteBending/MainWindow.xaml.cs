@@ -1619,8 +1619,8 @@ namespace IXRARIX.ConcreteBending {
 					{
 						double max = c
 							.AsRequired(ConcretePlateDesignGraphFilter.Filter.IsTopReinforcement(), ConcretePlateDesignGraphFilter.Filter.XDirectionReinforcement())
-							.Select(i => i.Item2).MaxOrValue();
-						double ratio = c.ShearFactors.Select(i => i.Item2).MaxOrValue();
+							.Select(i => i.Item2).MaxOrZero();
+						double ratio = c.ShearFactors.Select(i => i.Item2).MaxOrZero();
 						return new ConcretePlateDesignGraphWindow.LocationResult(max, ratio);
 					}) ?? new ConcretePlateDesignGraphWindow.LocationResult(0, 0);
 				},
