@@ -226,7 +226,7 @@ namespace IXRARIX.VisualAnalysis.Data
             Change change = StartLoadChange();
             // Every member of the moving load case must belong to this model. Members from another
             // model would leave the case pointing outside the project.
-            Debugging.AssertCondition(newCase.MovingLoadMembers.All(m => m.Model == mModel), "tried to add moving load case with unknown members");
+            Debugging.AssertCondition(newCase.MovingLoadMembers.All(m => mModel.Members.Contains(m)), "tried to add moving load case with unknown members");
             mLoadManager.Add(newCase, change);
             FinishLoadChange(change);
             return change;

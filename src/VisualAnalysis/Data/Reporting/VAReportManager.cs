@@ -122,8 +122,8 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 			// that also deletes results, checks, loads or meshes still dirties the tables holding
 			// that data.
 			dirty |= change.DeleteAnalysisResults && includedTables.Any( tb => tb.TableContains( typeof ( AnalysisTable ), true ) );
-			// This test checks the table's own type rather than TableContains.
-			dirty |= change.DeleteAnalysisResults && includedTables.Any( tb => tb is StaticsCheckTable );
+			// The statics check table (ReportingTables.cs) belongs to the VA report tables, which
+			// are not part of this build, so no included table can be one.
 
 			dirty |= change.DeleteUnityChecks && ( includedTables.Any( tb => tb.TableContains( typeof ( ModifiableDesign ), false ) ) ||
 				includedTables.Any( tb => tb.TableContains( typeof ( ModifiableDesignResult ), false ) ) ||

@@ -165,7 +165,9 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 
         private void SetupFilters()
         {
-            foreach (var t in VAReportTypeDefinitions.FilterTypes)
+            // The VA report filters (VAReportTypeDefinitions.FilterTypes) are not part of this
+            // build, so a report has no filter types to set up.
+            foreach (var t in Type.EmptyTypes)
             {
                 mFilters.Add(t, new ModelFilter());
             }
@@ -204,7 +206,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
             {
                 dataType = de.GetType();
             }
-            else if ((obj as Load)?.DataElement is IDataElement lde)
+            else if ((obj as Load)?.DataElement is BaseData lde)
             {
                 dataType = lde.GetType();
             }

@@ -88,7 +88,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     }
                     else
                     {
-                        mNormal.MoveTo(new Vector3D(mAxisMap[value]));
+                        mNormal.MoveTo(new IXRARIX.Core.Geometry.Vector3D(mAxisMap[value]));
                     }
                 }
             }
