@@ -231,20 +231,20 @@ namespace IXRARIX.VisualAnalysis.Data
 
             // Shape values of the parent plate evaluated at a corner of the new triangle, so a
             // linear pressure can be resampled there; one value per parent side.
-            p.SetupPlateInterpolation(p1.X, p1.Y, p1.Z, out shapes);
+            p.SetupPlateInterpolation(p1.X, p1.Y, p1.Z, out shapes, out _);
 
             for (int i = 0; i < p.SideCount; i++)
             {
                 coeff[i, 0] = shapes[i];
             }
 
-            p.SetupPlateInterpolation(p2.X, p2.Y, p2.Z, out shapes);
+            p.SetupPlateInterpolation(p2.X, p2.Y, p2.Z, out shapes, out _);
             for (int i = 0; i < p.SideCount; i++)
             {
                 coeff[i, 1] = shapes[i];
             }
 
-            p.SetupPlateInterpolation(p3.X, p3.Y, p3.Z, out shapes);
+            p.SetupPlateInterpolation(p3.X, p3.Y, p3.Z, out shapes, out _);
             for (int i = 0; i < p.SideCount; i++)
             {
                 coeff[i, 2] = shapes[i];
@@ -626,12 +626,12 @@ namespace IXRARIX.VisualAnalysis.Data
 
         public Change MoveModel(double x, double y, double z, StructureObject.MoveMethod method, CancelTaskProgress progress)
         {
-            return ModelCommand(model => change => model.MoveObjects(x, y, z, method, progress, change));
+            return ModelCommand(model => change => model.MoveModel(x, y, z, method, progress, change));
         }
 
         public Change RotateModel(IPoint3D aboutPoint, Vector3D aboutAxis, double angle, bool onlySelection, CancelTaskProgress progress)
         {
-            return ModelCommand(model => change => model.RotateObjects(aboutPoint, aboutAxis, angle, onlySelection, progress, change));
+            return ModelCommand(model => change => model.RotateModel(aboutPoint, aboutAxis, angle, onlySelection, progress, change));
         }
 
         public Change AddNode(double x, double y, double z) => ModelCommand(m => m.AddNode, x,y,z);
