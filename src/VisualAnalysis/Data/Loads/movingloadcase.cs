@@ -196,7 +196,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
                 if (value != null)
                 {
                     // First, try to treat this as an unordered collection that can somehow be sorted into a chain.
-                    IEnumerable<Member> load = value.GetOpenChain();
+                    IEnumerable<Member> load = ChainUtilities.GetOpenChain(value);
 
                     // If that doesn't work, just use the order we were given.
                     if (load == null)

@@ -270,7 +270,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 			foreach (var originalMember in extender.OriginalMembers) {
 				// A zero or negative distance falls through to the crossing search below rather
 				// than doing nothing.
-				if (extender.Method == MemberExtender.MemberExtenderMethod.Extend_Distance && extender.ExtendDistance > 0.0) {
+				if (extender.Method == MemberExtender.MemberExtenderMethod.Distance_Specified && extender.ExtendDistance > 0.0) {
 					double extend = extender.ExtendDistance;
 					var v1 = originalMember.LocalX;
 					if (extender.ExtendBackward) {
