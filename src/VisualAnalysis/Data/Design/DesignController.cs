@@ -172,7 +172,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
             }
             else if (mInput.AnalysisResults.Any(r => r.Scale < 1))
             {
-                return new DesignResult((PipelineError)"Design checks can only proceed with fully converged results.");
+                return new DesignResult(new PipelineError("Design checks can only proceed with fully converged results."));
             }
             else
             {
@@ -1008,7 +1008,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
             private static bool LocalYAligns(IEnumerable<DesignMember> members)
             {
                 // Directions within 5 degrees of each other count as aligned.
-                return !members.Select(m => m.Member.LocalY).Varies(new EqualVectorsByDirection(ToRadians(5)));
+                return !members.Select(m => m.Member.LocalY).Varies(new EqualVectorsByDirection(5.ToRadians()));
             }
 
             // Helper method.
@@ -1757,7 +1757,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
                 {
                     // Cancellation is checked during the walk over the locations.
                     return plate.Plate.ResultLocations().CheckCancel(mCheckCancel)
-                                .Select(loc => new DemandLocation(loc, plate.Plate.Location(loc)))
+                                .Select(loc => new IXRARIX.Design.Plates.Results.DemandLocation(loc, plate.Plate.Location(loc)))
                                 .Select(loc => new CheckPoint(demands, loc));
                 }
 

@@ -115,7 +115,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
 
 		private static ImmutableVector SuggestRebarDirection(DesignPlate plate)
 		{
-			var basePlate = new DesignPlate(plate.ID, plate.Material, plate.Plate.ToImmutable());
+			var basePlate = new IXRARIX.Design.Plates.Model.DesignPlate(plate.ID, plate.Material, plate.Plate.ToImmutable());
 			// The first valid direction wins, tried in the order global X, Y, Z, then the plate's
 			// local X. First throws if none is valid.
 			return new[] { ImmutableVector.GlobalX, ImmutableVector.GlobalY, ImmutableVector.GlobalZ, plate.Plate.LocalX.ToImmutable() }
