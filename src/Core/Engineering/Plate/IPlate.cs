@@ -21,4 +21,5 @@ namespace IXRARIX.Core.Engineering.Plate
 	{
 		Node1, Node2, Node3, Node4, Centroid
 	}
+
 }

@@ -6,69 +6,45 @@ using IXRARIX.Core.Utility;
 namespace IXRARIX.Core.Engineering.Results
 {
 	/// <summary>
-	/// The results of a member that the analysis split into segments, as one member result: the
-	/// segments' locations follow each other along the member, each offset by the lengths of the
-	/// segments before it.
+	/// The results of a member that the analysis took in pieces, as one result along the whole
+	/// member: the pieces' locations one after another from the member's start, each at its
+	/// distance from that start. Where two pieces meet, both pieces' values are kept.
 	/// </summary>
-	public sealed class CombinedMemberResult : IMemberResult
+	public class CombinedMemberResult : IMemberResult
 	{
-		private readonly IReadOnlyList<IMemberResult> mParts;
-		private readonly IReadOnlyList<double> mStarts;
-		private readonly ILine3D mLocation;
-		private readonly string mName;
+		readonly IReadOnlyList<IMemberResult> mPieces;
+		readonly IReadOnlyList<double> mPieceStarts;
+		// for each combined location: which piece and which of its locations
+		readonly IReadOnlyList<(int Piece, int Location)> mIndex;
 
-		/// <param name="parts">the segments' results, in order from the member's start</param>
-		public CombinedMemberResult(IEnumerable<IMemberResult> parts, ILine3D location, string name)
+		public CombinedMemberResult(IEnumerable<IMemberResult> pieces, ILine3D member, string memberName)
 		{
-			Debugging.AssertObject(parts, "parts sent to CombinedMemberResult");
-			mParts = parts.ToList();
-			var starts = new List<double>();
-			double start = 0;
-			foreach (var part in mParts)
-			{
-				starts.Add(start);
-				start += part.Length;
-			}
-			mStarts = starts;
-			mLocation = location;
-			mName = name;
+			Debugging.AssertObject(pieces, "pieces sent to CombinedMemberResult");
+			Debugging.AssertObject(member, "member sent to CombinedMemberResult");
+			UndisplacedLocation = member;
+			MemberName = memberName;
+			mPieces = pieces.OrderBy(p => member.StartPoint.DistanceTo(p.UndisplacedLocation.StartPoint)).ToList();
+			mPieceStarts = mPieces.Select(p => member.StartPoint.DistanceTo(p.UndisplacedLocation.StartPoint)).ToList();
+			mIndex = mPieces.SelectMany((p, i) => Enumerable.Range(0, p.Locations).Select(l => (i, l))).ToList();
 		}
 
-		public string MemberName => mName;
-		public ILine3D UndisplacedLocation => mLocation;
-		public double Length => mParts.Sum(p => p.Length);
-		public int Locations => mParts.Sum(p => p.Locations);
+		public string MemberName { get; }
+		public ILine3D UndisplacedLocation { get; }
+		public double Length => UndisplacedLocation.Length;
+		public int Locations => mIndex.Count;
 
 		public double Offset(int location)
 		{
-			int part = Find(location, out int local);
-			return mStarts[part] + mParts[part].Offset(local);
+			var (piece, local) = mIndex[location];
+			return mPieceStarts[piece] + mPieces[piece].Offset(local);
 		}
 
-		public double this[MemberDisplacement type, int location] => Part(location, out int local)[type, local];
-		public double this[MemberForce type, int location] => Part(location, out int local)[type, local];
-		public double this[MemberStress type, int location] => Part(location, out int local)[type, local];
+		public double this[MemberDisplacement type, int location] => mPieces[mIndex[location].Piece][type, mIndex[location].Location];
+		public double this[MemberForce type, int location] => mPieces[mIndex[location].Piece][type, mIndex[location].Location];
+		public double this[MemberStress type, int location] => mPieces[mIndex[location].Piece][type, mIndex[location].Location];
 
-		public IWhen When(MemberDisplacement type, int location) => Part(location, out int local).When(type, local);
-		public IWhen When(MemberForce type, int location) => Part(location, out int local).When(type, local);
-		public IWhen When(MemberStress type, int location) => Part(location, out int local).When(type, local);
-
-		private IMemberResult Part(int location, out int local)
-		{
-			return mParts[Find(location, out local)];
-		}
-
-		// The segment holding the location, and the location's index within it.
-		private int Find(int location, out int local)
-		{
-			local = location;
-			for (int i = 0; i < mParts.Count; i++)
-			{
-				if (local < mParts[i].Locations)
-					return i;
-				local -= mParts[i].Locations;
-			}
-			throw new IXRARIXException("Location " + location + " is past the end of the combined member result.");
-		}
+		public IWhen When(MemberDisplacement type, int location) => mPieces[mIndex[location].Piece].When(type, mIndex[location].Location);
+		public IWhen When(MemberForce type, int location) => mPieces[mIndex[location].Piece].When(type, mIndex[location].Location);
+		public IWhen When(MemberStress type, int location) => mPieces[mIndex[location].Piece].When(type, mIndex[location].Location);
 	}
 }
