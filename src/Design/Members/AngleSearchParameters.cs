@@ -45,6 +45,8 @@ namespace IXRARIX.Design.Members
       return InternalReplace("t", range);
     }
 
+    public AngleSearchParameters(IAngle shape) : this(MakeDictionary(shape)) { }
+
     private AngleSearchParameters(ImmutableDictionary<string, Range> ranges)
       : base(ranges) { }
 

@@ -48,6 +48,8 @@ namespace IXRARIX.Design.Members
       return InternalReplace("tw", range);
     }
 
+    public ChannelSearchParameters(IChannel shape) : this(MakeDictionary(shape)) { }
+
     private ChannelSearchParameters(ImmutableDictionary<string, Range> ranges)
       : base(ranges) { }
 

@@ -24,6 +24,8 @@ namespace IXRARIX.Design.Members
       return InternalReplace("d", range);
     }
 
+    public CircleSearchParameters(ICircle shape) : this(MakeDictionary(shape)) { }
+
     private CircleSearchParameters(ImmutableDictionary<string, Range> ranges)
       : base(ranges) { }
 

@@ -26,6 +26,8 @@ namespace IXRARIX.Design.Members
 		public IShapeSearchParameters WithDepth(Range range)           => InternalReplace("d",  range);
 		public IShapeSearchParameters WithWebThickness(Range range)    => InternalReplace("tw", range);
 
+		public IShapeSearchParameters(I_IShape shape) : this(MakeDictionary(shape)) { }
+
 		private IShapeSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges) { }
 
 		/// <summary>

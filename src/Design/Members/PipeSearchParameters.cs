@@ -28,6 +28,8 @@ namespace IXRARIX.Design.Members
             return InternalReplace("t", range);
         }
 
+        public PipeSearchParameters(IPipe shape) : this(MakeDictionary(shape)) { }
+
         private PipeSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges) { }
 
         private static ImmutableDictionary<string, Range> MakeDictionary(IPipe shape)

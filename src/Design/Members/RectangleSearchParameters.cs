@@ -29,6 +29,8 @@ namespace IXRARIX.Design.Members
             return InternalReplace("b", range);
         }
 
+        public RectangleSearchParameters(IRectangle shape) : this(MakeDictionary(shape)) { }
+
         private RectangleSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges) { }
 
         private static ImmutableDictionary<string, Range> MakeDictionary(IRectangle shape)

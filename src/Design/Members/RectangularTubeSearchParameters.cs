@@ -35,6 +35,8 @@ namespace IXRARIX.Design.Members
             return InternalReplace("t", range);
         }
 
+        public RectangularTubeSearchParameters(IRectangularTube shape) : this(MakeDictionary(shape)) { }
+
         private RectangularTubeSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges) { }
 
         private static ImmutableDictionary<string, Range> MakeDictionary(IRectangularTube shape)

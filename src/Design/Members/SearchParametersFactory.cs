@@ -50,7 +50,7 @@ namespace IXRARIX.Design.Members
                 Add(typeof(AngleShape), section => new AngleSearchParameters(section as IAngle)).
                 Add(typeof(ChannelShape), section => new ChannelSearchParameters(section as IChannel)).
                 Add(typeof(CircleShape), section => new CircleSearchParameters(section as ICircle)).
-                Add(typeof(WideFlange), section => new IShapeSearchParameters(section as I_IShape)).
+                Add(typeof(IShape), section => new IShapeSearchParameters(section as I_IShape)).
                 Add(typeof(PipeShape), section => new PipeSearchParameters(section as IPipe)).
                 Add(typeof(RectangleShape), section => new RectangleSearchParameters(section as IRectangle)).
                 Add(typeof(RectangularTubeShape), section => new RectangularTubeSearchParameters(section as IRectangularTube)).
@@ -346,6 +346,8 @@ namespace IXRARIX.Design.Members
         {
             return InternalReplace("tw", range);
         }
+
+        public SpandrelSearchParameters(ISpandrel shape) : this(MakeDictionary(shape)) { }
 
         private SpandrelSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges)
         {

@@ -91,6 +91,8 @@ namespace IXRARIX.Design.Members
 		/// Private so instances come only from Read or the With/Replace methods, each producing a
 		/// new object over a new dictionary.
 		/// </summary>
+		public ZeeSearchParameters(IZee shape) : this(MakeDictionary(shape)) { }
+
 		private ZeeSearchParameters(ImmutableDictionary<string, Range> ranges) : base(ranges)
 		{
 
