@@ -249,7 +249,7 @@ namespace IXRARIX.VisualAnalysis.Data
 					.WithType5Irregularity(type5)
 					.WithOmega(omega)
 					.WithRho(rho)
-				: new SeismicCriteria.Builder().Tee(b => b.Read(stream)).ToImmutable();
+				: new SeismicCriteria.Builder(SeismicCriteria.Default).Tee(b => b.Read(stream)).ToImmutable();
 			mAutoGroupMembers = stream.ReadBoolean();
 			// Files before 20161025 had a single grouping flag, so plate grouping copies the
 			// member grouping setting.
