@@ -70,7 +70,7 @@ public partial class AluminumShape
 			// ValidateShape only checks the section: the default material passed here does not
 			// enter into the result, and the error message is returned instead of thrown (null
 			// means valid).
-			new AluminumShape(section, Aluminum.Default);
+			new AluminumShape(section, Aluminum.Default, false);
 			return null;
 		}
 		catch (IXRARIXException e)
