@@ -46,27 +46,6 @@ namespace IXRARIX.ConcreteBending.Data
         }
 
         /// <summary>
-        /// The length of the line segment that lies inside the polygon or on its sides.
-        /// </summary>
-        public static double LengthInside(this IPolygon3D polygon, ILine3D line)
-        {
-            var stations = new List<IPoint3D> { line.StartPoint };
-            stations.AddRange(polygon.Intersect(line));
-            stations.Add(line.EndPoint);
-            var ordered = stations.OrderBy(p => p.DistanceSquaredTo(line.StartPoint)).ToList();
-            double length = 0;
-            for (int i = 1; i < ordered.Count; i++)
-            {
-                var a = ordered[i - 1];
-                var b = ordered[i];
-                var mid = new Point3D((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2);
-                if (polygon.IsPointContained(mid, true))
-                    length += System.Math.Sqrt(a.DistanceSquaredTo(b));
-            }
-            return length;
-        }
-
-        /// <summary>
         /// The members that the member meshing found meeting something at the point.
         /// </summary>
         public static IEnumerable<Member> MembersAt(this MemberMeshResult result, IPoint3D pt, IEnumerable<Member> members, double tolerance)

@@ -98,7 +98,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
             {
                 double del = rc.Parent.CasesAndFactors.Sum(x => CalcDeLocal(x.Key, x.Value));
                 double pu = rc.PointSupportResults.Where(p => p != null && punchBoundary.IsPointContained(p.ModelObject, true)).Sum(r => r.ForceZ) +
-                                    rc.LineSupportResults.Where(l => l != null).Sum(lr => punchBoundary.LengthInside(lr.ModelObject) / lr.ModelObject.Length * lr.ForceZ);
+                                    rc.LineSupportResults.Where(l => l != null).Sum(lr => punchBoundary.Intersect(lr.ModelObject).Sum(i => i.Length) / lr.ModelObject.Length * lr.ForceZ);
                 var ext = 0d;
                 if (mProjectType == ETProjectType.UseSelfWeight)
                 {//Calculate self weight
