@@ -134,6 +134,14 @@ namespace IXRARIX.Core.Interfaces
 		}
 
 		/// <summary>
+		/// The point at the vector's tip from the origin.
+		/// </summary>
+		public static Point3D ToPoint3D(this IVector3D v)
+		{
+			return new Point3D(v.X, v.Y, v.Z);
+		}
+
+		/// <summary>
 		/// The angle between two vectors in radians, 0 to pi.
 		/// </summary>
 		public static double Angle(this IVector3D v1, IVector3D v2)

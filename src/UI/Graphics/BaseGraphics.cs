@@ -283,7 +283,7 @@ namespace IXRARIX.UI.Graphics
     /// <summary>
     /// Class to hold member texts.
     /// </summary>
-    public class MemberText : GraphicText, ILine3D
+    public class MemberText : GraphicText, ILine3D, IBoundsProvider
     {
         readonly ImmutableLine mOffsetLocation;
         readonly IBox3D mBounds;

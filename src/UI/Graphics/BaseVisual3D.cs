@@ -14,7 +14,6 @@ using IXRARIX.UI.Filters;
 using IXRARIX.Core.Units;
 using IXRARIX.Data;
 using IXRARIX.Core.Utility;
-using _3DTools;
 using Ab3d.Utilities;
 using System.Xml.Linq;
 using System.Windows.Controls;
@@ -22,6 +21,7 @@ using Ab3d.DirectX;
 using IXRARIX.UI.Controls;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
+using Quaternion = System.Windows.Media.Media3D.Quaternion;
 using CorePoint3D = IXRARIX.Core.Geometry.Point3D;
 using CoreVector3D = IXRARIX.Core.Geometry.Vector3D;
 
@@ -455,7 +455,7 @@ namespace IXRARIX.UI.Graphics
                         {
                             if (ActiveViewType == GraphicMode.Design)
                             {
-                                if (this.Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                                if (this.Filter.DrawingQuality == GraphicQuality.PICTURE_VIEW)
                                 {
                                     return GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY;
                                 }
@@ -463,7 +463,7 @@ namespace IXRARIX.UI.Graphics
                             }
                             else
                             {
-                                if (this.Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                                if (this.Filter.DrawingQuality == GraphicQuality.PICTURE_VIEW)
                                 {
                                     return GraphicObjectLayer.DrawingQualityType.TRANSPARENT_PICTURE_VIEW_QUALITY;
                                 }
@@ -472,7 +472,7 @@ namespace IXRARIX.UI.Graphics
                         }
                     case VisualObjectType.RESULT_OBJECT:
                         {
-                            if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                            if (Filter.DrawingQuality == GraphicQuality.PICTURE_VIEW)
                             {
                                 return GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY;
                             }
@@ -480,7 +480,7 @@ namespace IXRARIX.UI.Graphics
                         }
                     case VisualObjectType.DESIGN_OBJECT:
                         {
-                            if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                            if (Filter.DrawingQuality == GraphicQuality.PICTURE_VIEW)
                             {
                                 return GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY;
                             }
@@ -885,7 +885,7 @@ namespace IXRARIX.UI.Graphics
                 DrawingQuality != GraphicObjectLayer.DrawingQualityType.TRANSPARENT_PICTURE_VIEW_QUALITY)
             {
                 CurrentTransform.UpdateSelection(dataObject.IsSelected);
-                if ((CurrentTransform.Type & VisualTransform.ETTransformType.BIG_SELECTION_XY_TRANSFORM) > 0)
+                if ((CurrentTransform.Type & VisualTransform.ETTransformType.BIG_SELECTION_XY_EXPANDER) > 0)
                 {
                     if (dataObject.IsSelected)
                     {
@@ -896,7 +896,7 @@ namespace IXRARIX.UI.Graphics
                         mySelectionTransform = IdentityScaleTransform;
                     }
                 }
-                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SMALL_SELECTION_XY_TRANSFORM) > 0)
+                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SMALL_SELECTION_XY_EXPANDER) > 0)
                 {
                     if (dataObject.IsSelected)
                     {
@@ -907,7 +907,7 @@ namespace IXRARIX.UI.Graphics
                         mySelectionTransform = IdentityScaleTransform;
                     }
                 }
-                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SELECTION_ALL_TRANSFORM) > 0)
+                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SELECTION_ALL_EXPANDER) > 0)
                 {
                     if (dataObject.IsSelected)
                     {
@@ -918,7 +918,7 @@ namespace IXRARIX.UI.Graphics
                         mySelectionTransform = IdentityScaleTransform;
                     }
                 }
-                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SHRINK_ALL_TRANSFORM) > 0)
+                else if ((CurrentTransform.Type & VisualTransform.ETTransformType.SELECTION_SHRINK_TRANSFORM) > 0)
                 {
                     if (dataObject.IsSelected)
                     {

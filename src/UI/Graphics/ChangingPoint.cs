@@ -99,5 +99,35 @@ namespace IXRARIX.UI.Graphics
                 return this.Display(CoordinateSystem, 2, ETShowUnit.SHOW_UNIT);
             }
         }
+
+        /// <summary>
+        /// The coordinates in the given system, lengths in the large length unit and angles in the
+        /// angle unit. The polar systems are cylindrical about their axis, with the angle measured
+        /// as SetCylindrical measures it; Z (or the axial part) shows only when the point needs Z.
+        /// </summary>
+        private string Display(DefaultCoordinateSystem system, int decimals, ETShowUnit showUnit)
+        {
+            string length(double v) => Unit.show(ETUnit.LENGTH_LARGE_UNIT, v, ETUnitFormat.NICE_UNIT, decimals, showUnit);
+            string angle(double v) => Unit.show(ETUnit.ANGLE_UNIT, v, ETUnitFormat.NICE_UNIT, decimals, showUnit);
+            string polar(double axial, double a, double b)
+            {
+                string s = "(" + length(Math.Sqrt(a * a + b * b)) + ", " + angle(Math.Atan2(b, a));
+                return s + (mNeedZ ? ", " + length(axial) : "") + ")";
+            }
+            switch (system)
+            {
+                case DefaultCoordinateSystem.PolarX:
+                    return polar(X, Y, Z);
+                case DefaultCoordinateSystem.PolarY:
+                    return polar(Y, Z, X);
+                case DefaultCoordinateSystem.PolarZ:
+                    return polar(Z, X, Y);
+                case DefaultCoordinateSystem.Spherical:
+                    double rho = this.SphericalRho();
+                    return "(" + length(rho) + ", " + angle(this.SphericalTheta()) + ", " + angle(rho == 0 ? 0 : Math.Acos(Z / rho)) + ")";
+                default:
+                    return "(" + length(X) + ", " + length(Y) + (mNeedZ ? ", " + length(Z) : "") + ")";
+            }
+        }
     }
 }

@@ -184,7 +184,7 @@ namespace IXRARIX.UI.Graphics
             foreach (ColumnLineXY gridLine in columnLines.GridLines)
             {
                 // Verticals
-                if (gridLine.Direction == ColumnLineXY.ETGridLineXYDir.V)
+                if (gridLine.Direction == ColumnLineXY.ETGridLineXYDir.X)
                 {
                     // Exact double comparison removes duplicate positions. Positions that differ
                     // only by rounding stay separate.

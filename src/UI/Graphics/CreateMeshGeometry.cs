@@ -1,10 +1,7 @@
 using Ab3d;
 using Ab3d.Common.Cameras;
-using Ab3d.Common.EventManager3D;
 using Ab3d.DirectX;
 using Ab3d.DirectX.Controls;
-using Ab3d.DXEngine;
-using Ab3d.DXEngine.Wpf;
 using Ab3d.Meshes;
 using Ab3d.Utilities;
 using IXRARIX.Core.Interfaces;

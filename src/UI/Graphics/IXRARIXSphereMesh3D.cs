@@ -1,6 +1,5 @@
 using Ab3d.Common;
 using Ab3d.Common.Cameras;
-using Ab3d.DXEngine;
 using Ab3d.Meshes;
 using System;
 using System.Windows;

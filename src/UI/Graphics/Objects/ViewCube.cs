@@ -198,7 +198,7 @@ namespace IXRARIX.UI.Graphics.Objects
 
             if (needAxes)
             {
-                var coordinateAxisSystem = new UnitCoordinateAxisSystem(1.4, 0.14, false, XColor, YColor, ZColor, this);
+                var coordinateAxisSystem = new UnitCoordinateAxisSystem(1.4, 0.14, false, XColor, YColor, ZColor, this, 3, 0, 0, 0);
                 mModelGroup.Children.Add(coordinateAxisSystem.ModelGroup);
 
                 // Until SetCubeCamera is called, the letters face a default camera looking down -Z
