@@ -24,14 +24,14 @@ namespace IXRARIX.ConcreteBending.Data.Design
         internal static IEnumerable<PunchingCheck> CheckPunching(DesignInput input, IReadOnlyList<PlateDesign> plateDesign, 
             CancellationToken cancel)
         {
-            var linePunchers = input.Model.LoadPoints.Select(lPoint => new Puncher(lPoint.Name, lPoint.ID, lPoint, true, offsetOverride: GetPunchingOffset(lPoint),
+            var linePunchers = input.Model.LoadPoints.Select(lPoint => new Puncher(lPoint.Name, lPoint.ID, lPoint, true, criticalSectionOffsetFromLoadPoint: GetPunchingOffset(lPoint),
                 reinforcement: GetPunchingReinforcement(lPoint), outline: lPoint.OutlineWithOffset(0), aspectRatio: null)).ToList();
             // Walls have no offset override or punching reinforcement, and their aspect ratio is
             // length over width. For example, 4 m by 0.25 m gives 16.
             var lineSupportPunchers = input.Model.LineSupports.Select(wall => new Puncher(wall.Name, wall.ID, wall.MidPoint(), false,
                 null, null, wall.Outline(), wall.Length / wall.Width)).ToList();
             var pointSupportPunchers = input.Model.PointSupports.Select(pile => new Puncher(pile.Name, pile.ID, pile, false,
-                offsetOverride: GetPunchingOffset(pile), GetPunchingReinforcement(pile), pile.OutlineWithOffset(0),
+                criticalSectionOffsetFromLoadPoint: GetPunchingOffset(pile), GetPunchingReinforcement(pile), pile.OutlineWithOffset(0),
                 aspectRatio: null)).ToList();
 
             var beams = input.Model.Beams.Select(x => x.Outline()).ToList();
@@ -98,7 +98,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
             {
                 double del = rc.Parent.CasesAndFactors.Sum(x => CalcDeLocal(x.Key, x.Value));
                 double pu = rc.PointSupportResults.Where(p => p != null && punchBoundary.IsPointContained(p.ModelObject, true)).Sum(r => r.ForceZ) +
-                                    rc.LineSupportResults.Where(l => l != null).Sum(lr => punchBoundary.LengthInside(lr.ModelObject) / lr.ModelObject.Length * lr.ForceZ);
+                                    rc.LineSupportResults.Where(l => l != null).Sum(lr => punchBoundary.Intersect(lr.ModelObject).Sum(i => i.Length) / lr.ModelObject.Length * lr.ForceZ);
                 var ext = 0d;
                 if (mProjectType == ETProjectType.UseSelfWeight)
                 {//Calculate self weight
