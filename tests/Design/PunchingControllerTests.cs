@@ -6,6 +6,7 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Mesher;
 using IXRARIX.Design.Members.Concrete;
+using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.Design.Plates.Concrete.SlabDesign.Punching;
 using IXRARIX.Design.Results;
 using Xunit;
@@ -34,10 +35,10 @@ namespace ConcreteBending.Tests.Design
         // A 240 in square slab 6 in thick (d = 4 in on both faces, 20 in mesh) on three 40 in square columns
         // below it, one interior, one at the x = 0 edge and one at the corner, as the program joins
         // point supports (their outlines are the barriers below the slab), with 4 ksi concrete to ACI 318-19.
-        private static Dictionary<string, PunchingCheck.CheckResult> Check(double reaction)
+        private static Dictionary<string, PunchingCheck> Work(double reaction, PunchingReinforcement reinf = null)
         {
             var columns = new[] { ("interior", 120.0, 120.0), ("edge", 20.0, 120.0), ("corner", 20.0, 20.0) }
-                .Select((c, i) => new Puncher(c.Item1, i, new Point3D(c.Item2, c.Item3, 0), false, null, null,
+                .Select((c, i) => new Puncher(c.Item1, i, new Point3D(c.Item2, c.Item3, 0), false, null, reinf,
                     Rect(c.Item2 - Column/2, c.Item3 - Column/2, c.Item2 + Column/2, c.Item3 + Column/2), null))
                 .ToList();
             var mesh = Enumerable.Range(0, 144).Select(i => Rect(20*(i%12), 20*(i/12), 20*(i%12) + 20, 20*(i/12) + 20)).ToList();
@@ -46,9 +47,11 @@ namespace ConcreteBending.Tests.Design
             var criteria = new PunchingCriteria(ConcreteCodes.Specification.ACI2019, false, false,
                 new Concrete(3605, 0.17, 5.5e-6, 8.68e-5, "4 ksi", 4.0, true), null, null);
 
-            return new Controller(model, criteria, new[] { reaction }).Work()
-                .ToDictionary(pc => pc.GroupName, pc => pc.WorstCheck);
+            return new Controller(model, criteria, new[] { reaction }).Work().ToDictionary(pc => pc.GroupName);
         }
+
+        private static Dictionary<string, PunchingCheck.CheckResult> Check(double reaction)
+            => Work(reaction).ToDictionary(p => p.Key, p => p.Value.WorstCheck);
 
         private static double Detail(CheckUnity unity, string name)
             => unity.Details.OfType<PhysicalDetail>().Single(d => d.Name.StartsWith(name)).Value;
@@ -86,6 +89,24 @@ namespace ConcreteBending.Tests.Design
             Assert.Equal(alphaS, Detail(unity, "αs"));
             Assert.Equal(Phi*Math.Min(4, 2 + alphaS*D/bo)*SqrtFc*bo*D, unity.Capacity, 6);
             Assert.True(bo < Detail(checks["interior"].Unity, "bo"));
+        }
+    
+        [Fact]
+        public void StudsAddTheOuterPerimeterBeyondTheReinforcedZone()
+        {
+            // Headed studs in 12 in wide bands reaching 20 in past each column face: the outer
+            // perimeter lies d/2 outside the hull of the two bands, an octagon with corners at
+            // (±40, ±6) and (±6, ±40) from the column centre.
+            ConcreteBending.Tests.Data.Databases.InitializeUnits(); // the check names its reinforcement in units
+            var studs = new PunchingReinforcement(true, 51.0, 0.4, 3.0, 12.0, 12.0, 20.0);
+            var checks = Work(80.0, studs)["interior"].Checks;
+
+            Assert.Equal(2, checks.Count);
+            var outer = checks[1].Unity;
+            double bo = 4*12 + 4*34*Math.Sqrt(2) + 2*15*(D/2)*Math.Sin(Math.PI/15);
+            Assert.Equal(bo, Detail(outer, "boOuter"), 4);
+            Assert.Equal("22.6.6.1e", outer.SpecReference);
+            Assert.Equal(Phi*2*SqrtFc*bo*D, outer.Capacity, 4);
         }
     }
 }
