@@ -637,7 +637,7 @@ namespace IXRARIX.Design.Members.Wood
 			case WoodMemberType.SCL:
 				return this.AllowableTensionStress_SCL(shape, woodParams, fT, CD);
 			case WoodMemberType.Post:
-				return new NDS2018Spec.AdjustedStress(fT);
+				return new NDS2018Spec.AdjustedStress(fT, Enumerable.Empty<Detail>());
 			default:
 				throw new ArgumentOutOfRangeException("MemberType", System.String.Format(Resources.AddedANewEnumValue, "WoodMemberType"));
 			}
@@ -1025,7 +1025,7 @@ namespace IXRARIX.Design.Members.Wood
 				return woodParams.CMOverride.Value;
 			}
 			// Dry service always gives CM = 1 unless overridden.
-			if (woodParams.MoistureCondition == MoistureCondition.Dry)
+			if (woodParams.MoistureCondition == WoodMoisture.Dry)
 			{
 				return 1.0;
 			}
@@ -1122,7 +1122,7 @@ namespace IXRARIX.Design.Members.Wood
 					// the moisture. The other modes depend on whether the wood is dry or wet.
 					break;
 				default:
-					if (woodParams.MoistureCondition == MoistureCondition.Dry)
+					if (woodParams.MoistureCondition == WoodMoisture.Dry)
 					{
 						return 0.8;
 					}
@@ -1142,7 +1142,7 @@ namespace IXRARIX.Design.Members.Wood
 			case NDS2018Spec.WoodCheck.MIN_MODULUS_OF_E:
 				break;
 			default:
-				if (woodParams.MoistureCondition == MoistureCondition.Dry)
+				if (woodParams.MoistureCondition == WoodMoisture.Dry)
 				{
 					return 0.7;
 				}

@@ -36,6 +36,31 @@ namespace IXRARIX.Design.Members.Wood
 		private readonly bool qre;
 		private readonly bool qrf;
 
+		public WoodParameters(double unitySuccessLimit, bool useSeismicOverstrength, double? liveLoadReduction, DeflectionLimit strong, DeflectionLimit weak, SizeConstraint sizeLimits,
+			WoodCodes.Specification codeType, CData cData, ConfigurationParameters configParams, WoodBeamType beamType, LoadingPattern loadingPattern, ConditionTreatment conditionTreatment,
+			bool neglectMaterialSizeConstraints, bool tensionFlangeOnBottom, int polePileGroupCount, double? lengthBetweenInflections, double bearingLengthStart, double bearingLengthEnd,
+			bool checkBearingAtStart, bool checkBearingAtEnd, bool bearingForceIsVy, bool ignoreShearFromStartToD, bool ignoreShearFromDToEnd, CheckLevel checkLevel)
+			: base(unitySuccessLimit, codeType.Level(), useSeismicOverstrength, liveLoadReduction, strong, weak, sizeLimits, checkLevel)
+		{
+			qqp = codeType;
+			qqq = cData;
+			qqr = configParams;
+			qqs = beamType;
+			qqt = loadingPattern;
+			qqu = conditionTreatment;
+			qqv = neglectMaterialSizeConstraints;
+			qqw = tensionFlangeOnBottom;
+			qqx = polePileGroupCount;
+			qqy = lengthBetweenInflections;
+			qqz = bearingLengthStart;
+			qra = bearingLengthEnd;
+			qrb = checkBearingAtStart;
+			qrc = checkBearingAtEnd;
+			qrd = bearingForceIsVy;
+			qre = ignoreShearFromStartToD;
+			qrf = ignoreShearFromDToEnd;
+		}
+
 		public WoodCodes.Specification CodeType
 		{
 			get
@@ -901,7 +926,7 @@ namespace IXRARIX.Design.Members.Wood
 						.WithFactors(ReadLegacyCFactors(xWoodDesignParameters))
 						.WithMoisture(XML.ParseBool(xWoodDesignParameters, "HighMoisture") ? WoodMoisture.Wet : WoodMoisture.Dry)
 						.WithTemperature(MapLegacyEnum(xWoodDesignParameters, "Temperature", WoodTempMap))
-						.WithKM(XML.ParseBool(xWoodDesignParameters, "IsKM2300") ? WoodKM.Kmfg2300 : WoodKM.Other);
+						.WithKM(XML.ParseBool(xWoodDesignParameters, "IsKM2300") ? WoodKM.TwentyThreeHundred : WoodKM.TwelveHundred);
 			}
 
 			private CFactors ReadLegacyCFactors(XElement xWoodDesignParameters)
