@@ -69,7 +69,7 @@ namespace IXRARIX.UI.Dialogs
 
         public List<string> UnitStyles => Unit.UnitStyleNames.ToList();
 
-        public string PrecisionToolTip => Support.DisplayPrecision.PrecisionTooltip;
+        public string PrecisionToolTip => IXRARIX.Core.Units.Support.DisplayPrecision.PrecisionTooltip;
 
         // --------------------------------------------------- UI Events -------------------------------------------------
 

@@ -3,6 +3,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.Design.Plates.Concrete;
 using IXRARIX.UI.Inspector;
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace IXRARIX.UI.Dialogs.Design
@@ -41,7 +42,7 @@ namespace IXRARIX.UI.Dialogs.Design
         {
             // The checks run in order: field errors, then building the set, then the whole-set
             // Error. The dialog closes with true only after all three pass.
-            if ( mInspector.Inspector.HasError )
+            if ( mInspector.Inspector.ErrorList().Any() )
             {
                 MessageBoxLink.ShowWarning("Please resolve input errors or select Cancel to exit the dialog.", Product.Information.Name);
                 return;

@@ -54,7 +54,7 @@ namespace IXRARIX.UI.Dialogs.Design
         /// <summary>
         /// These three read the current unit style on each call but never raise a change.
         /// </summary>
-        public string               PatternName         => Set.Text(showDescription: true);                         // Display the description for the pattern name
+        public string               PatternName         => Set.Text(includeOC: true);                               // Display the pattern as size @ spacing o.c.
         public string               SizeDisplay         => Rebar.RebarSizeName(Set.Size);                           // Display the rebar size
         public string               SpacingDisplay      => Unit.ShowWithUnit(Set.Spacing, ETUnit.LENGTH_SMALL_UNIT);// Format the spacing with the spacing units for display
 
