@@ -432,7 +432,7 @@ namespace IXRARIX.Design.Members.CFS
 		// This method is used in GetCm() to see if transversal loads are placed within the member
 		private static bool IsLoadedTransversely(MemberDemands r, bool bStrongAxis)
 		{
-			MemberForce temp = !bStrongAxis ? MemberForce.Vy : MemberForce.Vx;
+			MemberForce temp = !bStrongAxis ? MemberForce.Vz : MemberForce.Vy;
 			double first, current;
 			first = Force(r, 0, temp);
 			// Any change in shear between stations marks the member as transversely loaded. A

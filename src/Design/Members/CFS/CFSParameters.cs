@@ -23,6 +23,23 @@ namespace IXRARIX.Design.Members.CFS
         readonly double? rqv;
         readonly bool rqw;
 
+        public CFSParameters(double unitySuccessLimit, bool useSeismicOverstrength, double? liveLoadReduction, DeflectionLimit strong, DeflectionLimit weak, SizeConstraint sizeLimits,
+            ColdFormCodes.Specification specification, bool allowColdWorkIncrease, ColdFormCodes.BracedFlange bracedFlange, double r, double kf,
+            double? cbz, double? cby, double? cmz, double? cmy, bool elasticBuckling, CheckLevel checkLevel)
+            : base(unitySuccessLimit, specification.Level(), useSeismicOverstrength, liveLoadReduction, strong, weak, sizeLimits, checkLevel)
+        {
+            rqn = specification;
+            rqo = allowColdWorkIncrease;
+            rqp = bracedFlange;
+            rqq = r;
+            rqr = kf;
+            rqs = cbz;
+            rqt = cby;
+            rqu = cmz;
+            rqv = cmy;
+            rqw = elasticBuckling;
+        }
+
         public ColdFormCodes.Specification Specification
         {
             get
@@ -155,7 +172,7 @@ namespace IXRARIX.Design.Members.CFS
 
         public override String Validate(Material material)
         {
-            return Validate<Steel>(material, "cfs");
+            return Validate<IXRARIX.Data.Materials.Steel>(material, "cfs");
         }
 
         #endregion Verify
