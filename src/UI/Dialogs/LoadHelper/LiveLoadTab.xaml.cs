@@ -145,7 +145,7 @@ namespace IXRARIX.UI.Dialogs.LoadHelper {
     /// <summary>
     /// The report has one row per load, in the current order of DefinedLoads.
     /// </summary>
-    public DataTable GetReportTable() => Utilities.GetDataTable("Live Loads", Columns, DefinedLoads.Select(SingleRow));
+    public DataTable GetReportTable() => IXRARIX.Data.Load.ASCE7.Utilities.GetDataTable("Live Loads", Columns, DefinedLoads.Select(SingleRow));
 
     /// <summary>
     /// A new column array is built on every access.
