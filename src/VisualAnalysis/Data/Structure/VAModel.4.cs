@@ -44,7 +44,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             // Distinct makes each referenced node get exactly one copy before the dictionary is
             // built. Without it, ToDictionary would throw on a node shared by two plates.
             Dictionary<Node, Node> nodeMap = toConvert.SelectMany(p => p.ReferencedNodes).Distinct().
-                ToDictionary(n => n, n => new Node(new Point3D(string.Format("{0}{1}", mNodes.NamePrefix, ++nodeCount), n, a => a)));
+                ToDictionary(n => n, n => new Node(n, string.Format("{0}{1}", mNodes.NamePrefix, ++nodeCount)));
             // Plate names continue from the highest existing plate name index, in the same way as
             // node names.
             int plateCount = mPlates.MaxNameIndex(mPlates.NamePrefix);
@@ -61,9 +61,9 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 mPlates.Add(nPlate);
                 change.Add(nPlate);
             }
-            // Assignments on the selected areas are cleared only after every plate was added
+            // The selected areas stop meshing their own plates only after every plate was added
             // without error.
-            DataUtilities.ModifyData(mAreaModel.Areas.Where(a => a.IsSelected), a => a.PrivateChangeAssignment(null), change);
+            DataUtilities.ModifyData(mAreaModel.Areas.Where(a => a.IsSelected), a => a.AutoMeshPlates = false, change);
         }
 
         public void MergeAreas(CancelTaskProgress progress, Change change)
@@ -215,11 +215,6 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             ModifyAndAdd(importModel.Nodes, ModifyNodes, FixReferences, AddNode, progress, "Nodes", change);
             if (change.HasError)
                 return;
-            // Areas are reverted to their referenced material, with mAreaModel.DefaultMaterial
-            // passed in, before members and plates are merged.
-            Parallel.ForEach(GetAll<Area>(), a => a.RevertToReferencedMaterial(mAreaModel.DefaultMaterial));
-            if (change.HasError)
-                return;
             ModifyAndAdd(importModel.Members, ModifyMembersAndSections, FixReferences, (m, s, c) => AddMember(m.Node1, m.Node2, s, m, c), progress, "Members", change);
             if (change.HasError)
                 return;
@@ -292,7 +287,33 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
         private static bool EqualName(StructureObject a, StructureObject b)
         {
-            return NameComparer.AreEqual(a, b.Name, true);
+            return b != null && NameComparer.AreEqual(a, b.Name, true);
+        }
+
+        private bool IsEqualLocation(Node a, Node b)
+        {
+            return a.IsClose(b, NodalTolerance);
+        }
+
+        private T FindSystemPart<T>(T t) where T : StructureObject
+        {
+            // The part of this model in the place of the imported one: the node at an equal location,
+            // the element on the model nodes found for the imported element's nodes.
+            switch (t)
+            {
+                case Node n: return Nodes.FirstOrDefault(o => IsEqualLocation(o, n)) as T;
+                case Member m: return Members.FirstOrDefault(o => o.Node1 == Fix(m.Node1) && o.Node2 == Fix(m.Node2)) as T;
+                case Plate p: return Plates.FirstOrDefault(o => o.ReferencedNodes.SequenceEqual(p.ReferencedNodes.Select(Fix))) as T;
+                case Spring sp: return Springs.FirstOrDefault(o => o.Node == Fix(sp.Node)) as T;
+            }
+            return null;
+        }
+
+        private static IHaveMaterial MakeCopy(IHaveMaterial m, Material newMat)
+        {
+            IHaveMaterial copy = m.Clone();
+            copy.Material = newMat;
+            return copy;
         }
 
         private Node Fix(Node node)
@@ -367,7 +388,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 if (a.IsValid() == null)
                 {
                     a.PrivateProjectSetID(-1);
-                    AddArea(a.OutsideBoundary.CornerPoints, a.SubRegions.Select(region => new Tuple<IEnumerable<IPoint3D>, AreaEmbedType>(region.CornerPoints, region.EmbedType)).ToList(),
+                    AddArea(a.OutsideBoundary.CornerPoints, a.SubRegions.Select(region => new Tuple<IEnumerable<IPoint3D>, AreaEmbedType>(region.CornerPoints, region.Type)).ToList(),
                         a, change);
                 }
             }
@@ -406,9 +427,9 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 return;
             }
             // Checks run in this order, and the first non-null message is the one reported.
-            change.ErrorMsg = bad(Nodes, n => n.Location, null) ?? bad(Members, m => m.Location, null) ?? bad(Plates, p => p.Location, null) ??
-                bad(Springs, s => s.Node.Location, null) ?? bad(Cables, c=> c.Location, null) ??
-                bad(Areas, a => a.GetPointOnBoundary(0.0, 0.0, 0.5, true), "areas") ?? bad(AreaSides, a => a.Area.GetPointOnBoundary(0.0, 0.0, 0.5, true), "sides") ??
+            change.ErrorMsg = bad(Nodes, n => n, null) ?? bad(Members, m => m.MidPoint(), null) ?? bad(Plates, p => p.Centroid, null) ??
+                bad(Springs, s => s.Node, null) ?? bad(Cables, c=> c.Node1.MidPoint(c.Node2), null) ??
+                bad(Areas, a => a.OutsideBoundary.Side(0).MidPoint(), "areas") ?? bad(AreaSides, a => a.MidPoint(), "sides") ??
                 bad(Vertices, v => v, "vertices");
 
             // Renames one collection by the location of each object; null when it succeeds.
@@ -427,9 +448,9 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             List<Node> nodesToMove; List<Vertex> verticesToMove;
             GetMoveablePoints(method == StructureObject.MoveMethod.Selected, progress, out nodesToMove, out verticesToMove);
             double newX = x, newY = y, newZ = z;
-            // For AtOrigin, the first selected node is moved to the origin. A node at (3, 4, 5)
+            // For MoveOrigin, the first selected node is moved to the origin. A node at (3, 4, 5)
             // gives an offset of (-3, -4, -5) for every point moved.
-            if (method == StructureObject.MoveMethod.AtOrigin)
+            if (method == StructureObject.MoveMethod.MoveOrigin)
             {
                 Node started = mNodes.FirstOrDefault(n => n.IsSelected);
                 if (started == null)

@@ -669,20 +669,17 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 		public void SnapNodes ( double maxDistance, Change change )
 		{
 			// Find the outer closed loop and look at all of the vertices only
-			Polygon2D boundary = Areas.FirstOrDefault ( a => a.IsClosed )?.OutsideBoundary;
-			// With no closed area there is no boundary, and nothing is snapped.
+			IPolygon3D boundary = Areas.FirstOrDefault ()?.OutsideBoundary;
+			// With no area there is no boundary, and nothing is snapped.
 			if ( boundary == null )
 				return;
 
-			// Find which nodes participate in the snap
-			Nodes.Select ( n => new ModificationPair<Node> ( n, n.Location, boundary.NearestPointTo ( n.Location ) ) )
-				// filter out the ones that are within the acceptable bound
-				.Where ( pair => pair.OriginalItem.Location.DistanceToLine ( boundary.GetLine ( boundary.NearestLineIndex ( pair.OriginalItem.Location ) ) ) < maxDistance )
-
+			// The nearest point of the boundary to a node
+			System.Func<Node, IPoint3D> nearest = n => boundary.Sides.Select ( s => s.NearestPoint ( n ) ).OrderBy ( p => p.DistanceTo ( n ) ).First ();
+			// Find which nodes participate in the snap: the ones that are within the acceptable bound
+			mNodes.Modify ( Nodes.Where ( n => n.DistanceTo ( nearest ( n ) ) < maxDistance )
 				// do the modification.
-				.TeeSequence ( pair => pair.OriginalItem.Location = pair.NewItem )
-				.Execute ()
-				;
+				.ToModificationSet ( n => { var p = nearest ( n ); n.X = p.X; n.Y = p.Y; n.Z = p.Z; } ), change );
 		}
 		#endregion
 
