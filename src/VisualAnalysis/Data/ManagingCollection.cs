@@ -111,6 +111,12 @@ namespace IXRARIX.VisualAnalysis.Data
 			return text + startIndex.ToString("000");
 		}
 
+		public string NameOf(string name)
+		{
+			// The prefix of a name, e.g. "M" of "M012"; null when the name has none.
+			return NameComparer.HasNamePrefix(name, out string prefix) ? prefix : null;
+		}
+
 		public int MaxNameIndex(string prefix)
 		{
 			return NameComparer.MaxNameIndex(from o in this select o.Name, prefix);

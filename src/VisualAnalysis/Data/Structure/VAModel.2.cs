@@ -204,9 +204,9 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 		MemberSection CreateOrGetMemberShape(ISection shape, Change change) {
 			var memberSection = mMemberSections.FirstOrDefault(o => {
 				var section2 = o as MemberSection;
-				// Sections match on TaperEquals, so an equal shape reuses the existing section
+				// Sections match on IsSameShape, so an equal shape reuses the existing section
 				// instead of adding a duplicate.
-				return section2 != null && shape.TaperEquals(section2);
+				return section2 != null && shape.IsSameShape(section2.BaseShape);
 			});
 
 			if (memberSection == null) {
@@ -218,7 +218,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 		}
 
 		MemberSection CreateOrGetMemberShape(MemberSection shape, Change change) {
-			var memberSection = mMemberSections.FirstOrDefault(o => shape.TaperEquals(o));
+			var memberSection = mMemberSections.FirstOrDefault(o => shape.BaseShape.IsSameShape(o.BaseShape));
 			if (memberSection == null) {
 				memberSection = new MemberSection(shape);
 				change.Add(memberSection);
@@ -457,7 +457,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 				return;
 			}
 			bool pointsFound = false; // use for message later
-			foreach (var member1 in Members.Where(m => m.IsSelected)) {
+			foreach (var member1 in Members.Where(m => m.IsSelected).ToList()) {
 				// trim with respect to all other members
 				var list = FindMemberTrimmingPoints(member1, change);
 				if (list.Any()) {
@@ -478,6 +478,30 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 			if (!pointsFound) {
 				change.ErrorMsg = "No trim locations were found. Members are trimmed at intersections with other model objects.";
 			}
+		}
+
+		List<double> FindMemberTrimmingPoints(Member member, Change change) {
+			// Fractions along the member, in order, where other members cross it between its ends.
+			var tolerance = member.Length / 1000;
+			return Members.Where(mem => mem != member && !mem.IsParallel(member))
+				.Select(mem => new { mem, pt = mem.InfiniteIntersection(member, tolerance) })
+				.Where(a => a.pt != null && a.mem.IsOnSegment(a.pt, true, tolerance) && member.IsOnSegment(a.pt, false, tolerance))
+				.Select(a => a.pt.DistanceTo(member.Node1) / member.Length)
+				.OrderBy(f => f).ToList();
+		}
+
+		void CutbackMember(Member member, double cutback, Change change) {
+			// The end nearer the cutback point is cut off: the member is replaced by the piece from
+			// that point to its other end.
+			IPoint3D n1 = member.Node1, n2 = member.Node2;
+			var point = new Point3D(n1.X + cutback * (n2.X - n1.X), n1.Y + cutback * (n2.Y - n1.Y), n1.Z + cutback * (n2.Z - n1.Z));
+			var template = new Member(member);
+			mMembers.Remove(member);
+			change.Remove(member);
+			if (cutback <= 0.5)
+				AddMember(point, n2, template, change);
+			else
+				AddMember(n1, point, template, change);
 		}
 
 		public void FormatPaintMembers(UIMemberPainter painter, Change change) {
