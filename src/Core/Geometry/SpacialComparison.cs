@@ -118,7 +118,7 @@ public static class SpacialComparison
         );
     }
 
-    public static IEnumerable<TResult> IterateParallel<T1, T2, TResult>(IReadOnlyList<T1> sortedOne,
+    public static IEnumerable<TResult> IterateParallel<T1, T2, TResult>(this IReadOnlyList<T1> sortedOne,
         IReadOnlyList<T2> sortedTwo,
         Cartesian sortDirection,
         double tolerance,

@@ -57,7 +57,10 @@ namespace IXRARIX.Core.Geometry
 		{
 		}
 
-		public Vector3D(IVector3D v, bool normalize) : this(v.X, v.Y, v.Z, normalize)
+		/// <summary>
+		/// A copy of v; with constrainZTo0 its Z is made zero before any normalizing.
+		/// </summary>
+		public Vector3D(IVector3D v, bool normalize = false, bool constrainZTo0 = false) : this(v.X, v.Y, constrainZTo0 ? 0.0 : v.Z, normalize)
 		{
 		}
 

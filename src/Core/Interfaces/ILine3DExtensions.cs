@@ -1100,5 +1100,26 @@ namespace IXRARIX.Core.Interfaces
 			IBox3D bBox = b.GetBounds();
 			return aBox.Intersects(bBox, tolerance ?? Math.Max(a.LineTolerance(), b.LineTolerance()));
 		}//end BoundsIntersect
+		//--------------------------------------------------------------
+		/// <summary>
+		/// True when the lines, in their given order, join end to start and the last does not end
+		/// where the first starts. An empty sequence is no chain.
+		/// </summary>
+		//--------------------------------------------------------------
+		public static bool IsOpenChain(this IEnumerable<ILine3D> lines)
+		{
+			Debugging.AssertObject(lines, "lines sent to ILine3DExtensions.IsOpenChain");
+
+			var list = lines.ToList();
+			if (list.Count == 0)
+				return false;
+
+			for (int i = 1; i < list.Count; i++)
+			{
+				if (!list[i - 1].EndPoint.IsSameLocation(list[i].StartPoint))
+					return false;
+			}
+			return !list[list.Count - 1].EndPoint.IsSameLocation(list[0].StartPoint);
+		}//end IsOpenChain
 	}//end class ILine3DExtensions
 }

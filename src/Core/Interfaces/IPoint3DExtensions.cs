@@ -404,5 +404,30 @@ namespace IXRARIX.Core.Interfaces
 			var box = points.Bounds();
 			return new ImmutablePoint3D(box.MaximumPoint.X - box.MinimumPoint.X, box.MaximumPoint.Y - box.MinimumPoint.Y, box.MaximumPoint.Z - box.MinimumPoint.Z);
 		}
+
+		/// <summary>
+		/// Orders the points by their distance from the given point, nearest first.
+		/// </summary>
+		public static void SortByDistance(this List<Point3D> points, IPoint3D from)
+		{
+			Debugging.AssertObject(points, "points sent to IPoint3DExtensions.SortByDistance");
+			points.Sort((a, b) => a.DistanceTo(from).CompareTo(b.DistanceTo(from)));
+		}
+
+		/// <summary>
+		/// The points in their order, leaving out each point within the tolerance of one already
+		/// kept.
+		/// </summary>
+		public static IEnumerable<Point3D> DistinctByLocation(this IEnumerable<Point3D> points, double tolerance)
+		{
+			Debugging.AssertObject(points, "points sent to IPoint3DExtensions.DistinctByLocation");
+			var kept = new List<Point3D>();
+			foreach (var p in points)
+			{
+				if (!kept.Any(k => k.IsSameLocation(p, tolerance)))
+					kept.Add(p);
+			}
+			return kept;
+		}
 }
 }

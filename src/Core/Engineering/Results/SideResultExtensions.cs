@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using IXRARIX.Core.Units;
+using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Engineering.Results
 {
@@ -16,6 +18,17 @@ namespace IXRARIX.Core.Engineering.Results
 			if (!values.Any())
 				return new ResultRange(0.0, unit, result.SideName);
 			return new ResultRange(values.Max(), values.Min(), unit, result.SideName);
+		}
+
+		/// <summary>
+		/// True when any unit result or displacement at any result point is NaN or infinite.
+		/// </summary>
+		public static bool HasNanOrInfinity(this ISideResult result)
+		{
+			Debugging.AssertObject(result, "result sent to SideResultExtensions.HasNanOrInfinity");
+			var types = (SideUnitResult[])Enum.GetValues(typeof(SideUnitResult));
+			return result.UnitResults.Any(l => types.Any(t => l[t].IsNanOrInfinity())
+				|| l.Displacement.X.IsNanOrInfinity() || l.Displacement.Y.IsNanOrInfinity() || l.Displacement.Z.IsNanOrInfinity());
 		}
 	}
 }

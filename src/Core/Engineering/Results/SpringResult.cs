@@ -1,4 +1,6 @@
+using System.Linq;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Utility;
 
 namespace IXRARIX.Core.Engineering.Results
 {
@@ -25,5 +27,18 @@ namespace IXRARIX.Core.Engineering.Results
         /// </summary>
         bool InfinitelyStiff { get; }
         OneWayAction Action { get; }
+    }
+
+    public static class SpringResultExtensions
+    {
+        /// <summary>
+        /// True when the spring force or the displacement in any degree of freedom is NaN or
+        /// infinite.
+        /// </summary>
+        public static bool HasNanOrInfinity(this ISpringResult result)
+        {
+            Debugging.AssertObject(result, "result sent to SpringResultExtensions.HasNanOrInfinity");
+            return result.LocalForce.IsNanOrInfinity() || DegreesOfFreedom.DOFs.Any(d => result.Displacement(d).IsNanOrInfinity());
+        }
     }
 }
