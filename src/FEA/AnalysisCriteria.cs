@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using IXRARIX.Core.Interfaces;
 
@@ -89,6 +90,14 @@ namespace IXRARIX.FEA
 		}
 
 		public StiffnessStorageType Storage { get; }
+
+		/// <summary>
+		/// Null when the storage is a known type, otherwise the reason it is not valid.
+		/// </summary>
+		public string IsValid()
+		{
+			return Enum.IsDefined(typeof(StiffnessStorageType), Storage) ? null : "Unknown stiffness storage type (" + (int)Storage + ").";
+		}
 
 		public void Write(BinaryWriter stream)
 		{

@@ -197,6 +197,15 @@ namespace IXRARIX.FEA
 			}
 		}
 
+		/// <summary>
+		/// Lets go of the results and torsion results once the caller has taken what it needs.
+		/// </summary>
+		public void CleanUp()
+		{
+			mResults = null;
+			mTorsionalPlateResults.Clear();
+		}
+
 		public void AddAnalysisHistory(string history)
 		{
 			mAnalysisHistory.Add(history);

@@ -1025,23 +1025,31 @@ namespace IXRARIX.FEA.Engine
 		public void DoModalSuperpositionAnalysis(ResponseLoadCase rlc, double[] dir, AnalysisNodeCalculations nc, AnalysisElementCalculations ec)
 		{
 			var combined = new double[mDofs];
+			var responseFactors = new List<ImmutablePoint3D>();
 			foreach (ModeShapeResultCase mode in theProject.Results.ResultCases(rlc.ModeShapeCase).OfType<ModeShapeResultCase>())
 			{
 				double[] phi = mode.GetRawDisplacements();
 				if (phi == null || mode.Frequency <= 0.0)
+				{
+					// the mode adds nothing, but keeps its place in the per-mode factors
+					responseFactors.Add(new ImmutablePoint3D(0, 0, 0));
 					continue;
+				}
 				double omega = 2.0 * Math.PI * mode.Frequency;
 				double sa = rlc.Spectra.DataAtPeriod(1.0 / mode.Frequency);
 				double factor = 0.0;
 				foreach (Cartesian c in new[] { Cartesian.X, Cartesian.Y, Cartesian.Z })
 					factor += dir[(int)c] * mode.GetRawParticipation(c);
+				responseFactors.Add(new ImmutablePoint3D(dir[(int)Cartesian.X] * mode.GetRawParticipation(Cartesian.X) * sa,
+					dir[(int)Cartesian.Y] * mode.GetRawParticipation(Cartesian.Y) * sa,
+					dir[(int)Cartesian.Z] * mode.GetRawParticipation(Cartesian.Z) * sa));
 				double amplitude = factor * sa / (omega * omega);
 				for (int i = 0; i < mDofs && i < phi.Length; i++)
 					combined[i] += (amplitude * phi[i]) * (amplitude * phi[i]);
 			}
 			for (int i = 0; i < mDofs; i++)
 				combined[i] = Math.Sqrt(combined[i]);
-			ResponseResultCase rc = new ResponseResultCase(rlc, theModel);
+			ResponseResultCase rc = new ResponseResultCase(rlc, theModel, responseFactors);
 			theProject.Results.AddResultCase(rc);
 			SetUpDisplacements(combined, nc, rc);
 			ec.DoRecoverDisplacements(combined, nc, rc);

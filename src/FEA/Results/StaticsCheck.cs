@@ -1,4 +1,5 @@
 using IXRARIX.Core.Engineering;
+using IXRARIX.Core.Units;
 
 namespace IXRARIX.FEA.Results
 {
@@ -31,6 +32,17 @@ namespace IXRARIX.FEA.Results
 		{
 			double scale = System.Math.Max(System.Math.Abs(Applied(dof)), System.Math.Abs(Reaction(dof)));
 			return scale > 0 ? 100.0 * System.Math.Abs(Balance(dof)) / scale : 0.0;
+		}
+
+		/// <summary>
+		/// The percent error, with a message that gives the absolute imbalance (a force for DX-DZ,
+		/// a moment about the origin for RX-RZ).
+		/// </summary>
+		public double PercentError(GlobalDOF dof, out string message)
+		{
+			ETUnit unit = dof <= GlobalDOF.DZ ? ETUnit.FORCE_UNIT : ETUnit.MOMENT_UNIT;
+			message = "The absolute imbalance is " + Unit.show(unit, System.Math.Abs(Balance(dof)), ETUnitFormat.NICE_UNIT, -1, ETShowUnit.SHOW_UNIT) + ".";
+			return PercentError(dof);
 		}
 	}
 }

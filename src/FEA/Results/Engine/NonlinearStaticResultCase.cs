@@ -30,6 +30,8 @@ namespace IXRARIX.FEA.Results.Engine
             get { return mScale; }
         }
 
+        public override bool IsNonlinear => true;
+
         public bool IsAISCDirect
         {
             get { return mIsDAM; }

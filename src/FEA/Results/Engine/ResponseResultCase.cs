@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using IXRARIX.Core.Engineering.Results;
+using IXRARIX.Core.Geometry;
 using IXRARIX.FEA.Load;
 using IXRARIX.FEA.Model;
 
@@ -11,11 +14,23 @@ namespace IXRARIX.FEA.Results.Engine
 	{
 		private readonly StringWhen mWhen;
 
-		public ResponseResultCase(ResponseLoadCase owner, StructuralModel model)
+		private readonly List<ImmutablePoint3D> mResponseFactors;
+
+		/// <summary>
+		/// responseFactors: per mode, in mode order, the spectral factor of each global direction.
+		/// </summary>
+		public ResponseResultCase(ResponseLoadCase owner, StructuralModel model, IEnumerable<ImmutablePoint3D> responseFactors)
 			: base(owner, model)
 		{
 			mWhen = new StringWhen(owner.ProductID);
+			mResponseFactors = responseFactors.ToList();
 		}
+
+		/// <summary>
+		/// Per mode, in mode order: the case's direction factor times the mode's participation in
+		/// that direction times the spectral value at the mode's period, in X, Y and Z.
+		/// </summary>
+		public IReadOnlyList<ImmutablePoint3D> ResponseFactors => mResponseFactors;
 
 		public override bool IncludesGeometricK => false;
 

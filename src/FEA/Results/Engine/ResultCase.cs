@@ -52,6 +52,11 @@ namespace IXRARIX.FEA.Results.Engine
 
 		public abstract bool HasNonlinearElements { get; }
 
+		/// <summary>
+		/// True for the result of a nonlinear static analysis.
+		/// </summary>
+		public virtual bool IsNonlinear => false;
+
 		public abstract ResultCaseType ResultsType { get; }
 
 		public abstract string FullName { get; }
