@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using IXRARIX.Data;
+using IXRARIX.Data.Management;
 using System.Xml.Serialization;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
@@ -25,5 +28,28 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         /// </summary>
         /// <param name="verts">The new collection of vertices forming the boundary.</param>
         void SetBoundary(IEnumerable<Vertex> verts);
+    }
+
+    public static class VertexBoundaryExtensions
+    {
+        /// <summary>
+        /// Puts the vertex into each boundary that has it on one of its edges, between that edge's ends.
+        /// </summary>
+        public static void InsertVertex(this IEnumerable<IVertexBoundary> boundaries, Vertex vertex, Change change)
+        {
+            foreach (var boundary in boundaries.ToList())
+            {
+                var verts = boundary.ToList();
+                int edge = Enumerable.Range(0, verts.Count).FirstOrDefault(i => new Line3D(verts[i], verts[(i + 1) % verts.Count]).IsOnSegment(vertex, false), -1);
+                if (verts.Contains(vertex) || edge < 0)
+                    continue;
+                verts.Insert(edge + 1, vertex);
+                var data = (BaseData)boundary;
+                data.PrivateProjectSuppressIDCheck(true);
+                boundary.SetBoundary(verts);
+                data.PrivateProjectSuppressIDCheck(false);
+                change.Modify(data);
+            }
+        }
     }
 }

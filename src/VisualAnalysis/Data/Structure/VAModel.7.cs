@@ -271,11 +271,10 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
                 //Its only minimum, bottom, cap if we pick the highest area that contains the vertecies
                 //if we change the comparison then the area will be selected differently
-                var minimumCap = sorted.FindMinimumCap(verts);
-                var newName = control.GetAreaTypeName(shape.Name.ToString());
+                var minimumCap = sorted.LastOrDefault(a => verts.All(v => a.OutsideBoundary.IsPointContained(v, true)));
 
-                var newArea = new Area(mAreas.NextName(), newName, shape.CornerPoints, template, control.FloorArea);
-                change.ErrorMsg = newArea.ShapeIsValid();
+                var newArea = new Area(mAreas.NextName(), verts, template);
+                change.ErrorMsg = newArea.IsValid();
                 if (change.ErrorMsg != null)
                 {
                     return $"{newArea} rejected, because {change.ErrorMsg}";
@@ -287,87 +286,23 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     return $"{newArea} rejected, because {change.ErrorMsg}";
                 }
 
-                Area areaAdded = null;
-                // The shape is added as new when nothing contains it or when it meets an opening
-                // of the containing area.
-                if (minimumCap == null || minimumCap.IntersectsWithEmbeds(newArea))
-                {
-                    areaAdded = newArea;
-                    var sides = FindOrCreateSides(verts, change);
-                    foreach (var side in sides)
-                    {
-                        //no need to add if missing since this side was just created
-                        side.AddIfNew(newArea);
-                    }
-
-                    mAreas.Add(newArea);
-                    change.Add(newArea);
-                }
-                else if (control.OverwriteExistingAreas && newArea.Area <= minimumCap.Area + double.Epsilon)
-                {
-                    // Copy taken before editing so error messages and side updates refer to the
-                    // old shape.
-                    var oldArea = new Area(minimumCap);
-
-                    minimumCap.SetTemplateProperties(newArea);
-                    // Template properties come from the new shape; added properties are cleared so
-                    // none of the old area's carry over.
-                    minimumCap.AddedProperties = null;
-                    minimumCap.Name = newName;
-                    minimumCap.FloorArea = control.FloorArea;
-
-                    minimumCap.PrivateProjectSuppressIDCheck(true);
-                    // Boundary replacement needs ID checks suppressed, as in ModifyBoundary.
-                    minimumCap.OutsideBoundary = shape;
-                    minimumCap.PrivateProjectSuppressIDCheck(false);
-
-                    change.ErrorMsg = minimumCap.ShapeIsValid();
-                    if (change.ErrorMsg != null)
-                    {
-                        return $"{oldArea} could not be overwritten, because {change.ErrorMsg}";
-                    }
-
-                    change.ErrorMsg = minimumCap.Validate(mAreas);
-                    if (change.ErrorMsg != null)
-                    {
-                        return $"{oldArea} could not be overwritten, because {change.ErrorMsg}";
-                    }
-
-                    ((VAModel)minimumCap.Project)?.UpdateSides(oldArea);
-
-                    change.Modify(minimumCap);
-                    areaAdded = minimumCap;
-                }
-                else
+                // The shape is added as new when nothing contains it.
+                if (minimumCap != null)
                 {
                     return $"{newArea} rejected, because another area {minimumCap} shares the same space.";
                 }
 
-                //we can get for sure at this point that areaAdded is not null
-
-                var allDXFEmbeds = shape.Information.SelectMany(x =>
+                var sides = FindOrCreateSides(verts, change);
+                foreach (var side in sides)
                 {
-                    var type = control.EmbedExceptions.LookupDXFMatch(x);
-                    if (type == AreaEmbedType.Unknown)
-                    {
-                        return null;
-                    }
-
-                    //possible outcomes we should have glazing
-                    return x.Information switch
-                    {
-                        List<Polygon3D> shapes => shapes.Select(s => Tuple.Create(s, type)),
-                        Polygon3D shape1 => shape1.AsList().Select(s => Tuple.Create(s, type)),
-                        _ => null
-                    };
-                }).WhereNotNull().Where(e => areaAdded.PhysicallyContains(e.Item1));
-
-                foreach (var embed in allDXFEmbeds)
-                {
-                    AddEmbed(areaAdded, embed.Item1, embed.Item2, change);
+                    //no need to add if missing since this side was just created
+                    side.AddIfNew(newArea);
                 }
 
-                // Null means the shape was imported or merged; any text is a rejection message for
+                mAreas.Add(newArea);
+                change.Add(newArea);
+
+                // Null means the shape was imported; any text is a rejection message for
                 // the caller to collect.
                 return null;
             }
@@ -495,9 +430,8 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             public AreaSide FindSide(Vertex v1, Vertex v2)
             {
                 // Takes the first side that shares the edge; a side is matched whatever order v1
-                // and v2 are given in, as far as SharesEdge allows, so duplicates are not created
-                // here.
-                return mSides.FirstOrDefault(s => s.SharesEdge(v1, v2));
+                // and v2 are given in, so duplicates are not created here.
+                return mSides.FirstOrDefault(s => (s.V1 == v1 && s.V2 == v2) || (s.V1 == v2 && s.V2 == v1));
             }
 
             public void ModifySides(ModificationSet<AreaSide> sides, Change change)
