@@ -262,10 +262,8 @@ namespace IXRARIX.VisualAnalysis.Data
         {
             // This is a deferred LINQ query. It is re-evaluated each time
             // TransferLoadsToChildPlate enumerates it, so it reflects the load list at that
-            // moment. Point loads are excluded, and loads are matched to this plate only by
-            // Description equal to the plate name.
-            var applicableLoads = LoadManager.Loads.Where((load) => load.GetType() != typeof(PointLoad)
-                                                                    && load.Description == p.Name);
+            // moment. The loads on this plate are taken.
+            var applicableLoads = LoadManager.Loads.Where((load) => load.DataElement == p);
             IPoint3D points0 = p.ReferencedNode(0);
             IPoint3D points1 = p.ReferencedNode(1);
             IPoint3D points2 = p.ReferencedNode(2);

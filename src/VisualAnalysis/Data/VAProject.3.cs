@@ -32,8 +32,6 @@ namespace IXRARIX.VisualAnalysis.Data
             Debugging.AssertCondition(p.IsPointContained(point), "point off plate)");
             if (!p.IsPointContained(point)) return;
 
-            // Plates that use an independent node are left unsplit.
-            if (p.ReferencedNodes.Any(n => n.IsIndependent)) return;
             bool onSide = p.IsPointOnBoundary(point);
             int side = -1;
             if (onSide)

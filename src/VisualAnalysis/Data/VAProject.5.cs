@@ -699,11 +699,11 @@ namespace IXRARIX.VisualAnalysis.Data
         /// <remarks>This operation occurs on the model itself. Members will change to the first shape found in the group.</remarks>
         public Change SynchronizeDesignChanges()
         {
-            // Only members whose design entry lists more than one section take part. They are
+            // Only members whose design holds a section not yet in the model take part. They are
             // bucketed by their current Section under EqualSections, so each bucket becomes one
             // ModifyMembers call that sets every member in it to the bucket's key section.
             List<IGrouping<ISection, Member>> changed = DesignMembers
-                .Where(m => m.Sections.Count() > 1).GroupBy(m => m.Section, m => m.Member, EqualSections.Instance).ToList();
+                .Where(m => m.HasUnSyncedSection).GroupBy(m => m.Section, m => m.Member, EqualSections.Instance).ToList();
 
             Change change = StartModelChange();
             // The loop stops at the first group that reports an error. Groups applied before it

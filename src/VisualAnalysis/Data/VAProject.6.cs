@@ -292,21 +292,21 @@ namespace IXRARIX.VisualAnalysis.Data
 
 			if (originals != null && mSelectGroup())
 			{
-				var firstPrimaryMember = originals.OfType<DesignMember>().FirstOrDefault(z => z.IsUsedInDesign);
+				var firstPrimaryMember = originals.OfType<DesignMember>().FirstOrDefault(z => mDesignProject.FindGroup(z) != null);
 				if (firstPrimaryMember != null)
 				{
 					IEnumerable<BaseData> objects = mDesignProject.FindGroup(firstPrimaryMember);
 					change.SelectMore(objects);
 				}
 
-				var firstPrimaryPlate = originals.OfType<DesignPlate>().FirstOrDefault(z => z.IsUsedInDesign);
+				var firstPrimaryPlate = originals.OfType<DesignPlate>().FirstOrDefault(z => mDesignProject.FindMesh(z) != null);
 				if (firstPrimaryPlate != null)
 				{
 					var objects = mDesignProject.FindMesh(firstPrimaryPlate);
 					change.SelectMore(objects);
 				}
 
-				var firstPrimaryConnection = originals.OfType<Connection>().FirstOrDefault(z => z.IsUsedInDesign);
+				var firstPrimaryConnection = originals.OfType<Connection>().FirstOrDefault(z => mDesignProject.FindGroup(z) != null);
 				if (firstPrimaryConnection != null)
 				{
 					IEnumerable<BaseData> objects = mDesignProject.FindGroup(firstPrimaryConnection);

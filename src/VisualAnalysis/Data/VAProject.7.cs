@@ -622,6 +622,18 @@ namespace IXRARIX.VisualAnalysis.Data
       return new LoadCaseSummary(design(CombinationType.Strength), design(CombinationType.Allowable),
         serviceability(CombinationType.Strength), serviceability(CombinationType.Allowable));
     }
+
+    private bool ToLoadCaseRequirement(CombinationType type)
+    {
+      // Combinations of the type that are analyzed give results to design with.
+      return LoadManager.FactoredCombinations.Any(c => c.IncludeInAnalysis && c.CombinationType == type);
+    }
+
+    private bool ToDeflectionRequirement(CombinationType type)
+    {
+      return LoadManager.FactoredCombinations.Any(c => c.CombinationType == type);
+    }
+
     internal AutoMesh.Input GetAutoMeshInput(bool copy)
     {
       VAReadReference reference = null;

@@ -152,10 +152,8 @@ namespace IXRARIX.VisualAnalysis.Data
             bool copyingToNewLoadCaseOnly = false;
             if (hasLoads && copyControl.ActiveLoadCase != null)
             {
-                // FirstOrDefault returns null when the active case has no entry for a load, and
-                // reading Copy on that null throws, so every selected load must appear in
-                // VAObjectsToCopyCollection.
-                copyingToNewLoadCaseOnly = loadObjects.Any(x => copyControl.ActiveLoadCase.VAObjectsToCopyCollection.FirstOrDefault(y => y.ObjectToCopy == x).Copy);
+                // Loads from another case are copied straight into the active case.
+                copyingToNewLoadCaseOnly = loadObjects.Any(x => x.Parent != copyControl.ActiveLoadCase);
             }
 
             // Stays null, and the method returns an empty change, when items holds neither
@@ -186,12 +184,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 }
                 else
                 {
-                    // True when at least one selected model object is not on a physical member,
-                    // despite the name; passed on as the restriction flag to the copy dialog.
-                    bool allLinkedToPhys = this.SelectedModelObjects().Count(x => !x.OnPhysicalMember) > 0; 
-
-                    // restrict moving only to objects linked to a physical member
-                    copyInfo = copyControl.CollectCopyInformation(structureObjects, loadObjects, allLinkedToPhys);
+                    copyInfo = copyControl.CollectCopyInformation(structureObjects, loadObjects, false);
                 }
             }
 
