@@ -498,7 +498,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 IXRARIX.FEA.Load.ModeShapeCase modeCase = feaProject.ModeShapeCases.FirstOrDefault(c => c.ID == mscID);
                 // Any method other than CQC maps to the engine's original method.
                 ETResponseMethod method = ETResponseMethod.ORIGINAL_METHOD;
-                if (respCase.ResponseMethod == ResponseMethodType.CQC)
+                if (respCase.ResponseMethod == ResponseAnalysisMethod.CQC_Method)
                     method = ETResponseMethod.CQC_METHOD;
                 double[] scales = { respCase.XScale, respCase.YScale, respCase.ZScale };
                 ResponseLoadCase responseCase = new ResponseLoadCase(respCase.Name, spectra, modeCase, scales, method, respCase.CQCPercentDamping, respCase.CreateSignedResults);
@@ -522,7 +522,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 {
                     if(timeCase.LoadType == TimeHistoryCase.ForcingFunctionType.AppliedForces)
                         analysisType = TimeHistoryAnalysisType.DIRECT_INTEGRATION_AMPLITUDE_FILE;
-                    else if(timeCase.LoadType == TimeHistoryCase.ForcingFunctionType.MassWeightedAccelerations)
+                    else if(timeCase.LoadType == TimeHistoryCase.ForcingFunctionType.SupportAccelerations)
                         analysisType = TimeHistoryAnalysisType.DIRECT_INTEGRATION_ACCELERATION_FILE;
                     else if(timeCase.LoadType == TimeHistoryCase.ForcingFunctionType.SupportDisplacements)
                         analysisType = TimeHistoryAnalysisType.DIRECT_INTEGRATION_DISPlACEMENT_FILE;

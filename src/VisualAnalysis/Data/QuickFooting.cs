@@ -9,6 +9,7 @@ using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
+using IXRARIX.Core.Extensions;
 using IXRARIX.Data.Load;
 using IXRARIX.VisualAnalysis.Data.Loads;
 using IXRARIX.VisualAnalysis.Data.Results;
@@ -116,7 +117,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 return false;
             }
 
-            if(project.Criteria.DesignExportType == DesignTypeString.ASD)
+            if(project.Criteria.DesignExportType == DesignResultsExportType.ServiceResults)
             {
                 // Results are matched to load cases by name only.
                 if(project.Results.Any(rc => project.LoadManager.ServiceCases.Any(sc => sc.Name == rc.Parent.Name)) == false)
@@ -168,7 +169,7 @@ namespace IXRARIX.VisualAnalysis.Data
             {
                 var load_set = new XElement("load_set", new XAttribute("name", n.Name));
                 root_element.Add(load_set);
-                if(project.Criteria.DesignExportType == DesignTypeString.ASD)
+                if(project.Criteria.DesignExportType == DesignResultsExportType.ServiceResults)
                 {
                     //A load set for each load case that has a service load case result
                     foreach (var sc in project.LoadManager.ServiceCases.Where(c => !c.IsEmpty))

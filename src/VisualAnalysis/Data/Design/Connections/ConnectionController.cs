@@ -1,6 +1,7 @@
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
+using IXRARIX.Core.Extensions;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.Materials;
 using IXRARIX.Data.Shapes;
@@ -731,7 +732,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
                 // match these results to the cases in the combination definitions.
                 caseResults.Add(new XElement(tag,
                     new XElement("ServiceCaseName", sc.Name),
-                    new XElement("LoadSource", sc.LoadSource.LoadSourceNameShort()),
+                    new XElement("LoadSource", LoadUtilities.LoadSourceNameShort(sc.LoadSource)),
                     new XElement("LoadPattern", sc.LoadPattern),
                     writeLoads(mr, connection.Start)
                     )
