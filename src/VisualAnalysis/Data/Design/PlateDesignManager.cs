@@ -130,8 +130,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
 
         internal void Read(XElement xData, IReadReference project)
         {
-            mDesignMeshes.AddRange(
-                xData.Descendants("DesignMesh")
+            xData.Descendants("DesignMesh")
                     .Select(e =>
                     {
                         DesignMesh m = new DesignMesh();
@@ -146,7 +145,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
 
                         return m;
                     })
-                    .Where(dm => dm != null));
+                    .Where(dm => dm != null).ToList().ForEach(mDesignMeshes.Add);
         }
 
         public void AddDesignPlates(IEnumerable<Plate> allPlates, Change change)
