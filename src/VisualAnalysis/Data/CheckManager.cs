@@ -1941,12 +1941,11 @@ namespace IXRARIX.VisualAnalysis.Data
                 if (item.HasEndZone == true)
                 {
                     double totCheck = 0.0;
-                    // End zones marked InitialStxOnly do not shorten the analysis member, so only
-                    // the other zone widths are summed. A sum equal to or greater than the length
-                    // is reported.
-                    if (item.EndZone1 != EndZoneType.InitialStxOnly)
+                    // The widths of the ends that have a zone are summed. A sum equal to or
+                    // greater than the length is reported.
+                    if (item.EndZone1 != EndZoneType.None)
                         totCheck += item.EndZoneWidth1;
-                    if (item.EndZone2 != EndZoneType.InitialStxOnly)
+                    if (item.EndZone2 != EndZoneType.None)
                         totCheck += item.EndZoneWidth2;
                     if (totCheck >= item.Length)
                     {
