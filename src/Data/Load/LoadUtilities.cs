@@ -48,7 +48,7 @@ namespace IXRARIX.Data.Load
         /// and ice weight is written "Di". Each code must stay unique, or FindLoadSourceFromName
         /// will return the earlier enum value. An undefined value returns null.
         /// </summary>
-        public static string LoadSourceNameShort(LoadSource ls)
+        public static string LoadSourceNameShort(this LoadSource ls)
         {
             switch (ls)
             {

@@ -42,7 +42,7 @@ namespace IXRARIX.Core.Engineering.Results
 
         public static IEnumerable<MemberStress> Stresses => mStresses.Value;
 
-        public static Boolean IsMoment(MemberForce type)
+        public static Boolean IsMoment(this MemberForce type)
         {
             // Only these three are moments; every other force kind, including any added later, is
             // reported in force units.

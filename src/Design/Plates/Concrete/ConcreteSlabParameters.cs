@@ -90,7 +90,7 @@ namespace IXRARIX.Design.Plates.Concrete {
         public bool NeglectSizeEffect => mNeglectSizeEffect;
 
 		/// <param name="thickness">Optional field to check minimum thickness.</param>
-		public string IsValid(double? thickness) {
+		public string IsValid(double? thickness = null) {
             // Checks run in order and the first failing one's message is returned. Null means
             // every check passed, including the reinforcement and environmental checks.
             return UnitySuccessLimit <= 0 ? "Unity Success Limit must be positive" :
