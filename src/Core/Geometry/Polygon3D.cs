@@ -722,6 +722,18 @@ namespace IXRARIX.Core.Geometry
 		}
 
 		/// <summary>
+		/// True when the polygons share more than areaTol of area.
+		/// </summary>
+		public bool Overlaps(IPolygon3D polygon, double areaTol)
+		{
+			if (!Polygon3DClipper.Default.Intersect(this, polygon, out List<Polygon3D> shared))
+				return false;
+			// holes run the other way round, so their areas come off along the common normal
+			var normal = new Vector3D(VectorArea(), true);
+			return Math.Abs(shared.Sum(p => p.VectorArea().Dot(normal))) > areaTol;
+		}
+
+		/// <summary>
 		/// Where a ray from an inside point, at an angle (radians) from +X counterclockwise in the
 		/// XY plane, leaves the polygon; null when it never crosses the boundary.
 		/// </summary>
