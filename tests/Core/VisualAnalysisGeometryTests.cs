@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using Xunit;
@@ -33,6 +34,25 @@ namespace ConcreteBending.Tests.Core
 			Assert.False(plate.Overlaps(Square(1.5, 0, 2), 1.5));
 			// only touches along a side
 			Assert.False(plate.Overlaps(Square(2, 0, 2), 0.001));
+		}
+
+		[Fact]
+		public void GlobalClipKeepsTheBandBetweenTheEndsOfATiltedArea()
+		{
+			// a 4 x 2 area tilted about the global X axis, rising 1 in Z for 1 in Y
+			var area = new Polygon3D(new Point3D(0, 0, 0), new Point3D(4, 0, 0), new Point3D(4, 2, 2), new Point3D(0, 2, 2));
+
+			var parts = area.GlobalClip(Cartesian.X, 1, 3).ToList();
+
+			Assert.Single(parts);
+			Assert.Equal(2.0 * System.Math.Sqrt(8.0), parts[0].Area, 6);
+			Assert.All(parts[0].CornerPoints, p => Assert.InRange(p.X, 1 - 1e-6, 3 + 1e-6));
+			Assert.Empty(area.GlobalClip(Cartesian.X, 5, 6));
+
+			// squashed onto the area's own plane and back, the part keeps its place
+			var plane = area.GetNicePlane();
+			var back = parts[0].SquashOnPlane(plane).ToGlobal(plane);
+			Assert.True(back.CornerPoints.Zip(parts[0].CornerPoints).All(z => z.First.IsSameLocation(z.Second, 1e-6)));
 		}
 	}
 }

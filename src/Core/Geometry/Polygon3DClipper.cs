@@ -171,7 +171,7 @@ namespace IXRARIX.Core.Geometry
 		/// else +Y) and its x axis along the global X (or Y) axis, so that a polygon in the XY
 		/// plane keeps its coordinates exactly.
 		/// </summary>
-		private static Plane3D Canonical(Plane3D plane)
+		internal static Plane3D Canonical(Plane3D plane)
 		{
 			if (plane == null)
 				return null;

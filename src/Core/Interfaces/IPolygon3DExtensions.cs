@@ -137,5 +137,70 @@ namespace IXRARIX.Core.Interfaces
 		{
 			return polygon.Normal.Cross(side).Normalized();
 		}
+
+		/// <summary>
+		/// The polygon's plane with its normal turned the standard way (+Z, else +X, else +Y) and
+		/// its x axis along the global X (or Y) axis; null when the polygon has no plane.
+		/// </summary>
+		public static Plane3D GetNicePlane(this IPolygon3D polygon)
+		{
+			return Polygon3DClipper.Canonical(polygon.Plane);
+		}
+
+		/// <summary>
+		/// The polygon in the plane's local coordinates, flattened onto it (local Z is zero).
+		/// </summary>
+		public static Polygon3D SquashOnPlane(this IPolygon3D polygon, Plane3D plane)
+		{
+			return new Polygon3D(polygon.CornerPoints.Select(p =>
+			{
+				var local = plane.GlobalToLocal(p);
+				return (IPoint3D)new Point3D(local.X, local.Y, 0.0);
+			}));
+		}
+
+		/// <summary>
+		/// The polygon, given in the plane's local coordinates, in global coordinates.
+		/// </summary>
+		public static Polygon3D ToGlobal(this IPolygon3D polygon, Plane3D plane)
+		{
+			return new Polygon3D(polygon.CornerPoints.Select(p => (IPoint3D)plane.LocalToGlobal(p)));
+		}
+
+		/// <summary>
+		/// The parts of the polygon whose global coordinate along the axis lies between start and
+		/// end (either order); none when it lies wholly outside.
+		/// </summary>
+		public static IEnumerable<Polygon3D> GlobalClip(this IPolygon3D polygon, Cartesian axis, double start, double end)
+		{
+			var values = polygon.CornerPoints.Select(p => p.XYZ(axis)).ToList();
+			double lo = System.Math.Max(System.Math.Min(start, end), values.Min());
+			double hi = System.Math.Min(System.Math.Max(start, end), values.Max());
+			if (lo > hi || DoubleUtility.IsZero(hi - lo) && !DoubleUtility.IsZero(values.Max() - values.Min()))
+				return new List<Polygon3D>();
+			if (DoubleUtility.IsZero(lo - values.Min()) && DoubleUtility.IsZero(hi - values.Max()))
+				return new List<Polygon3D> { new Polygon3D(polygon) };
+
+			// the band is a rectangle in the polygon's plane, long across the direction in which the
+			// coordinate grows
+			var n = new Vector3D(polygon.Normal, true);
+			var unit = Vector3D.GlobalVector(axis);
+			var grow = new Vector3D(unit) - n.Dot(unit) * n;
+			double rate = grow.Length;
+			grow.Normalize();
+			var across = n.Cross(grow).Normalized();
+			var box = polygon.GetBounds();
+			double reach = 2.0 * box.MinimumPoint.DistanceTo(box.MaximumPoint) + 1.0;
+			var c = polygon.Centroid;
+			double cValue = c.XYZ(axis);
+			IPoint3D At(double value, double side)
+			{
+				double along = (value - cValue) / rate;
+				return new Point3D(c.X + along * grow.X + side * across.X, c.Y + along * grow.Y + side * across.Y, c.Z + along * grow.Z + side * across.Z);
+			}
+			var band = new Polygon3D(At(lo, -reach), At(hi, -reach), At(hi, reach), At(lo, reach));
+
+			return Polygon3DClipper.Default.Intersect(polygon, band, out List<Polygon3D> parts) ? parts : new List<Polygon3D>();
+		}
 }
 }
