@@ -384,6 +384,25 @@ namespace IXRARIX.Core.Interfaces
 			return Math.Atan2(b, a);
 		}
 
+		/// <summary>
+		/// The six values a report shows for a location: X, Y, Z, then R and Theta (the distance
+		/// from the origin and the angle from X in the XY plane in the spherical system, else the
+		/// cylindrical ones about the system's polar axis, X for the Cartesian system) and Phi, the
+		/// angle from the Z axis (0 at the origin).
+		/// </summary>
+		public static IEnumerable<double> ReportXYZRTP(this IPoint3D p, DefaultCoordinateSystem system)
+		{
+			Cartesian axis = system == DefaultCoordinateSystem.PolarY ? Cartesian.Y : system == DefaultCoordinateSystem.PolarZ ? Cartesian.Z : Cartesian.X;
+			bool spherical = system == DefaultCoordinateSystem.Spherical;
+			double rho = p.SphericalRho();
+			yield return p.X;
+			yield return p.Y;
+			yield return p.Z;
+			yield return spherical ? rho : p.CylindricalRadius(axis);
+			yield return spherical ? p.SphericalTheta() : p.CylindricalTheta(axis);
+			yield return DoubleUtility.IsZero(rho) ? 0.0 : Math.Acos(Math.Max(-1.0, Math.Min(1.0, p.Z / rho)));
+		}
+
 		private static void CylindricalPlane(IPoint3D p, Cartesian axis, out double a, out double b)
 		{
 			switch (axis)
