@@ -703,7 +703,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
                 //For load resultant, we subtract out any area at a value which does not have loads applied
                 //I.e. it has a hole applied to it.
-                IArea a = l.Element;
+                Area a = l.Element;
                 double net = a.NetArea; //Determines all holes with no load applied to them, regardless of around of those areas.
                 // Sub-regions that carry load properties are charged at the corridor pressure
                 // instead of the field pressure. Their area is moved from the field term to the
@@ -743,6 +743,14 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             private readonly bool mBetweenEnds;
 
             public static Linear Default(IVector3D normalAxis) { return new Linear(normalAxis); }
+
+            // The default linear load: the default uniform pressure at both ends, varying along the
+            // global axis that lies most nearly in the plane with the given normal.
+            private Linear(IVector3D normalAxis)
+                : this(0.0, Uniform.Default.Field, 0.0, Uniform.Default.Field,
+                       CartesianHelpers.Cartesians.OrderBy(c => Math.Abs(c == Cartesian.X ? normalAxis.X : c == Cartesian.Y ? normalAxis.Y : normalAxis.Z)).First(), false)
+            {
+            }
 
             public Linear(double sCoordinate, double sPressure, double eCoordinate, double ePressure, Cartesian dir, bool betweenEnds)
             {
@@ -870,7 +878,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
                         // modified.
                         if (!hole.HasClockwiseOrdering)
                         {
-                            Polygon3D reversedHole = new Polygon3D(hole);
+                            Polygon3D reversedHole = new Polygon3D((IPoly)hole);
                             reversedHole.ReverseCorners();
                             myShape.AddTrustWorthyHole(reversedHole);
                         }
