@@ -188,7 +188,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
       {
         // Local axial and shear directions and the three global force directions carry forces.
         // Every other direction is treated as a moment and shown in moment units.
-        bool isForce = load.Direction == MemberLoadDirection.AxialLocal
+        bool isForce = load.Direction == MemberLoadDirection.AxialForce
           || load.Direction == MemberLoadDirection.ForceGlobalX || load.Direction == MemberLoadDirection.ForceGlobalY
           || load.Direction == MemberLoadDirection.ForceGlobalZ || load.Direction == MemberLoadDirection.ShearLocalY
           || load.Direction == MemberLoadDirection.ShearLocalZ;

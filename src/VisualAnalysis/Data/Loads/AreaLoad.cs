@@ -1055,7 +1055,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
                 globalPlane = plane;
                 // Each result pairs a clipped outline with the holes that remain inside it.
-                return Polygon3DClipper.Default.Subtract(globals, holes);
+                return Polygon3DClipper.Default.Subtract(globals, holes).Select(t => (t.Item1, t.Item2)).ToList();
             }
         }
 

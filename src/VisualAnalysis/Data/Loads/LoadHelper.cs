@@ -23,13 +23,12 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 		}
 
 		/// <summary>
-		/// Only manual, live and live assembly sources count as having a load source.
+		/// Only live and live assembly sources count as having a load source.
 		/// </summary>
 		public static bool HasLoadSource(LoadSource source)
 		{
 			switch (source)
 			{
-				case LoadSource.Manual:
 				case LoadSource.Live_Loads:
 				case LoadSource.Live_Assembly_Loads:
 					return true;

@@ -211,10 +211,6 @@ namespace IXRARIX.VisualAnalysis.Data.Loads {
 						}
 					}
 
-					if(t == typeof(SolidLoad)) {
-						return new Core.Utility.Reflection.UnitsAttribute(ETUnit.PRESSURE_UNIT); ;
-					}
-
 					if(t == typeof(AreaSideLoad)) {
 						var ml = pl as AreaSideLoad;
 

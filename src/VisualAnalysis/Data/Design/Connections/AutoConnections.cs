@@ -446,7 +446,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
             {
                 // Start selects the I-end release flag, otherwise the J-end flag, so each
                 // connection reads the release at its own member end.
-                return connection.Member.Releases.HasFlag(connection.Start ? EndReleases.Mz_I : EndReleases.Mz_J);
+                return connection.Member.Releases.HasFlag(connection.Start ? EndReleases.Rz1 : EndReleases.Rz2);
             }
 
             private static bool SameRzFixityState(Connection c1, Connection c2)

@@ -55,7 +55,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
 
         private static bool SpringSupported(Node node, IVector3D memberDir, IReadonlyModel model)
         {
-            return model.Springs.Any(spring => spring.SpringType == SpringType.EndReaction
+            return model.Springs.Any(spring => spring.SpringType == DOFType.Translation
                                               && spring.Node == node
                                               && spring.Direction.IsParallel(memberDir, .05));
         }

@@ -30,8 +30,6 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
                 case CxnType.DoubleAngleWelded:
                 case CxnType.DoubleAngleBoltedWelded:
                 case CxnType.BoltedEndPlate:
-                case CxnType.GenericFraming:
-                case CxnType.FixedFraming:
                     return cxn.GetNiceName();
                 default:
                     throw new IXRARIXException("Added a new CxnType?");
@@ -68,7 +66,6 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
             switch (cxn)
             {
                 case CxnType.BoltedEndPlate:
-                case CxnType.GenericFraming:
                     return true;
             }
 
