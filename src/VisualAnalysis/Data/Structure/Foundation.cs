@@ -348,8 +348,8 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             {
                 Polygon3D embeds = new Polygon3D();
                 embeds.Read(stream);
-                //add with no embed match, as it was saved close to not needing matching (polar planes, etc).
-                mGeometry.AddEmbed(embeds, true, false);
+                //add as saved, it was saved close to not needing matching (polar planes, etc).
+                mGeometry.AddEmbed(embeds, true);
             }
 
             mThickness = stream.ReadDouble();

@@ -551,7 +551,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 {
                     var location = tuple.Item3;
                     temp = temp + ")";
-                    temp = temp + " -> " + location.Print(-1, false, false);
+                    temp = temp + " -> " + location.Print();
                     summary = summary + "\n" + temp;
                 }
             }
