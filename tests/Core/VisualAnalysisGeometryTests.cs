@@ -54,5 +54,38 @@ namespace ConcreteBending.Tests.Core
 			var back = parts[0].SquashOnPlane(plane).ToGlobal(plane);
 			Assert.True(back.CornerPoints.Zip(parts[0].CornerPoints).All(z => z.First.IsSameLocation(z.Second, 1e-6)));
 		}
+
+		[Fact]
+		public void TheHullOfACubeWithAnInnerPointHasTwelveTrianglesOnItsCorners()
+		{
+			var points = new List<Point3D>();
+			for (int i = 0; i < 8; i++)
+				points.Add(new Point3D(i & 1, (i >> 1) & 1, (i >> 2) & 1));
+			points.Insert(3, new Point3D(0.5, 0.5, 0.5));
+			var hull = new Convex3DHull();
+			hull.CreateVertices(points);
+
+			Assert.True(hull.DoubleTriangle());
+			hull.ConstructHull();
+			hull.EdgeOrderOnFaces();
+
+			Assert.Equal(12, hull.faceCount());
+			var face = hull.faces;
+			do
+			{
+				Assert.All(face.vertex, v => Assert.NotEqual(3, v.vnum));
+				// counterclockwise from outside: the normal points away from the centre
+				var a = points[face.vertex[0].vnum];
+				var n = new Vector3D(points[face.vertex[1].vnum], a).Cross(new Vector3D(points[face.vertex[2].vnum], a));
+				Assert.True(n.Dot(new Vector3D(a, new Point3D(0.5, 0.5, 0.5))) > 0);
+				for (int i = 0; i < 3; i++)
+					Assert.Contains(face.vertex[i], face.edge[i].endpts);
+				face = face.next;
+			} while (face != hull.faces);
+
+			var flat = new Convex3DHull();
+			flat.CreateVertices(new[] { new Point3D(0, 0), new Point3D(1, 0), new Point3D(1, 1), new Point3D(0, 1) });
+			Assert.False(flat.DoubleTriangle());
+		}
 	}
 }
