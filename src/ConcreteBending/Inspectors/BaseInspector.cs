@@ -7,7 +7,7 @@ using IXRARIX.ConcreteBending.Management.ViewModels.Model;
 using IXRARIX.Data;
 using IXRARIX.UI.Inspector;
 using Change = IXRARIX.ConcreteBending.Data.Change;
-using ChangeType = IXRARIX.ConcreteBending.Data.ChangeType;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 namespace IXRARIX.ConcreteBending.Inspectors
 {

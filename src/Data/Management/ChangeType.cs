@@ -25,6 +25,21 @@ namespace IXRARIX.Data.Management
         ReportTables,
         ReportTableSelect,
         ReportCreated,
-        ReportTemplate
+        ReportTemplate,
+        ReportActivated,
+        ReportClosed,
+        ReportTableAdded,
+        ReportTableChanged,
+        ReportTableRemoved,
+        ReportTablesRearranged,
+        Progress,
+        Modified,
+        Open,
+        OpenProject,
+        ProjectOpened,
+        Undo,
+        Reset,
+        ModelGet,
+        ModelNew
     }
 }
