@@ -14,6 +14,7 @@ using IXRARIX.Data;
 using IXRARIX.Data.Report;
 using System.Windows.Input;
 using System.Windows.Media;
+using IXRARIX.UI.Controls;
 using ClipboardGraphics = IXRARIX.ConcreteBending.Data.Reporting.ClipboardGraphics;
 
 namespace IXRARIX.ConcreteBending.Controls

@@ -9,6 +9,7 @@ using IXRARIX.ConcreteBending.Properties;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Reporting;
+using IXRARIX.UI.Controls;
 
 namespace IXRARIX.ConcreteBending.Controls
 {
