@@ -90,5 +90,10 @@ namespace IXRARIX.Core.Utility
 		public static void CheckCondition(bool condition)
 		{
 		}
+
+		[DebuggerHidden]
+		public static void CheckCondition(bool condition, string message)
+		{
+		}
 	}
 }

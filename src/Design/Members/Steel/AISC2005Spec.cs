@@ -344,7 +344,7 @@ namespace IXRARIX.Design.Members.Steel
 		public CheckUnity CheckSeismicCompact(SteelShape shape, SteelParameters sp, bool hasFlexure, double Pu, Framing framing)
 		{
 			// Members not flagged as seismic produce no result, and null is returned.
-			if (sp.SeismicCompact2005 == SeismicCompact2005.NotSeismic) return null;
+			if (sp.SeismicCompact2005 == SeismicCompact2005.NoRequirements) return null;
 			SeismicEqns.IsSeismicCompact(shape, hasFlexure, sp.SeismicCompact2005, mASD ? 1 / 1.67 : 0.9, Pu, out double memberRatio, out double Lambda);
 			return new CheckUnity(memberRatio, Lambda, ETUnit.UNITLESS_UNIT, "8.2b Seismic");
 		}
@@ -1085,7 +1085,7 @@ namespace IXRARIX.Design.Members.Steel
 
 			private static DetailingError ConcreteLimits(CompositeBeamParameters cb)
 			{
-				double Fcmax = cb.ConcreteWeight == ConcreteWeight.Normal ? 10 : 6;
+				double Fcmax = cb.ConcreteWeight == ConcreteWeight.N150 ? 10 : 6;
 				if (cb.Fc < 3)
 				{
 					return Error("Concrete compressive strength cannot be less than " +

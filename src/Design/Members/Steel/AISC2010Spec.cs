@@ -2353,7 +2353,7 @@ namespace IXRARIX.Design.Members.Steel
             private static DetailingError ConcreteLimits(CompositeBeamParameters cb)
             {
                 // Normal-weight concrete allows up to 10; other weights allow up to 6.
-                var maxFc = (ConcreteWeight) cb.ConcreteWeight == ConcreteWeight.Normal ? 10.0 : 6.0;
+                var maxFc = (ConcreteWeight) cb.ConcreteWeight == ConcreteWeight.N150 ? 10.0 : 6.0;
 
                 if (cb.Fc < 3.0)
                     return Fc("Concrete compressive strength cannot be less than " +
@@ -2639,7 +2639,7 @@ namespace IXRARIX.Design.Members.Steel
             {
                 // Excluded members and solid circles have no seismic width-thickness limit and
                 // return null.
-                if (sp.SeismicDuctility == SeismicDuctility2010.ExcludedMember
+                if (sp.SeismicDuctility == SeismicDuctility2010.Not
                     || shape.Type == SteelShape.ShapeType.Circle) return null;
 
                 var lambdaFlange = GetLambda(shape, sp, framing, phi, Pu, true);

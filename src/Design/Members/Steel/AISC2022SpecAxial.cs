@@ -587,7 +587,7 @@ namespace IXRARIX.Design.Members.Steel
 					case SteelShape.ShapeType.DoubleAngle:
 						// Double angles that touch (zero spacing) use the 0.56 limit. Separated
 						// legs use 0.45.
-						return IsZero(shape.Spacing) ? 0.56 * shape.Sqrt_E_Fy : 0.45 * shape.Sqrt_E_Fy;
+						return shape.Spacing.IsZero() ? 0.56 * shape.Sqrt_E_Fy : 0.45 * shape.Sqrt_E_Fy;
 					case SteelShape.ShapeType.Tee:
 						return isFlange ? 0.56 * shape.Sqrt_E_Fy : 0.75 * shape.Sqrt_E_Fy;
 					case SteelShape.ShapeType.Pipe:

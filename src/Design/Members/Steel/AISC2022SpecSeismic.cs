@@ -17,7 +17,7 @@ namespace IXRARIX.Design.Members.Steel
 			{
 				// Returns null when there is no ductility demand, and also for solid circles,
 				// which have no width-to-thickness limit.
-				if (sp.SeismicDuctility == SeismicDuctility2010.None || shape.Type == SteelShape.ShapeType.Circle)
+				if (sp.SeismicDuctility == SeismicDuctility2010.Not || shape.Type == SteelShape.ShapeType.Circle)
 					return null;
 
 				double flangeLimit = GetLambda(shape, sp, framing, phi, Pu, true);

@@ -343,7 +343,7 @@ namespace IXRARIX.Design.Members.Steel
       // Files older than version 20190709 stored a single bool here rather than an int. A true
       // value maps to Shored and false to Unshored, so this branch must read a bool, not an Int32,
       // or every later field is misaligned.
-      mConstructionType = version >= 20190709 ? (CompositeConstructionType)stream.ReadInt32() : (stream.ReadBoolean() ? CompositeConstructionType.Shored : CompositeConstructionType.Unshored);
+      mConstructionType = version >= 20190709 ? (CompositeConstructionType)stream.ReadInt32() : (stream.ReadBoolean() ? CompositeConstructionType.Shored : CompositeConstructionType.Unshored_Approximate);
       mIsSpandrel = stream.ReadBoolean();
       mSlabThickness = stream.ReadDouble();
 

@@ -116,7 +116,7 @@ namespace IXRARIX.Design.Members.Steel
 
        private CheckResult CheckShearHere(Demand demand, bool isWeak)
        {
-          return new CheckResult(isWeak ? CheckType.ShearWeak : CheckType.ShearStrong, demand.Point, mSpecification.CheckShear(mShape, demand.Value, isWeak));
+          return new CheckResult(isWeak ? CheckType.WeakShear : CheckType.StrongShear, demand.Point, mSpecification.CheckShear(mShape, demand.Value, isWeak));
        }
 
        private CheckResult CheckShearAngleHere(CheckPoint point, bool isGeoYDirection)
@@ -126,7 +126,7 @@ namespace IXRARIX.Design.Members.Steel
        
        private CheckResult CheckShearAngleHere(Demand demand, bool isGeoYDirection)
        {
-          return new CheckResult(isGeoYDirection ? CheckType.AngleShearGeoY : CheckType.AngleShearGeoX, demand.Point, mSpecification.CheckShearAngle(mShape, demand.Value, isGeoYDirection));
+          return new CheckResult(isGeoYDirection ? CheckType.ShearAngleY : CheckType.ShearAngleX, demand.Point, mSpecification.CheckShearAngle(mShape, demand.Value, isGeoYDirection));
        }
 
        private IEnumerable<CheckResult> CheckAxial()
@@ -472,7 +472,7 @@ namespace IXRARIX.Design.Members.Steel
                    return 0;
                 case CompositeConstructionType.Unshored_Approximate:
                 {
-                   var approxCheck = new CheckPoint(approx, point.Location.Offset);
+                   var approxCheck = new CheckPoint(approx, DemandLocation.FromOffset(point.Location.Offset));
                    // The construction deflection takes the sign opposite to the composite-stage
                    // total, so that it ends up with the same sign as the deflections it is
                    // combined with.
@@ -482,7 +482,7 @@ namespace IXRARIX.Design.Members.Steel
                 case CompositeConstructionType.Unshored_DefinedLoads:
                 {
                    var approx2 = cases.Where(c => IsDeadLoadConstruction(c.Parent)).Select(c =>
-                      new CheckPoint(c, point.Location.Offset)).ToArray();
+                      new CheckPoint(c, DemandLocation.FromOffset(point.Location.Offset))).ToArray();
                    if (approx2.Any() == false)
                    {
                       return
@@ -542,9 +542,9 @@ namespace IXRARIX.Design.Members.Steel
           public static MemberDemands MakeDemands(DesignMember designMember, SteelShape shape, CompositeBeamParameters cb, double loadFactor, CombinationType type)
           {
              return new MemberDemands(
-                liveReduced: false,
-                percentSoilMobilized: false,
-                seismicMass: false,
+                false,
+                false,
+                false,
                 DefaultDemandParent( SteelParameterEnums.Name(cb.ConstructionType), type),
                 SimpleSpan(designMember, shape, cb, loadFactor),
                 designMember.ID);
@@ -553,7 +553,7 @@ namespace IXRARIX.Design.Members.Steel
           private static DemandParent DefaultDemandParent(string name, CombinationType type)
           {
              return new DemandParent(name, 1, false, false, false, null, DeflectionCaseType.Other,
-                type, isApproximate: true);
+                type, isConstruction: true);
           }
 
           private static ImmutableMemberResult SimpleSpan(DesignMember designMember, SteelShape shape, CompositeBeamParameters cb, double loadFactor)
@@ -573,14 +573,14 @@ namespace IXRARIX.Design.Members.Steel
              var conDensity = cb.ConcreteWeight.PCF()/1728000;
              var conWeight = ConWeight();
              var steelWeight = shape.Area * shape.Gamma;
-             var deckWeight = cb.DeckType == DeckType.NoDeck ? 0 : cb.DeckWeight * b;
+             var deckWeight = cb.DeckType == MetalDeck.None ? 0 : cb.DeckWeight * b;
              return steelWeight + conWeight + deckWeight;
 
              double ConWeight()
              {
                 var tDeck = cb.SlabThickness;
 
-                if (cb.DeckType == DeckType.NoDeck)
+                if (cb.DeckType == MetalDeck.None)
                    return conDensity * b * tDeck;
                 var tBelowCrown = tDeck - cb.DeckRibHeight;
                 var aRib = cb.DeckRibWidth * cb.DeckRibHeight;
@@ -699,7 +699,7 @@ namespace IXRARIX.Design.Members.Steel
              {
                 // The simple-span estimate uses ASD or strength factoring to match the design
                 // code.
-                var approximate = ApproximateDemands(SteelCodes.IsASD(Parameters.CodeType) ? CombinationType.ASD : CombinationType.Strength);
+                var approximate = ApproximateDemands(SteelCodes.IsASD(Parameters.CodeType) ? CombinationType.Allowable : CombinationType.Strength);
                 var locations = DemandSearch.CheckPoints(approximate.SequenceOne());
                 return locations.Where(p => HasDemand(p, MemberForce.Mz)).Select(PreCompositeCheck);
              }

@@ -24,6 +24,22 @@ namespace IXRARIX.Design.Members.Steel
         public CompositeBeamParameters CompositeParameters { get; }
         public bool CheckConstrainedFTB { get; }
 
+        public SteelParameters(double unitySuccessLimit, bool useSeismicOverstrength, double? liveLoadReduction, DeflectionLimit strong, DeflectionLimit weak, SizeConstraint sizeLimits,
+            SteelCodes.Specification codeType, double? cbOverride, double? hssTdesOverride, AdvancedTorsionParameters torsionParameters, SeismicDuctility2010 seismicDuctility,
+            double materialRy, bool checkConstrainedFTB, SeismicCompact2005 seismicCompact2005, CompositeBeamParameters compositeParameters, CheckLevel checkLevel)
+            : base(unitySuccessLimit, codeType.Level(), useSeismicOverstrength, liveLoadReduction, strong, weak, sizeLimits, checkLevel)
+        {
+            CodeType = codeType;
+            CbOverride = cbOverride;
+            HSStdesOverride = hssTdesOverride;
+            TorsionParameters = torsionParameters;
+            SeismicDuctility = seismicDuctility;
+            MaterialRy = materialRy;
+            CheckConstrainedFTB = checkConstrainedFTB;
+            SeismicCompact2005 = seismicCompact2005;
+            CompositeParameters = compositeParameters;
+        }
+
         /// <summary>
         /// WithLevel and WithSize copy every setting and change only the one argument, keeping
         /// instances immutable.

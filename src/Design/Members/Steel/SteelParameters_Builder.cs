@@ -288,12 +288,12 @@ namespace IXRARIX.Design.Members.Steel
                     mHSStdes = null;
                     mSeismicDuctileType = MapLegacyEnum(xSteelDesignParameters, "SeismicDuctileType", SeismicDuctilityMap);
                     // The legacy flags collapse into one value: without NeedsSeismicCompact2005
-                    // the result is NoRequirements, otherwise SMF wins over BRBF, and when neither
-                    // is set it becomes OMRFAndFrames.
+                    // the result is NoRequirements, otherwise SpecialMomentFrame wins over
+                    // BucklingRestBracedFrame, and when neither is set it becomes OtherSystem.
                     mSeismicCompact2005 = (SeismicCompact2005)(ParseBool(xSteelDesignParameters, "NeedsSeismicCompact2005") ?
                                                                 ParseBool(xSteelDesignParameters, "IsSpecialMomentFrame") ?
-                                                                SeismicCompact2005.SMF : ParseBool(xSteelDesignParameters, "IsBucklingRestBracedFrame") ?
-                                                                SeismicCompact2005.BRBF : SeismicCompact2005.OMRFAndFrames : SeismicCompact2005.NoRequirements);
+                                                                SeismicCompact2005.SpecialMomentFrame : ParseBool(xSteelDesignParameters, "IsBucklingRestBracedFrame") ?
+                                                                SeismicCompact2005.BucklingRestBracedFrame : SeismicCompact2005.OtherSystem : SeismicCompact2005.NoRequirements);
                     mMaterialRy = 1.0;
                     mCheckConstrainedFTB = false;
                     mTorsionParameters = ReadAdvancedTorsionParameters(xSteelDesignParameters);
@@ -324,7 +324,7 @@ namespace IXRARIX.Design.Members.Steel
                     .WithEdgeDistance(ParseDouble(xCompositeParameters, "EdgeDistance"))
                     .WithFc(ParseDouble(xCompositeParameters, "Fc"))
                     .WithConstructionType(ParseBool(xCompositeParameters, "IsShored") ? CompositeConstructionType.Shored
-                                                                                        : CompositeConstructionType.Unshored)
+                                                                                        : CompositeConstructionType.Unshored_Approximate)
                     .WithIsSpandrel(ParseBool(xCompositeParameters, "IsSpandrel"))
                     .WithSlabThickness(ParseDouble(xCompositeParameters, "SlabThickness"))
                     .WithStuds(studs)

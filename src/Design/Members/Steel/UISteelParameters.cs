@@ -189,7 +189,7 @@ namespace IXRARIX.Design.Members.Steel
             // 2016 it always shows.
             if (propertyName == "MaterialRy")
                 return SteelCodes.IsAISC2016(mOriginal.CodeType) ||
-                       (SteelCodes.IsAISC2022(mOriginal.CodeType) && mOriginal.SeismicDuctileType != SeismicDuctility2010.Undefined);
+                       (SteelCodes.IsAISC2022(mOriginal.CodeType) && mOriginal.SeismicDuctileType != SeismicDuctility2010.Not);
             if (propertyName == "CheckConstrainedFTB")
                 return SteelCodes.IsAISC2016(mOriginal.CodeType) || SteelCodes.IsAISC2022(mOriginal.CodeType);
 

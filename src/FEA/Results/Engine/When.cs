@@ -3,24 +3,6 @@ using IXRARIX.Core.Engineering.Results;
 namespace IXRARIX.FEA.Results.Engine
 {
 	/// <summary>
-	/// A result's "when" that is only a label, such as the name of a load case.
-	/// </summary>
-	public class StringWhen : IWhen
-	{
-		private readonly string mText;
-
-		public StringWhen(string text)
-		{
-			mText = text ?? string.Empty;
-		}
-
-		public override string ToString()
-		{
-			return mText;
-		}
-	}
-
-	/// <summary>
 	/// One time of a time-history load case.
 	/// </summary>
 	public class TimeHistoryWhen : IWhen
