@@ -140,8 +140,10 @@ namespace IXRARIX.UI.Graphics.Meshing
                     var a = polygon[i - 1];
                     var b = polygon[i];
                     var c = polygon[i + 1];
-                    double cross = Vector.CrossProduct(b.Position - a.Position, c.Position - b.Position);
-                    if (cross == 0.0)
+                    var ab = b.Position - a.Position;
+                    var bc = c.Position - b.Position;
+                    double cross = Vector.CrossProduct(ab, bc);
+                    if (System.Math.Abs(cross) <= 1e-10 * ab.Length * bc.Length)
                     {
                         polygon.RemoveAt(i);
                         clipped = true;
