@@ -8,8 +8,8 @@ using System.Linq;
 
 using Data;
 using Design;
-using Design.Members.Concrete;
-using Design.Members.Concrete.Column;
+using IXRARIX.Design.Members.Concrete;
+using IXRARIX.Design.Members.Concrete.Column;
 
 using Core.Utility;
 using Core.Utility.Reflection;
@@ -283,7 +283,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
             [DisplayName("Intermediate Count, z face")]
             [Description("Number of intermediate bars on each local-z column face \n(i.e. number of bars per face, excluding the corners).")]
             [Category("Longitudinal Reinforcement")]
-            [IntValueRange(0)]
+            [IntValueRange(0, false)]
             public int ZIntermediateCount 
             { 
                 get => Reinf.ZIntermediateCount; 
@@ -293,7 +293,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
             [DisplayName("Intermediate Count, y face")]
             [Description("Number of intermediate bars on each local-y column face \n(i.e. number of bars per face, excluding the corners).")]
             [Category("Longitudinal Reinforcement")]
-            [IntValueRange(0)]
+            [IntValueRange(0, false)]
             public int YIntermediateCount 
             { 
                 get => Reinf.YIntermediateCount; 
@@ -320,7 +320,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
             [DisplayName("Total Bar Count")]
             [Description("Total number of longitudinal bars in the cross-section.")]
             [Category("Longitudinal Reinforcement")]
-            [IntValueRange(6)]
+            [IntValueRange(6, false)]
             public int TotalBarCount
             {
                 get => Reinf.TotalBarCount;
