@@ -9,6 +9,11 @@ namespace IXRARIX.UI.Dialogs.Shapes
 {
     public class ShapeTree : DatabaseTree<UICategory<IXRARIX.Data.Shapes.Database.DB_Base>>
     {
+        /// <summary>
+        /// The tree starts empty; FilterTree fills it.
+        /// </summary>
+        public ShapeTree() : base(new List<UICategory<IXRARIX.Data.Shapes.Database.DB_Base>>()) { }
+
         public void SetSelectedShape(IXRARIX.Data.Shapes.Database.DB_Base shape)
         {
             // A null shape, or one not in the filtered tree, falls back to the first item in the
