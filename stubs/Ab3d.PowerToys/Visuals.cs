@@ -51,6 +51,11 @@ namespace Ab3d.Visuals
 		public double LineThickness { get; set; } = 1.0;
 	}
 
+	/// <summary>A circle visual; draws nothing.</summary>
+	public class CircleVisual3D : Visual3DBase
+	{
+	}
+
 	/// <summary>A visual whose Content is one GeometryModel3D built by RefreshGeometry.</summary>
 	public abstract class BaseModelVisual3D : Visual3DBase
 	{

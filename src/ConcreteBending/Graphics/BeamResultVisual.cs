@@ -563,7 +563,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
 				bool hasLabel = false;
 
-				if (ResultFilter.Filter.BeamResult != BeamResultType.Nothing)
+				if (ResultFilter.Filter.BeamResult != BeamResultType.None)
 				{
 					hasLabel = ResultFilter.Filter.BeamResultExtremeLabels;
 				}
@@ -627,7 +627,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
 				foreach (BeamResultType rt in Enum.GetValues(typeof(BeamResultType)))
 				{
-					if (rt == BeamResultType.Nothing)
+					if (rt == BeamResultType.None)
 						continue;
 
 					// The display name is found by reverse lookup, so each result type must appear
@@ -642,7 +642,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
 					// With no result chosen, every non-stress result is listed; otherwise only the
 					// chosen result is listed.
-					if (ResultFilter.Filter.BeamResult == BeamResultType.Nothing)
+					if (ResultFilter.Filter.BeamResult == BeamResultType.None)
 					{
 						if (unit != ETUnit.STRESS_UNIT)
 							show = true;

@@ -144,7 +144,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             // Below full quality the perimeter is drawn once at its own corner heights and then
             // shown through the offset transform. The Children.Count check stops a second build
             // until Update clears the group.
-            if (DrawingQuality != ETDrawingQuality.FULL_QUALITY && lineViewVisuals.Children.Count < 1 && GroupPolygons is not null)
+            if (DrawingQuality != GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && lineViewVisuals.Children.Count < 1 && GroupPolygons is not null)
 			{
                 ClearPixelTransformations();
 
@@ -244,8 +244,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 			{
 				// Only view-scale changes rebuild geometry; UpdatePolygon adds nothing while the
 				// groups already hold children.
-				case ETGraphicChangeType.nuPlotRatio:
-				case ETGraphicChangeType.ImageSize:
+				case ETGraphicChangeType.PixelSize:
 				case ETGraphicChangeType.Everything:
 					UpdatePolygon();
 					break;

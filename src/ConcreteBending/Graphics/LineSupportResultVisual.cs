@@ -108,7 +108,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     Color defColor;
                     // The shaded view uses the project concrete colour, and the other views use
                     // the line support preference colour.
-                    if (this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.SHADED_VIEW_QUALITY)
+                    if (this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                     {
                         defColor = ColorUtility.ToMediaColor(ConcreteMaterial.Color);
                     }
@@ -243,7 +243,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                         break;
                     case ETGraphicChangeType.Shape:
                         // Redraw the graphic as the thickness changes
-                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.SHADED_VIEW_QUALITY && !refreshing)
+                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
                         {
                             SetupCrossSection();
                         }
@@ -300,7 +300,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                         new Point3D((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2, (p1.Z + p2.Z) / 2);
 
                     // Set up line spacing
-                    if (this.Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.SHADED_VIEW_QUALITY)
+                    if (this.Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                         res1.LineSpacing = mMember.Width * 1.5;
                     else
                         res1.LineSpacing = (Preferences.PixelSize * BaseGraphics.PixelSize * 2.0);

@@ -84,7 +84,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           Color c;
           // Picture view uses the concrete material colour, other views the line-support
           // preference colour, so switching views changes the brush.
-          if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY)
+          if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             c = ColorUtility.ToMediaColor(ConcreteMaterial.Color);
           else
             c = memberColor;
@@ -194,7 +194,7 @@ namespace IXRARIX.ConcreteBending.Graphics
       {
         // Not rebuilt during RefreshGeometry, which sets refreshing, to avoid doing the work
         // twice.
-        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY && !refreshing)
+        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
         {
           SetupCrossSection();
         }
@@ -228,7 +228,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           Point3D middlePos = new Point3D((start.X + end.X) / 2, (start.Y + end.Y) / 2, (start.Z + end.Z) / 2);
 
           // In picture view the lines are spaced by 1.5 × member width, e.g. 30 for width 20.
-          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY)
+          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             t.LineSpacing = mMember.Width * 1.5;
           else
             t.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize * 2;

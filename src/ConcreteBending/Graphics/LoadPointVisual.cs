@@ -226,7 +226,7 @@ namespace IXRARIX.ConcreteBending.Graphics
       {
         // Skipped during RefreshGeometry, which sets refreshing, so the cross section isn't built
         // twice.
-        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY && !refreshing)
+        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
         {
           SetupCrossSection();
         }
@@ -262,7 +262,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           
           // Picture view spaces the lines by model size (1.5 × the longest side); line views space
           // them by pixel size.
-          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY)
+          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             t.LineSpacing = maxMemberDimension * 1.5;
           else
             t.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize * 2;

@@ -246,7 +246,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
                 if (lineViewPlane == null || !lineViewVisuals.Children.Contains(this.lineViewPlane))
                 {
-                    if (this.DrawingQuality != DisplayQuality.HighQuality)
+                    if (this.DrawingQuality != GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                     {
                         System.Windows.Media.Media3D.Point3D p1 = new System.Windows.Media.Media3D.Point3D(this.n1.X, this.n1.Y, this.n1.Z);
                         System.Windows.Media.Media3D.Point3D p2 = new System.Windows.Media.Media3D.Point3D(this.n2.X, this.n2.Y, this.n2.Z);
@@ -295,7 +295,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 }
 
                 if ((this.pictureViewObject == null || !this.pictureViewVisuals.Children.Contains(this.pictureViewObject))
-                  && this.DrawingQuality == DisplayQuality.HighQuality)
+                  && this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                 {
                     IXRARIX.Core.Geometry.Vector3D vector2 = new IXRARIX.Core.Geometry.Vector3D(this.n2, this.n1, true);
                     IXRARIX.Core.Geometry.Vector3D vector3 = new IXRARIX.Core.Geometry.Vector3D(this.n3, this.n1, true);
@@ -457,7 +457,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 // the plate thickness.
                 double height = 1.0;
 
-                if (this.DrawingQuality == DisplayQuality.HighQuality)
+                if (this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                 {
                     height = this.mPlate.Thickness;
                 }
@@ -775,9 +775,9 @@ namespace IXRARIX.ConcreteBending.Graphics
             // Geometry is rebuilt only when the model for the current quality is missing from its
             // group. In high quality that is the solid; otherwise it is the flat plane.
             if ((this.lineViewPlane == null || !this.lineViewVisuals.Children.Contains(this.lineViewPlane)) 
-                && this.DrawingQuality != DisplayQuality.HighQuality
+                && this.DrawingQuality != GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY
                 || (this.pictureViewObject == null || !this.pictureViewVisuals.Children.Contains(this.pictureViewObject))
-                && this.DrawingQuality == DisplayQuality.HighQuality)
+                && this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             {
                 this.SetupVisuals();
             }
@@ -801,7 +801,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             // Freezing the transform before it is read makes it immutable from here on.
             this.Transform.Freeze();
 
-            if (this.DrawingQuality == DisplayQuality.HighQuality)
+            if (this.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             {
                 // The selection-shrink transform scales about the plate centroid. Only the view
                 // for the current quality gets that centroid.

@@ -277,14 +277,14 @@ namespace IXRARIX.ConcreteBending.Graphics
                 string tResult = "Plate: " + mResult.Name;
                 foreach (SlabResultType resultType in Enum.GetValues(typeof(SlabResultType)))
                 {
-                    if (resultType == SlabResultType.NONE)
+                    if (resultType == SlabResultType.None)
                     {
                         continue;
                     }
                     bool proceed = false;
                     // A filter of NONE lists every result type; otherwise only the selected type
                     // is listed.
-                    if (ResultFilter.Filter.SlabResult == SlabResultType.NONE)
+                    if (ResultFilter.Filter.SlabResult == SlabResultType.None)
                     {
                         proceed = true;
                     }

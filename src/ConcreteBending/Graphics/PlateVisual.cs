@@ -503,7 +503,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             Transform.Freeze();
             // Only the transform of the active view gets the plate centroid; the other keeps its
             // earlier centroid.
-            if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY)
+            if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             {
                 pictureViewTransform.Centroid = new System.Windows.Media.Media3D.Vector3D(mPlate.Centroid.X, mPlate.Centroid.Y, mPlate.Centroid.Z);
             }

@@ -280,7 +280,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             {
                 // Only the resolid quality rebuilds the section on a shape change, and never while
                 // a refresh is already running.
-                if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.RESOLID_VIEW_QUALITY && !refreshing)
+                if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
                 {
                     SetupCrossSection();
                 }
@@ -314,7 +314,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     double thickness = 0;
                     if (ConcreteBending.Management.CB.Controller.Project.HasBoundaryAt(modelOffset.X, modelOffset.Y))
                     {
-                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.RESOLID_VIEW_QUALITY)
+                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
                         {
                             thickness = ConcreteBending.Management.CB.Controller.Project.BoundaryAt(modelOffset.X, modelOffset.Y).Mesh.Thickness;
                         }

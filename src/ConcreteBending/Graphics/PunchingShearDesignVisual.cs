@@ -102,7 +102,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             // In line quality the outline is drawn once at its own Z; the child count check stops
             // a second copy being added on every transform change.
-            if (DrawingQuality != IXRARIX.ConcreteBending.Data.EditorViewModel.DrawingQualityType.PICTURE_QUALITY &&
+            if (DrawingQuality != GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY &&
                 lineViewVisuals.Children.Count < 1 && Poly != null)
             {
                 ClearPixelTransformations();

@@ -217,8 +217,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
 			switch (type)
 			{
-				case ETGraphicChangeType.nuPlotRatio:
-				case ETGraphicChangeType.ImageSize:
+				case ETGraphicChangeType.PixelSize:
 				case ETGraphicChangeType.Everything:
 					UpdatePolygon();
 					break;

@@ -173,7 +173,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             // A snapped grid point hit wins; otherwise the world point under the cursor is used,
             // moved to the nearest grid point when grids are visible. It stays null if the screen
             // point maps to no world point, and then no line drag can start.
-            if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.NearestGridPoints)
+            if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.Grid)
             {
                 mStartDragPoint = mHitTestResult[0].SnappedPointHit;
             }

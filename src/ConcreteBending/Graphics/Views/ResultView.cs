@@ -238,7 +238,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             {
                 mStartDragPoint = mouseDownPoint3.Value;
             }
-            else if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.NearestGridPoints)
+            else if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.Grid)
             {
                 var s = mHitTestResult[0].SnappedPointHit;
                 mStartDragPoint = s;
