@@ -135,7 +135,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             return meshPreferences;
          }
       }
-      public MeshedPlateVisuals()
+      public MeshedPlateVisuals(GraphicObjectLayer layer) : base(null, VisualObjectType.MODEL_OBJECT, layer)
       {
          // The creating thread is stored as the home thread; AssertMainThread compares against it,
          // so an instance must be created on the UI thread.

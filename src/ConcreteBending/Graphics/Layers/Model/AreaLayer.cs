@@ -15,6 +15,16 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
         public readonly GraphicObjectLayer VertexGroup;
         public readonly GraphicObjectLayer AreasGroup;
 
+        public AreaLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Area Layer", filter, "ShowAreas", parent)
+        {
+            VertexGroup = new GraphicObjectLayer("Vertices", filter, "ShowAreaVertices", this);
+            AreasGroup = new GraphicObjectLayer("Areas", filter, "true", this);
+            Vertex.GraphicsFactory = evm;
+            Area.GraphicsFactory = evn;
+            filter.PropertyChanged += Filter_PropertyChanged;
+        }
+
         private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Only the area snap point setting triggers a refresh; other property names are

@@ -11,7 +11,14 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     {
         public readonly GraphicObjectLayer MeshedMembersGroup;
 
-        
+        public BeamLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Beam Layer", filter, "ShowBeams", parent)
+        {
+            // The direction markers sit in their own group, shown with "ShowBeamDirection".
+            MeshedMembersGroup = new GraphicObjectLayer("Beam Directions", filter, "ShowBeamDirection", this);
+            filter.PropertyChanged += Filter_PropertyChanged;
+        }
+
 
         private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {

@@ -11,6 +11,12 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     {
         public readonly GraphicObjectLayer MeshedMembersGroup;
 
+        public LineSupportLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Line Support Layer", filter, "ShowLineSupports", parent)
+        {
+            filter.PropertyChanged += Filter_PropertyChanged;
+        }
+
         #region Event Handlers
 
         private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -15,5 +15,11 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     {
         private string serviceCase;
         public string ServiceCase { get { return serviceCase; } }
+
+        public LoadLayer(string name, LoadCase sc, GraphicObjectLayer parent, string visibilityProperty)
+            : base(name, ModelFilter.Filter, visibilityProperty, parent)
+        {
+            serviceCase = sc.Name;
+        }
     }
 }

@@ -10,6 +10,12 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     /// </summary>
     public class LoadPointLayer : GraphicObjectLayer
     {
+        public LoadPointLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Load Point Layer", filter, "ShowLoadPoints", parent)
+        {
+            filter.PropertyChanged += Filter_PropertyChanged;
+        }
+
         private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
 

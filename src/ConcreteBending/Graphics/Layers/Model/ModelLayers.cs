@@ -39,6 +39,35 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 
 		public Action DrawColumnLines;
 
+		public ModelLayers()
+			: base("Model Layers", ModelFilter.Filter, "true", null)
+		{
+			mServiceCaseLayers = new List<ServiceCaseLayer>();
+			mAreaLayer = new AreaLayer(this, ModelFilter.Filter);
+			MeshPlatesGroup = new GraphicObjectLayer("Meshed Plates", ModelFilter.Filter, "ShowMeshedPlates", this);
+			mMeshVisuals = new MeshedPlateVisuals(MeshPlatesGroup);
+			mBeamLayer = new BeamLayer(this, ModelFilter.Filter);
+			mSupportLayer = new SupportLayer(this, ModelFilter.Filter);
+			mWallLayer = new LineSupportLayer(mSupportLayer, ModelFilter.Filter);
+			mPointSupportLayer = new PointSupportLayer(mSupportLayer, ModelFilter.Filter);
+			mLoadPointLayer = new LoadPointLayer(this, ModelFilter.Filter);
+			mColumnLineLayer = new ColumnLineLayer(this, DesignFilter.Filter);
+			DrawColumnLines = updateColumnLines;
+
+			// Each model object builds its visual through these hooks when it first asks for one.
+			Member.GraphicsFactory = generateVisual;
+			PointSupport.GraphicsFactory = generateVisual;
+			LoadPoint.GraphicsFactory = generateVisual;
+			global::IXRARIX.Data.UI.ColumnLines.GraphicsFactory = generateVisual;
+			PointLoad.GraphicsFactory = generateVisual;
+			MemberLoad.GraphicsFactory = generateVisual;
+			AreaLoad.GraphicsFactory = generateVisual;
+
+			// The root shows whatever its filter says; the service case and load settings are
+			// followed through visiblePropertyChanged.
+			ModelFilter.Filter.PropertyChanged += visiblePropertyChanged;
+		}
+
 		/// <summary>
 		/// Both load-related branches need a VisibleServiceCase. When it is null, those property
 		/// names fall through to the base handler.

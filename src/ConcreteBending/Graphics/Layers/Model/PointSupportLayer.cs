@@ -9,6 +9,12 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     /// </summary>
     public class PointSupportLayer : GraphicObjectLayer
     {
+        public PointSupportLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Point Support Layer", filter, "ShowPointSupports", parent)
+        {
+            filter.PropertyChanged += Filter_PropertyChanged;
+        }
+
         private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
 

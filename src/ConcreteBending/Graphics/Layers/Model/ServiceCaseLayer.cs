@@ -19,6 +19,16 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
         private readonly AreaLoadLayer mAreaLoadLayer;
         private readonly ModelLayers mModelLayersParent;
 
+        public ServiceCaseLayer(LoadCase sc, ModelLayers parent)
+            : base(sc.Name, ModelFilter.Filter, "true", parent)
+        {
+            LoadCaseID = sc.ID;
+            mModelLayersParent = parent;
+            mLoadPointLoadLayer = new LoadPointLoadLayer(sc, this);
+            mBeamLoadLayer = new BeamLoadLayer(sc, this);
+            mAreaLoadLayer = new AreaLoadLayer(sc, this);
+        }
+
         public void ClearLayers()
         {
             // Every sublayer also drops its handlers along with its children, so visuals that were
@@ -35,14 +45,14 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 
         /// <summary>
         /// Returns null when a load has no layer, for example a member load whose element source is
-        /// not concrete, so callers must handle null.
+        /// not a beam, so callers must handle null.
         /// </summary>
         public GraphicObjectLayer GetLoadLayer(Load p)
         {
             if (p is PointLoad)
                 return mLoadPointLoadLayer;
             else if (p is MemberLoad)
-                if ((p as MemberLoad).Element.Source == ElementSource.Concrete)
+                if ((p as MemberLoad).Element.Source == MemberSource.Beam)
                     return mBeamLoadLayer;
                 else
                     return null;

@@ -9,6 +9,9 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
     /// </summary>
     public class SupportLayer : GraphicObjectLayer
     {
-
+        public SupportLayer(GraphicObjectLayer parent, ModelFilter filter)
+            : base("Support Layer", filter, "true", parent)
+        {
+        }
     }
 }
