@@ -67,6 +67,14 @@ namespace IXRARIX.ConcreteBending.Graphics
             MemberLine.Freeze();
         }
 
+        public LineSupportResultVisual(LineSupportResult nr, GraphicObjectLayer layer)
+            : base(nr, VisualObjectType.RESULT_OBJECT, layer)
+        {
+            mResult = nr;
+            mMember = nr.ModelObject;
+            Construct();
+        }
+
         protected override void InitializeClass()
         {
             // Rebuild only when the shared mesh is missing, which is the case after the static
@@ -300,7 +308,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                         new Point3D((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2, (p1.Z + p2.Z) / 2);
 
                     // Set up line spacing
-                    if (this.Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                    if (this.Filter.DrawingQuality == IXRARIX.UI.Filters.GraphicQuality.PICTURE_VIEW)
                         res1.LineSpacing = mMember.Width * 1.5;
                     else
                         res1.LineSpacing = (Preferences.PixelSize * BaseGraphics.PixelSize * 2.0);

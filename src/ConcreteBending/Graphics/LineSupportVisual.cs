@@ -228,7 +228,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           Point3D middlePos = new Point3D((start.X + end.X) / 2, (start.Y + end.Y) / 2, (start.Z + end.Z) / 2);
 
           // In picture view the lines are spaced by 1.5 × member width, e.g. 30 for width 20.
-          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+          if (Filter.DrawingQuality == IXRARIX.UI.Filters.GraphicQuality.PICTURE_VIEW)
             t.LineSpacing = mMember.Width * 1.5;
           else
             t.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize * 2;

@@ -262,7 +262,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           
           // Picture view spaces the lines by model size (1.5 × the longest side); line views space
           // them by pixel size.
-          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+          if (Filter.DrawingQuality == IXRARIX.UI.Filters.GraphicQuality.PICTURE_VIEW)
             t.LineSpacing = maxMemberDimension * 1.5;
           else
             t.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize * 2;

@@ -71,6 +71,14 @@ namespace IXRARIX.ConcreteBending.Graphics
         /// <summary>
         /// Set the plate result
         /// </summary>
+        public PlateResultVisual(PlateResult pr, GraphicObjectLayer layer)
+            : base(pr.ModelObject, VisualObjectType.RESULT_OBJECT, layer)
+        {
+            mResult = pr;
+            mPlate = pr.ModelObject;
+            dataObject = pr;
+        }
+
         public override void UpdateResult(Result r)
         {
             // Any result that is not a PlateResult leaves mResult null.

@@ -80,6 +80,13 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             UpdateStaticObjects();
         }
+
+        public PointSupportResultVisual(PointSupportResult nr, GraphicObjectLayer layer)
+            : base(nr, VisualObjectType.RESULT_OBJECT, layer)
+        {
+            mResult = nr;
+            mPointSupport = nr.ModelObject;
+        }
         #endregion
 
 

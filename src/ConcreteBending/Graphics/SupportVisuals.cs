@@ -307,7 +307,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     System.Windows.Media.Media3D.Point3D lp = new System.Windows.Media.Media3D.Point3D((lp1.X + lp2.X) / 2, (lp1.Y + lp2.Y) / 2, (lp1.Z + lp2.Z) / 2);
                     // In the picture view, line spacing follows the support's longest side; in the
                     // other views it follows pixel size, so it stays the same on screen.
-                    if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
+                    if (Filter.DrawingQuality == IXRARIX.UI.Filters.GraphicQuality.PICTURE_VIEW)
                         g.LineSpacing = maxMemberDimension * 1.5;
                     else
                         g.LineSpacing = this.Preferences.PixelSize * BaseGraphics.PixelSize * 2;

@@ -39,6 +39,29 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
         IEnumerable<double> mPlateVerticalBarSteps;
         #endregion
 
+        public DesignLayers(DesignContourBar unityCheckColorBar, VerticalColorContourBar plateVerticalColorBar)
+            : base("Design Layers", DesignFilter.Filter, "true", null)
+        {
+            mUnityCheckColorBar = unityCheckColorBar;
+            mPlateVerticalColorBar = plateVerticalColorBar;
+            mBeamLayer = new GroupDesignLayer(this, DesignFilter.Filter);
+            mPlateLayer = new MeshDesignLayer(this, DesignFilter.Filter);
+            mPunchingLayer = new PunchingDesignLayer(this, DesignFilter.Filter);
+            mPointLayer = new DesignPointLayer(this, DesignFilter.Filter);
+
+            mUnityCheckColorBar.LinearGradientBrushChanged += UnityRangeSliderChanged;
+            mPlateVerticalColorBarBrushHandler = new LinearGradientBrushChangedEventHandler(PlateRangeSliderChanged);
+            mPlateVerticalColorBar.VerticalLinearGradientBrushChanged += mPlateVerticalColorBarBrushHandler;
+
+            // Each design object builds its visual through these hooks when it first asks for one.
+            DesignMember.GraphicsFactory = SetDesignMemberVisual;
+            DesignPlate.GraphicsFactory = SetDesignPlateVisual;
+            DesignPunchingGroup.GraphicsFactory = SetDesignPunchingVisual;
+            DesignPoint.GraphicsFactory = SetDesignPointVisual;
+
+            DesignFilter.Filter.PropertyChanged += visiblePropertyChanged;
+        }
+
         #region Methods
         private void UpdateColorBarVisiblity()
         {

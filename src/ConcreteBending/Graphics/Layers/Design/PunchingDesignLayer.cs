@@ -5,6 +5,7 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Data.Load;
 using IXRARIX.Data.UI;
 using IXRARIX.UI.Graphics;
+using IXRARIX.ConcreteBending.Filters;
 
 namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
 
@@ -12,6 +13,9 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
 	//The punching design layer in the graphics layers
 	public class PunchingDesignLayer : GraphicObjectLayer
 	{
-
+		public PunchingDesignLayer(GraphicObjectLayer parent, DesignFilter filter)
+			: base("Punching Design Layer", filter, "ShowPunchingBoundaries", parent)
+		{
+		}
 	}
 }

@@ -51,6 +51,45 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Results
 
 		private bool mNeedColorTextureValues;
 		#endregion ResultFields
+
+		/// <summary>
+		/// The side bar stays with the view; the beam, plate and point support bars drive the
+		/// result textures.
+		/// </summary>
+		public ResultLayers(ColorContourBar beamColorBar, VerticalColorContourBar plateColorBar, VerticalColorContourBar sideColorBar, ColorContourBar pointSupportColorBar)
+			: base("Result Layers", ResultFilter.Filter, "true", null)
+		{
+			mBeamColorBar = beamColorBar;
+			mPlateColorBar = plateColorBar;
+			mPointSupportColorBar = pointSupportColorBar;
+
+			mNodalResultLayer = new GraphicObjectLayer("Nodal Results", ResultFilter.Filter, "true", this);
+			mMeshedNodalResultLayer = new GraphicObjectLayer("Meshed Nodal Results", ResultFilter.Filter, "true", this);
+			mBeamResultLayer = new GraphicObjectLayer("Beam Results", ResultFilter.Filter, "ShowBeams", this);
+			mMeshedPlateResultLayer = new GraphicObjectLayer("Plate Results", ResultFilter.Filter, "ShowSlab", this);
+			mPointSupportResultLayer = new GraphicObjectLayer("Point Support Results", ResultFilter.Filter, "ShowPointSupports", this);
+			mLineSupportResultLayer = new GraphicObjectLayer("Line Support Results", ResultFilter.Filter, "ShowLineSupports", this);
+
+			mWallResultVisuals = new Dictionary<string, LineSupportResultVisual>();
+			mBeamResultVisuals = new Dictionary<string, BeamResultVisual>();
+			mPlateResultVisuals = new Dictionary<string, PlateResultVisual>();
+			mPointSupportResultVisuals = new Dictionary<string, PointSupportResultVisual>();
+
+			mBeamBrushHandler = new LinearGradientBrushChangedEventHandler(BeamRangeSliderChanged);
+			mBeamColorBar.LinearGradientBrushChanged += mBeamBrushHandler;
+			mPlateBrushHandler = new LinearGradientBrushChangedEventHandler(PlateRangeSliderChanged);
+			mPlateColorBar.VerticalLinearGradientBrushChanged += mPlateBrushHandler;
+			mPointSupportBrushHandler = new LinearGradientBrushChangedEventHandler(PointSupportRangeSliderChanged);
+			mPointSupportColorBar.LinearGradientBrushChanged += mPointSupportBrushHandler;
+
+			// Each result builds its visual through these hooks when it first asks for one.
+			LineSupportResult.GraphicsFactory = AssignWallResultVisual;
+			MemberResult.GraphicsFactory = AssignMemberResultVisual;
+			PointSupportResult.GraphicsFactory = AssignPointSupportResultVisual;
+			PlateResult.GraphicsFactory = AssignPlateResultVisual;
+
+			ResultFilter.Filter.PropertyChanged += visiblePropertyChanged;
+		}
 		#region VisibleProperty Changed
 		/// <summary>
 		/// Legend and case changes are handled here even with no result case, while other filter
