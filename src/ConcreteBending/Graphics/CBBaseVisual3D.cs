@@ -23,7 +23,6 @@ using IXRARIX.ConcreteBending.Graphics.Layers.Model;
 using IXRARIX.ConcreteBending.Graphics.Layers.Results;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.UI;
-using IXRARIX.FEA.Model;
 
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
@@ -303,7 +302,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             {
                 Member member = (Member)dataObject;
                 // A snap size of zero or less turns snapping off for that kind of object.
-                if (member.Source == MemberSource.ConcreteModel && ModelFilter.Filter.BeamSnapPoints > 0.0)
+                if (member.Source == MemberSource.Beam && ModelFilter.Filter.BeamSnapPoints > 0.0)
                 {
                     pts.Add(MemberCenterLineLocation(member, 0));
                     pts.Add(MemberCenterLineLocation(member, 1));

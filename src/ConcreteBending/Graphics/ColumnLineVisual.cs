@@ -5,6 +5,7 @@ using System.Windows.Media.Media3D;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
+using IXRARIX.Core.Utility;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Management;

@@ -194,7 +194,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             {
                 if (mHitTestResult[0].Type == HitType.Shape)
                 {
-                    Management.CB.CBBaseVisual3D hittedShape = mHitTestResult[0].Shape as Management.CB.CBBaseVisual3D;
+                    CBBaseVisual3D hittedShape = mHitTestResult[0].Shape as CBBaseVisual3D;
                     if (hittedShape != null)
                     {
                         Controller.ChangeSelection(hittedShape.DataObject);
@@ -292,10 +292,10 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
                                        .AsRequired(ConcretePlateDesignGraphFilter.Filter.IsTopReinforcement(),
                                            ConcretePlateDesignGraphFilter.Filter.XDirectionReinforcement())
                                        .Select(i => i.Item2)
-                                       .MaxOrValue();
+                                       .MaxOrZero();
                                    var shear = c.ShearFactors
                                        .Select(i => i.Item2)
-                                       .MaxOrValue();
+                                       .MaxOrZero();
                                    return new ConcretePlateDesignGraphWindow.LocationResult(reinforcement, shear);
                                }) ??
                            new ConcretePlateDesignGraphWindow.LocationResult(0, 0);

@@ -358,7 +358,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
                     {
                         if (mRubberBanding.DraggingPolygon)
                         {
-                            var points = mRubberBanding.GetPolygonPoints();
+                            var points = mRubberBanding.GetPolygonPoints(true);
                             var lastPoint = points[points.Count - 1];
                             // A new polygon point is added only if it differs from the last point
                             // by more than 0.1 on some axis. Repeated clicks on one spot do not
@@ -481,7 +481,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             // drag polygon
             else if (mDrawMode == DrawMode.DRAW_AREAS)
             {
-                var polygonPoints = mRubberBanding.GetPolygonPoints();
+                var polygonPoints = mRubberBanding.GetPolygonPoints(true);
                 // The polygon closes when its last point lands back on the first one, within
                 // 0.00001. At least 4 points are needed, so a closed triangle reads as 4 points
                 // with the last repeating the first.
@@ -627,7 +627,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 
         private void EndAreaDrawing()
         {
-            var polygonPoints = mRubberBanding.GetPolygonPoints();
+            var polygonPoints = mRubberBanding.GetPolygonPoints(true);
             // Fewer than 3 points cannot form an area and are discarded.
             if (polygonPoints.Count > 2)
             {
