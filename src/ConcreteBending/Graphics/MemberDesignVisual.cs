@@ -224,7 +224,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     case BaseVisual3D.ETGraphicChangeType.Shape:
                         // Cross-section meshes are only rebuilt in full-quality drawing, and not
                         // while a refresh is running.
-                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.FULL_QUALITY && !refreshing)
+                        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
                         {
                             SetupCrossSection();
                         }

@@ -290,7 +290,7 @@ namespace IXRARIX.ConcreteBending.Graphics
       {
          // At high quality the picture view is reset; otherwise the line view is reset. Either way
          // Content is replaced with an empty group.
-         if (DrawingQuality == QualityType.high)
+         if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
          {
             pictureViewObject = new GeometryModel3D();
             pictureViewObject.Material = Material;
@@ -406,18 +406,18 @@ namespace IXRARIX.ConcreteBending.Graphics
       static MeshGeometry3D CreateMeshGeometry(SupportDOFs state, Point3D center, double scale)
       {  // create an object to display next to node
          MeshGeometry3D arrows = new MeshGeometry3D();
-         if (state.HasFlag(SupportDOFs.x))
+         if (state.HasFlag(SupportDOFs.DX))
             MergeMeshGeometries(XSupportArrow!, ref arrows);
-         if (state.HasFlag(SupportDOFs.y))
+         if (state.HasFlag(SupportDOFs.DY))
             MergeMeshGeometries(YSupportArrow!, ref arrows);
-         if (state.HasFlag(SupportDOFs.z))
+         if (state.HasFlag(SupportDOFs.DZ))
             MergeMeshGeometries(ZSupportArrow!, ref arrows);
 
-         if (state.HasFlag(SupportDOFs.xx))
+         if (state.HasFlag(SupportDOFs.RX))
             MergeMeshGeometries(XSupportArcArrow!, ref arrows);
-         if (state.HasFlag(SupportDOFs.yy))
+         if (state.HasFlag(SupportDOFs.RY))
             MergeMeshGeometries(YSupportArcArrow!, ref arrows);
-         if (state.HasFlag(SupportDOFs.zz))
+         if (state.HasFlag(SupportDOFs.RZ))
             MergeMeshGeometries(ZSupportArcArrow!, ref arrows);
 
          // change size and spot

@@ -196,7 +196,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 }
             }
 
-            if (DrawingQuality == ETDrawingStatus.ACTUAL_COLOR)
+            if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             {
                 // The mesh may not be built yet; texturing is skipped until it exists.
                 if (pictureViewVisuals.Children.Count < 1)

@@ -179,7 +179,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 			var poly = GetPoly();
 			// When the polygon is null, nothing is drawn at either quality. The skip colour
 			// therefore only affects lines built before, and those are cleared on Update.
-			if (DrawingQuality != ETDrawingQuality.FULL_QUALITY && lineViewVisuals.Children.Count < 1 && poly is not null)
+			if (DrawingQuality != GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && lineViewVisuals.Children.Count < 1 && poly is not null)
 			{
                 ClearPixelTransformations();
 

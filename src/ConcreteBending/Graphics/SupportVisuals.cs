@@ -532,7 +532,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             if ((DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY) ||
                 (DrawingQuality == GraphicObjectLayer.DrawingQualityType.TRANSPARENT_PICTURE_VIEW_QUALITY))
             {
-                if (mLoad.Element.Source == MemberSource.BEAM)
+                if (mLoad.Element.Source == MemberSource.Beam)
                 {
 
                     {

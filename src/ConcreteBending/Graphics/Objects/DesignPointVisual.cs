@@ -36,7 +36,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Objects
         static DesignPointVisual()
         {
             // The handler is attached once for the type and is never removed.
-            Graphics.BaseGraphics.PreferencesChangedEvent += (s, e) => StaticUpdate();
+            IXRARIX.UI.Graphics.BaseGraphics.PreferencesChangedEvent += (s, e) => StaticUpdate();
         }
 
         #region Preferences
