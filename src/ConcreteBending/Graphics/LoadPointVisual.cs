@@ -227,7 +227,7 @@ namespace IXRARIX.ConcreteBending.Graphics
       {
         // Skipped during RefreshGeometry, which sets refreshing, so the cross section isn't built
         // twice.
-        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY && !refreshing)
+        if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY && !refreshing)
         {
           SetupCrossSection();
         }
@@ -263,7 +263,7 @@ namespace IXRARIX.ConcreteBending.Graphics
           
           // Picture view spaces the lines by model size (1.5 × the longest side); line views space
           // them by pixel size.
-          if (Filter.DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_QUALITY)
+          if (Filter.DrawingQuality == IXRARIX.UI.Filters.GraphicQuality.PICTURE_VIEW)
             t.LineSpacing = maxMemberDimension * 1.5;
           else
             t.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize * 2;

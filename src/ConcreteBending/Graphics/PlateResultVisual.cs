@@ -72,6 +72,14 @@ namespace IXRARIX.ConcreteBending.Graphics
         /// <summary>
         /// Set the plate result
         /// </summary>
+        public PlateResultVisual(PlateResult pr, GraphicObjectLayer layer)
+            : base(pr.ModelObject, VisualObjectType.RESULT_OBJECT, layer)
+        {
+            mResult = pr;
+            mPlate = pr.ModelObject;
+            dataObject = pr;
+        }
+
         public override void UpdateResult(Result r)
         {
             // Any result that is not a PlateResult leaves mResult null.
@@ -189,7 +197,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 }
             }
 
-            if (DrawingQuality == ETDrawingStatus.ACTUAL_COLOR)
+            if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
             {
                 // The mesh may not be built yet; texturing is skipped until it exists.
                 if (pictureViewVisuals.Children.Count < 1)
@@ -278,14 +286,14 @@ namespace IXRARIX.ConcreteBending.Graphics
                 string tResult = "Plate: " + mResult.Name;
                 foreach (SlabResultType resultType in Enum.GetValues(typeof(SlabResultType)))
                 {
-                    if (resultType == SlabResultType.NONE)
+                    if (resultType == SlabResultType.None)
                     {
                         continue;
                     }
                     bool proceed = false;
                     // A filter of NONE lists every result type; otherwise only the selected type
                     // is listed.
-                    if (ResultFilter.Filter.SlabResult == SlabResultType.NONE)
+                    if (ResultFilter.Filter.SlabResult == SlabResultType.None)
                     {
                         proceed = true;
                     }
