@@ -173,7 +173,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             // A snapped grid point hit wins; otherwise the world point under the cursor is used,
             // moved to the nearest grid point when grids are visible. It stays null if the screen
             // point maps to no world point, and then no line drag can start.
-            if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.NearestGridPoints)
+            if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.Grid)
             {
                 mStartDragPoint = mHitTestResult[0].SnappedPointHit;
             }
@@ -194,7 +194,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             {
                 if (mHitTestResult[0].Type == HitType.Shape)
                 {
-                    Management.CB.CBBaseVisual3D hittedShape = mHitTestResult[0].Shape as Management.CB.CBBaseVisual3D;
+                    CBBaseVisual3D hittedShape = mHitTestResult[0].Shape as CBBaseVisual3D;
                     if (hittedShape != null)
                     {
                         Controller.ChangeSelection(hittedShape.DataObject);
@@ -292,10 +292,10 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
                                        .AsRequired(ConcretePlateDesignGraphFilter.Filter.IsTopReinforcement(),
                                            ConcretePlateDesignGraphFilter.Filter.XDirectionReinforcement())
                                        .Select(i => i.Item2)
-                                       .MaxOrValue();
+                                       .MaxOrZero();
                                    var shear = c.ShearFactors
                                        .Select(i => i.Item2)
-                                       .MaxOrValue();
+                                       .MaxOrZero();
                                    return new ConcretePlateDesignGraphWindow.LocationResult(reinforcement, shear);
                                }) ??
                            new ConcretePlateDesignGraphWindow.LocationResult(0, 0);
