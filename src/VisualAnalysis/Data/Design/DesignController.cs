@@ -751,7 +751,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
                     KPair k = kModel.K(member.Member.ID, parameters.Ky, parameters.Kz);
                     Return<IEnumerable<MemberDemands>> demands = Demands(member);
 
-                    return demands.Error != null ? demands.Error : MakeMember(member, material, bracing, k, demands);
+                    return demands.Error != null ? demands.Error : MakeMember(member, material, bracing, k, demands.Item);
                 }
                 catch (IXRARIXException e)
                 {
