@@ -172,7 +172,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     {
                         // The intersection is with the plane extended without bound, so it still
                         // has to be checked against the member's own segment.
-                        var houseFlipper = p.InfiniteIntersection(m, useReferenceRadiusForZeroCheck: true);
+                        var houseFlipper = p.Plane.InfiniteLineIntersection(m);
 
                         if (houseFlipper != null)
                         {
@@ -498,7 +498,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                             // Checks every other member in the model, not just the selected ones,
                             // for an intersection on this member's segment.
                             IEnumerable<Point3D> interiors = theModel.Members.Where(m2 => m != m2)
-                                                                      .Select(m2 => m.SegmentIntersection(m2, useReferenceRadiusForZeroCheck: true, theModel.NodalTolerance))
+                                                                      .Select(m2 => m.SegmentIntersection(m2, true, theModel.NodalTolerance))
                                                                       .Where(pt2 => pt2 != null);
 
                             // Removes points that fall within nodal tolerance of each other, such
@@ -521,7 +521,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
                                 foreach (var p in allPlanes)
                                 {
-                                    var houseFlipper = p.InfiniteIntersection(m, useReferenceRadiusForZeroCheck: true);
+                                    var houseFlipper = p.Plane.InfiniteLineIntersection(m);
 
                                     if (houseFlipper != null)
                                     {
