@@ -22,55 +22,8 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
         /// for a group. Duplicate entries have no effect because the list is used only for
         /// membership tests.
         /// </summary>
-        private static readonly Type[] mTables =
-			{
-				typeof(ModelSummaryTable),
-				typeof(AreaTable),
-				typeof(VertexTable),
-				typeof(BeamTable),
-				typeof(LineSupportTable),
-				typeof(PointSupportTable),
-				typeof(LoadPointTable),
-				typeof(ProjectSettingsTable),
-				typeof(ServiceCaseTable),
-				typeof(FactoredCombinationTable),
-				typeof(ResultCaseTable),
-				typeof(WarningsTable),
-				typeof(UniformAreaLoadTable),
-				typeof(LinearAreaLoadTable),
-				typeof(BeamLoadTable),
-				typeof(PointLoadTable),
-				typeof(AnalysisLogTable),
-				typeof(StaticsCheckTable),
-				typeof(PlateGlobalForcesTable),
-				typeof(PlateLocalDisplacementsTable),
-				typeof(BeamForcesTable),
-				typeof(BeamDisplacementsTable),
-				typeof(PointSupportResultTable),
-				typeof(LineSupportResultTable),
-				typeof(AreaFlexureDesignTable),
-				typeof(ColumnLineFlexureDesignTable),
-				typeof(DesignSettingsTable),
-				typeof(DesignSummaryTable),
-				typeof(TopXFlexureDesignTable),
-				typeof(TopYFlexureDesignTable),
-				typeof(BottomXFlexureDesignTable),
-				typeof(BottomYFlexureDesignTable),
-				typeof(SingleXFlexureDesignTable),
-				typeof(SingleYFlexureDesignTable),
-				typeof(ShearDesignTable),
-				typeof(PunchingShearDesignTable),
-				typeof(PlateDesignErrors),
-				typeof(BeamDesignParametersTable),
-				typeof(BeamDesignSummaryTable),
-				typeof(BeamLimitStateSummaryTable),
-				typeof(BeamFlexureStrengthTable),
-				typeof(BeamShearStrengthTable),
-				typeof(BeamTorsionStrengthTable),
-				typeof(BeamMinSteelTable),
-				typeof(BeamTransverseMinSteelAreaTable),
-				typeof(BeamTransverseMinSteelSpacingTable)
-			};
+        private static readonly Type[] mTables = ReportTypeDefinitions.TableTypes
+			.Except(new[] { typeof(TableOfContentsTable), typeof(ClipboardGraphics) }).ToArray();
 
         public FullReport(IReadOnlyProject project, IDictionary<Type, IEnumerable<BitmapSource>> images,
             IEnumerable<TableGroup> groups)
