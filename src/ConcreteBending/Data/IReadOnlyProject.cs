@@ -1,3 +1,7 @@
+using IXRARIX.Core.Utility;
+using IXRARIX.Core.Geometry;
+using IXRARIX.ConcreteBending.Data.Stability;
+using IXRARIX.ConcreteBending.Data.Meshing;
 using System.Collections.Generic;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Loads;
@@ -32,6 +36,29 @@ namespace IXRARIX.ConcreteBending.Data
         IEnumerable<BaseData> AllSelectableObjects { get; }
         ColumnLines ColumnLines { get; }
         bool UseOneLayer { get; }
+        IEnumerable<StickeyNote> Notes { get; }
+        MeshData Mesh { get; }
+        Point3D Size { get; }
+        bool IsDesignDone { get; }
+        bool CanAnalyze { get; }
+        bool CanExportToVA { get; }
+        TaskInfo MeshingInfo { get; }
+        IEventTaskProgress Progress { get; }
+        IEnumerable<IStabilityItem> Stability { get; }
+        IEnumerable<BaseData> SelectedItems { get; }
+        IEnumerable<Load> SelectedLoads { get; }
+        IEnumerable<StructureObject> SelectedModelObjects { get; }
+        IEnumerable<StructureObject> AllSelectableModelObjects { get; }
+        Area NextAreaTemplate { get; }
+        Member NextBeamTemplate { get; }
+        Member NextLineSupportTemplate { get; }
+        string NextCaseName<T>() where T : BaseData;
+        IReadOnlyList<NamedPoint> GetNamedPoints();
+        ResultCase FindCase(Result result);
+        bool HasBoundaryAt(double x, double y);
+        Area BoundaryAt(double x, double y);
+        IEnumerable<Area> BoundariesAt(double x, double y);
+        void UpdateColumnLines();
 
         TaskInfo AnalysisInfo { get; }
         TaskInfo DesignInfo { get; }

@@ -12,6 +12,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
         IEnumerable<DesignPlate> DesignPlates { get; }
         IEnumerable<DesignMember> DesignMembers { get; }
         IEnumerable<DesignPunchingGroup> DesignPunchingGroups { get; }
+        IEnumerable<DesignPoint> DesignPoints { get; }
         bool HavePlateChecks { get; }
         bool HaveMemberChecks { get; }
     }

@@ -909,7 +909,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
                         new AdvancedFeature("Stress & Deflection Checks", group.Parameters is GenericParameters.Builder),
                         new AdvancedFeature("Parameter Overrides", group.Parameters.HasOverrides),
                         new EducationFeature("Non-Steel Design Checks", !(group.Parameters is SteelParameters.Builder))
-                    }.Concat(ParameterFactory.Types.Where(t => !SupportedIn2D(t)).Select(t => new SimpleDesignProhibits($"{Name(t)} Design", group.Parameters.DesignType == t))));
+                    }.Concat(ParameterFactory.Types.Where(t => !SupportedIn2D(t)).Select(t => new SimpleDesignProhibits($"{t.Name()} Design", group.Parameters.DesignType == t))));
             }
 
             // Validate the group itself independent of its members.

@@ -1,3 +1,4 @@
+using IXRARIX.ConcreteBending.Data.Meshing;
 using System;
 using System.Collections.Generic;
 using IXRARIX.ConcreteBending.Data.Loads;
@@ -32,6 +33,13 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
         ModelBoundary Boundary { get; }
         Concrete Concrete { get; }
         Point3D Size { get; }
+        MeshData Mesh { get; }
+        IReadOnlyList<Vertex> Vertices { get; }
+        IEnumerable<StructureObject> AllSelectableObjects { get; }
+        Point3D GeometricCentroid { get; }
+        Box3D BoundingBox(bool selectedItems);
+        bool HasBoundaryAt(double x, double y);
+        IEnumerable<string> RenameOptions();
         IReadOnlyList<Area> AreasAt(IPoint3D pt);
         bool HasABoundaryAt(IPoint3D pt, bool includeOnBoundary);
         bool InAHole(IPoint3D pt);
