@@ -44,6 +44,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
         bool HasABoundaryAt(IPoint3D pt, bool includeOnBoundary);
         bool InAHole(IPoint3D pt);
         double Thickness(IPoint3D pt);
+        double Thickness(double x, double y);
         double Thickness(ILine3D line);
         double MinD(IPoint3D pt, bool bottomTension);
         SlabReinforcement Reinforcement(IPoint3D pt);
