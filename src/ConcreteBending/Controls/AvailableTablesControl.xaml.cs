@@ -13,6 +13,8 @@ using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.Data;
 using IXRARIX.Data.UI;
 using IXRARIX.ConcreteBending.Management;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

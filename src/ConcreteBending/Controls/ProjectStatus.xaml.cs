@@ -18,6 +18,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
+using ResultTables = IXRARIX.ConcreteBending.Data.Reporting.ResultTables;
 
 namespace IXRARIX.ConcreteBending.Controls
 {
@@ -203,7 +206,7 @@ namespace IXRARIX.ConcreteBending.Controls
             if (info.HasError)
             {
                 AddItem(new AnalysisItem(StatusType.Failure, "Analysis Failed",
-                    "Results View", StringHelpers.WordWrap(info.Error.Print(), 50)));
+                    "Results View", StringHelpers.WordWrap(info.Error.FullMessage, 50)));
             }
             else if (CB.Controller.Project.AnalysisInfo.HasWarning)
             {

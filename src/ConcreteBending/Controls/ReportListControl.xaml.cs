@@ -16,6 +16,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using IXRARIX.UI.Controls;
 using ClipboardGraphics = IXRARIX.ConcreteBending.Data.Reporting.ClipboardGraphics;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

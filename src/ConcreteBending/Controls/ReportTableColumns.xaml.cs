@@ -10,6 +10,8 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.UI.Controls;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

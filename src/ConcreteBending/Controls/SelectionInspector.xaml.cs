@@ -8,6 +8,8 @@ using IXRARIX.UI.Inspector;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Inspectors;
 using IXRARIX.ConcreteBending.Management;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

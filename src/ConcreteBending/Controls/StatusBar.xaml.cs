@@ -5,6 +5,8 @@ using System.Windows.Input;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Graphics;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

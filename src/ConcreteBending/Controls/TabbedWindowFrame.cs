@@ -260,7 +260,7 @@ namespace IXRARIX.ConcreteBending.Controls
         {
             var images = new Dictionary<Type, IEnumerable<BitmapSource>>();
             if (groups.Contains(TableGroup.Graphic))
-                images[typeof(ProjectGraphic)] = new[] { GetFullModelImage(96) };
+                images[typeof(GraphicTable)] = new[] { GetFullModelImage(96) };
             return images;
         }
 

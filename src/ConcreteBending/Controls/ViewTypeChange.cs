@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using IXRARIX.UI.Graphics;
 using IXRARIX.ConcreteBending.Data;
+using IXRARIX.Data.Management;
 
 namespace IXRARIX.ConcreteBending.Controls
 {

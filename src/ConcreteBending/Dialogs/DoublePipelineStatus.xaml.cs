@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using IXRARIX.ConcreteBending.Data;
 using System.Windows.Controls;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Dialogs
 {

@@ -17,6 +17,8 @@ using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Design.Members.Results;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

@@ -1,5 +1,7 @@
 using IXRARIX.ConcreteBending.Data;
 using System;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

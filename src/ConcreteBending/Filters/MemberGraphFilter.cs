@@ -16,6 +16,8 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Plotting;
 using IXRARIX.Core.Engineering.Results;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

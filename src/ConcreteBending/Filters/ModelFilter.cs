@@ -15,6 +15,8 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Results;
 using IXRARIX.ConcreteBending.Data.Structure;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {

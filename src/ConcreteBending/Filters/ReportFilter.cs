@@ -10,6 +10,8 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
+using IXRARIX.Data.Management;
+using Change = IXRARIX.ConcreteBending.Data.Change;
 
 namespace IXRARIX.ConcreteBending.Filters
 {
@@ -393,7 +395,7 @@ namespace IXRARIX.ConcreteBending.Filters
                return true; // always
             case nameof(MemberLocations):
                // Result offsets apply only to tables whose rows are MemberResults.
-               return isTable && Table.DataType == typeof(MemberResults);
+               return isTable && Table.DataType == typeof(Data.Results.MemberResult);
             case nameof(Extremes):
                return isTable && Table.CouldShowExtremesOnly;
 

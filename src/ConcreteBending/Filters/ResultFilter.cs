@@ -11,6 +11,7 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Engineering.Results;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;

@@ -9,6 +9,7 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.UI.Controls;
 using IXRARIX.UI.Dialogs;
 using IXRARIX.UI.Dialogs.Materials;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 
 namespace IXRARIX.ConcreteBending.Inspectors
@@ -54,7 +55,7 @@ namespace IXRARIX.ConcreteBending.Inspectors
       // refreshed.
       if (change.Type == ChangeType.MeshingDone || change.DeleteMesh)
       {
-        Refresh("MeshedPlates");
+        Refresh();
       }
 
       if (change.Type == ChangeType.Data || change.Type == ChangeType.Units || change.Type == ChangeType.Criteria)

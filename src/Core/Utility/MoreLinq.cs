@@ -344,6 +344,11 @@ namespace IXRARIX.Core.Utility {
             foreach (var i in range) set.Add(i);
         }
 
+        /// <summary>Add a range of items to a collection, one at a time</summary>
+        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> range) {
+            foreach (var i in range) collection.Add(i);
+        }
+
         /// <summary>
         /// Support better lambda definition by changing type inference scenarios
         /// By default the compiler will always choose System.Object as the resulting type

@@ -36,5 +36,6 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
         bool ShowResultCase(int tag);
         double PerProjectWidth(double area);
         string ProjectWidthText();
+        bool HasFilters { get; }
     }
 }

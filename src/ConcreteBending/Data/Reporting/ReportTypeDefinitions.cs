@@ -61,6 +61,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
       typeof(FactoredCombinationTable),
       typeof(ResultCaseTable),
       typeof(WarningsTable),
+      typeof(MemberMeshingError),
       typeof(UniformAreaLoadTable),
       typeof(LinearAreaLoadTable),
       typeof(BeamLoadTable),

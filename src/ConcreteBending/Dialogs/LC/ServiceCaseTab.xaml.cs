@@ -157,7 +157,7 @@ namespace IXRARIX.ConcreteBending.Dialogs.LC
          if (result.HasValue && result.Value)
             {
             UpdateCaseList ();
-            if (BaseGraphics.ActiveViewType == ViewType.ModelView)
+            if (BaseGraphics.ActiveViewType == GraphicMode.Model)
                {
                Filter.VisibleServiceCase = dlg.CreatedCase;
                }

@@ -157,7 +157,7 @@ namespace IXRARIX.ConcreteBending.Dialogs.LC
 
       /// <summary>
       /// Built once and shared by every instance. The loop relies on LoadSource values being
-      /// contiguous from Dead_Loads through Segment_Tendon_Loss.
+      /// contiguous from Dead_Loads through LoadUtilities.LastLoadSource.
       /// </summary>
       private static Dictionary<string, Enum> mLoadSourceMap = null;
       public override IReadOnlyDictionary<string, Enum> EnumConverter ( string propertyName )
@@ -167,7 +167,7 @@ namespace IXRARIX.ConcreteBending.Dialogs.LC
             if (mLoadSourceMap == null)
                {
                mLoadSourceMap = new Dictionary<string, Enum> ();
-               for (LoadSource ls = LoadSource.Dead_Loads; ls <= LoadSource.Segment_Tendon_Loss; ls++)
+               for (LoadSource ls = LoadSource.Dead_Loads; ls <= LoadUtilities.LastLoadSource; ls++)
                   mLoadSourceMap.Add ( LoadUtilities.LoadSourceNameLong ( ls ), ls );
                }
             return mLoadSourceMap;

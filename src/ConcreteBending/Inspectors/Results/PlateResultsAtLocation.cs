@@ -126,7 +126,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
         IPlateResultLocation rl = result?.ResultAtPoint(pt.X, pt.Y);
         if (rl != null)
         {
-          this.PlateAtLocation = result.Plate.Name;
+          this.PlateAtLocation = result.ModelObject.Name;
           this.DispAtLocation = rl[PlateDisplacement.GlobalZ].ShowWithUnit(ETUnit.LENGTH_SMALL_UNIT);
           double forceVal = rl[this.ForceTypeAtLocation];
           // Note: eventhough MomentXY and MomentYX are not in the same sign, the units should be the same. 

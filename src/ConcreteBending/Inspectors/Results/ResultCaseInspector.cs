@@ -8,6 +8,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
   using static IXRARIX.ConcreteBending.Management.CB;
   using IXRARIX.ConcreteBending.Filters;
   using IXRARIX.ConcreteBending.Management.ViewModels.Results;
+  using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 
   /// <summary>
@@ -64,7 +65,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Results
     protected override List<IXRARIXPropertyInfo> InspectorItems()
     {
       // Refresh serves as the notify callback, so any location edit refreshes the whole inspector.
-      PlateResultsAtLocation locationResults = new PlateResultsAtLocation(this.Refresh);
+      PlateResultsAtLocation locationResults = new PlateResultsAtLocation(_ => this.Refresh());
 
       List<IXRARIXPropertyInfo> inspectorItems = base.InspectorItems();
       inspectorItems.AddRange(locationResults.BrowsableProperties());
