@@ -50,6 +50,10 @@ namespace IXRARIX.Data
         /// </summary>
         List<IPoint3D> SnapPointLocations { get; }
         bool IsHighlighted { get; }
+        /// <summary>
+        /// Rebuilds the visual from its data object.
+        /// </summary>
+        void Update();
     }
 
     public interface IXRARIXPropertyInfo

@@ -226,7 +226,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             g.Transform = tgroup;
             // Registering lets the Z scale be rebuilt when the pixel size changes, since the
             // overridden SetTransformation does not resize the load.
-            RegisterZTransformation(g);
+            RegisterZTransformation(g, 0);
             // The cover is translucent and can be seen from below, so both faces share the
             // material.
             g.BackMaterial = g.Material;
@@ -285,8 +285,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     1,
                     false,
                     true,
-                    arrowPixelLen,
-                    connectArrows: true);
+                    arrowPixelLen);
             }
         }
 

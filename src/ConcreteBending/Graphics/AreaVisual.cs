@@ -154,8 +154,8 @@ namespace IXRARIX.ConcreteBending.Graphics
                         // centred on z = 0. Winding follows the first element, so faces point the
                         // same way as its corners.
                         var geometry = CreateExtrudedMeshGeometry(area.Nodes.Select(n => new System.Windows.Point(n.X, n.Y)).ToList(), area.Elements,
-                                                    !firstBoundary.HasClockwiseOrdering, thickness: 0.01, 
-                                                                  zShift: -0.005);
+                                                    !firstBoundary.HasClockwiseOrdering, true, extrudeLength: 0.01, 
+                                                                  extrudeTrueLength: true, zOffset: -0.005);
                         MergeMeshGeometries(geometry, ref totalGeometry);
                     }
 
@@ -190,7 +190,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     // piece is extruded to one uniform thickness.
                     var thicknesses = Thickness(firstElementBoundary.Centroid);
                     geometry.Geometry = CreateExtrudedMeshGeometry(points, area.Elements,
-                                                                   !firstElementBoundary.HasClockwiseOrdering, thickness: thicknesses);
+                                                                   !firstElementBoundary.HasClockwiseOrdering, true, extrudeLength: thicknesses, extrudeTrueLength: true);
                     geometry.Material = this.Material;
 
                     pictureViewVisuals.Children.Add(geometry);
@@ -201,9 +201,9 @@ namespace IXRARIX.ConcreteBending.Graphics
                 // The wireframe spans -thickness/2 to +thickness/2 about z = 0, using the mesh
                 // thickness and not the per-piece thickness above.
                 AddWireFrame(new List<List<System.Windows.Point>> { basePoints },
-                             zeroUpper: new Point3D(0, 0, -thickness / 2), unitUpper: new Point3D(0, 0, thickness / 2),
-                             planeNormal: new IXRARIX.Core.Geometry.Vector3D(0, 1, 0),
-                             arc: mArea.Type == Area.AreaType.Circle);
+                             p1: new Point3D(0, 0, -thickness / 2), p2: new Point3D(0, 0, thickness / 2),
+                             ylocal: new IXRARIX.Core.Geometry.Vector3D(0, 1, 0),
+                             reduceExtrusions: mArea.Type == Area.AreaType.Circle);
                 pictureViewVisuals.Transform = pictureViewTransform.Transform;
             }
         }
@@ -219,7 +219,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             // The first side of the outline sets the text direction and the "Local Direction" in
             // the hover text.
-            return a.OutsideBoundary.Side(i: 0);
+            return a.OutsideBoundary.Side(0);
         }
 
         protected override void RefreshGeometry()

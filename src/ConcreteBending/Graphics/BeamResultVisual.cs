@@ -124,7 +124,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 		
 		private void SetupGeometry ()
 		{
-			var mPosition = MemberCenterLineLocation(mMember);
+			var mPosition = MemberCenterLineLocation(mMember, 0);
 			base.modelOffset.X = mPosition.X;
 			base.modelOffset.Y = mPosition.Y;
 			base.modelOffset.Z = mPosition.Z;

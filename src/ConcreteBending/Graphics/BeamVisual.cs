@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.UI.Utilities;

@@ -204,7 +204,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                                     IXRARIX.Core.Geometry.Point3D chkpt = new IXRARIX.Core.Geometry.Point3D((st.X + en.X) / 2, (st.Y + en.Y) / 2, 0);
                                     chkpt.X += normVect.X;
                                     chkpt.Y += normVect.Y;
-                                    if (area.HitTest(chkpt) != ETInPolygonResult.POINT_OUTSIDE)
+                                    if (area.HitTest(chkpt) != ETAreaHit.NO_HIT)
                                     {
                                         normVect.X = -normVect.X;
                                         normVect.Y = -normVect.Y;
@@ -296,7 +296,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         /// </summary>
         public bool HandleHighlight(DiffuseMaterial mat)
         {
-            if (BaseGraphics.ActiveViewType == ETViewType.MODEL_VIEW)
+            if (BaseGraphics.ActiveViewType == GraphicMode.Model)
             {
                 ModelView modV = ((MainWindow)System.Windows.Application.Current.MainWindow).TabbedWindowFrame.ModelView;
                 if (modV != null)

@@ -23,6 +23,7 @@ namespace IXRARIX.ConcreteBending.Graphics
     using IXRARIX.ConcreteBending.Data.Results;
     using IXRARIX.UI.Graphics.Objects;
     using IXRARIX.UI.Utilities;
+    using ChangeType = IXRARIX.Data.Management.ChangeType;
 
     public partial class GraphicsViewport : BaseGraphics, System.Windows.Markup.IComponentConnector
     {  
@@ -162,8 +163,8 @@ namespace IXRARIX.ConcreteBending.Graphics
 
             UpdateTitleBlock();
             // The balloon tip is exposed statically, so the last constructed viewport owns it.
-            GraphicsViewport.mBalloonDecorator = mBalloonTip;
-            GraphicsViewport.mBalloonTextBox = mBalloonText;
+            mBalloonDecorator = mBalloonTip;
+            mBalloonTextBox = mBalloonText;
             mNeedFullGraphicsUpdateOnNextTabChange = false;
 
             // The default gradient texture is sized to the beam result divisions plus one.
@@ -495,10 +496,10 @@ namespace IXRARIX.ConcreteBending.Graphics
                 }
                 else
                 {
-                    // A one-way slab labels the view cube with Z as vertical and +X as north.
-                    // Other slab types use Y and +Y.
-                    mViewCube.SetupFaceText(Controller.Project.Criteria.ProjectType == SlabType.OneWay ? Cartesian.Z : Cartesian.Y,
-                        Controller.Project.Criteria.ProjectType == SlabType.OneWay ? IXRARIX.Data.UI.NorthAxis.PlusX : IXRARIX.Data.UI.NorthAxis.PlusY,"Top", "Bottom", true, true);
+                    // The view cube labels are set up again as at creation: the criteria's
+                    // vertical direction and +Y as north.
+                    mViewCube.SetupFaceText(Controller.Project.Criteria.VerticalDirection,
+                        IXRARIX.Data.UI.NorthAxis.PlusY,"Top", "Bottom", true, true);
                 }
             }
             else if (change.Type == ChangeType.Window)
@@ -512,7 +513,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                         // Quality and snap settings rebuild the shared geometry for the object
                         // type that changed. Design points rebuild the whole design layer set
                         // instead.
-                        if(fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Area) || fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.LineMember))
+                        if(fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Area) || fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Member))
                             BaseVisual3D.CreateVisualGeometry(BaseVisual3D.VisualObjectType.MODEL_OBJECT);
                         else if (fChange.ObjectType == typeof(ResultCase))
                             BaseVisual3D.CreateVisualGeometry(BaseVisual3D.VisualObjectType.RESULT_OBJECT);
@@ -1546,10 +1547,9 @@ namespace IXRARIX.ConcreteBending.Graphics
             var boundingBox = ConcreteBending.Management.CB.Controller.Project.Model.BoundingBox(false);
             // An empty model gets a fixed fallback box, so the size-based limits below never
             // become zero.
-            if (boundingBox.IsZero())
-                boundingBox = new Core.Geometry.Box3D(37,37,37);
-            var sizes = boundingBox.Sizes();
-            double size = Math.Max(sizes.X, Math.Max(sizes.Y, sizes.Z));
+            if (Core.Utility.DoubleUtility.IsZero(boundingBox.Diagonal()))
+                boundingBox = new Core.Geometry.Box3D(Core.Geometry.Point3D.Origin, 37, 37, 37);
+            double size = Math.Max(boundingBox.Width(), Math.Max(boundingBox.Height(), boundingBox.Depth()));
             // A saved width larger than 1000 times the largest model dimension is replaced by
             // twice that dimension. For example, with a size of 20, a stored width of 50000
             // exceeds 20000 and becomes 40.
@@ -1877,7 +1877,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     // The dictionary covers only the Model, Results and Design modes. In any other
                     // active mode this lookup throws.
                     ConcreteBending.Data.StickeyNote note = new ConcreteBending.Data.StickeyNote(name, tb.Text, new Core.Geometry.Point3D(),
-                        attachedObject, type, GraphicsViewport.stickyDictionary[BaseGraphics.ActiveViewType]);                        
+                        attachedObject, type, stickyDictionary[BaseGraphics.ActiveViewType]);                        
                     // The note is added only if its location can be set from the popup position.
                     if (NotesCanvas.SetNoteLocation(note, pt))
                         Controller.AddNote(note);                    

@@ -69,7 +69,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             reactionPreferences = new PreferenceData(2.5, new SolidColorBrush(reactionColor), new SolidColorBrush(reactionColor));
 
             pointSupportSize = GraphicSizes.MemberThickness;
-            PointSupportLine = Line(new Point3D(0, 0, 0), new Point3D(0, 0, 1), pointSupportSize, 4, showArrow: false, showOrigin: false);
+            PointSupportLine = Line(new Point3D(0, 0, 0), new Point3D(0, 0, 1), pointSupportSize, 4);
             // The shared mesh is frozen so it cannot be modified; each view takes its own copy
             // through Clone in RefreshGeometry.
             PointSupportLine.Positions.Freeze();

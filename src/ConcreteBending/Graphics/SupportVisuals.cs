@@ -218,7 +218,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
                     if (IXRARIX.ConcreteBending.Management.CB.Controller.Project.HasBoundaryAt(modelOffset.X, modelOffset.Y))
                     {
-                        BoundingBoundary b = IXRARIX.ConcreteBending.Management.CB.Controller.Project.BoundaryAt(modelOffset.X, modelOffset.Y);
+                        Area b = IXRARIX.ConcreteBending.Management.CB.Controller.Project.BoundaryAt(modelOffset.X, modelOffset.Y);
                         double thickness = b.Mesh.Thickness;
                         zOffset = thickness / 2;
                     }

@@ -332,6 +332,19 @@ namespace IXRARIX.Core.Utility {
         [System.Diagnostics.Contracts.Pure]
         public static bool Varies<T>(this IEnumerable<T> items, IEqualityComparer<T> comparer) => items.Distinct(comparer).Skip(1).Any();
 
+        /// <summary>
+        /// The first of each group of elements that the test calls equal, in the order of the source.
+        /// The test needs no hash code, so it may compare with a tolerance.
+        /// </summary>
+        public static IEnumerable<T> Distinct<T>(this IEnumerable<T> source, Func<T, T, bool> equal) {
+            var kept = new List<T>();
+            foreach (var item in source) {
+                if (kept.Any(k => equal(k, item))) continue;
+                kept.Add(item);
+                yield return item;
+            }
+        }
+
         /// <summary>Tests if a list has duplicates using the default comparer</summary>
         [System.Diagnostics.Contracts.Pure]
         public static bool HasDuplicates<T>(this IEnumerable<T> items) {

@@ -306,6 +306,17 @@ namespace IXRARIX.UI.Graphics
             mSecondaryLocation = secondary;
         }
 
+        /// <summary>
+        /// The text sits at the middle of the line; where another member crosses it there, it
+        /// moves to a quarter of the way along.
+        /// </summary>
+        public MemberText(ILine3D location)
+            : this(location, MediaPoint(location.MidPoint()), MediaPoint(location.PointAtRatio(0.25)))
+        {
+        }
+
+        private static Point3D MediaPoint(IPoint3D p) => new Point3D(p.X, p.Y, p.Z);
+
         private MemberText(MemberText toCopy) : base(toCopy)
         {
             // The immutable line can be shared between copies, while the base constructor has

@@ -4106,7 +4106,16 @@ namespace IXRARIX.UI.Graphics
             PixelSize,
             Position,
             Shape,
-            Everything
+            Everything,
+            // Geometry to Decorations is one range: changes in it rebuild the visual groups.
+            Geometry,
+            Color,
+            Properties,
+            FreezePoint,
+            Decorations,
+            VisualSetDirty,
+            OffsetChange,
+            TransformationChange
         }
 
         #region member fields

@@ -5,6 +5,7 @@ using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Graphics.Objects;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.ConcreteBending.Properties;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;
 using System;
@@ -1041,7 +1042,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 						{
 							// An X-direction line keeps the hit's X and takes its Y from the line;
 							// any other direction keeps the hit's Y and takes X from the line.
-							if (cl.Direction == IXRARIX.Core.Interfaces.Cartesian.X)
+							if (cl.Direction == IXRARIX.Data.UI.ColumnLineXY.ETGridLineXYDir.X)
 							{
 								pt = new Point3D(mHitTestResult[i].PointHit.X, cl.Y, 0);
 							}
@@ -1077,7 +1078,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 		{
 			switch (change.Type)
 			{
-				case Data.ChangeType.Data:
+				case ChangeType.Data:
 					foreach (var element in change.Removed)
 					{
 						if (element.HasVisual)
@@ -1095,8 +1096,8 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 						}
 					}
 					break;
-				case Data.ChangeType.Reset:
-				case Data.ChangeType.Criteria:
+				case ChangeType.Reset:
+				case ChangeType.Criteria:
 
 					if (CB.Controller.IsProjectOpen)
 					{

@@ -14,6 +14,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Utility;
 using IXRARIX.Data;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 using IXRARIX.Data.UI;
 using IXRARIX.UI.Utilities;
 using Point3D = IXRARIX.Core.Geometry.Point3D;

@@ -2,6 +2,7 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Graphics.Objects;
 using static IXRARIX.ConcreteBending.Management.CB;
 using IXRARIX.Core.Geometry;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Plotting;
 using System;
@@ -105,7 +106,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 
         public void PreviewCallback(RenderTargetBitmap bmp)
         {
-            PrintPreview.ShowPreview(bmp, true);
+            ((MainWindow)Application.Current.MainWindow).SwitchToPrintPreview(bmp, true);
         }
 
         protected override void CreateContextMenu()

@@ -461,9 +461,9 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Results
 			ResultRange pRange = new ResultRange(0, ETUnit.MOMENT_UNIT, "test");
 
 			// These three ranges are read but not used by the code below.
-			ResultRange gRange = mResultCase.Extremes.Plates.MiddleGlobal;
-			ResultRange lRange = mResultCase.Extremes.Plates.MiddleLocal;
-			ResultRange pcRange = mResultCase.Extremes.Plates.MiddlePrincipal;
+			PlateGlobalStressSummary gRange = mResultCase.Extremes.Plates.MiddleGlobal;
+			PlateLocalStressSummary lRange = mResultCase.Extremes.Plates.MiddleLocal;
+			PlatePrincipalStressSummary pcRange = mResultCase.Extremes.Plates.MiddlePrincipal;
 
 			switch (ResultFilter.Filter.SlabResult)
 			{
