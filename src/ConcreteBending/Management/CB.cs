@@ -756,7 +756,7 @@ namespace IXRARIX.ConcreteBending.Management
 
         public bool ActiveReportClearFilters()
         {
-            return Command(UndoRedoLevel.Reporting, "Clear Report Filters", mCurrentProject.ActiveReportClearFilters);
+            return Command(UndoRedoLevel.Reporting, "Clear Report Filters", mCurrentProject.ActiveReportClearFilters, false);
         }
 
         public bool ActiveReportSortColumn(string value)

@@ -401,9 +401,9 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <param name="hasSelfWeight">If the project has self-weight to be included for mebers. Set to false for analyzing vertical models</param>
 		public void SetModelSelfWeight(Boolean hasSelfWeight)
 		{
-			// Self-weight on maps to StructuralModel and off maps to VerticalModel. No other
+			// Self-weight on maps to UseSelfWeight and off maps to NoSelfWeight. No other
 			// project type can be set from here.
-			ModCriteria(t => t.ProjectType = hasSelfWeight ? ETProjectType.StructuralModel : ETProjectType.VerticalModel);
+			ModCriteria(t => t.ProjectType = hasSelfWeight ? ETProjectType.UseSelfWeight : ETProjectType.NoSelfWeight);
 		}
 
 		/// <summary>
@@ -2632,8 +2632,8 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not</returns>
 		public String RectangularLoad(String @case, Double x, Double y, Double dx, Double dy, Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			// linearX picks Primary for variation along x and Secondary for variation along y.
-			return AddRectLoad(@case, x, y, dx, dy, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			// linearX picks LinearX for variation along x and LinearY for variation along y.
+			return AddRectLoad(@case, x, y, dx, dy, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>
@@ -2733,7 +2733,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not</returns>
 		public String CircularLoad(String @case, Double x, Double y, Double radius, Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			return AddCircLoad(@case, x, y, radius, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			return AddCircLoad(@case, x, y, radius, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>
@@ -2837,7 +2837,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not</returns>
 		public String TubeLoad(String @case, Double x, Double y, Double dx, Double dy, Double t, Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			return AddTubeLoad(@case, x, y, dx, dy, t, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			return AddTubeLoad(@case, x, y, dx, dy, t, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>
@@ -2941,7 +2941,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not</returns>
 		public String RingLoad(String @case, Double x, Double y, Double radius, Double t, Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			return AddRignLoad(@case, x, y, radius, t, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			return AddRignLoad(@case, x, y, radius, t, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>
@@ -3110,7 +3110,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not or if there is no present visible service case</returns>
 		public String LoadFullBoundary(Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			return AddFullLoad(mUI.VisibleCase()?.Name, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			return AddFullLoad(mUI.VisibleCase()?.Name, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>
@@ -3127,7 +3127,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>"Loaded" if load was able to be added or "Failed" if not</returns>
 		public String LoadFullBoundary(String @case, Double wStart, Double wEnd, Double mx, Double my, Boolean linearX)
 		{
-			return AddFullLoad(@case, linearX ? AreaLoad.PressureType.Primary : AreaLoad.PressureType.Secondary, wStart, wEnd, mx, my);
+			return AddFullLoad(@case, linearX ? AreaLoad.PressureType.LinearX : AreaLoad.PressureType.LinearY, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>

@@ -13,6 +13,7 @@ using IXRARIX.ConcreteBending.Data.Meshing;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Core.Units;
+using StructureType = IXRARIX.FEA.Model.StructureType;
 
 namespace IXRARIX.ConcreteBending.Management.ViewModels
 {

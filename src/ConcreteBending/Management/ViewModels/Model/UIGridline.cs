@@ -1,5 +1,6 @@
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Geometry;
+using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Utility.Reflection;
 using IXRARIX.Data;

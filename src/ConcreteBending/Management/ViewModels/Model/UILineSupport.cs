@@ -1,5 +1,6 @@
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Structure;
+using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using System;
 using System.Collections.Generic;

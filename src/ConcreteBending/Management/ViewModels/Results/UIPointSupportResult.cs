@@ -90,7 +90,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
         {
             Debugging.AssertObject(result, "result passed to UIMemberDisplacement");
 
-            this.DisplacementResults = new MemberDisplacementSummary(result);
+            this.DisplacementResults = new MemberDisplacementSummary(new IMemberResult[] { result }, r => r.MemberName);
         }
 
         [Core.Utility.Reflection.Units(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.ANY_VALUE)]
@@ -121,7 +121,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
         {
             Debugging.AssertObject(result, "result passed to UIMemberForce");
 
-            this.Results = new MemberForceSummary(result);
+            this.Results = new MemberForceSummary(new IMemberResult[] { result }, r => r.MemberName);
 
             this.mCategoryOverride = null;
         }
@@ -200,8 +200,8 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
         /// </summary>
         public UIMemberResult(IEnumerable<MemberResult> results)
         {
-            var disp = new MemberDisplacementSummary(results);
-            var force = new MemberForceSummary(results);
+            var disp = new MemberDisplacementSummary(results, r => r.MemberName);
+            var force = new MemberForceSummary(results, r => r.MemberName);
 
             this.mMemberDisplacement = new UIMemberDisplacement(disp);
             this.mMemberForce = new UIMemberForce(force);
@@ -298,7 +298,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
 
         public UIPlateResult(PlateResult result)
         {
-            mForces = new PlateGlobalForceSummary(result);
+            mForces = new PlateGlobalForceSummary(new IPlateResult[] { result }, r => r.Plate.Name);
             // Only the global Z displacement range is kept; plate forces go through the global
             // force summary.
             mDisplacement = result.GetRange(PlateDisplacement.GlobalZ);

@@ -45,11 +45,11 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Results
          mResult = result;
 
          // Create UI forms of sub classes
-         mLineSupportReaction = new UILineSupportResult(mResult.LineSupportResults, true);
+         mLineSupportReaction = new UILineSupportResult(mResult.LineSupportResults.Select(r => new UILineSupportResult(r)).ToList(), true);
          mMember = new UIMemberResult(mResult.MemberResults);
          mMember.Force.OverrideAllCategories("Members");
-         mPlate = new UIPlateResult(mResult.PlateResults, true, "Plates");
-         mPointSupport = new UIPointSupportResult(mResult.PointSupportResults);
+         mPlate = new UIPlateResult(mResult.PlateResults.Select(r => new UIPlateResult(r)), true, "Plates");
+         mPointSupport = new UIPointSupportResult(mResult.PointSupportResults.Select(r => new UIPointSupportResult(r)).ToList());
 
          // Null means the result has no statics check; StaticsCheck then returns null and
          // Direction is hidden.
