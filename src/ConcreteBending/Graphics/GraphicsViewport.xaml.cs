@@ -106,7 +106,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             // If the default skin dictionary or its brush is missing, fixed colors are used
             // instead.
             System.Windows.Media.SolidColorBrush primaryBrush = skinDict?.Contains("ixrarixPrimaryGray") == true ? (System.Windows.Media.SolidColorBrush)skinDict["ixrarixPrimaryGray"] : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
-            System.Windows.Media.SolidColorBrush darkBrush = Application.Current.FindResource("ixrarixPrimaryDark") as System.Windows.Media.SolidColorBrush
+            System.Windows.Media.SolidColorBrush darkBrush = Application.Current.TryFindResource("ixrarixPrimaryDark") as System.Windows.Media.SolidColorBrush
                                                         ?? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Tan);
             mViewCube.CreateModel(CubeViewport, Controller.Project.Criteria.VerticalDirection,
                 IXRARIX.Data.UI.NorthAxis.PlusY, primaryBrush, darkBrush,
