@@ -160,6 +160,10 @@ namespace IXRARIX.ConcreteBending.Controls
         /// </summary>
         private static RibbonButton Button(ICommand command, FullCommand look, string label = null)
         {
+            // The shortcut that look shows in its tooltip also raises the command the button raises.
+            if (command is RoutedCommand routed && look != null && routed != look)
+                foreach (var gesture in look.InputGestures.OfType<KeyGesture>().Where(k => !routed.InputGestures.OfType<KeyGesture>().Any(g => g.Key == k.Key && g.Modifiers == k.Modifiers)).ToList())
+                    routed.InputGestures.Add(gesture);
             return new RibbonButton
             {
                 Command = command,

@@ -76,6 +76,7 @@ namespace IXRARIX.ConcreteBending.Controls
 
             SelectionChanged += OnTabChanged;
             mGraphicController.PreviewMouseRightButtonDown += (sender, e) => ContextMenuLocation = e.GetPosition(mGraphicController);
+            mGraphicController.PreviewMouseRightButtonUp += (sender, e) => OpenContextMenu(e.GetPosition(mGraphicController));
         }
 
         #region Views
@@ -105,6 +106,18 @@ namespace IXRARIX.ConcreteBending.Controls
                 case GraphicMode.Design: return mDesignView;
                 default: return null;
             }
+        }
+
+        /// <summary>
+        /// A right click in place opens the menu of the graphic view shown; a right drag turns the camera.
+        /// </summary>
+        private void OpenContextMenu(Point at)
+        {
+            var view = ActiveGraphicView;
+            if (view == null || (at - ContextMenuLocation).Length > 4)
+                return;
+            var menu = new ContextMenu { ItemsSource = view.GetContextMenu.ToList(), PlacementTarget = view };
+            menu.IsOpen = true;
         }
 
         public void SetChangeDelegate(Action<Change> changeDelegate)

@@ -1,12 +1,13 @@
 namespace IXRARIX.ConcreteBending.Filters
 {
     /// <summary>
-    /// What a mouse click or drag in the model view draws or places; NONE until a mode is chosen.
+    /// What a mouse click or drag in the model view draws or places; NONE and
+    /// DRAW_NOTHING are the same selection mode, in which clicks and drags draw nothing.
     /// </summary>
     public enum DrawMode
     {
         NONE,
-        DRAW_NOTHING,
+        DRAW_NOTHING = NONE,
         DRAW_AREAS,
         DRAW_RECTANGLE_BOUNDARY,
         DRAW_CIRCLE_BOUNDARY,
