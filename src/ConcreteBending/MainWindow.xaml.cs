@@ -140,9 +140,6 @@ namespace IXRARIX.ConcreteBending {
 			SourceInitialized += OnSourceInitialized;
 			Loaded += MainWindow_Loaded;
 
-			// Every binding in the XAML, including window size and position, resolves against this
-			// window.
-			DataContext = this;
 			CB.Controller.SetUI(this);
 
 			// IsShiftKeyDown is read once here, so the manager gets whether Shift was held at
@@ -152,6 +149,10 @@ namespace IXRARIX.ConcreteBending {
 				Controller<Project, Change>.MajorVersion,
 				null,
 				IsShiftKeyDown);
+
+			// Every binding in the XAML, including window size and position, resolves against this
+			// window.
+			DataContext = this;
 
 			mBusy = false;
 			mControllerProgress = new ThreadedProgressDialog(this);

@@ -186,9 +186,8 @@ namespace IXRARIX.Core.Utility
 			if (File.Exists(mainFilePath))
 			{
 				Directory.CreateDirectory(LocalCustomerPath);
-				// File.Copy here does not overwrite, so a zero-length local file already present
-				// makes this throw.
-				File.Copy(mainFilePath, customerPath);
+				// A zero-length local file already present is overwritten.
+				File.Copy(mainFilePath, customerPath, true);
 			}
 		}
 
