@@ -218,6 +218,12 @@ namespace IXRARIX.ConcreteBending {
 				this.WindowState = WindowState.Maximized;
 			}
 			CheckVis();
+
+			// A project opened at start (from the command line, or a new one when the startup
+			// screen is off) was announced before this window existed.
+			if (CB.Controller.IsProjectOpen) {
+				BroadcastChangeMessage(new Change(ChangeType.Project));
+			}
 		}
 
 		#endregion
