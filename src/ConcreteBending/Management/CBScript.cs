@@ -51,7 +51,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// namespaces, so script text can use these types without using directives. The options are
 		/// shared by the first run and every continuation.
 		/// </summary>
-		private static readonly ScriptOptions mOptions = ScriptOptions.Default.AddReferences(Assembly.GetExecutingAssembly())
+		private static readonly ScriptOptions mOptions = ScriptOptions.Default.AddReferences(Assembly.GetExecutingAssembly(), typeof(Enumerable).Assembly)
 		                                                             .WithImports("IXRARIX.ConcreteBending.Management", "System", "System.Linq", "System.IO", "System.Collections.Generic");
 
 		/// <summary>
@@ -3629,10 +3629,10 @@ namespace IXRARIX.ConcreteBending.Management
 		private async Task<String> Analyze(Func<TaskInfo> getInfo, Func<Object> getResult)
 		{
 			CheckCancel();
-			// The command polls once a second until the pipeline task info is null, checking for
-			// cancellation on every tick. Quit can therefore stop the wait, but it does not stop
-			// the background task.
-			while (getInfo() != null)
+			// The command polls once a second until the pipeline task info is set (it stays null
+			// while the step is not done), checking for cancellation on every tick. Quit can
+			// therefore stop the wait, but it does not stop the background task.
+			while (getInfo() == null)
 			{
 				await Task.Delay(1000);
 				CheckCancel();
