@@ -148,10 +148,9 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
 
       public string IsValid()
       {
-         // The original is removed so the template is not checked against itself. This removes
-         // from the list the project returns, so whether the project's own list changes depends on
-         // that property.
-         var grid = CB.Controller.Project.ColumnLines.GridLines;
+         // The original is removed from a copy of the project's list, so the template is not
+         // checked against itself and the project's own lines stay as they are.
+         var grid = new List<ColumnLineXY>(CB.Controller.Project.ColumnLines.GridLines);
          grid.Remove(mOriginal);
          return mTemplate.IsValid(grid);
       }
