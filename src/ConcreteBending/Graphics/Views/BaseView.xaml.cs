@@ -1020,7 +1020,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 			// number of entries examined. It is only 0 when there were no hits at all.
 			for( ; i < mHitTestResult.Count && (! pt.HasValue); i++)
 			{
-				if( mHitTestResult[i].Type == HitType.Shape && mHitTestResult[0].Shape is VertexVisual)
+				if( mHitTestResult[i].Type == HitType.Shape && mHitTestResult[i].Shape is VertexVisual)
 				{
 					pt = GeometryUtility.ToMediaPoint3D(((VertexVisual)mHitTestResult[i].HitObject).Vertex);
 				}
