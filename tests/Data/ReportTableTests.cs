@@ -68,5 +68,18 @@ namespace ConcreteBending.Tests.Data
 			Assert.Equal(new[] { "B", "C" }, Names(table));
 			Assert.True(table.GeneratedRows[1].CellsInDefaultOrder[1].IsExtremeHigh);
 		}
+
+		[Fact]
+		public void AColumnKeepsItsWidthWhenMovedToTheFront()
+		{
+			var table = new MomentTable { ExtremeFilter = ExtremeFilter.ShowAllDefault };
+			Names(table);
+			var moved = new MomentTable { ExtremeFilter = ExtremeFilter.ShowAllDefault };
+			moved.MoveColumn(1, 0);
+			Names(moved);
+
+			Assert.Equal("Moment", moved.IncludedColumns[0].Header);
+			Assert.Equal(table.IncludedColumns[1].TableFractionWidth, moved.IncludedColumns[0].TableFractionWidth);
+		}
 	}
 }

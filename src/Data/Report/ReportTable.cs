@@ -1135,9 +1135,8 @@ namespace IXRARIX.Data.Report
         public XElement Write(XElement xTable)
         {
             xTable.Add(new XElement("CurrentVersion", 20190702));
-            // Both DefaultTitle and Title are written from the current title; Read uses only
-            // Title.
-            xTable.Add(new XElement("DefaultTitle", mTitle));
+            // DefaultTitle finds the factory template again in ReadStyle; Read uses only Title.
+            xTable.Add(new XElement("DefaultTitle", mDefaultTitle));
             xTable.Add(new XElement("Title", mTitle));
             xTable.Add(new XElement("SortColumn", mSortColumn));
             xTable.WriteEnum("SortOrder", mSortOrder);
@@ -1300,7 +1299,7 @@ namespace IXRARIX.Data.Report
                 foreach (var r in GeneratedRows)
                 {
                     int l = 0;
-                    foreach (var c in r.CellsInDefaultOrder)
+                    foreach (var c in GetIncludedCells(r))
                     {
                         // Multi-line cells count only their longest line, since that line sets the
                         // width.
