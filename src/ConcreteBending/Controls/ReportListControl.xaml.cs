@@ -208,6 +208,7 @@ namespace IXRARIX.ConcreteBending.Controls
 				{
 					case ChangeType.Project:
 					case ChangeType.Window:
+					case ChangeType.ReportTables:
 					case ChangeType.ReportTableAdded:
 					case ChangeType.ReportTableRemoved:
 					case ChangeType.ReportTablesRearranged:

@@ -36,8 +36,8 @@ namespace IXRARIX.ConcreteBending.Controls
 
 
         /// <summary>
-        /// Only project, window and model changes rebuild the list. With no open project or no
-        /// active text report, the list stays as it was.
+        /// Project, window, model and report table changes rebuild the list from the selected
+        /// table. With no open project or no active text report, the list stays as it was.
         /// </summary>
         public void OnChange(Change change)
         {
@@ -56,6 +56,9 @@ namespace IXRARIX.ConcreteBending.Controls
                 {
                     case ChangeType.Project:
                     case ChangeType.Window:
+                    case ChangeType.ReportTableSelect:
+                    case ChangeType.ReportCreated:
+                    case ChangeType.ReportTables:
                     case ChangeType.ModelNew:
                     case ChangeType.ModelGet:
                     {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -26,7 +27,8 @@ namespace IXRARIX.ConcreteBending.Controls
         }
 
         /// <summary>
-        /// The index of the report table under the mouse, or -1 when the mouse is over none.
+        /// The index among the report's included tables of the table under the mouse (a sub table
+        /// counts as its parent), or -1 when the mouse is over none.
         /// </summary>
         public int TableAtMousePosition
         {
@@ -37,7 +39,10 @@ namespace IXRARIX.ConcreteBending.Controls
                     var block = (FrameworkElement)mTables.Children[i];
                     var p = Mouse.GetPosition(block);
                     if (p.X >= 0 && p.Y >= 0 && p.X <= block.ActualWidth && p.Y <= block.ActualHeight)
-                        return i;
+                    {
+                        var table = (IReportTable)block.Tag;
+                        return Controller.ActiveTextReport.IncludedTables.ToList().IndexOf(table.ParentTable ?? table);
+                    }
                 }
                 return -1;
             }
@@ -60,7 +65,7 @@ namespace IXRARIX.ConcreteBending.Controls
 
             foreach (var table in report.GetGeneratedReportTables())
             {
-                var block = new StackPanel { Margin = new Thickness(0, 0, 0, 16) };
+                var block = new StackPanel { Margin = new Thickness(0, 0, 0, 16), Tag = table };
                 block.Children.Add(new TextBlock { Text = table.Title, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 4) });
                 if (table is GraphicTable graphic)
                     block.Children.Add(new Image { Source = Picture(graphic), Stretch = System.Windows.Media.Stretch.None, HorizontalAlignment = HorizontalAlignment.Left });
