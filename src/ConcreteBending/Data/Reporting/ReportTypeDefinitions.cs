@@ -41,7 +41,9 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
       typeof(PointSupportResult),
       typeof(LineSupportResult),
       typeof(DesignPlate),
-      typeof(DesignMember)
+      typeof(DesignMember),
+      typeof(Plate),
+      typeof(LineSupport)
     };
 
     /// <summary>

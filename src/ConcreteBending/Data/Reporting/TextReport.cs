@@ -140,7 +140,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
 
         /// <summary>
         /// Same as the model overload, but matches result tables by assignable type, since a result
-        /// table may declare a base type of the data object.
+        /// table may declare a base type of the data object or the result type itself.
         /// </summary>
         private void AddTablesForTypes(IEnumerable<Result> items) {
             var list = new List<Type>();
@@ -149,7 +149,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
                 if (!list.Contains(dtype)) {
                     list.Add(dtype);
                     foreach (IReportTable table in this.AvailableTables) {
-                        if (table.DataType.IsAssignableFrom(dtype) && table.WouldGenerateRows(this) && table.Group == TableGroup.Results) {
+                        if ((table.DataType.IsAssignableFrom(dtype) || table.DataType.IsAssignableFrom(result.GetType())) && table.WouldGenerateRows(this) && table.Group == TableGroup.Results) {
                             this.AddTable(table, -1);
                             if (this.mFilters.ContainsKey(dtype)) {
                                 this.mFilters[dtype].FilterSetting = ModelObjectFilter.ShowSelected;
@@ -173,12 +173,13 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
             foreach (IReportTable table in this.AvailableTables) {
                 if (table.Group == TableGroup.Design &&
                     (hasPlatesSelected && table.DataType == typeof(DesignPlate) ||
-                        hasMembersSelected && table.DataType == typeof(Beam))) {
+                        hasMembersSelected && table.DataType == typeof(DesignMember))) {
                     var bt = table as BaseReportTable;
                     if (bt != null && bt.IsAvailableDesignTable(type, pattern)) {
                         // The filter is set before WouldGenerateRows so the test runs against the
-                        // selected items only.
-                        this.mFilters[table.DataType].FilterSetting = ModelObjectFilter.ShowSelected;
+                        // selected items only. DesignPlates and DesignBeams read the Plate and Beam
+                        // filters.
+                        this.mFilters[table.DataType == typeof(DesignPlate) ? typeof(Plate) : typeof(Beam)].FilterSetting = ModelObjectFilter.ShowSelected;
                         if (table.WouldGenerateRows(this)) {
                             this.AddTable(table, -1);
                         }
@@ -263,7 +264,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
         #endregion
 
         /// <summary>
-        /// Maps a plain Member to Column or Beam by its source, so filters and tables keyed by
+        /// Maps a plain Member to LineSupport or Beam by its source, so filters and tables keyed by
         /// those types match; any other object keeps its runtime type.
         /// </summary>
         private static Type FixTheHackedTypeSystem(IBaseData dataObject) {
@@ -272,9 +273,9 @@ namespace IXRARIX.ConcreteBending.Data.Reporting {
                 Member member = dataObject as Member;
                 Debugging.CheckCondition(member != null);
                 if (member != null) {
-                    // Any source other than Beam is treated as a column.
+                    // Any source other than Beam is treated as a line support.
                     if (member.Source != MemberSource.Beam) {
-                        return typeof(Column);
+                        return typeof(LineSupport);
                     } else {
                         return typeof(Beam);
                     }

@@ -59,7 +59,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
 
         public override Type DataType
         {
-            get { return typeof(IXRARIX.ConcreteBending.Data.Structure.Member); }
+            get { return typeof(IXRARIX.ConcreteBending.Data.Structure.Beam); }
         }
 
         protected override bool GenerateTable(IProgramTextReport report, bool testOnly)

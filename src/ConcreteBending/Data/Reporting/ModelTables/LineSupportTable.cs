@@ -46,8 +46,8 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
 
         public override Type DataType
         {
-            // Rows are keyed to Member, the type that holds the line support data.
-            get { return typeof(Member); }
+            // Rows are Members; LineSupport is the type the report's selection and filter use.
+            get { return typeof(LineSupport); }
         }
 
         public override bool IsAvailableForProject(IReadOnlyProject project)
