@@ -3,6 +3,7 @@ using System.Linq;
 
 using IXRARIX.Core.Utility;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Units;
 using IXRARIX.Data;
 using IXRARIX.Data.Report;
 
@@ -23,6 +24,23 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             : base("Flexure Design Table", IXRARIX.Data.Report.TableGroup.Design, true)
         {
             mLayer = (ETBarLayer)99;
+
+            // The 14 columns in the order AddRow writes its cells.
+            AddTableColumn("Plate", true, false);
+            AddTableColumn("Location", true, false);
+            AddTableColumn("Case", true, false);
+            AddTableColumn("M", ETUnit.LINEAR_MOMENT_UNIT, true, false);
+            AddTableColumn("ϕMn", ETUnit.LINEAR_MOMENT_UNIT, true, false);
+            AddTableColumn("ϕ", ETUnit.UNITLESS_UNIT, false, false);
+            AddTableColumn("d", ETUnit.LENGTH_SMALL_UNIT, true, false);
+            AddTableColumn("As Flexure", ETUnit.AREA_SMALL_UNIT, false, false);
+            AddTableColumn("As Min", ETUnit.AREA_SMALL_UNIT, false, false);
+            AddTableColumn("As Reqd", ETUnit.AREA_SMALL_UNIT, true, false);
+            AddTableColumn("As Provd", ETUnit.AREA_SMALL_UNIT, false, false);
+            AddTableColumn("Unity Check", ETUnit.UNITLESS_UNIT, true, false);
+            AddTableColumn("Details", true, false);
+            AddTableColumn("Bar Arrgnt", true, false);
+            ResetTableDefaults();
         }
 
         protected FlexureDesignTable(ETBarLayer layer, Cartesian direction)

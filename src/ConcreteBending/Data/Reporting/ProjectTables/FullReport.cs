@@ -19,11 +19,12 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ProjectTables
     {
         /// <summary>
         /// Only table types in this list can enter the report, even when the factory offers more
-        /// for a group. Duplicate entries have no effect because the list is used only for
-        /// membership tests.
+        /// for a group. The summary and design settings tables are added on their own, so they are
+        /// left out here.
         /// </summary>
         private static readonly Type[] mTables = ReportTypeDefinitions.TableTypes
-			.Except(new[] { typeof(TableOfContentsTable), typeof(ClipboardGraphics) }).ToArray();
+			.Except(new[] { typeof(TableOfContentsTable), typeof(ClipboardGraphics), typeof(ProjectSettingsTable),
+				typeof(ModelSummaryTable), typeof(DesignSummaryTable), typeof(DesignSettingsTable) }).ToArray();
 
         public FullReport(IReadOnlyProject project, IDictionary<Type, IEnumerable<BitmapSource>> images,
             IEnumerable<TableGroup> groups)
