@@ -53,7 +53,7 @@ namespace IXRARIX.Core.Mesher
 		/// Deep copy: constraint points are rebuilt one by one so that moving or squashing the copy
 		/// leaves the source's points untouched.
 		/// </summary>
-		public MeshArea(IPolygon3D boundary) : this(-1, string.Empty, boundary, null, 1.0)
+		public MeshArea(IPolygon3D boundary) : this(-1, string.Empty, boundary, new DefaultMaterial(), 1.0)
 		{
 		}
 

@@ -258,7 +258,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
                         mCalculator = new List<SCalculator>();
                         foreach (var meshArea in mGeometry)
                         {
-                            mCalculator.Add(new SCalculator(meshArea, 1.0, 1.0));
+                            mCalculator.Add(new SCalculator(meshArea, meshArea.Material.E, 1.0));
                         }
                     }
                     else
@@ -887,7 +887,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
             if (mFullGeometry == null)
                 return 0;
 
-            var calc = new SCalculator(mFullGeometry, 1, 1);
+            var calc = new SCalculator(mFullGeometry, mFullGeometry.Material.E, 1);
             // Inertia is taken about the centroid of the full area; the moment term depends on
             // this.
             calc.setNewOrigin(0, FullAreaCentroid.X, FullAreaCentroid.Y);

@@ -457,7 +457,9 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         {
             foreach (var load in mServiceCases.SelectMany(sc => sc.MemberLoads))
             {
+                load.PrivateProjectSuppressIDCheck(true);
                 load.RecalculateASCE7Wind(mCriteria, change);
+                load.PrivateProjectSuppressIDCheck(false);
                 if (change.ErrorMsg != null)
                 {
                     return;

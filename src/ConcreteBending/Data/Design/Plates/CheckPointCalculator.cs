@@ -132,7 +132,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                     // Support takes precedence: a corner inside any flexure boundary is never
                     // downgraded by a later boundary's shear test, because of the status guard on
                     // the else branch.
-                    if (bflexure1.IsPointContained(pt, true) || outerShear && inBFlexure)
+                    if (bflexure1.IsPointContained(pt) || outerShear && inBFlexure)
                     {
                         nodeStatus[n] = Classification.WithinSupport;
                         if (!bflexure.Contains(bflexure1))
@@ -141,7 +141,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                             bshear.Add(bshear1);
 
                     }
-                    else if ((nodeStatus[n] != Classification.WithinSupport && bshear1.IsPointContained(pt, true)) || 
+                    else if ((nodeStatus[n] != Classification.WithinSupport && bshear1.IsPointContained(pt)) || 
                                 outerShear && inBShear)
                     {
                         nodeStatus[n] = Classification.WithinCriticalShear;
@@ -166,8 +166,8 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                     { 
                         IPoint3D pt = mPlate.CornerPoints[ii];
                         //get all the boundaries this node is a part of                        
-                        var boundariesFlex = allFlex.Where(b => !b.IsPointContained(pt, true) && b.IsPointContained(pt, true)).ToList();
-                        var boundariesShear = allShear.Where(b => !b.IsPointContained(pt, true) && b.IsPointContained(pt, true)).ToList();
+                        var boundariesFlex = allFlex.Where(b => !b.IsPointContained(pt) && b.IsPointContained(pt, true)).ToList();
+                        var boundariesShear = allShear.Where(b => !b.IsPointContained(pt) && b.IsPointContained(pt, true)).ToList();
 
                         //if we have two directions at this point, then check that this point has support on the bottom & top or both sides
                         if ( boundariesFlex.Count >= 2 || boundariesShear.Count >= 2 )
@@ -207,7 +207,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                     IPoint3D pt = interpolatedPts[ii];
 
                     //get all the boundaries this node is a part of                        
-                    var boundaries = allBoundaries.Where(b => !b.IsPointContained(pt, true) && b.IsPointContained(pt, true)).ToList();
+                    var boundaries = allBoundaries.Where(b => !b.IsPointContained(pt) && b.IsPointContained(pt, true)).ToList();
 
                     //if we have two directions at this point, then check that this point has support on the bottom & top or both sides
                     if (boundaries.Count >= 2)
@@ -427,7 +427,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                         IPoint3D pt = additionalFlexurePoints[ii];
 
                         // if this pt lies in a flexure boundary
-                        if (bflexure1.IsPointContained(pt, true))
+                        if (bflexure1.IsPointContained(pt))
                         {
                             additionalFlexurePoints.RemoveAt(ii);
                         }
@@ -444,7 +444,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                         IPoint3D pt = additionalShearPoints[ii];
 
                         // if this pt lies in a shear boundary
-                        if (bshear1.IsPointContained(pt, true))
+                        if (bshear1.IsPointContained(pt))
                         {
                             additionalShearPoints.RemoveAt(ii);
                         }
