@@ -8,6 +8,8 @@ using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Units;
+using IXRARIX.Core.Utility;
+using Model = IXRARIX.ConcreteBending.Data.Structure.Model.Model;
 using static IXRARIX.Core.Utility.DXFSupport;
 
 namespace IXRARIX.ConcreteBending.Dialogs
@@ -125,11 +127,13 @@ namespace IXRARIX.ConcreteBending.Dialogs
 
         public IPoint3D InsertionPoint => mInsertionPoint;
 
-        public Area Slab => CB.Controller.Project.NextAreaTemplate;
-        public LoadPoint PointLoadPoint => new LoadPoint();
-        public PointSupport PointSupport => new PointSupport();
-        public Member LineSupport => CB.Controller.Project.NextLineSupportTemplate;
-        public Member Beam => CB.Controller.Project.NextBeamTemplate;
+        // Model.ImportDxf names the new objects after the template names, so each template
+        // carries its name prefix.
+        public Area Slab => CB.Controller.Project.NextAreaTemplate.Tee(t => t.Name = Model.DefaultAreaNamePrefix.Text);
+        public LoadPoint PointLoadPoint => new LoadPoint("LP", new Point3D(0, 0, 0));
+        public PointSupport PointSupport => new PointSupport("P", new Point3D(0, 0, 0));
+        public Member LineSupport => CB.Controller.Project.NextLineSupportTemplate.Tee(t => t.Name = Model.DefaultLineSupportNamePrefix.Text);
+        public Member Beam => CB.Controller.Project.NextBeamTemplate.Tee(t => t.Name = Model.DefaultBeamNamePrefix.Text);
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
