@@ -88,6 +88,16 @@ namespace IXRARIX.ConcreteBending.Data.Structure
     } //ctor
 
     /// <summary>
+    /// The template's name, type, sizes, mesh and reinforcement on a new center and outline, as
+    /// when an area is moved.
+    /// </summary>
+    public Area(Vertex center, IEnumerable<Vertex> vertices, Area template)
+      : this(template.Name, vertices, template)
+    {
+      Subscribe(center, ref mCenter);
+    } //ctor
+
+    /// <summary>
     /// Parametric dimensions are derived from the vertices after they are subscribed, so the vertex
     /// order must match what FillInParametricDimensions expects.
     /// </summary>

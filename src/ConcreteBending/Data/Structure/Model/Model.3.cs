@@ -256,7 +256,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                     return;
                 }
 
-                var newArea = new Area(original.Name, newCtrPt, original.Type, newVerts);
+                var newArea = new Area(newCtrPt, newVerts, original);
                 change.ErrorMsg = newArea.IsValid();
                 if (change.ErrorMsg != null)
                 {
