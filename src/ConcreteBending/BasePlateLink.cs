@@ -47,7 +47,7 @@ namespace IXRARIX.ConcreteBending
             // association, the path may not exist, and IsVAConnectInstalled then reports false.
             string path = FileAssociation.GetExecFileAssociatedToExtension(".vcbp", null);
 
-            mVAConnectPath = new FileInfo(path);
+            mVAConnectPath = (path != null) ? new FileInfo(path) : null;
         }
 
         public void DesignSelected(IReadOnlyProject project)
@@ -58,7 +58,7 @@ namespace IXRARIX.ConcreteBending
 
         public bool IsVAConnectInstalled
         {
-            get { return mVAConnectPath.Exists; }
+            get { return mVAConnectPath != null && mVAConnectPath.Exists; }
         }
 
         private Task<string> RunVAConnect(string xmlPath)
@@ -137,11 +137,11 @@ namespace IXRARIX.ConcreteBending
 
             XElement root = new XElement("BasePlateProject");
             root.Add(new XElement("Parent", "Controller"));
-            root.Add(new XElement("DataTime", DateTime.Now.ToString()));
+            root.Add(new XElement("DateTime", DateTime.Now.ToString()));
 
             XElement connection = new XElement("Connection");
             root.Add(connection);
-            connection.Add("Name", string.Format("{0} {1} Load Point(s)", pts.Count, Controller<Project, Change>.ProductName));
+            connection.Add(new XElement("Name", string.Format("{0} {1} Load Point(s)", pts.Count, Controller<Project, Change>.ProductName)));
 
             XElement column = new XElement("Column");
             connection.Add(column);

@@ -126,8 +126,8 @@ namespace IXRARIX.ConcreteBending.Dialogs
         public IPoint3D InsertionPoint => mInsertionPoint;
 
         public Area Slab => CB.Controller.Project.NextAreaTemplate;
-        public LoadPoint PointLoadPoint => new LoadPoint();
-        public PointSupport PointSupport => new PointSupport();
+        public LoadPoint PointLoadPoint => new LoadPoint("LP", new Point3D(0, 0, 0));
+        public PointSupport PointSupport => new PointSupport("P", new Point3D(0, 0, 0));
         public Member LineSupport => CB.Controller.Project.NextLineSupportTemplate;
         public Member Beam => CB.Controller.Project.NextBeamTemplate;
 
