@@ -30,7 +30,7 @@ namespace IXRARIX.Licensing
         {
             try
             {
-                Process.Start(new System.Diagnostics.ProcessStartInfo(url));
+                Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch
             {
