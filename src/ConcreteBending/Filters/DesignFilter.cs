@@ -429,7 +429,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mShowBeamMaterial != value)
                 {
                     mShowBeamMaterial = value;
-                    OnFilterPropertyChanged("ShowMemberMaterial", MethodInfo.GetCurrentMethod().DeclaringType);
+                    OnFilterPropertyChanged("ShowBeamMaterial", MethodInfo.GetCurrentMethod().DeclaringType);
                 }
             }
         }
@@ -816,7 +816,7 @@ namespace IXRARIX.ConcreteBending.Filters
                                             }
                                             // The layer choice is hidden when the project uses a
                                             // single layer of reinforcement.
-                                            return (PlateResultType == DesignViewResult.SteelSuggested || (int)PlateResultType == 0) && !CB.Controller.Project.UseOneLayer;
+                                            return (PlateResultType == DesignViewResult.SteelSuggested || PlateResultType == DesignViewResult.SteelRequired) && !CB.Controller.Project.UseOneLayer;
                                         }
                                         // Direction and colour bands are offered for required or
                                         // suggested steel, and not for shear unity.

@@ -233,6 +233,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (change.Type == ChangeType.AnalysisDone ||
                     change.DeleteAnalysisResults ||
                     change.Type == ChangeType.Open ||
+                    change.Type == ChangeType.Project ||
                     change.Type == ChangeType.Data ||
                     (change.Type == ChangeType.Window && !(change is FilterChange)))
                 {
@@ -433,7 +434,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mShowPointSupportLabels != value)
                 {
                     mShowPointSupportLabels = value;
-                    OnFilterPropertyChanged("ShowPointLabels", typeof(ResultFilter));
+                    OnFilterPropertyChanged("ShowPointSupportLabels", typeof(ResultFilter));
                 }
             }
         }
@@ -652,7 +653,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mShowLineSupportFzReaction != value)
                 {
                     mShowLineSupportFzReaction = value;
-                    OnFilterPropertyChanged("ShowLineSupportFzReaction", null);
+                    OnFilterPropertyChanged("ShowLineSupportFZReaction", null);
                 }
             }
         }
