@@ -288,7 +288,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             if (!this.IsLoaded)
             {
                 NeedLoadAllVisuals = true;
-                if (!mFirstLoad && change.Type == ChangeType.Modified)
+                if (!mFirstLoad && (change.Type == ChangeType.Modified || change.Type == ChangeType.Project))
                 {
                     mNeedFullGraphicsUpdateOnNextTabChange = true;
                 }
@@ -482,7 +482,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 // removed ones.
                 IXRARIX.Core.Utility.Debugging.AssertCondition(change.Added.Count() + change.Removed.Count() == 0, "should only be modify for selection changes");
             }
-            else if (change.Type == ChangeType.Modified || change.Type == ChangeType.Criteria)
+            else if (change.Type == ChangeType.Modified || change.Type == ChangeType.Criteria || change.Type == ChangeType.Project)
             {
                 // For anything that is not a CriteriaChange, the null-conditional yields null,
                 // which is not false, so everything is reloaded. Only a criteria change with
@@ -513,9 +513,9 @@ namespace IXRARIX.ConcreteBending.Graphics
                         // Quality and snap settings rebuild the shared geometry for the object
                         // type that changed. Design points rebuild the whole design layer set
                         // instead.
-                        if(fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Area) || fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Member))
+                        if(fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Area) || fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Structure.Member) || fChange.ObjectType == typeof(ModelFilter))
                             BaseVisual3D.CreateVisualGeometry(BaseVisual3D.VisualObjectType.MODEL_OBJECT);
-                        else if (fChange.ObjectType == typeof(ResultCase))
+                        else if (fChange.ObjectType == typeof(ResultCase) || fChange.ObjectType == typeof(ResultFilter))
                             BaseVisual3D.CreateVisualGeometry(BaseVisual3D.VisualObjectType.RESULT_OBJECT);
                         else if(fChange.ObjectType == typeof(IXRARIX.ConcreteBending.Data.Design.DesignPoint))
                             this.mDesignLayers.Reset();
@@ -602,7 +602,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 this.mTransparentGrids.Children.Clear();
                 this.mGrids.DrawGrid(ref this.mTransparentGrids);
             }
-            else if (change.Type == ChangeType.Modified)
+            else if (change.Type == ChangeType.Modified || change.Type == ChangeType.Project)
             {
                 this.mTransparentGrids.Children.Clear();
                 this.mGrids.DrawGrid(ref this.mTransparentGrids);
@@ -898,7 +898,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             mCoordinateAxes = new IXRARIX.UI.Graphics.Objects.CoordinateAxisSystem(mTransparentGrids, null, null, null, double.NaN,
                 ColorUtility.ToMediaColor(ProgramColors.AxisXColorPreference.ColorValue),
                 ColorUtility.ToMediaColor(ProgramColors.AxisYColorPreference.ColorValue),
-                ColorUtility.ToMediaColor(ProgramColors.AxisYColorPreference.ColorValue),
+                ColorUtility.ToMediaColor(ProgramColors.AxisZColorPreference.ColorValue),
                 IXRARIX.ConcreteBending.Management.GraphicSizes.GlobalAxisLength, IXRARIX.ConcreteBending.Management.GraphicSizes.GlobalAxisThickness * 2);
 
             MainViewport.Children.Add(mCoordinateAxes);
@@ -1012,7 +1012,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             q.Normalize();
             Quaternion quaternion3 = new Quaternion(this.mCamera.CurrentCamera.LookDirection.X, this.mCamera.CurrentCamera.LookDirection.Y, this.mCamera.CurrentCamera.LookDirection.Z, 0.0);
             Quaternion quaternion4 = (quaternion * quaternion3) * q;
-            this.mLight1.Direction = new System.Windows.Media.Media3D.Vector3D(quaternion4.X, quaternion3.Y, quaternion4.Z);
+            this.mLight1.Direction = new System.Windows.Media.Media3D.Vector3D(quaternion4.X, quaternion4.Y, quaternion4.Z);
 
             quaternion = new Quaternion(v3, -45);
             quaternion.Normalize();
@@ -1020,7 +1020,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             q.Conjugate();
             q.Normalize();
             quaternion4 = (quaternion * quaternion3) * q;
-            this.mLight2.Direction = new System.Windows.Media.Media3D.Vector3D(quaternion4.X, quaternion3.Y, quaternion4.Z);
+            this.mLight2.Direction = new System.Windows.Media.Media3D.Vector3D(quaternion4.X, quaternion4.Y, quaternion4.Z);
 
             if (Controller.Project.Notes.Count() > 0)
             {
@@ -1426,7 +1426,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 double y = height / upper2D.Y;
                 double aspectRatio = width / height;
                 double useCase = y;
-                if (aspectRatio * x < y)
+                if (x < y)
                     useCase = x;
                 // Dividing the width by the chosen factor zooms in. With a factor of 4, a width of
                 // 40 becomes 10.
