@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Graphics.Views;
 using IXRARIX.ConcreteBending.Inspectors;
+using IXRARIX.ConcreteBending.Inspectors.Design;
+using IXRARIX.ConcreteBending.Inspectors.Results;
 using IXRARIX.Data.Management;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Graphics.Grids;
@@ -22,6 +24,9 @@ namespace IXRARIX.ConcreteBending.Controls
         /// The inspector of the selected objects; popups of its inspectors anchor to it.
         /// </summary>
         public readonly ModifyInspector mModifyControl;
+        private readonly ResultInspector mResultControl;
+        private readonly DesignInspector mDesignControl;
+        private readonly TabItem mModifyTab;
 
         private readonly ScrollingInspector mFilterInspector;
         private readonly ReportFilterInspector mReportFilter;
@@ -34,6 +39,8 @@ namespace IXRARIX.ConcreteBending.Controls
             new MemberGraphFilter(memberGraphView);
 
             mModifyControl = new ModifyInspector();
+            mResultControl = new ResultInspector();
+            mDesignControl = new DesignInspector();
             mFilterInspector = new ScrollingInspector();
             mReportFilter = new ReportFilterInspector();
             mReportColumns = new ReportTableColumns();
@@ -43,7 +50,8 @@ namespace IXRARIX.ConcreteBending.Controls
             mViewTab = new TabItem { Header = "View" };
             var tabs = new TabControl();
             tabs.Items.Add(mViewTab);
-            tabs.Items.Add(new TabItem { Header = "Modify", Content = mModifyControl });
+            mModifyTab = new TabItem { Header = "Modify", Content = mModifyControl };
+            tabs.Items.Add(mModifyTab);
             tabs.Items.Add(new TabItem { Header = "Grids", Content = mGridControl });
             tabs.Items.Add(new TabItem { Header = "Report Columns", Content = mReportColumns });
             Content = tabs;
@@ -61,6 +69,8 @@ namespace IXRARIX.ConcreteBending.Controls
             MemberGraphFilter.Filter.OnChange(change);
 
             mModifyControl.OnChange(change);
+            mResultControl.OnChange(change);
+            mDesignControl.OnChange(change);
             mReportFilter.OnChange(change);
             mReportColumns.OnChange(change);
             GridInspector.OnChange(change.Type == ChangeType.Project);
@@ -75,6 +85,7 @@ namespace IXRARIX.ConcreteBending.Controls
         /// </summary>
         private void ShowFilterOf(GraphicMode mode)
         {
+            mModifyTab.Content = mode == GraphicMode.Results ? mResultControl : mode == GraphicMode.Design ? (SelectionInspector)mDesignControl : mModifyControl;
             switch (mode)
             {
                 case GraphicMode.ReportView:
