@@ -292,6 +292,23 @@ namespace IXRARIX.ConcreteBending.Filters
             }
         }
 
+        [StringComboBox]
+        [DisplayName("Result Case")]
+        [Category("Results")]
+        [Description("The result case shown in the graphic view.")]
+        public string ResultCase
+        {
+            get { return VisibleDisplayRC?.FullName; }
+            set { VisibleDisplayRC = mResultCases.FirstOrDefault(c => c.FullName == value); }
+        }
+
+        public override IReadOnlyList<string> StringDropDownOptions(string propertyName)
+        {
+            if (propertyName == "ResultCase")
+                return mResultCases.Select(c => c.FullName).ToList();
+            return base.StringDropDownOptions(propertyName);
+        }
+
         [Description("Show or hide undisplaced shape")]
         [DisplayName("Overlay Undisplaced")]
         [Category("Results")]
