@@ -233,6 +233,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (change.Type == ChangeType.AnalysisDone ||
                     change.DeleteAnalysisResults ||
                     change.Type == ChangeType.Open ||
+                    change.Type == ChangeType.Project ||
                     change.Type == ChangeType.Data ||
                     (change.Type == ChangeType.Window && !(change is FilterChange)))
                 {
@@ -289,6 +290,23 @@ namespace IXRARIX.ConcreteBending.Filters
                     OnFilterPropertyChanged("VisibleResultCase", typeof(ResultFilter));
                 }
             }
+        }
+
+        [StringComboBox]
+        [DisplayName("Result Case")]
+        [Category("Results")]
+        [Description("The result case shown in the graphic view.")]
+        public string ResultCase
+        {
+            get { return VisibleDisplayRC?.FullName; }
+            set { VisibleDisplayRC = mResultCases.FirstOrDefault(c => c.FullName == value); }
+        }
+
+        public override IReadOnlyList<string> StringDropDownOptions(string propertyName)
+        {
+            if (propertyName == "ResultCase")
+                return mResultCases.Select(c => c.FullName).ToList();
+            return base.StringDropDownOptions(propertyName);
         }
 
         [Description("Show or hide undisplaced shape")]
@@ -433,7 +451,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mShowPointSupportLabels != value)
                 {
                     mShowPointSupportLabels = value;
-                    OnFilterPropertyChanged("ShowPointLabels", typeof(ResultFilter));
+                    OnFilterPropertyChanged("ShowPointSupportLabels", typeof(ResultFilter));
                 }
             }
         }
@@ -652,7 +670,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mShowLineSupportFzReaction != value)
                 {
                     mShowLineSupportFzReaction = value;
-                    OnFilterPropertyChanged("ShowLineSupportFzReaction", null);
+                    OnFilterPropertyChanged("ShowLineSupportFZReaction", null);
                 }
             }
         }
