@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Input;
+using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.Core.Units;
 using IXRARIX.UI.Utilities;
 using Change = IXRARIX.ConcreteBending.Data.Change;
@@ -86,6 +89,12 @@ namespace IXRARIX.ConcreteBending.Controls
             mUnitStyles = new RibbonComboBox { Label = "Unit Style", IsEditable = false };
             mUnitStyles.Items.Add(mUnitStyleGallery);
             ((RibbonGroup)((RibbonTab)mRibbon.Items[0]).Items[3]).Items.Add(mUnitStyles);
+
+            // The service case whose loads the model view shows and new loads go to.
+            var serviceCases = new ComboBox { DisplayMemberPath = "Name", MinWidth = 120, ToolTip = "Service Case" };
+            serviceCases.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ModelFilter.VisibleLoadCaseOptions)) { Source = ModelFilter.Filter });
+            serviceCases.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(ModelFilter.VisibleServiceCase)) { Source = ModelFilter.Filter, Mode = BindingMode.TwoWay });
+            ((RibbonGroup)((RibbonTab)mRibbon.Items[2]).Items[0]).Items.Add(serviceCases);
 
             Content = mRibbon;
         }

@@ -92,7 +92,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 					((BeamVisual)g).Update();
 				}
 			}
-			else if (e.PropertyName == "ShowWallShrink")
+			else if (e.PropertyName == "ShowLineSupportShrink")
 			{
 				foreach (Visual3D v in mWallLayer.Children.Where(v => v is LineSupportVisual))
 				{
