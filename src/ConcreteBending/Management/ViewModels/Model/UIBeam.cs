@@ -253,7 +253,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
             {
                 // Template beams hide these because their length comes from placeholder end
                 // points.
-                case "Length":
+                case "BeamLength":
                 case "Weight":
                 {
                     result = !mIsTemplate;

@@ -178,9 +178,8 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
 
          switch (propertyName)
          {
-            // "Length" is the display name, not the property name BeamLength, so this case only
-            // hides it if the grid queries by that text.
-            case "Length":
+            // Template supports have placeholder ends, so their length is hidden.
+            case nameof(BeamLength):
                visible = !mIsTemplate;
                break;
             case nameof(SpringStiffness):

@@ -144,12 +144,13 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
 		{
 			get
 			{
-				// Cartesian and Spherical both fall back to the X axis.
+				// Spherical R and Theta lie in the XY plane, about Z; Cartesian falls back to X.
 				switch (System)
 				{
 					case DefaultCoordinateSystem.PolarX: return Cartesian.X;
 					case DefaultCoordinateSystem.PolarY: return Cartesian.Y;
-					case DefaultCoordinateSystem.PolarZ: return Cartesian.Z;
+					case DefaultCoordinateSystem.PolarZ:
+					case DefaultCoordinateSystem.Spherical: return Cartesian.Z;
 					default: return Cartesian.X;
 				}
 			}
