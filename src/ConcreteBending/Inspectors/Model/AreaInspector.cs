@@ -148,7 +148,7 @@ namespace IXRARIX.ConcreteBending.Inspectors.Model
             double totalArea = mObjects.Sum(area => area.Original.GrossArea);
             // A precision of -1 is passed to the unit formatter together with the nice-unit
             // format.
-            string totalAreaAsString = Unit.show(ETUnit.AREA_LARGE_UNIT, totalArea, ETUnitFormat.NICE_UNIT, -1, ETShowUnit.SHOW_UNIT);
+            string totalAreaAsString = Unit.show(ETUnit.AREA_SMALL_UNIT, totalArea, ETUnitFormat.NICE_UNIT, -1, ETShowUnit.SHOW_UNIT);
             mTotalArea.UpdateValue(totalAreaAsString);
         }
 

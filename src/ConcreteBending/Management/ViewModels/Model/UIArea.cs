@@ -163,7 +163,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
 
         [DisplayName( "Radius" ), Description( "Radius of the concrete boundary." ) ]
         [Category("Boundary Size & Shape")]
-        [Units( ETUnit.LENGTH_LARGE_UNIT, ETUnitRange.POSITIVE_VALUE )]
+        [Units( ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.POSITIVE_VALUE )]
         public double Radius
         {
             get => mOriginal.Radius;
