@@ -56,5 +56,21 @@ namespace ConcreteBending.Tests.Design
             Assert.True(new CheckUnity(40.0, 1.0, phiVn).Ratio < 1.0);
             Assert.True(new CheckUnity(60.0, 1.0, phiVn).Ratio > 1.0);
         }
+
+        // Torsion counts from φTth = 0.75 λ √f'c Acp²/pcp √(1 + Nu/(4 Ag λ √f'c)) up, either sense (ACI 318-19 22.7.4.1(a)); compression raises it.
+        [Fact]
+        public void Aci2019BeamTorsionThresholdRisesWithAxialCompression()
+        {
+            var beam = Beam();
+            double sqrtFc = System.Math.Sqrt(4000.0)/1000.0;
+            double phiTth = 0.75*sqrtFc*288.0*288.0/72.0; // about 54.6 kip-in
+            double phiTthCompressed = phiTth*System.Math.Sqrt(1 + 100.0/(4*288.0*sqrtFc)); // Nu = 100 kips (fx = -100), about 84.2 kip-in
+
+            Assert.False(ACI2019Spec.Instance.AboveTorsionThreshold(beam, 0.0, 0.99*phiTth));
+            Assert.True(ACI2019Spec.Instance.AboveTorsionThreshold(beam, 0.0, 1.01*phiTth));
+            Assert.True(ACI2019Spec.Instance.AboveTorsionThreshold(beam, 0.0, -1.01*phiTth));
+            Assert.False(ACI2019Spec.Instance.AboveTorsionThreshold(beam, -100.0, 0.99*phiTthCompressed));
+            Assert.True(ACI2019Spec.Instance.AboveTorsionThreshold(beam, -100.0, 1.01*phiTthCompressed));
+        }
     }
 }

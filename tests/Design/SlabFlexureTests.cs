@@ -1,5 +1,8 @@
+using IXRARIX.Core.Geometry;
+using IXRARIX.Design.Members.Concrete;
 using IXRARIX.Design.Plates.Concrete;
 using Xunit;
+using Concrete = IXRARIX.Data.Materials.Concrete;
 
 namespace ConcreteBending.Tests.Design
 {
@@ -25,6 +28,25 @@ namespace ConcreteBending.Tests.Design
         public void Aci2019SlabNeedsNoSteelForNegligibleMoment()
         {
             Assert.Equal(0.0, ACI2019SlabSpec.Instance.AsPerUnitLength_Required(0.01, 5.0, 4.0, 60.0));
+        }
+
+        // One-way slab shear without stirrups is ACI 318-19 22.5.5.1(c), 8 λs λ ρw^(1/3) √f'c b d, with the size effect λs of 22.5.5.1.3.
+        [Fact]
+        public void Aci2019SlabOneWayShearTakesTheSizeEffectWithoutStirrups()
+        {
+            ConcreteBending.Tests.Data.Databases.InitializeUnits();
+            var concrete = new Concrete(3605, 0.17, 5.5e-6, 8.68e-5, "4 ksi", 4.0, true);
+            var parameters = new ConcreteSlabParameters(ConcreteCodes.Specification.ACI2019, 1.0, false, false, false, MinimumSteelOption.SlabST, true,
+                SpacingCheckOption.ONEWAYSLAB, false, 0.0018, 0.0018, MinimumSteelPlacement.Split, SingleMatReinforcement.Default, ImmutableVector.GlobalX, null, false);
+            // 16 in slab, one mat of #4 @ 12 in, 1 in cover, X bars over Y bars: bottom tension (mu < 0) gives d = 16 - 1 - 0.5 - 0.25.
+            double d = 14.25, rho = 0.2/12/d;
+            double lambdaS = System.Math.Sqrt(2/(1 + d/10)); // 0.908, d > 10 in
+            double expected = 0.75*8*lambdaS*System.Math.Pow(rho, 1.0/3)*System.Math.Sqrt(4000.0)/1000.0*d; // kip per inch of width
+
+            var unity = ACI2019SlabSpec.Instance.CheckFlexuralShear(0.4, -10.0, true, 16.0, concrete, parameters);
+
+            Assert.Equal(expected, unity.Capacity, 6);
+            Assert.Equal(0.4/expected, unity.Ratio, 6);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Engineering;
 using IXRARIX.Core.Engineering.Plate;
@@ -8,6 +9,7 @@ using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
 using IXRARIX.FEA;
 using IXRARIX.FEA.Load;
+using IXRARIX.FEA.LoadGeneration;
 using IXRARIX.FEA.Model;
 using IXRARIX.FEA.Results.Engine;
 using Xunit;
@@ -42,6 +44,31 @@ namespace ConcreteBending.Tests.FEA
 			project.Add(lc);
 			project.PerformTheAnalysis();
 			return project.Results.OfType<LinearStaticResultCase>().Single(r => r.Owner == lc);
+		}
+
+		// A square slab in triangles, as ConcreteBending meshes it: nodes held in plane, corners fixed.
+		private static List<Plate> TriangleSlab(StructuralProject project, double size, double thickness)
+		{
+			const int n = 2;
+			var nodes = new Node[n + 1, n + 1];
+			for (int i = 0; i <= n; i++)
+				for (int j = 0; j <= n; j++)
+				{
+					bool corner = (i == 0 || i == n) && (j == 0 || j == n);
+					nodes[i, j] = new Node($"N{i}{j}", new Point3D(i * size / n, j * size / n, 0), corner ? SupportDOFs.Fixed : SupportDOFs.DX | SupportDOFs.DY | SupportDOFs.RZ);
+					project.theModel.Add(nodes[i, j]);
+				}
+			var concrete = new Material("Concrete", 3600.0, 0.2, 5.5e-6, 8.68e-5);
+			var plates = new List<Plate>();
+			for (int i = 0; i < n; i++)
+				for (int j = 0; j < n; j++)
+					foreach (var tri in new[] { new[] { nodes[i, j], nodes[i + 1, j], nodes[i + 1, j + 1] }, new[] { nodes[i, j], nodes[i + 1, j + 1], nodes[i, j + 1] } })
+					{
+						var plate = new Plate(new ImmutablePlate("P" + plates.Count, thickness, tri), tri, concrete, false, null);
+						project.theModel.Add(plate);
+						plates.Add(plate);
+					}
+			return plates;
 		}
 
 		[Fact]
@@ -124,6 +151,86 @@ namespace ConcreteBending.Tests.FEA
 			Assert.Equal(0.0, r.LocalForce);
 			// The tip rises as the free cantilever does.
 			Assert.Equal(P * L * L * L / (3 * E * I), result.Result(tip).Displacement(GlobalDOF.DZ), 6);
+		}
+
+		// A uniform pressure on part of the slab, as AreaLoadController generates it, carries pressure x loaded area into the analysis.
+		[Fact]
+		public void AreaLoadOnPartOfTheSlabAppliesPressureTimesLoadedArea()
+		{
+			const double size = 96.0, q = -0.05, edge = 72.0;
+			var project = NewProject();
+			List<Plate> plates = TriangleSlab(project, size, 8.0);
+			// The load's edge at x = 72 cuts through the second column of triangles.
+			var load = new UniformAreaLoad(new Polygon3D(new Point3D(0, 0, 0), new Point3D(edge, 0, 0), new Point3D(edge, size, 0), new Point3D(0, size, 0)), q);
+			var generator = new AreaLoadGenerator<UniformAreaLoad, IDLine, IDPlate>(load, null, load);
+
+			Assert.True(generator.GenerateLoads(plates.Select(p => new IDPlate(p, p.ID)), Enumerable.Empty<IDLine>(), Performance.Normal, () => { }));
+			Assert.Empty(generator.Errors);
+			// The cut plates are integrated on a grid of about 1000 points each: within 3 % of the whole.
+			double generated = generator.PlateLoads.Sum(l => l.Resultant(GlobalDOF.DZ));
+			Assert.InRange(generated / (q * edge * size), 0.97, 1.03);
+
+			var lc = new StaticLoadCase("Area", project.theModel);
+			foreach (AreaPlateLoad l in generator.PlateLoads)
+				lc.AddPlateLoad(l.ToFEA("PL" + l.PlateID, plates.Single(p => p.ID == l.PlateID), 1.0));
+			var result = Solve(project, lc);
+
+			Assert.Equal(generated, result.StaticsCheck.Applied(GlobalDOF.DZ), 6);
+			Assert.Equal(0.0, result.StaticsCheck.Balance(GlobalDOF.DZ), 4);
+		}
+
+		// The slab's self-weight (gravity factor -1 in Z) is unit weight x thickness x area.
+		[Fact]
+		public void SelfWeightOfTheSlabIsUnitWeightTimesVolume()
+		{
+			const double size = 96.0, t = 8.0;
+			var project = NewProject();
+			TriangleSlab(project, size, t);
+			var lc = new StaticLoadCase("Dead", project.theModel);
+			lc.GravityFactors(new[] { 0.0, 0.0, -1.0 });
+
+			var result = Solve(project, lc);
+
+			Assert.Equal(-8.68e-5 * t * size * size, result.StaticsCheck.Applied(GlobalDOF.DZ), 6);
+			Assert.Equal(0.0, result.StaticsCheck.Balance(GlobalDOF.DZ), 6);
+		}
+
+		// A mechanism stops the analysis with the instability error that FEAController reports, not with results.
+		[Fact]
+		public void UnstableModelStopsTheAnalysis()
+		{
+			var project = NewProject();
+			// A beam on one pin: free to spin about it.
+			var pin = new Node("A", new Point3D(0, 0, 0), SupportDOFs.DX | SupportDOFs.DY | SupportDOFs.DZ);
+			var tip = new Node("B", new Point3D(120.0, 0, 0), SupportDOFs.None);
+			project.theModel.Add(pin);
+			project.theModel.Add(tip);
+			project.theModel.Add(Beam("M1", pin, tip));
+			var lc = new StaticLoadCase("P", project.theModel);
+			lc.AddNodalLoad(new NodalLoad("P", tip, -5.0, GlobalDOF.DZ, false));
+			project.Add(lc);
+
+			var error = Assert.Throws<FEAStopException>(() => project.PerformTheAnalysis());
+			Assert.Equal(ETTaskError.NONPOSITIVE_DEFINITE_STIFFNESS, error.TaskError);
+		}
+
+		// A uniform pressure over a boundary, as ConcreteBending's AreaLoad gives it to the generator.
+		private sealed class UniformAreaLoad : IAreaLoad, ILoadCriteria
+		{
+			private readonly double mQ;
+			public UniformAreaLoad(IPolygon3D boundary, double q) { Boundary = boundary; mQ = q; }
+			public IPolygon3D Boundary { get; }
+			public bool LoadPlates => true;
+			public bool IsTwoWaySpan => false;
+			public IVector3D OneWaySpanDirection => ImmutableVector.GlobalX;
+			public AreaLoadDirection Direction => AreaLoadDirection.PERPENDICULAR_TO_PLANE;
+			public string AreaName => "Slab";
+			public string LoadCaseName => "Live";
+			public int ID => 1;
+			public ETAreaHit HitTest(IPoint3D p, double? tolerance) => Boundary.IsPointContained(p, true, tolerance) ? ETAreaHit.AREA_HIT : ETAreaHit.NO_HIT;
+			public double MagnitudeAtPoint(IPoint3D p, ILoadCriteria criteria) => MagnitudeAtPoint(p, HitTest(p, null), criteria);
+			public double MagnitudeAtPoint(IPoint3D p, ETAreaHit hit, ILoadCriteria criteria) => hit == ETAreaHit.AREA_HIT ? mQ : 0.0;
+			public double CalculateResultant(ILoadCriteria criteria) => mQ * Boundary.Area;
 		}
 	}
 }
