@@ -64,7 +64,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		}
 	}
 
-	/// <summary>Lays its children side by side (Horizontal) or one above the other (Vertical), sharing the space equally.</summary>
+	/// <summary>Lays its shown children side by side (Horizontal) or one above the other (Vertical), sharing the space equally.</summary>
 	public class SplitContainer : Panel
 	{
 		public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation),
@@ -78,7 +78,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 		private Size Share(Size size)
 		{
-			int n = Math.Max(1, InternalChildren.Count);
+			int n = Math.Max(1, InternalChildren.Cast<UIElement>().Count(c => c.Visibility != Visibility.Collapsed));
 			return Orientation == Orientation.Horizontal ? new Size(size.Width / n, size.Height) : new Size(size.Width, size.Height / n);
 		}
 
@@ -109,6 +109,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			double offset = 0;
 			foreach (UIElement child in InternalChildren)
 			{
+				if (child.Visibility == Visibility.Collapsed)
+					continue;
 				if (Orientation == Orientation.Horizontal)
 				{
 					child.Arrange(new Rect(offset, 0, share.Width, share.Height));
@@ -124,12 +126,19 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		}
 	}
 
-	/// <summary>Shows its tool windows as tabs.</summary>
+	/// <summary>Shows its tool windows as tabs; it selects a shown tab when the selected one is hidden, and hides itself while none is shown.</summary>
 	public class ToolWindowContainer : TabControl
 	{
+		internal void UpdateShown()
+		{
+			var shown = Items.OfType<DockingWindow>().Where(w => w.Visibility == Visibility.Visible).ToList();
+			Visibility = shown.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+			if (shown.Count > 0 && !shown.Contains(SelectedItem))
+				SelectedItem = shown[0];
+		}
 	}
 
-	/// <summary>A tab of a container; AutoHide hides the tab, Dock shows it again.</summary>
+	/// <summary>A tab of a container; selecting it activates it, AutoHide hides the tab, Dock shows it again.</summary>
 	public abstract class DockingWindow : TabItem
 	{
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string),
@@ -161,7 +170,15 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		{
 			if (State == DockingWindowState.AutoHide)
 				Dock();
-			IsSelected = true;
+			if (IsSelected)
+				DockSite?.OnWindowActivated(this);
+			else
+				IsSelected = true;
+		}
+
+		protected override void OnSelected(RoutedEventArgs e)
+		{
+			base.OnSelected(e);
 			DockSite?.OnWindowActivated(this);
 		}
 
@@ -169,12 +186,14 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		{
 			State = DockingWindowState.Docked;
 			Visibility = Visibility.Visible;
+			(ItemsControl.ItemsControlFromItemContainer(this) as ToolWindowContainer)?.UpdateShown();
 		}
 
 		public void AutoHide()
 		{
 			State = DockingWindowState.AutoHide;
 			Visibility = Visibility.Collapsed;
+			(ItemsControl.ItemsControlFromItemContainer(this) as ToolWindowContainer)?.UpdateShown();
 		}
 	}
 
