@@ -89,6 +89,7 @@ namespace Ab3d.Controls
 			if (!mRotating && !mMoving)
 				return;
 			mLastPosition = e.GetPosition(EventsSourceElement);
+			EventsSourceElement.CaptureMouse();
 			StartMouseProcessing(mLastPosition);
 		}
 
@@ -102,7 +103,7 @@ namespace Ab3d.Controls
 			if (mRotating)
 				RotateCamera(dx, dy);
 			else
-				MoveCamera(dx, dy);
+				MoveCamera(-dx, -dy);
 		}
 
 		private void OnSourceMouseUp(object sender, MouseButtonEventArgs e)
@@ -110,6 +111,7 @@ namespace Ab3d.Controls
 			if (!mRotating && !mMoving)
 				return;
 			mRotating = mMoving = false;
+			EventsSourceElement.ReleaseMouseCapture();
 			EndMouseProcessing();
 		}
 
@@ -131,14 +133,15 @@ namespace Ab3d.Controls
 			}
 		}
 
-		/// <summary>Moves the camera so that the scene follows the mouse.</summary>
+		/// <summary>Moves the camera right and down by the given pixels of its viewport, so the scene moves the other way.</summary>
 		public virtual void MoveCamera(double mouseDx, double mouseDy)
 		{
-			if (TargetCamera is TargetPositionCamera camera && EventsSourceElement != null && EventsSourceElement.ActualWidth > 0)
+			var viewport = TargetCamera?.TargetViewport3D ?? EventsSourceElement;
+			if (TargetCamera is TargetPositionCamera camera && viewport != null && viewport.ActualWidth > 0)
 			{
-				double scale = camera.CameraWidth / EventsSourceElement.ActualWidth;
-				camera.MoveLeft(mouseDx * scale);
-				camera.MoveUp(mouseDy * scale);
+				double scale = camera.CameraWidth / viewport.ActualWidth;
+				camera.MoveRight(mouseDx * scale);
+				camera.MoveDown(mouseDy * scale);
 			}
 		}
 	}
