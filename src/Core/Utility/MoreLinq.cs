@@ -352,14 +352,9 @@ namespace IXRARIX.Core.Utility {
             return items.Any(i => !hash.Add(i));
         }
 
-        /// <summary>Add a range of items to a HashSet, but dont care if they are already there</summary>
-        public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> range) {
+        /// <summary>Add a range of items to a collection (a HashSet doesn't care if they are already there)</summary>
+        public static void AddRange<T>(this ICollection<T> set, IEnumerable<T> range) {
             foreach (var i in range) set.Add(i);
-        }
-
-        /// <summary>Add a range of items to a collection, one at a time</summary>
-        public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> range) {
-            foreach (var i in range) collection.Add(i);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Licensing;
 using IXRARIX.Data.Preferences;
+using IXRARIX.UI.Utilities;
 
 namespace IXRARIX.UI.Graphics
 {
@@ -311,11 +312,9 @@ namespace IXRARIX.UI.Graphics
         /// moves to a quarter of the way along.
         /// </summary>
         public MemberText(ILine3D location)
-            : this(location, MediaPoint(location.MidPoint()), MediaPoint(location.PointAtRatio(0.25)))
+            : this(location, location.MidPoint().ToMediaPoint3D(), location.PointAtRatio(0.25).ToMediaPoint3D())
         {
         }
-
-        private static Point3D MediaPoint(IPoint3D p) => new Point3D(p.X, p.Y, p.Z);
 
         private MemberText(MemberText toCopy) : base(toCopy)
         {
