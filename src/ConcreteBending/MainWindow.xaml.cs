@@ -442,6 +442,9 @@ namespace IXRARIX.ConcreteBending {
 			DesignFilter.ResetInstance();
 
 			GraphicsViewport.OnProjectClosed();
+			// The console is dropped with the project (also when the window closes, as Exit closes
+			// the project first), so the command it runs is quit here.
+			mScriptConsole?.Quit();
 		}
 
 		#endregion

@@ -2655,7 +2655,7 @@ namespace IXRARIX.ConcreteBending.Management
 			// Sizes are converted from large length units here, and pressures and moments are
 			// converted later in Set.
 			return AddRegionLoad(@case,
-			                     new AreaLoad(new Point3D(x, y), //reference point
+			                     new AreaLoad(new Point3D(ConvLL(x), ConvLL(y)), //reference point
 			                                  ConvLL(dx), // width
 			                                  ConvLL(dy), // height
 			                                  CB.Controller.Project.Model.AreaLoadGeometryGenerator),
@@ -2752,7 +2752,7 @@ namespace IXRARIX.ConcreteBending.Management
 		private String AddCircLoad(String @case, Double x, Double y, Double radius, AreaLoad.PressureType type, Double wStart, Double wEnd, Double mx, Double my)
 		{
 			return AddRegionLoad(@case,
-			                     new AreaLoad(new Point3D(x, y), //reference point
+			                     new AreaLoad(new Point3D(ConvLL(x), ConvLL(y)), //reference point
 			                                  ConvLL(radius), // radius
 			                                  CB.Controller.Project.Model.AreaLoadGeometryGenerator),
 			                     type,
@@ -2858,7 +2858,7 @@ namespace IXRARIX.ConcreteBending.Management
 		private String AddTubeLoad(String @case, Double x, Double y, Double dx, Double dy, Double t, AreaLoad.PressureType type, Double wStart, Double wEnd, Double mx, Double my)
 		{
 			return AddRegionLoad(@case,
-			                     new AreaLoad(new Point3D(x, y), //reference point
+			                     new AreaLoad(new Point3D(ConvLL(x), ConvLL(y)), //reference point
 			                                  ConvLL(dx),  // width
 			                                  ConvLL(dy),  // height
 			                                  ConvLL(t),   // thickness
@@ -2962,7 +2962,7 @@ namespace IXRARIX.ConcreteBending.Management
 		{
 			// The ring's radius and thickness are passed as one tuple, both converted from large
 			// length units.
-			return AddRegionLoad(@case, new AreaLoad(new Point3D(x, y), Tuple.Create(ConvLL(radius),ConvLL(t)), CB.Controller.Project.Model.AreaLoadGeometryGenerator), type, wStart, wEnd, mx, my);
+			return AddRegionLoad(@case, new AreaLoad(new Point3D(ConvLL(x), ConvLL(y)), Tuple.Create(ConvLL(radius),ConvLL(t)), CB.Controller.Project.Model.AreaLoadGeometryGenerator), type, wStart, wEnd, mx, my);
 		}
 
 		/// <summary>

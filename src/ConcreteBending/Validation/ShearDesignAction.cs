@@ -92,7 +92,7 @@ namespace IXRARIX.ConcreteBending.Validation
       // Null when no plate lies at the point; Map passes the null through instead of throwing.
       return GetPlateFromPoint(point)
                 .Map(plate => plate?.Check.ShearFactors.Select(unity => unity.Item2)
-                                                       .Max());
+                                                       .Map(unity => Extreme(unity, true)));
     }
 
     /// <summary>
@@ -102,7 +102,7 @@ namespace IXRARIX.ConcreteBending.Validation
     private double? GetShearUnity(bool wantMax)
     {
       return GetShearResults().Select(pair => pair.Item2)
-                              .Map(unity => wantMax ? unity.Max() : unity.Min());
+                              .Map(unity => Extreme(unity, wantMax));
     }
 
     /// <summary>

@@ -9,8 +9,8 @@ namespace IXRARIX.UI.Scripting
 {
 	/// <summary>
 	/// The script console: a command typed into the input line is evaluated by the script, and
-	/// the command and its result are written to the output. Closing the console quits the
-	/// script.
+	/// the command and its result are written to the output. Its owner quits the script when it
+	/// drops the console; hiding or unloading the console (a tab switch) leaves a command running.
 	/// </summary>
 	public class ScriptConsole : UserControl
 	{
@@ -33,7 +33,6 @@ namespace IXRARIX.UI.Scripting
 			};
 			mInput = new TextBox { FontFamily = new FontFamily("Consolas"), AcceptsReturn = false };
 			mInput.PreviewKeyDown += OnInputKeyDown;
-			Unloaded += (s, e) => mScript.Quit();
 
 			var dock = new DockPanel();
 			DockPanel.SetDock(mInput, Dock.Bottom);
@@ -52,6 +51,11 @@ namespace IXRARIX.UI.Scripting
 		public void OnError()
 		{
 			mScript.OnError();
+		}
+
+		public void Quit()
+		{
+			mScript.Quit();
 		}
 
 		private async void OnInputKeyDown(object sender, KeyEventArgs e)
