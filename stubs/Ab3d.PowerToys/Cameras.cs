@@ -1,4 +1,5 @@
-// Stand-in for Ab3d.PowerToys (Ab3d.Cameras, Ab3d.Common.Cameras): a target-position camera that drives a Viewport3D's WPF camera.
+// Stand-in for Ab3d.PowerToys (Ab3d.Cameras, Ab3d.Common.Cameras): a target-position camera that drives a Viewport3D's WPF camera,
+// put on the viewport once the camera element is loaded (with its view), before the element's other Loaded handlers run.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -141,6 +142,8 @@ namespace Ab3d.Cameras
 		{
 			AnimationController = new AnimationController();
 			Refresh();
+			// Subscribed here, so it runs before any Loaded handler set from XAML.
+			Loaded += (s, e) => { if (TargetViewport3D != null) TargetViewport3D.Camera = CurrentCamera; };
 		}
 
 		public double Heading { get { return mHeading; } set { mHeading = value; Refresh(); } }
@@ -180,7 +183,7 @@ namespace Ab3d.Cameras
 				o.Width = mCameraWidth;
 			else
 				((PerspectiveCamera)CurrentCamera).FieldOfView = mFieldOfView;
-			if (TargetViewport3D != null && TargetViewport3D.Camera != CurrentCamera)
+			if (IsLoaded && TargetViewport3D != null && TargetViewport3D.Camera != CurrentCamera)
 				TargetViewport3D.Camera = CurrentCamera;
 		}
 

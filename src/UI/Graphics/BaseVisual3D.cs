@@ -442,8 +442,8 @@ namespace IXRARIX.UI.Graphics
         }
 
         /// <summary>
-        /// Model objects are drawn transparent outside design view. Result and design objects are
-        /// always opaque. Unknown types are invisible.
+        /// Model objects are drawn transparent outside the model and design views. Result and design
+        /// objects are always opaque. Unknown types are invisible.
         /// </summary>
         protected GraphicObjectLayer.DrawingQualityType DrawingQuality
         {
@@ -453,7 +453,7 @@ namespace IXRARIX.UI.Graphics
                 {
                     case VisualObjectType.MODEL_OBJECT:
                         {
-                            if (ActiveViewType == GraphicMode.Design)
+                            if (ActiveViewType == GraphicMode.Model || ActiveViewType == GraphicMode.Design)
                             {
                                 if (this.Filter.DrawingQuality == GraphicQuality.PICTURE_VIEW)
                                 {
@@ -3707,7 +3707,7 @@ namespace IXRARIX.UI.Graphics
         public virtual bool CanHaveFlyBy
         { get
             {
-                if ((ObjectType == VisualObjectType.MODEL_OBJECT && ( ActiveViewType == GraphicMode.Design || ActiveViewType == GraphicMode.Results)) 
+                if ((ObjectType == VisualObjectType.MODEL_OBJECT && (ActiveViewType == GraphicMode.Model || ActiveViewType == GraphicMode.Design || ActiveViewType == GraphicMode.Results)) 
                     || (ObjectType == VisualObjectType.RESULT_OBJECT && ActiveViewType == GraphicMode.Results) || (ObjectType == VisualObjectType.DESIGN_OBJECT && ActiveViewType == GraphicMode.Design))
                 {
                     return true;

@@ -623,9 +623,8 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 		protected void GetHits(Point pt)
 		{
 			bool keyDown = false;
-			// We have to account for the Viewport height, which doesn't include the viewcube.
-			double nv = mMainViewport.ActualHeight - mCubeViewport.ActualHeight;
-			Point cubePt = new Point(pt.X, pt.Y - nv);
+			// The view cube has its own viewport, so the point is taken in that viewport's coordinates.
+			Point cubePt = mMainViewport.TranslatePoint(pt, mCubeViewport);
 
 			mHitTestResult.Clear();
 

@@ -36,7 +36,9 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
         private ColumnLineXY mLastColumnLine;
         /// <summary>
         /// World point under the cursor when the context menu opened. The column line commands
-        /// place the new line here. It is null when the screen point has no world position.
+        /// place the new line here and use it up. It is null when the screen point has no world
+        /// position or no menu opened since the last line (a ribbon click); the line then starts
+        /// at the origin.
         /// </summary>
         private System.Windows.Media.Media3D.Point3D? mContextMenuDownPoint;
 
@@ -193,27 +195,27 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 
         public void AddColumnLine(bool isVertical)
         {
-            if (mContextMenuDownPoint != null)
+            // Taken once, so a later ribbon click does not reuse this menu's point.
+            var downPoint = mContextMenuDownPoint ?? new System.Windows.Media.Media3D.Point3D();
+            mContextMenuDownPoint = null;
+            ColumnLineXY line;
+            // The new line is placed on the Z = 0 plane whatever the Z of the picked point.
+            var start = new Point3D(downPoint.X, downPoint.Y, 0);
+            // The vertical command creates a Y-direction line and the horizontal command an
+            // X-direction line, each with length 120.
+            if (isVertical)
+                line = new ColumnLineXY(start, 120, ColumnLineXY.ETGridLineXYDir.Y, "new line", Controller.Project.ColumnLines);
+            else
+                line = new ColumnLineXY(start, 120, ColumnLineXY.ETGridLineXYDir.X, "new line", Controller.Project.ColumnLines);
+            // Flagged as user modified before the dialog opens, so the dialog and the
+            // controller receive a line already marked as edited.
+            line.UserModified = true;
+            var dialog = new EditColumnlineDialog(Application.Current.MainWindow, line);
+            // The line reaches the project only if the dialog is confirmed. Cancelling
+            // discards it.
+            if (dialog.ShowDialog() == true)
             {
-                ColumnLineXY line;
-                // The new line is placed on the Z = 0 plane whatever the Z of the picked point.
-                var start = new Point3D(mContextMenuDownPoint.Value.X, mContextMenuDownPoint.Value.Y, 0);
-                // The vertical command creates a Y-direction line and the horizontal command an
-                // X-direction line, each with length 120.
-                if (isVertical)
-                    line = new ColumnLineXY(start, 120, ColumnLineXY.ETGridLineXYDir.Y, "new line", Controller.Project.ColumnLines);
-                else
-                    line = new ColumnLineXY(start, 120, ColumnLineXY.ETGridLineXYDir.X, "new line", Controller.Project.ColumnLines);
-                // Flagged as user modified before the dialog opens, so the dialog and the
-                // controller receive a line already marked as edited.
-                line.UserModified = true;
-                var dialog = new EditColumnlineDialog(Application.Current.MainWindow, line);
-                // The line reaches the project only if the dialog is confirmed. Cancelling
-                // discards it.
-                if (dialog.ShowDialog() == true)
-                {
-                    Controller.AddColumnLine(dialog.Data);
-                }
+                Controller.AddColumnLine(dialog.Data);
             }
         }
 
