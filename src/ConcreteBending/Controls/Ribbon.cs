@@ -24,6 +24,7 @@ namespace IXRARIX.ConcreteBending.Controls
         private readonly RibbonComboBox mUnitStyles;
         private readonly RibbonGallery mUnitStyleGallery;
         private readonly RibbonGalleryCategory mUnitStyleCategory;
+        private readonly ComboBox mServiceCases;
         private Action mUnitsChanged;
         private bool mUpdating;
 
@@ -91,10 +92,8 @@ namespace IXRARIX.ConcreteBending.Controls
             ((RibbonGroup)((RibbonTab)mRibbon.Items[0]).Items[3]).Items.Add(mUnitStyles);
 
             // The service case whose loads the model view shows and new loads go to.
-            var serviceCases = new ComboBox { DisplayMemberPath = "Name", MinWidth = 120, ToolTip = "Service Case" };
-            serviceCases.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ModelFilter.VisibleLoadCaseOptions)) { Source = ModelFilter.Filter });
-            serviceCases.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(ModelFilter.VisibleServiceCase)) { Source = ModelFilter.Filter, Mode = BindingMode.TwoWay });
-            ((RibbonGroup)((RibbonTab)mRibbon.Items[2]).Items[0]).Items.Add(serviceCases);
+            mServiceCases = new ComboBox { DisplayMemberPath = "Name", MinWidth = 120, ToolTip = "Service Case" };
+            ((RibbonGroup)((RibbonTab)mRibbon.Items[2]).Items[0]).Items.Add(mServiceCases);
 
             Content = mRibbon;
         }
@@ -111,6 +110,10 @@ namespace IXRARIX.ConcreteBending.Controls
         public void SetChangeDelegate(Action unitsChanged)
         {
             mUnitsChanged = unitsChanged;
+            // Runs for each new project; closing a project drops its ModelFilter, so the service case
+            // chooser binds to the new project's filter here.
+            mServiceCases.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ModelFilter.VisibleLoadCaseOptions)) { Source = ModelFilter.Filter });
+            mServiceCases.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(ModelFilter.VisibleServiceCase)) { Source = ModelFilter.Filter, Mode = BindingMode.TwoWay });
             UpdateUnitStyles();
         }
 

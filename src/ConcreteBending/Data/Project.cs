@@ -1747,7 +1747,7 @@ namespace IXRARIX.ConcreteBending.Data
         }
 
         /// <summary>
-        /// Puts up the CombinationEditor for the user.
+        /// Regenerates the code combinations once the CombinationEditor has saved the user's edits.
         /// </summary>
         /// <returns></returns>
         public Change ShowCombinationEditor()

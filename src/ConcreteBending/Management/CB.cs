@@ -576,13 +576,9 @@ namespace IXRARIX.ConcreteBending.Management
 
         public bool ShowCombinationEditor()
         {
-            return Command("Modify Code Combinations", () =>
-            {
-                // The busy state is ended before the editor is shown, so the UI can respond while
-                // the user edits combinations.
-                BroadcastReady();
-                return mCurrentProject.ShowCombinationEditor();
-            });
+            // The editor is shown before the command starts, so only a saved edit starts the load
+            // change; a cancelled editor leaves the results and the undo history alone.
+            return BuildingCodes.ShowCombinationEditor() && Command("Modify Code Combinations", mCurrentProject.ShowCombinationEditor);
         }
 
         public bool AddServiceCase(ServiceCase toAdd)

@@ -17,6 +17,7 @@ namespace IXRARIX.UI.Utilities
 			CrashReportWindow.SetUI();
 			DataErrorWindow.SetUI();
 			FileDialogs.SetUI();
+			IXRARIX.Data.Load.BuildingCodes.SetDialogFunction(Dialogs.Loads.ComboEditor.ShowCombinationEditor);
 
 			CrashHandler.GetSystemInfo = () => SystemInfo.GetInfo().ToString();
 			CrashHandler.GetOSFriendlyName = () => SystemInfo.GetInfo().System;

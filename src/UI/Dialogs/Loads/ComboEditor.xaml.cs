@@ -4,13 +4,13 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 
-using A = IXRARIX.Data.Load.BuildingCodes.Combos;
-
 namespace IXRARIX.UI.Dialogs.Loads
 {
     public partial class ComboEditor : Window, INotifyPropertyChanged
     {
         private Data.Load.BuildingCodeEquationSet mCurrentSet;
+        // The shared combinations database that the handlers edit.
+        private static Data.Load.BuildingCodes A => Data.Load.BuildingCodes.Combos;
 
         public ComboEditor()
         {

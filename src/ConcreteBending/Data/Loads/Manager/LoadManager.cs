@@ -802,10 +802,8 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
 
     public void ShowCombinationEditor(Change change)
     {
-      if(BuildingCodes.ShowCombinationEditor())
-      {
-        RegenerateCombinations(change);
-      }
+      // CB shows the editor first and reaches here only after it saved.
+      RegenerateCombinations(change);
     }
     #endregion
 
