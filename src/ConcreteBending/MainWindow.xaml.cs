@@ -2049,12 +2049,19 @@ namespace IXRARIX.ConcreteBending {
 		}
 		
 		public void SwitchToPrintPreview(RenderTargetBitmap bmp, bool justPrint) {
-			// For print-only, the preview overlay stays collapsed and the bitmap is only handed
+			SwitchToPrintPreview(bmp == null ? null : new[] { bmp }, justPrint);
+		}
+
+		/// <summary>
+		/// The same for pictures that are printed one to a page.
+		/// </summary>
+		public void SwitchToPrintPreview(IReadOnlyList<RenderTargetBitmap> pages, bool justPrint) {
+			// For print-only, the preview overlay stays collapsed and the bitmaps are only handed
 			// on.
 			if(!justPrint) {
 				mPreviewWindow.Visibility = Visibility.Visible;
 			}
-			mPreviewWindow.ShowPreview(bmp, justPrint);
+			mPreviewWindow.ShowPreview(pages, justPrint);
 		}
 		#region Cursors
 

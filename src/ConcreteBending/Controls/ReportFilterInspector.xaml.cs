@@ -1,4 +1,5 @@
 using IXRARIX.ConcreteBending.Data;
+using IXRARIX.ConcreteBending.Filters;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.UI.Inspector;
 using System.Windows.Controls;
@@ -9,6 +10,7 @@ namespace IXRARIX.ConcreteBending.Controls
     public partial class ReportFilterInspector : UserControl
     {
         private readonly UIReportFilter mFilter;
+        private readonly ReportFilter mTableFilter;
 
 
         public ReportFilterInspector()
@@ -17,6 +19,8 @@ namespace IXRARIX.ConcreteBending.Controls
 
             mFilter = new UIReportFilter();
             mReportFilterInspector.Inspector = new SingleInspector(mFilter);
+            mTableFilter = new ReportFilter();
+            mTableFilterInspector.Inspector = new SingleInspector(mTableFilter);
         }
 
 
@@ -31,6 +35,8 @@ namespace IXRARIX.ConcreteBending.Controls
                 mFilter.OnChange();
 
                 mReportFilterInspector.Inspector.Refresh();
+                mTableFilter.OnChange(change);
+                mTableFilterInspector.Inspector.Refresh();
                 mIncludedTablesControl.OnChange(change);
             }
         }

@@ -359,6 +359,12 @@ namespace IXRARIX.ConcreteBending.Controls
 			}
 		}
 
+		private void OnIncludedTableSelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (mIncludedTablesList.SelectedItem is DisplayTable table)
+				CB.Controller.SetActiveReportTable(table.Table.Title);
+		}
+
 		private void OnRemoveTable(object sender, RoutedEventArgs e)
 		{
 			if (sender is Button)

@@ -2,12 +2,14 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.Data.Report;
 using static IXRARIX.ConcreteBending.Management.CB;
 using Change = IXRARIX.ConcreteBending.Data.Change;
+using ChangeType = IXRARIX.Data.Management.ChangeType;
 
 namespace IXRARIX.ConcreteBending.Controls
 {
@@ -25,6 +27,11 @@ namespace IXRARIX.ConcreteBending.Controls
             Content = new ScrollViewer { Content = mTables, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto };
             IsVisibleChanged += (sender, e) => { if (IsVisible) ShowReport(); };
         }
+
+        /// <summary>
+        /// The report's tables at their full size (the view shows a part of them).
+        /// </summary>
+        public FrameworkElement Tables => mTables;
 
         /// <summary>
         /// The index among the report's included tables of the table under the mouse (a sub table
@@ -49,11 +56,12 @@ namespace IXRARIX.ConcreteBending.Controls
         }
 
         /// <summary>
-        /// Any change may touch what the report lists; a hidden report waits until it is shown.
+        /// Any change but a table selection may touch what the report lists; a hidden report waits
+        /// until it is shown.
         /// </summary>
         public void OnChange(Change change)
         {
-            if (IsVisible)
+            if (IsVisible && change.Type != ChangeType.ReportTableSelect)
                 ShowReport();
         }
 
@@ -66,17 +74,27 @@ namespace IXRARIX.ConcreteBending.Controls
             foreach (var table in report.GetGeneratedReportTables())
             {
                 var block = new StackPanel { Margin = new Thickness(0, 0, 0, 16), Tag = table };
+                block.PreviewMouseLeftButtonUp += (sender, e) => Controller.SetActiveReportTable(table.Title);
                 block.Children.Add(new TextBlock { Text = table.Title, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 4) });
                 if (table is GraphicTable graphic)
                     block.Children.Add(new Image { Source = Picture(graphic), Stretch = System.Windows.Media.Stretch.None, HorizontalAlignment = HorizontalAlignment.Left });
                 else
-                    block.Children.Add(new DataGrid
+                {
+                    var rows = table.AsDataTable(false, int.MaxValue);
+                    var grid = new DataGrid
                     {
-                        ItemsSource = table.AsDataTable(false, int.MaxValue).DefaultView,
+                        ItemsSource = rows.DefaultView,
+                        AutoGenerateColumns = false,
                         IsReadOnly = true,
                         HeadersVisibility = table.ShowColumnHeaders ? DataGridHeadersVisibility.Column : DataGridHeadersVisibility.None,
                         CanUserSortColumns = false,
-                    });
+                    };
+                    // Column names may hold '.', '(' or ':', which a property path can't take; an
+                    // indexer binding takes them as they are, and the header is the caption with units.
+                    foreach (System.Data.DataColumn column in rows.Columns)
+                        grid.Columns.Add(new DataGridTextColumn { Header = column.Caption, Binding = new Binding("[" + column.ColumnName + "]") });
+                    block.Children.Add(grid);
+                }
                 mTables.Children.Add(block);
             }
         }

@@ -13,8 +13,10 @@ using IXRARIX.ConcreteBending.Graphics;
 using IXRARIX.ConcreteBending.Graphics.Views;
 using IXRARIX.Data;
 using IXRARIX.Data.Management;
+using IXRARIX.Data.Preferences;
 using IXRARIX.Data.Report;
 using IXRARIX.UI.Graphics;
+using IXRARIX.UI.Utilities;
 using IXRARIX.ConcreteBending.Management;
 using Change = IXRARIX.ConcreteBending.Data.Change;
 
@@ -225,7 +227,7 @@ namespace IXRARIX.ConcreteBending.Controls
 
         public void CopyImageToClipboard()
         {
-            var image = ActiveGraphicView != null ? ActiveGraphicView.GetImage() : Render(ActiveView as FrameworkElement, 96);
+            var image = ActiveGraphicView != null ? ActiveGraphicView.GetImage() : Render(ActiveView as FrameworkElement, PrintDpi);
             if (image != null)
                 Clipboard.SetImage(image);
         }
@@ -261,7 +263,7 @@ namespace IXRARIX.ConcreteBending.Controls
         {
             var shown = DesignFilter.Filter.PlateResultType;
             DesignFilter.Filter.PlateResultType = theFilter.PlateResultType;
-            var image = Capture(GraphicMode.Design, 96);
+            var image = Capture(GraphicMode.Design, PrintDpi);
             DesignFilter.Filter.PlateResultType = shown;
             return image;
         }
@@ -273,7 +275,7 @@ namespace IXRARIX.ConcreteBending.Controls
         {
             var images = new Dictionary<Type, IEnumerable<BitmapSource>>();
             if (groups.Contains(TableGroup.Graphic))
-                images[typeof(GraphicTable)] = new[] { GetFullModelImage(96) };
+                images[typeof(GraphicTable)] = new[] { GetFullModelImage(PrintDpi) };
             return images;
         }
 
@@ -291,6 +293,12 @@ namespace IXRARIX.ConcreteBending.Controls
             return image;
         }
 
+        /// <summary>
+        /// The resolution of the pictures that are printed, pasted or put in a report: the Print
+        /// Resolution preference.
+        /// </summary>
+        private static int PrintDpi => (int)UserPreferences.GraphicPrintResolution.DoubleValue;
+
         private static RenderTargetBitmap Render(FrameworkElement element, int dpi)
         {
             if (element == null || element.ActualWidth < 1 || element.ActualHeight < 1)
@@ -298,6 +306,32 @@ namespace IXRARIX.ConcreteBending.Controls
             var bmp = new RenderTargetBitmap((int)(element.ActualWidth * dpi / 96), (int)(element.ActualHeight * dpi / 96), dpi, dpi, PixelFormats.Pbgra32);
             bmp.Render(element);
             return bmp;
+        }
+
+        /// <summary>
+        /// The element at its full size, cut top to bottom into pictures of the printable page's
+        /// shape (at least the page wide, so a narrow report keeps its size), one for each page.
+        /// </summary>
+        private static List<RenderTargetBitmap> RenderPages(FrameworkElement element, int dpi)
+        {
+            var paper = Printers.PaperSize;
+            var margins = Printers.Margins;
+            double pageWidth = paper.Width - margins.Left - margins.Right, pageHeight = paper.Height - margins.Top - margins.Bottom;
+            if (Printers.Landscape)
+                (pageWidth, pageHeight) = (pageHeight, pageWidth);
+            var width = Math.Max(element.ActualWidth, pageWidth);
+            var height = width * pageHeight / pageWidth;
+            var pages = new List<RenderTargetBitmap>();
+            for (double top = 0; top < element.ActualHeight; top += height)
+            {
+                var page = new DrawingVisual();
+                using (var context = page.RenderOpen())
+                    context.DrawRectangle(new VisualBrush(element) { Viewbox = new Rect(0, top, width, height), ViewboxUnits = BrushMappingMode.Absolute }, null, new Rect(0, 0, width, height));
+                var bmp = new RenderTargetBitmap((int)(width * dpi / 96), (int)(height * dpi / 96), dpi, dpi, PixelFormats.Pbgra32);
+                bmp.Render(page);
+                pages.Add(bmp);
+            }
+            return pages;
         }
 
         #endregion
@@ -314,8 +348,8 @@ namespace IXRARIX.ConcreteBending.Controls
                 mMemberGraphView.PrintPreview(justPrint);
             else if (ActiveGraphicView != null)
                 ShowPrintPreview(ActiveGraphicView.GetImage(), justPrint);
-            else
-                SwitchToPrintPreview(mReportView, justPrint);
+            else if (mReportView.Tables.ActualHeight >= 1)
+                ((MainWindow)Application.Current.MainWindow).SwitchToPrintPreview(RenderPages(mReportView.Tables, PrintDpi), justPrint);
         }
 
         /// <summary>
@@ -324,7 +358,7 @@ namespace IXRARIX.ConcreteBending.Controls
         /// </summary>
         public void SwitchToPrintPreview(UserControl control, bool justPrint)
         {
-            ShowPrintPreview(Render(control, 96), justPrint);
+            ShowPrintPreview(Render(control, PrintDpi), justPrint);
         }
 
         private static void ShowPrintPreview(RenderTargetBitmap bmp, bool justPrint)

@@ -86,6 +86,15 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             mResult = nr;
             mPointSupport = nr.ModelObject;
+            lineViewTransform = new VisualTransform(
+                VisualTransform.ETTransformType.PIXEL_XY_TRANSFORM |
+                VisualTransform.ETTransformType.LINE_TRANSFORM |
+                VisualTransform.ETTransformType.OFFSET_TRANSFORM |
+                VisualTransform.ETTransformType.MEDIUM_SELECTION_XY_EXPANDER);
+
+            pictureViewTransform = new VisualTransform(
+                VisualTransform.ETTransformType.SHAPE_LINE_TRANSFORM |
+                VisualTransform.ETTransformType.OFFSET_TRANSFORM);
         }
         #endregion
 

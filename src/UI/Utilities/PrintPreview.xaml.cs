@@ -1,6 +1,7 @@
 using IXRARIX.Core.Licensing;
 using IXRARIX.Core.Utility;
 using System;
+using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace IXRARIX.UI.Utilities
 	{
 		Image mImage = null;
 		BitmapImage mBitmapImage = null;
-		RenderTargetBitmap mRenderTargetBitmap = null;
+		IReadOnlyList<RenderTargetBitmap> mPages = null;
 		bool mFillPage = false;
 
 		public PrintPreview()
@@ -37,6 +38,14 @@ namespace IXRARIX.UI.Utilities
 		/// <param name="bmp"></param>
 		public void ShowPreview(RenderTargetBitmap bmp, bool justPrint)
 		{
+			ShowPreview(bmp == null ? null : new[] { bmp }, justPrint);
+		}
+
+		/// <summary>
+		/// The same for pictures that are printed one to a page, in order.
+		/// </summary>
+		public void ShowPreview(IReadOnlyList<RenderTargetBitmap> pages, bool justPrint)
+		{
 			try
 			{
 				if (PrinterSettings.InstalledPrinters == null || PrinterSettings.InstalledPrinters.Count < 1)
@@ -45,10 +54,10 @@ namespace IXRARIX.UI.Utilities
 					return;
 				}
 
-				// A null bmp keeps the bitmap from an earlier call, so the preview is rebuilt from
-				// that one.
-				if (bmp != null)
-					mRenderTargetBitmap = bmp;
+				// Null pages keep the pictures from an earlier call, so the preview is rebuilt from
+				// those.
+				if (pages != null)
+					mPages = pages;
 
 				CreateImage();
 
@@ -67,27 +76,38 @@ namespace IXRARIX.UI.Utilities
 		}
 
 		/// <summary>
-		/// Rebuilds the one-page preview from mRenderTargetBitmap with the current printer settings
-		/// and mFillPage, and every toolbar toggle calls it again. It does nothing when no bitmap
-		/// has been set.
+		/// Rebuilds the preview, a page for each of mPages, with the current printer settings and
+		/// mFillPage, and every toolbar toggle calls it again. It does nothing when no bitmap has
+		/// been set.
 		/// </summary>
 		void CreateImage()
 		{
-			if (mRenderTargetBitmap == null)
+			if (mPages == null)
 				return;
 
 			Cursor = Cursors.Wait;
+			var doc = new FixedDocument();
+			foreach (var image in mPages)
+				AddPage(doc, image);
+
+			//Set the image to the "Visual" that I create  
+			_viewer.Document = doc;
+			Cursor = Cursors.Arrow;
+		}
+
+		void AddPage(FixedDocument doc, RenderTargetBitmap image)
+		{
 			double width, height;
-			GetPrintSize(mRenderTargetBitmap.Width, mRenderTargetBitmap.Height, out width, out height);
+			GetPrintSize(image.Width, image.Height, out width, out height);
 			GetPrinterBorders(out double left, out double top, out double right, out double bottom);
 
 			BitmapFrame resizedImage;
 			if (!mFillPage)
-				resizedImage = BitmapFrame.Create(mRenderTargetBitmap);
+				resizedImage = BitmapFrame.Create(image);
 			else
 			{
-				double origWid = mRenderTargetBitmap.Width;
-				double origHgt = mRenderTargetBitmap.Height;
+				double origWid = image.Width;
+				double origHgt = image.Height;
 				double xScale = 1;
 				double yScale = 1;
 				// The stretch cancels the squeeze that happens when this frame is later drawn into
@@ -107,8 +127,8 @@ namespace IXRARIX.UI.Utilities
 				tranGroup.Children.Add(new ScaleTransform(xScale, yScale));
 				tranGroup.Children.Add(new TranslateTransform(origWid / 2, origHgt / 2));
 
-                resizedImage = CreateResizedImage(mRenderTargetBitmap, origWid, origHgt, 0, 0, 0, 0, 
-													mRenderTargetBitmap.DpiX, mRenderTargetBitmap.DpiY, tranGroup);
+                resizedImage = CreateResizedImage(image, origWid, origHgt, 0, 0, 0, 0, 
+													image.DpiX, image.DpiY, tranGroup);
 			}
 			PngBitmapEncoder enc = new PngBitmapEncoder();
             enc.Frames.Add(resizedImage);
@@ -125,7 +145,7 @@ namespace IXRARIX.UI.Utilities
 				var testClip = CreateResizedImage( BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad),
 													(int)(width + left + right + 0.5), (int)(height + top + bottom + 0.5), 
 													(int)left, (int)top, (int)right, (int)bottom, 
-													mRenderTargetBitmap.DpiX, mRenderTargetBitmap.DpiY, null);
+													image.DpiX, image.DpiY, null);
 				testClip.Freeze();
 
 				//This code doesn't work unless saved first
@@ -156,19 +176,14 @@ namespace IXRARIX.UI.Utilities
 				// The page is the full paper size with orientation applied. The margins are
 				// already a blank border inside the image, so the image sits at the page origin.
 				GetPrinterPageSize(out double pageWid, out double pageHgt);
-				var doc = new FixedDocument();
 				doc.DocumentPaginator.PageSize = new Size(pageWid, pageHgt);
 				page.Width = pageWid;
 				page.Height = pageHgt;
 				page.Children.Add(mImage);
 				doc.Pages.Add(new PageContent() { Child = page });
 
-				//Set the image to the "Visual" that I create  
-				_viewer.Document = doc;
-
 				File.Delete(fn);
 			}
-			Cursor = Cursors.Arrow;
 		}
 
 		private void _viewer_Loaded( object sender, RoutedEventArgs e )
@@ -185,7 +200,7 @@ namespace IXRARIX.UI.Utilities
 			{
 				Printers.UpdatePrinterSettings();
 
-				if (mRenderTargetBitmap != null)
+				if (mPages != null)
 					CreateImage();
 			}
 		}
@@ -212,8 +227,8 @@ namespace IXRARIX.UI.Utilities
 
 		/// <summary>
 		/// ShowPreview also calls this with a null RoutedEventArgs, so e must not be used. Page
-		/// choices are disabled because the document has one page, and UpdatePrinterSettings runs
-		/// whether or not the dialog was accepted.
+		/// choices are disabled, so every page prints, and UpdatePrinterSettings runs whether or not
+		/// the dialog was accepted.
 		/// </summary>
 		public void OnPrint( object sender, RoutedEventArgs e)
 		{

@@ -59,6 +59,6 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
       return HaveClipboardImage;
     }
 
-    public override Bitmap Bitmap => mBitmap;
+    public override Bitmap Bitmap => mBitmap == null ? null : new Bitmap(mBitmap);
   }
 }

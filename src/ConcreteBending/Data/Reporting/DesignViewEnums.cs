@@ -1,16 +1,17 @@
 namespace IXRARIX.ConcreteBending.Data.Reporting
 {
 	/// <summary>
-	/// The design result that a design view or a design report shows.
+	/// The design result that a design view or a design report shows. Demand, Unity and
+	/// SentInput are other names of SteelRequired (0, as project files store it).
 	/// </summary>
 	public enum DesignViewResult
 	{
-		Demand,
-		SteelRequired,
+		Demand = SteelRequired,
+		SteelRequired = 0,
 		SteelSuggested,
 		ShearFactor,
-		Unity,
-		SentInput
+		Unity = SteelRequired,
+		SentInput = SteelRequired
 	}
 
 	/// <summary>

@@ -77,8 +77,8 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
     }
 
     /// <summary>
-    /// Builds a new bitmap on every read by round-tripping through PNG, so callers own and should
-    /// dispose each result.
+    /// Builds a new bitmap on every read by round-tripping through PNG (on a stream of its own,
+    /// which a bitmap reads while it lives), so callers own and should dispose each result.
     /// </summary>
     public virtual Bitmap Bitmap
     {
@@ -93,7 +93,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
           {
             encoder.Save(str);
 
-            return new Bitmap(str);
+            return new Bitmap(new MemoryStream(str.ToArray()));
           }
         }
  
@@ -116,7 +116,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
         {
           encoder.Save(str);
 
-          return new Bitmap(str);
+          return new Bitmap(new MemoryStream(str.ToArray()));
         }
       }
 
