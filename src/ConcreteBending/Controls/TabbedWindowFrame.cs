@@ -347,7 +347,7 @@ namespace IXRARIX.ConcreteBending.Controls
             if (mMode == GraphicMode.MemberGraph)
                 mMemberGraphView.PrintPreview(justPrint);
             else if (ActiveGraphicView != null)
-                ShowPrintPreview(ActiveGraphicView.GetImage(), justPrint);
+                ShowPrintPreview(Render(ActiveGraphicView, PrintDpi), justPrint);
             else if (mReportView.Tables.ActualHeight >= 1)
                 ((MainWindow)Application.Current.MainWindow).SwitchToPrintPreview(RenderPages(mReportView.Tables, PrintDpi), justPrint);
         }
