@@ -2,6 +2,7 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Design;
 using IXRARIX.ConcreteBending.Data.Loads;
 using IXRARIX.ConcreteBending.Data.Reporting;
+using IXRARIX.ConcreteBending.Data.Stability;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Management;
 using IXRARIX.Core.Engineering;
@@ -96,6 +97,10 @@ namespace IXRARIX.ConcreteBending.Controls
             {
                 UpdateDesignStatus(false);
             }
+            else if (change.Type == ChangeType.AreaLoadsDone && change.HasError)
+            {
+                UpdateLoadGenerationStatus();
+            }
             else if (change.DeleteUnityChecks)
             {
                 // Deleting unity checks only rebuilds the design section with a "Working on
@@ -166,6 +171,13 @@ namespace IXRARIX.ConcreteBending.Controls
             CleanType<StabilityItem>();
 
             mStatusItems.AddRange(CB.Controller.Project.Stability.Select(s => new StabilityItem(s)));
+            // A run that faulted has no items, only the error in its task info.
+            var info = CB.Controller.Project.StabilityInfo;
+            if (info?.HasError == true && !CB.Controller.Project.Stability.Any())
+            {
+                AddItem(new StabilityItem(new StabilityMessage("Stability Failed",
+                    StringHelpers.WordWrap(info.Error.FullMessage, 50), CurrentStatus.FAILED)));
+            }
 
             // A failed stability check ends the list; the analysis placeholder appears only when
             // no stability entry failed.
@@ -179,6 +191,18 @@ namespace IXRARIX.ConcreteBending.Controls
             AddItem(AnalysisItem.Seperator);
             AddItem(new AnalysisItem(StatusType.Warning, "Working on Results", null,
                 "Analysis results are not available yet."));
+        }
+
+        void UpdateLoadGenerationStatus()
+        {
+            // A failed load generation stops the pipeline before analysis, so its error replaces
+            // the "Working on Results" entry.
+            CleanType<DesignItem>();
+            CleanType<AnalysisItem>();
+
+            AddItem(AnalysisItem.Seperator);
+            AddItem(new AnalysisItem(StatusType.Failure, "Load Generation Failed", null,
+                StringHelpers.WordWrap(CB.Controller.Project.LoadGenerationInfo.Error.FullMessage, 50)));
         }
 
         void UpdateAnalysisStatus()

@@ -26,7 +26,9 @@ namespace IXRARIX.ConcreteBending.Controls
 
         public void OnChange(Change change)
         {
-            if (change.Type == ChangeType.Progress) { SetProgress(); }
+            // Undo, redo, New, Open and a preferences change all come as a project change; the
+            // project may be a new one with its own pipeline progress.
+            if (change.Type == ChangeType.Project) { SetProgress(); }
             else if (change.Type == ChangeType.Window) { OnPropertyChanged(nameof(MouseLocation)); }
         }
 

@@ -60,6 +60,8 @@ namespace IXRARIX.ConcreteBending.Data
         IEnumerable<Area> BoundariesAt(double x, double y);
         void UpdateColumnLines();
 
+        TaskInfo StabilityInfo { get; }
+        TaskInfo LoadGenerationInfo { get; }
         TaskInfo AnalysisInfo { get; }
         TaskInfo DesignInfo { get; }
 

@@ -3107,6 +3107,14 @@ namespace IXRARIX.ConcreteBending.Data
 
 
         /// <summary>
+        /// Gets the task info for the stability check
+        /// </summary>
+        public TaskInfo StabilityInfo
+        {
+            get { return mStabilityInfo; }
+        }
+
+        /// <summary>
         /// Gets the task info for the meshing
         /// </summary>
         public TaskInfo MeshingInfo

@@ -61,9 +61,9 @@ namespace IXRARIX.ConcreteBending.Dialogs
         /// </summary>
         public void OnChange(Change change)
         {
-            // A newly opened project carries its own progress object, so the window reconnects to
-            // it.
-            if(change.Type == ChangeType.OpenProject)
+            // A new project (New, Open, undo or redo) carries its own progress object and comes as
+            // a project change, so the window reconnects to it.
+            if(change.Type == ChangeType.Project)
                 GetProgress();
         }
 

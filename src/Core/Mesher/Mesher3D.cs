@@ -31,6 +31,7 @@ namespace IXRARIX.Core.Mesher
         private bool mUseQuads;
         private bool mCleanBoundaries;
         private EventTaskProgress mProgressReporter;
+        private List<string> mWarnings;
 
         //<summary>
         // Default constructor.
@@ -58,12 +59,13 @@ namespace IXRARIX.Core.Mesher
             mUseQuads = useQuads;
             mCleanBoundaries = cleanBoundaries;
             mProgressReporter = new EventTaskProgress();
+            mWarnings = new List<string>();
         }
 
         public bool MeshIt(Action checkStopFlag, out Mesh finalMesh)
         {
             ShowProgress("Meshing Areas", 0);
-            List<string> warningList = new List<string>();
+            mWarnings.Clear();
             // A null stop callback is replaced by a no-op, so the many checkStopFlag() calls below
             // need no null check.
             if (checkStopFlag == null) checkStopFlag = () => { };
@@ -560,7 +562,7 @@ namespace IXRARIX.Core.Mesher
                                 // plate area is missed.
                                 // Seems to mostly be with holes.
                                 string warning = string.Format("Generated elements have a total area different from {0:s}'s area by {1:f}%.  This can happen when holes are close to sides or other holes and can be solved by: a) moving the holes, b) using more elements by changing the 'Auto. Mesh Count' in the project manager or c) changing to triangular elements.", plate.Name, error * 100.0);
-                                warningList.Add(warning);
+                                mWarnings.Add(warning);
                             }
 
                             if (mProgressReporter != null && ele_array != null)
@@ -780,6 +782,14 @@ namespace IXRARIX.Core.Mesher
         {
             get { return mProgressReporter; }
             set { mProgressReporter = value; }
+        }
+
+        /// <summary>
+        /// The mesh-quality warnings of the last MeshIt run.
+        /// </summary>
+        public IEnumerable<string> Warnings
+        {
+            get { return mWarnings; }
         }
 
         private void ShowProgress(bool bFinished)

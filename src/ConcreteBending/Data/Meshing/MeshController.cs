@@ -75,7 +75,7 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 
 					// A successful mesh that yields no plates is still reported as a failure.
 					return dataPlates.Any() ?
-					 new MeshingResult(new MeshData(mesh, datNodes, dataPlates))
+					 new MeshingResult(new MeshData(mesh, datNodes, dataPlates), mesher.Warnings)
 					 : new MeshingResult("Meshing Failed");
 				} else
 					return new MeshingResult("Meshing Failed");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using IXRARIX.Core.Pipeline;
 using IXRARIX.Core.Utility;
 
@@ -27,10 +28,10 @@ namespace IXRARIX.ConcreteBending.Data.Meshing
 		{
 		}
 
-		public MeshingResult(MeshData mesh)
+		public MeshingResult(MeshData mesh, IEnumerable<string> warnings)
 		{
 			Debugging.AssertObject(mesh, "mesh sent to MeshingResult");
-			mTaskInfo = TaskInfo.Default;
+			mTaskInfo = new TaskInfo(warnings);
 			mMesh = mesh;
 		}
 
