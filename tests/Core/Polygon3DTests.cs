@@ -89,6 +89,18 @@ namespace ConcreteBending.Tests.Core
 		}
 
 		[Fact]
+		public void RectanglesSharingHalfAnEdgeOnlyTouchFromEitherSide()
+		{
+			// Two slabs of an L: the smaller one's left side is the lower half of the larger one's right side.
+			var large = Polygon3D.TryConstructRectangle(0, 40, 0, 20);
+			var small = Polygon3D.TryConstructRectangle(40, 60, 0, 10);
+
+			Assert.False(large.Overlaps(small));
+			Assert.False(small.Overlaps(large));
+			Assert.True(large.Overlaps(Polygon3D.TryConstructRectangle(39, 60, 0, 10)));
+		}
+
+		[Fact]
 		public void ClipperIntersectsAndCutsOpeningsAsHoles()
 		{
 			var slab = Polygon3D.TryConstructRectangle(0, 4, 0, 4);

@@ -714,7 +714,7 @@ namespace IXRARIX.Core.Geometry
 			{
 				foreach (var theirs in polygon.Sides)
 				{
-					if (mine.SegmentCompare(theirs) == SegmentRelation.Intersect)
+					if (mine.SegmentCompare(theirs) == SegmentRelation.Intersect && theirs.SegmentCompare(mine) == SegmentRelation.Intersect)
 						return true;
 				}
 			}

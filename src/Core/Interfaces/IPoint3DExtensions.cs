@@ -19,6 +19,8 @@ namespace IXRARIX.Core.Interfaces
 
 		public static double DistanceSquaredTo(this IPoint3D p1, IPoint3D p2)
 		{
+			if (p1 == null || p2 == null)
+				return double.MaxValue;
 			double dx = p2.X - p1.X;
 			double dy = p2.Y - p1.Y;
 			double dz = p2.Z - p1.Z;
