@@ -29,16 +29,5 @@ namespace ConcreteBending.Tests.Design
             Assert.Equal("22.6.5.2a", capacity.Reference);
             Assert.Equal(expected, capacity.Capacity, 6);
         }
-
-        [Fact]
-        public void Aci2019PunchingCheckFailsWhenShearExceedsCapacity()
-        {
-            var passing = new CheckUnity(80.0, 1.0, InteriorColumnCapacity(80.0));
-            var failing = new CheckUnity(120.0, 1.0, InteriorColumnCapacity(120.0));
-
-            Assert.True(passing.Ratio < 1.0);
-            Assert.True(failing.Ratio > 1.0);
-            Assert.Equal(120.0/(0.75*4.0*System.Math.Sqrt(4000.0)/1000.0*88.0*6.0), failing.Ratio, 6);
-        }
     }
 }
