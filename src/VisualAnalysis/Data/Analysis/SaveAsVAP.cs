@@ -109,7 +109,11 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
          main.ModifyCriteria(project.Criteria);
          main.ClearBldgCodes();
          main.ClearServiceCases();
-         main.AddProject(project, mProgress);
+         string added = main.AddProject(project, mProgress).ErrorMsg;
+         if (added != null)
+         {
+            throw new IXRARIXException(added);
+         }
 
 
          mProgress.Cycle = true;

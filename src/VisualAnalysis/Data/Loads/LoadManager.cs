@@ -1409,7 +1409,8 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         /// <summary>
         /// The cases of the other project join this one: a service case with the name of one of
         /// ours brings its loads into ours, the others come in as new cases. Each load goes onto
-        /// the object of this model that has the name and type of its own object.
+        /// the object of this model that has the name and type of its own object. A custom
+        /// combination named like one of our cases takes the next free name.
         /// </summary>
         public void Merge(IReadonlyLoadManager other, VAModel model, Change change, CancelTaskProgress progress)
         {
@@ -1419,8 +1420,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
                 var ownCase = mServiceCases.FirstOrDefault(sc => sc.Name == otherCase.Name);
                 if (ownCase == null)
                 {
-                    ownCase = new ServiceCase(otherCase.Name, otherCase.LoadSource, otherCase.IncludeInAnalysis,
-                        otherCase.IncludeInBuildingCodes, otherCase.IsUserDefined);
+                    ownCase = new ServiceCase(otherCase);
                     Add(ownCase, change);
                     if (change.ErrorMsg != null)
                     {
@@ -1450,7 +1450,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
             foreach (var combo in other.FactoredCombinations.Where(c => c.IsCustom && !mCustomCombinations.Any(own => own.Name == c.Name)).ToList())
             {
-                var newCombo = new FactoredCombination(combo.Name, "Custom", combo.CombinationType, false, combo.IncludeInAnalysis);
+                var newCombo = new FactoredCombination(NextName(combo.Name, false), "Custom", combo.CombinationType, false, combo.IncludeInAnalysis);
                 foreach (var pair in combo.CasesAndFactors)
                 {
                     newCombo.AddServiceCase(mServiceCases.First(sc => sc.Name == pair.Key.Name), pair.Value);
