@@ -2946,7 +2946,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             foreach (var dat in wallData)
             {
                 if (control.UserLayerNames)
-                    SetSmartNamePrefix(typeof(Member), baseLineSupport.Name + dat.Item2);
+                    mWalls.NamePrefix = baseLineSupport.Name + dat.Item2;
                 AddWall(Point3DTodxf(dat.Item1.StartPoint, factor, interchange, control.InsertionPoint),
                     Point3DTodxf(dat.Item1.EndPoint, factor, interchange, control.InsertionPoint),
                     baseLineSupport, change);
@@ -2955,7 +2955,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             foreach (var dat in linesup)
             {
                 if (control.UserLayerNames)
-                    SetSmartNamePrefix(typeof(Member), baseLineSupport.Name + dat.Item2);
+                    mWalls.NamePrefix = baseLineSupport.Name + dat.Item2;
                 AddWall(Point3DTodxf(dat.Item1.StartPoint, factor, interchange, control.InsertionPoint),
                     Point3DTodxf(dat.Item1.EndPoint, factor, interchange, control.InsertionPoint),
                     baseLineSupport, change);
