@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.Core.Geometry;
@@ -43,5 +44,28 @@ namespace ConcreteBending.Tests.Program
 			Assert.Equal(-dead.SelfWeight.Z, dead.PointSupportResults.Sum(r => r.ForceZ), 3);
 			Assert.Equal(60, project.Results.Single(rc => rc.FullName == Live(project).Name).PointSupportResults.Sum(r => r.ForceZ), 3);
 		}
+
+		[Fact]
+		public void SavedProjectOpensWithEveryObjectAndLoad()
+		{
+			using var ui = new UIThread();
+			var project = LShapedSlab(new List<Change>());
+			Assert.Null(project.AddBeam(new Point3D(0, 120), new Point3D(480, 120)).ErrorMsg);
+			Assert.Null(project.AddLineSupport(new Point3D(0, 360), new Point3D(240, 360)).ErrorMsg);
+			Assert.Null(project.AddLoadPoint(new Point3D(120, 360)).ErrorMsg);
+			Assert.Null(project.AddLoad(new PointLoad(project.LoadPoints.Single()) { Fz = -5 }, Live(project)).ErrorMsg);
+
+			var file = new MemoryStream();
+			project.Write(new BinaryWriter(file));
+			file.Position = 0;
+			var opened = new Project(c => { });
+			Assert.Null(opened.Read(new BinaryReader(file)));
+
+			Assert.Equal(Counts(project), Counts(opened));
+		}
+
+		private static string Counts(Project project) =>
+			string.Join(", ", project.AllSelectableObjects.GroupBy(o => o.GetType().Name).OrderBy(g => g.Key).Select(g => $"{g.Count()} {g.Key}")) + "; " +
+			string.Join(", ", project.LoadManager.ServiceCases.Select(sc => $"{sc.Name} {sc.LoadCount}"));
 	}
 }
