@@ -4,6 +4,8 @@ using System.Linq;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Utility;
+using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data.Load;
 using IXRARIX.ConcreteBending.Data.Loads;
 using ChangeType = IXRARIX.Data.Management.ChangeType;
@@ -67,5 +69,94 @@ namespace ConcreteBending.Tests.Program
 		private static string Counts(Project project) =>
 			string.Join(", ", project.AllSelectableObjects.GroupBy(o => o.GetType().Name).OrderBy(g => g.Key).Select(g => $"{g.Count()} {g.Key}")) + "; " +
 			string.Join(", ", project.LoadManager.ServiceCases.Select(sc => $"{sc.Name} {sc.LoadCount}"));
+
+		[Fact]
+		public void ExportedDxfImportsLayerByLayerIntoTheSameObjects()
+		{
+			using var ui = new UIThread();
+			var project = LShapedSlab(new List<Change>());
+			Assert.Null(project.AddBeam(new Point3D(0, 120), new Point3D(240, 120)).ErrorMsg);
+			Assert.Null(project.AddLineSupport(new Point3D(0, 360), new Point3D(240, 360)).ErrorMsg);
+			Assert.Null(project.AddLoadPoint(new Point3D(120, 360)).ErrorMsg);
+			var path = Path.Combine(Path.GetTempPath(), $"cb-{System.Guid.NewGuid():N}.dxf");
+			try
+			{
+				Assert.True(project.ExportDxf(path, new DxfExport()));
+				var imported = ProgramSetup.NewProject(new List<Change>());
+				foreach (var layer in new[] { "A", "LP", "PS", "B", "LS" })
+					Assert.Null(imported.ImportDxf(path, new DxfImport(imported, layer)).ErrorMsg);
+				Assert.Equal(Shapes(project), Shapes(imported));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		private static string Shapes(Project project) => string.Join("; ",
+			project.Areas.Select(a => "A " + string.Join(" ", a.Vertices.Select(v => $"{v.X:0.###},{v.Y:0.###}")))
+			.Concat(project.LoadPoints.Select(p => $"LP {p.X:0.###},{p.Y:0.###}"))
+			.Concat(project.PointSupports.Select(p => $"PS {p.X:0.###},{p.Y:0.###}"))
+			.Concat(project.Beams.Select(m => $"B {m.Node1.X:0.###},{m.Node1.Y:0.###} {m.Node2.X:0.###},{m.Node2.Y:0.###}"))
+			.Concat(project.LineSupports.Select(m => $"LS {m.Node1.X:0.###},{m.Node1.Y:0.###} {m.Node2.X:0.###},{m.Node2.Y:0.###}")));
+
+		/// <summary>
+		/// The export dialog: every object, each kind on its own layer.
+		/// </summary>
+		private sealed class DxfExport : IDXFExportControl
+		{
+			public void SetInitialCounts(int loadPoints, int pointsupports, int vertices, int beams, int linrSupports, int areas,
+				int selLoadPoints, int selPointSupports, int selVertices, int selBeams, int seLineSupports, int selAreas) { }
+			public bool CollectInput() => true;
+			public bool UseSelectedItems => false;
+			public bool ExportLoadPoints => true;
+			public bool ExportPointSupports => true;
+			public bool ExportVertices => false;
+			public bool ExportBeams => true;
+			public bool ExportLineSupports => true;
+			public bool ExportAreas => true;
+			public string LoadPointLayer => "LP";
+			public string PointSupporsLayer => "PS";
+			public string VertexLayer => "V";
+			public string BeamLayer => "B";
+			public string LineSUpportLayer => "LS";
+			public string AreaLayer => "A";
+			public double UnitFactor => 1;
+			public bool SwapYandZ => false;
+		}
+
+		/// <summary>
+		/// The import dialog with one layer ticked, its entities read as the objects that layer holds.
+		/// </summary>
+		private sealed class DxfImport : IDXFImportControl
+		{
+			private readonly Project mProject;
+			private readonly string mLayer;
+			public DxfImport(Project project, string layer) { mProject = project; mLayer = layer; }
+			public void SetInitialCounts(IReadOnlyList<DXFSupport.CadFileInformation> information, Point3D min, Point3D max) { }
+			public bool CollectInput() => true;
+			public bool ImportLoadPoints => mLayer == "LP";
+			public bool ImportPointSupportsPoints => mLayer == "PS";
+			public bool ImportVertices => false;
+			public bool ImporLineSupportLines => mLayer == "LS";
+			public bool ImportBeamLines => mLayer == "B";
+			public bool ImporLineSupportArcs => false;
+			public bool ImportBeamArcs => false;
+			public bool ImportSlabCircles => mLayer == "A";
+			public bool ImportSlabEllipse => false;
+			public bool ImportSlabPolylines => mLayer == "A";
+			public bool ImportSlabSolids => false;
+			public List<string> ImportLayers => new List<string> { mLayer };
+			public bool UserLayerNames => false;
+			public int ArcCircleSegments => 24;
+			public double UnitFactor => 1;
+			public bool SwapYandZ => false;
+			public IPoint3D InsertionPoint => new Point3D(0, 0, 0);
+			public Area Slab => mProject.NextAreaTemplate;
+			public LoadPoint PointLoadPoint => new LoadPoint("LP", new Point3D(0, 0, 0));
+			public PointSupport PointSupport => new PointSupport("P", new Point3D(0, 0, 0));
+			public Member LineSupport => mProject.NextLineSupportTemplate;
+			public Member Beam => mProject.NextBeamTemplate;
+		}
 	}
 }
