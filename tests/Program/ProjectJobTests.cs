@@ -9,6 +9,8 @@ using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data.Load;
 using IXRARIX.ConcreteBending.Data.Loads;
 using ChangeType = IXRARIX.Data.Management.ChangeType;
+using VAProject = IXRARIX.VisualAnalysis.Data.VAProject;
+using VAServiceCase = IXRARIX.VisualAnalysis.Data.Loads.ServiceCase;
 using Xunit;
 
 namespace ConcreteBending.Tests.Program
@@ -86,6 +88,33 @@ namespace ConcreteBending.Tests.Program
 				foreach (var layer in new[] { "A", "LP", "PS", "B", "LS" })
 					Assert.Null(imported.ImportDxf(path, new DxfImport(imported, layer)).ErrorMsg);
 				Assert.Equal(Shapes(project), Shapes(imported));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void SavedAsVisualAnalysisKeepsTheDeadCaseSelfWeight()
+		{
+			using var ui = new UIThread();
+			var done = new List<Change>();
+			var project = LShapedSlab(done);
+			var dead = project.LoadManager.ServiceCases.First(sc => sc.LoadSource == LoadSource.Dead_Loads);
+			Assert.Null(project.ModifyServiceCases(new[] { dead }, true).ErrorMsg);
+			Assert.Null(ui.PumpUntil(done, ChangeType.AnalysisDone).ErrorMsg);
+			var path = Path.Combine(Path.GetTempPath(), $"cb-{System.Guid.NewGuid():N}.vap");
+			try
+			{
+				Assert.Null(project.ExportToVA(path, CancelTaskProgress.Build("Save as VisualAnalysis", "")));
+				var va = new VAProject(c => { }, () => false);
+				using (var file = new BinaryReader(File.OpenRead(path)))
+				{
+					VAProject.ReadHeader(file);
+					Assert.Null(va.Read(file));
+				}
+				Assert.NotEqual(VAServiceCase.SelfWeight.Exclude, va.LoadManager.ServiceCases.Single(sc => sc.Name == dead.Name).SelfWeightType);
 			}
 			finally
 			{
