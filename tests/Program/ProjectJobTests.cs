@@ -8,6 +8,7 @@ using IXRARIX.Core.Utility;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data.Load;
 using IXRARIX.ConcreteBending.Data.Loads;
+using IXRARIX.ConcreteBending.Data.Stability;
 using ChangeType = IXRARIX.Data.Management.ChangeType;
 using VAProject = IXRARIX.VisualAnalysis.Data.VAProject;
 using VAServiceCase = IXRARIX.VisualAnalysis.Data.Loads.ServiceCase;
@@ -47,6 +48,21 @@ namespace ConcreteBending.Tests.Program
 			var dead = project.Results.Single(rc => rc.FullName == cases.Single(sc => sc.LoadSource == LoadSource.Dead_Loads).Name);
 			Assert.Equal(-dead.SelfWeight.Z, dead.PointSupportResults.Sum(r => r.ForceZ), 3);
 			Assert.Equal(60, project.Results.Single(rc => rc.FullName == Live(project).Name).PointSupportResults.Sum(r => r.ForceZ), 3);
+		}
+
+		[Fact]
+		public void SlabWithoutSupportsStopsAtStabilityWithNoSupports()
+		{
+			using var ui = new UIThread();
+			var done = new List<Change>();
+			var project = ProgramSetup.NewProject(done);
+			Assert.Null(project.AddArea(new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) }).ErrorMsg);
+
+			ui.PumpUntil(done, ChangeType.StabilityDone);
+			var failed = project.Stability.Single(s => s.Status == CurrentStatus.FAILED);
+			Assert.Equal("Model Errors", failed.Text);
+			Assert.Contains("No Supports", failed.FlyOverText);
+			Assert.False(project.IsAnalysisDone);
 		}
 
 		[Fact]
