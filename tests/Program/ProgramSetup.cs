@@ -34,8 +34,8 @@ namespace ConcreteBending.Tests.Program
 			new Preferences(Product.Information.Name, Product.Information.MajorVersion).Load();
 			GraphicSizes.SetupSizes(Preferences.GraphicSizes);
 			ProgramColors.UpdateProgramColors();
-			// the report tables hold WPF images, and WPF's PresentationCore can't start off Windows
-			try { TableFactory.InitializeTableFactory(ReportTypeDefinitions.TableTypes); } catch (System.Reflection.TargetInvocationException) { }
+			// the picture tables hold WPF images, and WPF's PresentationCore can't start off Windows
+			TableFactory.InitializeTableFactory(ReportTypeDefinitions.TableTypes.Where(t => !typeof(GraphicTable).IsAssignableFrom(t)).ToArray());
 			Assert.Empty(ReportStyleManager.LoadDatabase(Product.Information.Name));
 			if (!MaterialDatabase.HasBeenLoaded)
 				Assert.Empty(MaterialDatabase.LoadDatabase());

@@ -8,6 +8,8 @@ using IXRARIX.Core.Utility;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data.Load;
 using IXRARIX.ConcreteBending.Data.Loads;
+using IXRARIX.ConcreteBending.Data.Reporting;
+using IXRARIX.Data.Report;
 using IXRARIX.ConcreteBending.Data.Stability;
 using ChangeType = IXRARIX.Data.Management.ChangeType;
 using VAProject = IXRARIX.VisualAnalysis.Data.VAProject;
@@ -48,6 +50,27 @@ namespace ConcreteBending.Tests.Program
 			var dead = project.Results.Single(rc => rc.FullName == cases.Single(sc => sc.LoadSource == LoadSource.Dead_Loads).Name);
 			Assert.Equal(-dead.SelfWeight.Z, dead.PointSupportResults.Sum(r => r.ForceZ), 3);
 			Assert.Equal(60, project.Results.Single(rc => rc.FullName == Live(project).Name).PointSupportResults.Sum(r => r.ForceZ), 3);
+		}
+
+		[Fact]
+		public void ReportsFillTheirTablesFromTheDesignedProject()
+		{
+			using var ui = new UIThread();
+			var done = new List<Change>();
+			var project = LShapedSlab(done);
+			Assert.Null(ui.PumpUntil(done, ChangeType.DesignDone).ErrorMsg);
+
+			// a model table and the design summary added to the report, as the available-tables list adds them
+			foreach (var title in new[] { "Point Supports", "Design Summary" })
+				Assert.Null(project.ActiveReportAddTable(TableFactory.Instance.Tables.Single(t => t.Title == title), -1).ErrorMsg);
+			var tables = ((TextReport)project.ActiveTextReport).GetGeneratedReportTables();
+			Assert.Equal(8, tables.Single(t => t.Title == "Point Supports").GeneratedRowCount);
+			Assert.NotEqual(0, tables.Single(t => t.Title == "Design Summary").GeneratedRowCount);
+
+			// selected plates in the Steel Required design view find the plate flexure tables
+			Assert.Null(project.ChangeSelection(project.Design.DesignPlates, false).ErrorMsg);
+			Assert.Null(project.CreateSelectedDesignReport(DesignViewResult.SteelRequired, ReinforcingPatternBoundary.ByPlates).ErrorMsg);
+			Assert.Contains(((TextReport)project.ActiveTextReport).GetGeneratedReportTables(), t => t.Title.StartsWith("Flexure Design Table"));
 		}
 
 		[Fact]
