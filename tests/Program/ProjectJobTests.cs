@@ -127,6 +127,8 @@ namespace ConcreteBending.Tests.Program
 				foreach (var layer in new[] { "A", "LP", "PS", "B", "LS" })
 					Assert.Null(imported.ImportDxf(path, new DxfImport(imported, layer)).ErrorMsg);
 				Assert.Equal(Shapes(project), Shapes(imported));
+				// objects take their layer's name after their template's
+				Assert.All(imported.LineSupports, m => Assert.Contains("LS", m.Name));
 			}
 			finally
 			{
@@ -215,7 +217,7 @@ namespace ConcreteBending.Tests.Program
 			public bool ImportSlabPolylines => mLayer == "A";
 			public bool ImportSlabSolids => false;
 			public List<string> ImportLayers => new List<string> { mLayer };
-			public bool UserLayerNames => false;
+			public bool UserLayerNames => true;
 			public int ArcCircleSegments => 24;
 			public double UnitFactor => 1;
 			public bool SwapYandZ => false;
