@@ -80,29 +80,10 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
     /// Builds a new bitmap on every read by round-tripping through PNG (on a stream of its own,
     /// which a bitmap reads while it lives), so callers own and should dispose each result.
     /// </summary>
-    public virtual Bitmap Bitmap
-    {
-      get
-      {
-        if (mSource != null)
-        {
-          PngBitmapEncoder encoder = new PngBitmapEncoder();
-          encoder.Frames.Add(BitmapFrame.Create(mSource));
-
-          using (MemoryStream str = new MemoryStream())
-          {
-            encoder.Save(str);
-
-            return new Bitmap(new MemoryStream(str.ToArray()));
-          }
-        }
- 
-        return null;
-      }
-    }
+    public virtual Bitmap Bitmap => GetFromSource(mSource);
 
     /// <summary>
-    /// The same PNG round trip as Bitmap, used by subclasses that keep their own bitmap; a null
+    /// The PNG round trip of Bitmap, also used by subclasses that keep their own bitmap; a null
     /// source gives null.
     /// </summary>
     protected Bitmap GetFromSource(BitmapSource source)
