@@ -6,14 +6,12 @@ using System.Threading;
 using IXRARIX.ConcreteBending.Data;
 using IXRARIX.ConcreteBending.Data.Reporting;
 using IXRARIX.Core.Licensing;
-using IXRARIX.Core.Units;
 using IXRARIX.Core.Utility;
 using IXRARIX.ConcreteBending.Management;
-using IXRARIX.Data.Load;
 using ChangeType = IXRARIX.Data.Management.ChangeType;
-using IXRARIX.Data.Materials;
 using IXRARIX.Data.Report;
 using IXRARIX.Design.Plates.Concrete.Database;
+using ConcreteBending.Tests.Data;
 using Xunit;
 
 namespace ConcreteBending.Tests.Program
@@ -28,8 +26,7 @@ namespace ConcreteBending.Tests.Program
 		{
 			Product.Construct(IXRARIXProduct.CB, "ConcreteBending", 8, "8.00.0002", new DateTime(2024, 12, 1), "B0CD");
 			DXFSupport.SetInstance(new DXFFileSupport());
-			if (!Unit.SystemIsInitialized)
-				Assert.DoesNotContain(Unit.InitializeUnitsStystem(), e => e.ProgramNeedsToClose);
+			Databases.InitializeUnits();
 			Assert.Empty(SlabRebarPatterns.LoadPatterns());
 			new Preferences(Product.Information.Name, Product.Information.MajorVersion).Load();
 			GraphicSizes.SetupSizes(Preferences.GraphicSizes);
@@ -37,10 +34,8 @@ namespace ConcreteBending.Tests.Program
 			// the picture tables hold WPF images, and WPF's PresentationCore can't start off Windows
 			TableFactory.InitializeTableFactory(ReportTypeDefinitions.TableTypes.Where(t => !typeof(GraphicTable).IsAssignableFrom(t)).ToArray());
 			Assert.Empty(ReportStyleManager.LoadDatabase(Product.Information.Name));
-			if (!MaterialDatabase.HasBeenLoaded)
-				Assert.Empty(MaterialDatabase.LoadDatabase());
-			if (BuildingCodes.Combos.IsEmpty)
-				Assert.Empty(BuildingCodes.LoadDatabase());
+			Databases.LoadMaterials();
+			Databases.LoadCombinations();
 			return true;
 		});
 
