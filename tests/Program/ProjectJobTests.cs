@@ -86,6 +86,10 @@ namespace ConcreteBending.Tests.Program
 			Assert.Equal("Model Errors", failed.Text);
 			Assert.Contains("No Supports", failed.FlyOverText);
 			Assert.False(project.IsAnalysisDone);
+			Assert.True(project.StabilityInfo.HasError);
+			// the stop is the pipeline's until the work is redone: a script waiting on the analysis reads it
+			Assert.Null(project.AddPointSupport(new Point3D(0, 0)).ErrorMsg);
+			Assert.Null(project.StabilityInfo);
 		}
 
 		[Fact]

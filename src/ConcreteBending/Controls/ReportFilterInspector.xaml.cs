@@ -9,18 +9,15 @@ namespace IXRARIX.ConcreteBending.Controls
 {
     public partial class ReportFilterInspector : UserControl
     {
-        private readonly UIReportFilter mFilter;
-        private readonly ReportFilter mTableFilter;
+        private readonly ReportFilter mFilter;
 
 
         public ReportFilterInspector()
         {
             InitializeComponent();
 
-            mFilter = new UIReportFilter();
-            mReportFilterInspector.Inspector = new SingleInspector(mFilter);
-            mTableFilter = new ReportFilter();
-            mTableFilterInspector.Inspector = new SingleInspector(mTableFilter);
+            mFilter = new ReportFilter();
+            mReportFilterInspector.Inspector = new NotifyInspector(mFilter, OnFilterEdited);
         }
 
 
@@ -32,13 +29,22 @@ namespace IXRARIX.ConcreteBending.Controls
         {
             if (CB.Controller.IsProjectOpen)
             {
-                mFilter.OnChange();
+                mFilter.OnChange(change);
 
                 mReportFilterInspector.Inspector.Refresh();
-                mTableFilter.OnChange(change);
-                mTableFilterInspector.Inspector.Refresh();
                 mIncludedTablesControl.OnChange(change);
             }
+        }
+
+        /// <summary>
+        /// The selected table's extremes are edited in the filter's builder; an edit that differs
+        /// from the table's own filter goes to the report.
+        /// </summary>
+        private void OnFilterEdited()
+        {
+            var extremes = mFilter.Extremes?.ToImmutable();
+            if (extremes != null && extremes != CB.Controller.ActiveTextReport.SelectedTable?.ExtremeFilter)
+                CB.Controller.ActiveReportShowExtremes(extremes);
         }
     }
 }

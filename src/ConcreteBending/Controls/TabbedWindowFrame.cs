@@ -227,7 +227,7 @@ namespace IXRARIX.ConcreteBending.Controls
 
         public void CopyImageToClipboard()
         {
-            var image = ActiveGraphicView != null ? ActiveGraphicView.GetImage() : Render(ActiveView as FrameworkElement, PrintDpi);
+            var image = Render(ActiveGraphicView ?? ActiveView as FrameworkElement, PrintDpi);
             if (image != null)
                 Clipboard.SetImage(image);
         }

@@ -2670,6 +2670,9 @@ namespace IXRARIX.ConcreteBending.Data
         /// </summary>
         private void DeleteResultsFromLoads(Change change)
         {
+            // Stability runs again first when the loads are redone, so its old outcome is no
+            // longer the pipeline's.
+            mStabilityInfo = null;
             DeleteGeneratedLoads(change);
             DeleteResultsFromAnalysis(change);
         }

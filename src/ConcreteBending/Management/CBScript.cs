@@ -3600,7 +3600,7 @@ namespace IXRARIX.ConcreteBending.Management
 		{
 			// Each step command waits on its own task info and then checks its own output, which
 			// is the mesh, the results, or the design plate checks.
-			return Analyze(() => CB.Controller.Project.MeshingInfo, () => CB.Controller.Project.Mesh);
+			return Analyze(() => CB.Controller.Project.MeshingInfo, () => CB.Controller.Project.Mesh, () => false);
 		}
 
 		/// <summary>
@@ -3608,7 +3608,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// </summary>
 		public Task<String> Analysis()
 		{
-			return Analyze(() => CB.Controller.Project.AnalysisInfo, () => CB.Controller.Project.Results);
+			return Analyze(() => CB.Controller.Project.AnalysisInfo, () => CB.Controller.Project.Results.Any() ? CB.Controller.Project.Results : null, StoppedBeforeAnalysis);
 		}
 
 		/// <summary>
@@ -3618,7 +3618,8 @@ namespace IXRARIX.ConcreteBending.Management
 		{
 			// The string is only a non-null marker meaning plate checks exist, and any non-null
 			// value would do.
-			return Analyze(() => CB.Controller.Project.DesignInfo, () => CB.Controller.Project.Design.HavePlateChecks ? "yep" : null);
+			return Analyze(() => CB.Controller.Project.DesignInfo, () => CB.Controller.Project.Design.HavePlateChecks ? "yep" : null,
+				() => StoppedBeforeAnalysis() || CB.Controller.Project.AnalysisInfo?.HasError == true);
 		}
 
 		/// <summary>
@@ -3626,13 +3627,15 @@ namespace IXRARIX.ConcreteBending.Management
 		/// </summary>
 		/// <param name="getInfo">How to get the pipeline's task</param>
 		/// <param name="getResult">How to get the result</param>
-		private async Task<String> Analyze(Func<TaskInfo> getInfo, Func<Object> getResult)
+		/// <param name="stoppedBefore">Whether the pipeline has stopped at an earlier step</param>
+		private async Task<String> Analyze(Func<TaskInfo> getInfo, Func<Object> getResult, Func<Boolean> stoppedBefore)
 		{
 			CheckCancel();
 			// The command polls once a second until the pipeline task info is set (it stays null
-			// while the step is not done), checking for cancellation on every tick. Quit can
-			// therefore stop the wait, but it does not stop the background task.
-			while (getInfo() == null)
+			// while the step is not done) or an earlier step has stopped the pipeline, checking
+			// for cancellation on every tick. Quit can therefore stop the wait, but it does not
+			// stop the background task.
+			while (getInfo() == null && !stoppedBefore())
 			{
 				await Task.Delay(1000);
 				CheckCancel();
@@ -3641,6 +3644,16 @@ namespace IXRARIX.ConcreteBending.Management
 			// The reply depends only on whether the output exists after the wait. Output left over
 			// from an earlier run would also count as finished.
 			return getResult() != null ? "Analysis Finished" : "Analysis Failed";
+		}
+
+		/// <summary>
+		/// Whether a step before the analysis ended with an error, which stops the pipeline there,
+		/// as Project Status shows it.
+		/// </summary>
+		private static Boolean StoppedBeforeAnalysis()
+		{
+			var project = CB.Controller.Project;
+			return new[] { project.MeshingInfo, project.Model.MemberMeshResults?.TaskInfo, project.StabilityInfo, project.LoadGenerationInfo }.Any(info => info?.HasError == true);
 		}
 
 		/// <summary>
