@@ -141,8 +141,8 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
                             bshear.Add(bshear1);
 
                     }
-                    else if ((nodeStatus[n] != Classification.WithinSupport && bshear1.IsPointContained(pt)) || 
-                                outerShear && inBShear)
+                    else if (nodeStatus[n] != Classification.WithinSupport && (bshear1.IsPointContained(pt) || 
+                                outerShear && inBShear))
                     {
                         nodeStatus[n] = Classification.WithinCriticalShear;
                         if(!bshear.Contains(bshear1))
