@@ -347,9 +347,9 @@ namespace IXRARIX.ConcreteBending.Data.Design
             get { return mOriginal.CheckFlexuralAsMin; }
             set
             {
-                // This drops the pending copy without resetting the environment editor, as the
-                // CodeType setter does.
-                mTemplate = null;
+                // This drops the pending copy and resets the environment editor, as the other
+                // setters do.
+                ClearTemplate();
                 if (CheckFlexuralAsMin != value)
                 {
                     UpdateTemplate();
