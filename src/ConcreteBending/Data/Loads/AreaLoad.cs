@@ -103,7 +103,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
             // built instance with only the type, pressures and moments set.
             var fullArea = GeometryCalculator(this);
             Debugging.AssertCondition(fullArea != null, "no flat area");
-            if (fullArea != null)
+            if (fullArea != null && fullArea.Any())
             {
                 // Only the first generated area defines the centroid and inertia used for the
                 // moment distribution.
@@ -214,6 +214,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
         {
             GeometryCalculator = toCopy.GeometryCalculator;
             Copy(toCopy);
+            mFullGeometry = null;
         }
         #endregion
         #region Cloneable Implementation
@@ -755,7 +756,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
             {
                 if (DoubleUtility.NotZero(mStartPressure) || DoubleUtility.NotZero(mEndPressure))
                 {
-                    if (DoubleUtility.Equals(Start, End))
+                    if (FullArea != null && DoubleUtility.Equals(Start, End))
                     {
                         return "Invalid linear start and end coordinates";
                     }
@@ -1013,7 +1014,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
                 var tArea = 0.0;
                 foreach (var oArea in Geometry)
                 {
-                    tArea += oArea.Boundary.Area;
+                    tArea += Math.Abs(oArea.Boundary.Area);
                     foreach (var hole in oArea.Holes)
                         tArea -= Math.Abs(hole.Area);
                 }
