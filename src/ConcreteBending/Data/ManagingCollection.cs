@@ -277,6 +277,7 @@ namespace IXRARIX.ConcreteBending.Data
             // filled.
             BaseData[] BaseData = new BaseData[data.Count];
             int ctr = 0;
+            var backups = new List<Tuple<T, T>>();
 
             foreach (var itemEntry in data)
             {
@@ -293,8 +294,11 @@ namespace IXRARIX.ConcreteBending.Data
                 if (change.ErrorMsg != null)
                     break;
 
-                // Templates are copied into the originals as the loop goes, so an error on a later
-                // item leaves earlier originals already changed.
+                // Templates are copied into the originals as the loop goes; each original is
+                // backed up first so that any error restores the earlier values.
+                T backup = (T)Activator.CreateInstance(original.GetType());
+                backup.PrivateProjectAssignment(original);
+                backups.Add(Tuple.Create(original, backup));
                 original.PrivateProjectAssignment(template);
 
                 change.ErrorMsg = original.IsValid();
@@ -313,6 +317,15 @@ namespace IXRARIX.ConcreteBending.Data
                 if (change.ErrorMsg == null)
                 {
                     change.ModifyRange(BaseData);
+                }
+            }
+
+            if (change.ErrorMsg != null)
+            {
+                backups.Reverse();
+                foreach (var entry in backups)
+                {
+                    entry.Item1.PrivateProjectAssignment(entry.Item2);
                 }
             }
         }
