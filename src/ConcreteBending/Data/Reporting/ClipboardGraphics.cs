@@ -12,10 +12,9 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
   {
     private Bitmap mBitmap;
     /// <summary>
-    /// Static, so every instance shares it; constructing one also changes the title used by
-    /// CloneDefault on all others.
+    /// Per instance, so each table keeps its own title for CloneDefault.
     /// </summary>
-    private static string mName = "Clipboard Graphics";
+    private string mName = "Clipboard Graphics";
 
     public ClipboardGraphics()
     {
@@ -34,7 +33,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
 
     public override ReportTable CloneDefault()
     {
-      return new ClipboardGraphics() { Title = mName, mBitmap = mBitmap };
+      return new ClipboardGraphics() { Title = mName, mBitmap = mBitmap, mName = mName };
     }
 
     public override Type DataType => typeof(string);
