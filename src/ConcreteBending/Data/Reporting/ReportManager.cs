@@ -448,7 +448,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
                 }
 
                 reportTable.ToggleSortOrder();
-                FinishChange(change, ActiveTable);
+                FinishChange(change, reportTable);
             }
         }
 
@@ -464,7 +464,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting
             if (reportTable != null)
             {
                 reportTable.MoveColumn(iColumnFrom, iColumnTo);
-                FinishChange(change, ActiveTable);
+                FinishChange(change, reportTable);
             }
         }
 
