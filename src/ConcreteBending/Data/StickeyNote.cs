@@ -97,6 +97,7 @@ namespace IXRARIX.ConcreteBending.Data
             if (mConnectedObject != null) { mConnectedObject.ChangeEvent += OnReferenceNotification; }
             mIsHighlighted = note.mIsHighlighted;
             mLocationInitialized = note.mLocationInitialized;
+            mViewType = note.mViewType;
         }
 
         public override void Write(BinaryWriter stream)
