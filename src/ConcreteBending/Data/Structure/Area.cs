@@ -61,7 +61,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 
     /// <summary>
     /// When a template is given, its type, sizes and center are reused, but the outline comes from
-    /// the vertices passed in. The center is assigned without subscribing to its events.
+    /// the vertices passed in. The center is subscribed to for its events.
     /// </summary>
     public Area(string name, IEnumerable<Vertex> vertices, Area template = null) 
       : base(name)
@@ -79,7 +79,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
       if (template != null)
       {
         CopyData(template);
-        mCenter = template.mCenter;
+        Subscribe(template.mCenter, ref mCenter);
       }
       else
         mType = AreaType.CustomizedVertexList;
@@ -231,11 +231,11 @@ namespace IXRARIX.ConcreteBending.Data.Structure
       set
       {
         CheckID();
-        // Only a real move clears the cached outline. The new center is not subscribed to for
+        // Only a real move clears the cached outline. The new center is subscribed to for
         // change events.
         if (value.DistanceSquaredTo(mCenter).NotZero())
         {
-          mCenter = value;
+          Subscribe(value, ref mCenter);
           mGeometry = null;
         }
       } //set
