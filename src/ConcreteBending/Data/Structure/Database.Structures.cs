@@ -85,7 +85,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             get { return mParameters.UseOneLayer ? "Single Mat" : "Double Mat"; }
             // Any string other than "Single Mat" selects two mats, including null or an unexpected
             // value.
-            set { mParameters = mParameters.WithUseOneLayer(value == "Single Mat"); }
+            set { mParameters = mParameters.WithUseOneLayer(value == "Single Mat"); SpecifiedReinforcing.UseOneLayer = mParameters.UseOneLayer; }
         }
 
         [Category(REINF_CATEGORY)]
