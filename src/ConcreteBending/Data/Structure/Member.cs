@@ -84,6 +84,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure
             result.mAdditionalSelfWeight = template.mAdditionalSelfWeight;
             result.mWidth = template.mWidth;
             result.mHeight = template.mHeight;
+            result.mLineSupportType = template.mLineSupportType;
+            result.mLineSupportSpringStiffness = template.mLineSupportSpringStiffness;
 
             return result;
         }
