@@ -302,7 +302,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                         {
                             // A shaped area is moved once even when several of its vertices
                             // change, using the first offset found.
-                            if (!toMove.Any(tup => tup.Item1 == pa))
+                            if (!orig.IsSameLocation(changed) && !toMove.Any(tup => tup.Item1 == pa))
                             {
                                 toMove.Add(new Tuple<Area, IPoint3D>(pa, diff));
                             }
