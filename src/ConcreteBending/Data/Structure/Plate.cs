@@ -105,9 +105,9 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 				p.mMaterial = template.mMaterial;
 			p.mThickness = template.mThickness;
 			p.mMembraneOnly = template.mMembraneOnly;
-			// The release array is shared with the template, not cloned, so a later change through
-			// either plate shows in both.
-			p.mReleases = template.mReleases;
+			// The release array is cloned from the template, so each plate can change releases
+			// independently.
+			p.mReleases = (PlateReleases[])template.mReleases.Clone();
 			return p;
 		}
 
