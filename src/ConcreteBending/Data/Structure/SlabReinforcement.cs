@@ -147,10 +147,9 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 					return 1.0 + BottomCover + diameter + diameter / 2;
 				}
 
-				// Two mats take the larger of the two covers, so the result does not depend on
-				// which face governs.
-				double cover = Math.Max(TwoMatTopCover, BottomCover);
-				return 1.0 + cover + diameter + diameter / 2;
+				// Two mats add both covers and the two bar layers of each mat.
+				double cover = TwoMatTopCover + BottomCover;
+				return 1.0 + cover + 2 * (diameter + diameter);
 			}
 		}
 
