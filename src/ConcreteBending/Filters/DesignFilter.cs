@@ -715,7 +715,7 @@ namespace IXRARIX.ConcreteBending.Filters
             mShowPunchingBoundaries = f.mShowPunchingBoundaries;
             mShowColumnLines = f.mShowColumnLines;
             mShowModel = f.mShowModel;
-            mBeamNameFilter = f.mBeamNameFilter;
+            mBeamNameFilter.SetFilter(f.mBeamNameFilter.FilterString);
             mBeamUnity = f.mBeamUnity;
         }
 
