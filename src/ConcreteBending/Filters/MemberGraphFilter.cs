@@ -106,6 +106,7 @@ namespace IXRARIX.ConcreteBending.Filters
                     mMemberName = null;
                     if (BaseGraphics.ActiveViewType != GraphicMode.MemberGraph) break;
                     Reset();
+                    SetupGraph();
                     break;
 
                 case ChangeType.Data:
@@ -234,8 +235,8 @@ namespace IXRARIX.ConcreteBending.Filters
                 {
                     mMemberName = value;
 
-                    OnPropertyChanged("MemberName");
                     SetupMemberPlotFilter();
+                    OnPropertyChanged("MemberName");
                 }
             }
         }
@@ -256,7 +257,7 @@ namespace IXRARIX.ConcreteBending.Filters
                 if (mCurrentResults.Contains(value) == false)
                 {
                     // Removing an entry shifts every later plot down one slot.
-                    if (value == "Not Used") mCurrentResults.RemoveAt(0);
+                    if (value == "Not Used") { if (mCurrentResults.Count > 0) mCurrentResults.RemoveAt(0); }
                     else if (mCurrentResults.Count < 1) mCurrentResults.Add(value);
                     else mCurrentResults[0] = value;
                     OnPropertyChanged("Plot1");
@@ -277,7 +278,7 @@ namespace IXRARIX.ConcreteBending.Filters
             {
                 if (mCurrentResults.Contains(value) == false)
                 {
-                    if (value == "Not Used") mCurrentResults.RemoveAt(1);
+                    if (value == "Not Used") { if (mCurrentResults.Count > 1) mCurrentResults.RemoveAt(1); }
                     else if (mCurrentResults.Count < 2) mCurrentResults.Add(value);
                     else mCurrentResults[1] = value;
                     OnPropertyChanged("Plot2");
@@ -298,7 +299,7 @@ namespace IXRARIX.ConcreteBending.Filters
             {
                 if (mCurrentResults.Contains(value) == false)
                 {
-                    if (value == "Not Used") mCurrentResults.RemoveAt(2);
+                    if (value == "Not Used") { if (mCurrentResults.Count > 2) mCurrentResults.RemoveAt(2); }
                     else if (mCurrentResults.Count < 3) mCurrentResults.Add(value);
                     else mCurrentResults[2] = value;
                     OnPropertyChanged("Plot3");
@@ -319,7 +320,7 @@ namespace IXRARIX.ConcreteBending.Filters
             {
                 if (mCurrentResults.Contains(value) == false)
                 {
-                    if (value == "Not Used") mCurrentResults.RemoveAt(3);
+                    if (value == "Not Used") { if (mCurrentResults.Count > 3) mCurrentResults.RemoveAt(3); }
                     else if (mCurrentResults.Count < 4) mCurrentResults.Add(value);
                     else mCurrentResults[3] = value;
                     OnPropertyChanged("Plot4");
