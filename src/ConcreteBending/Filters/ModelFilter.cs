@@ -174,7 +174,7 @@ namespace IXRARIX.ConcreteBending.Filters
             // This copies into the shared instance without replacing it, so references already
             // held to Filter stay valid. Only the ShowAreas and ShowLoads changes are raised
             // afterwards.
-            mInstance.CopyFilter(filter);
+            Filter.CopyFilter(filter);
             mInstance.OnFilterPropertyChanged("ShowAreas", typeof(bool));
             mInstance.OnFilterPropertyChanged("ShowLoads", typeof(bool));
         }
