@@ -373,12 +373,11 @@ namespace IXRARIX.ConcreteBending.Graphics
 							normals.Add(faceNormal);
 							normals.Add(faceNormal);
 
-							// These indices reuse the source index t3 rather than a running count,
-							// so they only line up with the positions when no triangle before them
-							// has been dropped.
-							indices.Add(t3);
-							indices.Add(t3 + 1);
-							indices.Add(t3 + 2);
+							// These indices follow the running count of copied positions, so they
+							// stay in line even when earlier triangles have been dropped.
+							indices.Add(positions.Count - 3);
+							indices.Add(positions.Count - 2);
+							indices.Add(positions.Count - 1);
 						}
 					}
 
