@@ -249,7 +249,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
                     // The range covers every required-steel point across all plates. MaxOrZero and
                     // MinOrZero give 0 for an empty set, so a design with no points gives a 0..0
                     // range.
-                    IEnumerable<Tuple<IPoint3D, double>> r1 = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).SelectMany(c => c.AsRequired(isTop, isX));
+                    IEnumerable<Tuple<IPoint3D, double>> r1 = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).Where(c => c != null).SelectMany(c => c.AsRequired(isTop, isX));
                     maxBandValue = r1.MaxOrZero(c => c.Item2);
                     minBandValue = r1.MinOrZero(c => c.Item2);
 
