@@ -322,6 +322,8 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 		{
 			// This only detaches the layer. mServiceCaseLayers still holds it, so a later call can
 			// reattach it.
+			foreach (var shown in mAllChildLayers.OfType<ServiceCaseLayer>().Where(l => l.LoadCaseID == loadCase.ID).ToList())
+				Children.Remove(shown);
 			mAllChildLayers.RemoveAll(child => child is ServiceCaseLayer && ((ServiceCaseLayer)child).LoadCaseID == loadCase.ID);
 		}
 
