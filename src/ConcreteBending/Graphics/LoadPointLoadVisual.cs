@@ -298,11 +298,10 @@ namespace IXRARIX.ConcreteBending.Graphics
             get
             {
                 // The label anchor is raised above the load point: by the load-point visual's
-                // length in picture-quality views, or by a fixed 0.5 otherwise. Element is
-                // dereferenced before the null check.
-                Point3D location = mLoad.Element.ToMediaPoint3D();
-
+                // length in picture-quality views, or by a fixed 0.5 otherwise. With no load
+                // point, the origin is used.
                 LoadPoint loadingPoint = mLoad.Element;
+                Point3D location = loadingPoint != null ? loadingPoint.ToMediaPoint3D() : new Point3D();
                 if (loadingPoint != null && (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY
                    || DrawingQuality == GraphicObjectLayer.DrawingQualityType.TRANSPARENT_PICTURE_VIEW_QUALITY))
                 {
@@ -342,7 +341,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             GraphicText nodeText = new GraphicText();
             if (texts.Count() > 0)
             {
-                Point3D loc = mLoad.Element.ToMediaPoint3D();
+                Point3D loc = location;
                 // The spacing is the preference pixel size (2) times the current size of one
                 // pixel, so it follows the zoom.
                 nodeText.LineSpacing = Preferences.PixelSize * BaseGraphics.PixelSize;
