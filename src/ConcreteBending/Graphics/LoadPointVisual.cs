@@ -165,9 +165,9 @@ namespace IXRARIX.ConcreteBending.Graphics
       get
       {
         // The length is 12 above the thickest slab in the project, e.g. 12 + 8 = 20 for a max
-        // thickness of 8. Max throws if the project has no areas.
+        // thickness of 8. With no areas the thickness counts as zero.
         double extrudeLength = 12;
-        double maxThickness = CB.Controller.Project.Areas.Max(a => a.Mesh.Thickness);
+        double maxThickness = CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
         return extrudeLength + maxThickness;
       }
     }
@@ -188,8 +188,8 @@ namespace IXRARIX.ConcreteBending.Graphics
         z0 = CB.Controller.Project.BoundaryAt(modelOffset.X, modelOffset.Y).Mesh.Thickness / 2;
       p1 = new Point3D(modelOffset.X, modelOffset.Y, modelOffset.Z - z0 - .5);
       p2 = new Point3D(modelOffset.X, modelOffset.Y, modelOffset.Z + VisualLength);
-      // p3 and p4 span one unit about Z zero; the line-view transform uses them to place the
-      // unit-length line mesh.
+      // p3 and p4 span one unit about Z zero; the picture-view transform uses them to place the
+      // solid, which is already extruded to its full length.
       p3 = new Point3D(modelOffset.X, modelOffset.Y, modelOffset.Z - .5);
       p4 = new Point3D(modelOffset.X, modelOffset.Y, modelOffset.Z + .5);
 
@@ -220,8 +220,8 @@ namespace IXRARIX.ConcreteBending.Graphics
         Point3D p4;
 
         EndPoints(out p1, out p2, out p3, out p4, false);
-        lineViewTransform.UpdateLineLocation(p3, p4, localY);
-        pictureViewTransform.UpdateLineLocation(p1, p2, localY);
+        lineViewTransform.UpdateLineLocation(p1, p2, localY);
+        pictureViewTransform.UpdateLineLocation(p3, p4, localY);
       }
       else if (type == ETGraphicChangeType.Shape)
       {
