@@ -150,7 +150,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
       public override void UpdateFilterVisibility()
       {
-         UpdateContent();
+         DrawMeshedAndSlab();
       }
       
 
