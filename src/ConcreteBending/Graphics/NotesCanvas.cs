@@ -172,10 +172,10 @@ namespace IXRARIX.ConcreteBending.Graphics
                 tb.TextAlignment = TextAlignment.Left;
                 tb.RenderTransform = new TranslateTransform(pt.X, pt.Y);
 
-                // ActualWidth and ActualHeight are read before the block is measured or added, so
-                // this box may have zero size. Hit testing and the leader line then work on that
-                // box.
-                Rect r = new Rect(pt.X, pt.Y, tb.ActualWidth, tb.ActualHeight);
+                // The block is measured before it is added, so the box takes its desired size.
+                // Hit testing and the leader line then work on that box.
+                tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                Rect r = new Rect(pt.X, pt.Y, tb.DesiredSize.Width, tb.DesiredSize.Height);
 
                 if (sn.Type == StickeyNote.NoteType.Relative2D ||
                     sn.Type == StickeyNote.NoteType.Relative3D)
@@ -220,9 +220,10 @@ namespace IXRARIX.ConcreteBending.Graphics
                 StickeyNote _sn = sn;
                 Point startMouseLocation = Mouse.GetPosition(this);
                 double moveX = 0, moveY = 0;
+                bool pressedOnNote = false;
                 tb.MouseMove += (s, e) =>
                 {
-                    if (e.LeftButton == MouseButtonState.Pressed)
+                    if (e.LeftButton == MouseButtonState.Pressed && pressedOnNote)
                     {
                         Point currentPosition = e.GetPosition(this);
                         moveX = currentPosition.X - startMouseLocation.X;
@@ -261,11 +262,17 @@ namespace IXRARIX.ConcreteBending.Graphics
                     {
                         CB.Controller.ChangeSelection(_sn);
                     }
+                    moveX = 0;
+                    moveY = 0;
+                    pressedOnNote = false;
 
                 };
                 tb.MouseLeftButtonDown += (s, e) =>
                 {
                     startMouseLocation = e.GetPosition(this);
+                    moveX = 0;
+                    moveY = 0;
+                    pressedOnNote = true;
                     // A double-click opens an editor popup at the note position and moves the
                     // system cursor there.
                     if (e.ClickCount == 2)
