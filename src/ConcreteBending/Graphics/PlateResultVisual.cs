@@ -132,9 +132,9 @@ namespace IXRARIX.ConcreteBending.Graphics
                 newPts.Add(new Point3D(tNodes[i].X + result[PlateDisplacement.GlobalX] * amp, tNodes[i].Y + result[PlateDisplacement.GlobalY] * amp, result[PlateDisplacement.GlobalZ] * amp));
             }
 
-            n1 = newPts[0];
+            n1 = mPlate.HasClockwiseOrdering ? newPts[2] : newPts[0];
             n2 = newPts[1];
-            n3 = newPts[2];
+            n3 = mPlate.HasClockwiseOrdering ? newPts[0] : newPts[2];
             if (cornderCount == 4)
             {
                 n4 = newPts[3];
@@ -195,6 +195,14 @@ namespace IXRARIX.ConcreteBending.Graphics
                 {
                     mTextures[i] = values[i];
                 }
+            }
+
+            // The values come in node order; a clockwise plate is drawn from its third node, so
+            // the first and third values trade places to stay with their corners.
+            if (mPlate.HasClockwiseOrdering)
+            {
+                values = (double[])values.Clone();
+                (values[0], values[2]) = (values[2], values[0]);
             }
 
             if (DrawingQuality == GraphicObjectLayer.DrawingQualityType.PICTURE_VIEW_QUALITY)
