@@ -253,7 +253,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
         /// <summary>
         /// In line views the support is drawn 12 long; in solid views it is 24 plus the thickest
-        /// area mesh, so it shows through the slab. Max throws if the project has no areas.
+        /// area mesh, so it shows through the slab. With no areas the thickness counts as zero.
         /// </summary>
         double PointSupportLength
         {
@@ -263,7 +263,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     return 12;
                 else
                 {
-                    var t = ConcreteBending.Management.CB.Controller.Project.Areas.Max(a => a.Mesh.Thickness);
+                    var t = ConcreteBending.Management.CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
                     return 24 + t;
                 }
 
