@@ -125,6 +125,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 		/// </summary>
 		protected override void RefreshGeometry()
 		{
+            this.pictureViewLines.Geometry = mSphere;
             base.RefreshGeometry();
 		}
 
