@@ -154,6 +154,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 			Mouse.OverrideCursor = null;
 
 			mRubberBanding.EndRubberBanding();
+			mZoomBoxActive = false;
 
 			mStartDragPoint = null;
 		}
@@ -786,6 +787,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 						{
 							if (IXRARIX.Core.Interfaces.IPoint3DExtensions.DistanceTo(new IXRARIX.Core.Geometry.Point3D(p.X, p.Y, p.Z), mp) < d)
 							{
+								d = IXRARIX.Core.Interfaces.IPoint3DExtensions.DistanceTo(new IXRARIX.Core.Geometry.Point3D(p.X, p.Y, p.Z), mp);
 								mHitTestResult[0].SnappedPointHit = p;
 							}
 
@@ -983,7 +985,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 			// Did we hit 3D?
 			RayMeshGeometry3DHitTestResult rayResult = result as RayMeshGeometry3DHitTestResult;
 
-			if (rayResult.VisualHit != null)
+			if (rayResult != null && rayResult.VisualHit != null)
 			{
 				if (rayResult.VisualHit != null && (rayResult.VisualHit is Ab3d.Visuals.PlaneVisual3D))
 				{
