@@ -135,6 +135,10 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
                     CreatePlateDesignDiagram(v);
 
                 }
+                else
+                {
+                    mRubberBanding.EndRubberBanding();
+                }
             }
         }
 
