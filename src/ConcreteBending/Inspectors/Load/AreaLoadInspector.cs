@@ -71,9 +71,9 @@ namespace IXRARIX.ConcreteBending.Inspectors.Load
             if (mObjects.Any())
             {
                 var first = mObjects[0];
-                // This passes when either Type or LoadType matches the first load, not only when
-                // both match.
-                return mObjects.All(o => o.Type == first.Type || o.LoadType == first.LoadType);
+                // This passes only when Type matches the first load. Mixed pressure types are
+                // handled by each row's own visibility.
+                return mObjects.All(o => o.Type == first.Type);
             }
 
             return true;
