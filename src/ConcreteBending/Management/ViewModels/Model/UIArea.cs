@@ -56,15 +56,15 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
         [Browsable(false)] public Vertex TemplateCenter => this.Location.Template as Vertex;
 
         /// <summary>
-        /// Applies pending edits. After an area edit, Template is set to a fresh copy of the new
-        /// Original rather than to null, so it stays non-null after applying.
+        /// Applies pending edits. After an area edit, Template is cleared, so a later Update does
+        /// not apply it again.
         /// </summary>
         public void Update()
         {
             if (Template != null)
             {
                 Original = Template;
-                Template = new Area( Original );
+                Template = null;
             }
 
             if (MeshSettings.Template != null)
