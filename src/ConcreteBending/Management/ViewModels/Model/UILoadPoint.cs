@@ -254,6 +254,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
 		public void Update(LoadPoint m)
 		{
 			mWrappedLoadPoint = m;
+			mUILocation.Wrapped = m;
 			MeshRefinement.Assign(m.Refinement);
 			ClearTemplates();
 		}
