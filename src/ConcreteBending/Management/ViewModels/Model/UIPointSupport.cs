@@ -333,6 +333,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels.Model
         public void Update(PointSupport m)
         {
             mWrappedPointSupport = m;
+            mLocation.Wrapped = m;
             MeshRefinement.Assign(m.Refinement);
             ClearTemplates();
         }
