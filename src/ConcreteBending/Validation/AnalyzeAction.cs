@@ -16,7 +16,7 @@ namespace IXRARIX.ConcreteBending.Validation
             string analysisMsg = await AnalyzeTask();
             // The run passes when outcome matches expectation; a mismatch returns the failure
             // text, or a fixed message when it succeeded but was expected to fail.
-            return (Failed(analysisMsg) != ExpectedToFail(tokens))
+            return (Failed(analysisMsg) == ExpectedToFail(tokens))
                    ? null
                    : Failed(analysisMsg)
                        ? analysisMsg
