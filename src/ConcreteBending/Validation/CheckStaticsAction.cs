@@ -112,6 +112,11 @@ namespace IXRARIX.ConcreteBending.Validation
                 return Fail($"Unable to locate the result case '{tokens[1]}' in the project.");
             }
 
+            if (rc.StaticsCheck == null)
+            {
+                return Fail($"The result case '{tokens[1]}' has no statics check.");
+            }
+
             var dof = MapDOF(tokens[2]);
 
             if (dof == null)
