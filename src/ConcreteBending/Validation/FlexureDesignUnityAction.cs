@@ -97,7 +97,7 @@ namespace IXRARIX.ConcreteBending.Validation
             var plate = GetPlateFromPoint(point);
             // Within the plate found at the point, the largest unity among its checks for that
             // face and direction is taken.
-            return plate.Map(p => p == null ? null : p.Check.FlexureByLocation(wantTop, wantX).Select(c => c.Unity).Map(u => (double?)Extreme(u, true)));
+            return plate.Map(p => p == null ? null : p.Check.FlexureByLocation(wantTop, wantX).Where(c => c != null).Select(c => c.Unity).Map(u => (double?)Extreme(u, true)));
         }
 
         private static double? GetUnity(bool wantMax, bool wantTop, bool wantX)
