@@ -614,7 +614,10 @@ namespace IXRARIX.Core.Interfaces
 			// negative depending on side and order.
 			Vector3D W_minus_V = new Vector3D(line.StartPoint, me.StartPoint, foldZero: false);
 			Vector3D cross = me.Cross(line);
-			// For parallel lines the cross product is zero and cannot give a direction.
+			// For parallel lines the cross product is zero and cannot give a direction, so the
+			// separation is measured from the start of 'line' to this infinite line instead.
+			if (((IVector3D)me).IsParallel(line))
+				return me.ShortestDistanceToInfiniteLine(line.StartPoint);
 			cross.Normalize();
 			return W_minus_V.Dot(cross);
 		}//end ShortestDistanceTo
