@@ -268,6 +268,7 @@ namespace IXRARIX.Core.Mesher
         public void CreateConstraintPoints(double elementSize, IEnumerable<IPoint3D>existingNodes)
         {
             mConstraintCounts.Clear();
+            mConstraintPoints.Clear();
             Int32 internalPointCount = mInternalPointArray.Count;
             Double[] internalPointRatios = new Double[internalPointCount+1];
             if (internalPointCount > 0)
