@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
+using System.Text.RegularExpressions;
 using IXRARIX.Core.Utility;
 using info.lundin.math;
 
@@ -277,7 +278,10 @@ namespace IXRARIX.Core.Units.Support {
 	                    // the matched QuantityUnit.
 	                    v = this.mUnitMap.InternalValue(tempQU, v);
 	                } else { // It's a number
-	                	double.TryParse( tempValueString, out v);
+	                	if (!double.TryParse( tempValueString, out v)) {
+	                	    mLastError = ETUnitError.VALUE_UNIT_ERROR;
+	                	    mLastErrorString = "Unrecognized expression or value, please check.";
+	                	}
 	                	v = this.mUnitMap.InternalValue(tempQU, v);
 	                }
                 }
@@ -323,7 +327,11 @@ namespace IXRARIX.Core.Units.Support {
 
             if (stringIsNumberFormat(s) || isFormulaType) {
                 if (!isFormulaType) {
-                	double.TryParse( s, out v );
+                	if (!double.TryParse( s, out v )) {
+                	    mLastError = ETUnitError.VALUE_UNIT_ERROR;
+                	    mLastErrorString = "No value found, please enter a number.";
+                	    return false;
+                	}
                 }
                 // With no unit typed, the value is read in the unit of the current display style,
                 // then converted to internal units.
@@ -417,6 +425,7 @@ namespace IXRARIX.Core.Units.Support {
             // 3.14159265359, not full double precision. The text uses the current culture's
             // decimal separator.
             string PIString = Math.PI.ToString("F11");
+            s = Regex.Replace(s, "(?<=[0-9])(PI|pi|Pi)", "*$1");
             if (s.IndexOf("PI") >= 0) {
                 // Only the three spellings PI, pi and Pi are replaced; "pI" is left for the
                 // expression parser.
