@@ -615,7 +615,7 @@ namespace IXRARIX.Core.Units.Support
                     mStyleWasFixed = true;
                 }                
             }
-            pairlist.ForEach(q => {
+            pairlist.ToList().ForEach(q => {
                 // An unknown unit name is swapped for the default at the same index, so the list
                 // length is kept.
                 if (!ua.UnitOptionNames(q.Quantity).Contains(q.SpecificUnit))
