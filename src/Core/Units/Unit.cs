@@ -211,9 +211,9 @@ namespace IXRARIX.Core.Units
                         break;
                 }
             }
-            // No unit suffix is added in feet-inches mode, because FeetInchesFraction.Display
+            // No unit suffix is added to feet-inches lengths, because FeetInchesFraction.Display
             // output is already unit-bearing text.
-            if (unit != ETUnit.UNITLESS_UNIT && ETShowUnit.SHOW_UNIT == showU && !DisplayFeetInches16ths)
+            if (unit != ETUnit.UNITLESS_UNIT && ETShowUnit.SHOW_UNIT == showU && !(DisplayFeetInches16ths && unit >= ETUnit.LENGTH_SMALL_UNIT && unit <= ETUnit.LENGTH_LARGE_UNIT))
             {
                 r = r + " " + showUnit(unit);
             }
