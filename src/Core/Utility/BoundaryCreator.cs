@@ -105,6 +105,7 @@ namespace IXRARIX.Core.Utility
 
             if (core.Length <= 0)
                 throw new ArgumentException("BoundaryCreator vector length less than or equal to zero");
+            core.Normalize();
 
             Vector3D offset = core;
             offset.Scale((float)length);
@@ -115,8 +116,8 @@ namespace IXRARIX.Core.Utility
             Vector3D pt2_1 = new Vector3D((float)pt2.X, (float)pt2.Y, (float)pt2.Z);
             pt2_1 += offset;
 
-            // The second side is offset by the unscaled core vector, not by the half thickness
-            // used for the first side.
+            // offset and core are the same object, already scaled to the half thickness above, so
+            // -1 puts the second side the same distance on the opposite side.
             offset = core;
             offset.Scale(-1.0);
             Vector3D pt1_2 = new Vector3D((float)pt1.X, (float)pt1.Y, (float)pt1.Z);
