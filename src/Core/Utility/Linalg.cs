@@ -78,6 +78,11 @@ namespace IXRARIX.Core.Utility
                 // Throughout, the first index of A plays the column role and the second plays the
                 // row role, which is why irow and icol look swapped against A[row, col]. Because
                 // this is consistent, A still ends up holding its own inverse in the same layout.
+                if(amax == 0.0)
+                {
+                    ideter = 1;
+                    return;
+                }
                 itemp[irow - 1]++;
 
                 //     interchange rows to put pivot element on diagonal
