@@ -17,6 +17,7 @@ namespace IXRARIX.Core.Utility.Reflection
 
         public SummaryAttribute()
         {
+            SummaryProperties = new string[0];
         }
         /// <summary>
         /// Includes attributes inherited from base types and flattens the property names of every
