@@ -123,6 +123,11 @@ namespace IXRARIX.Data.Annotations
                 // CheckID runs before the option changes, so the new value is not written unless
                 // that check lets the call continue.
                 this.CheckID();
+                if (Measure.Angle == value && this.mAngleCenter == null)
+                {
+                    Debugging.AssertObject(this.mAngleCenter, "center target is required for angle dimensions");
+                    return;
+                }
                 this.mOption = value;
             }
         }
@@ -403,7 +408,7 @@ namespace IXRARIX.Data.Annotations
                 dy = 0.0;
                 zd = new Vector3D(Vector3D.GlobalX);
             }
-            else if (Measure.X == this.mOption)
+            else if (Measure.X == this.mOption || Measure.Z == this.mOption)
             {
                 dx = 0.0;
                 zd = new Vector3D(VectorDirection.MinusY);
@@ -437,8 +442,8 @@ namespace IXRARIX.Data.Annotations
             }
             if (Measure.Angle == this.mOption)
             {
-                // If the option was set to Angle after construction with no center, this line
-                // dereferences null.
+                // The option only becomes Angle when a center target is set, so the center is
+                // defined here.
                 if (!this.mAngleCenter.HasValidCurrentLocation)
                 {
                     return "Center of angle dimension is undefined.";
