@@ -27,11 +27,12 @@ namespace IXRARIX.Data
             mItems = new List<T>(toCopy.mItems);
         }
         /// <summary>
-        /// New items are appended before the checks, so on an exception they stay in the list.
+        /// New items are appended before the checks and removed again if an exception is thrown.
         /// </summary>
         public virtual void Add(IEnumerable<T> newItems)
         {
             Debugging.AssertObject(newItems, "items sent to DatabaseCategory.Add");
+            int countBefore = mItems.Count;
             mItems.AddRange(newItems);
             // Grouping by the item itself uses its equality; Skip(1) leaves only the second and
             // later copies of each.
@@ -50,6 +51,7 @@ namespace IXRARIX.Data
                         list.Add( current.Path );
                     }
                 }
+                mItems.RemoveRange(countBefore, mItems.Count - countBefore);
                 throw new IXRARIXException(string.Join(Environment.NewLine, (IEnumerable<string>)list));
             }
             // Distinct objects can still share a Path, which is rejected with a separate message.
@@ -69,6 +71,7 @@ namespace IXRARIX.Data
                     list2.Add( current2.Path );
                 }
             }
+            mItems.RemoveRange(countBefore, mItems.Count - countBefore);
             throw new IXRARIXException(string.Join(Environment.NewLine, (IEnumerable<string>)list2));
         }
         public IEnumerator<T> GetEnumerator()
