@@ -144,11 +144,11 @@ namespace IXRARIX.Data.Grids
         private (List<IPoint3D> points, List<GridLine> lines) Generate()
         {
             // work out how many lines can go around the sphere for Theta and Phi before looping over themselves
-            int maxPointsPhi = Convert.ToInt32(Math.Floor(Math.PI / SpacingPhi));
+            int maxPointsPhi = Convert.ToInt32(Math.Floor(Math.Min(Math.PI / SpacingPhi, int.MaxValue)));
             // Angles are taken as radians here, since they are compared against pi and two pi. For
             // example, with a spacing of pi/6 this gives floor(2pi / (pi/6)) = 12 divisions around
             // the sphere.
-            int maxPointsTheta = Convert.ToInt32(Math.Floor((Math.PI * 2) / SpacingTheta));
+            int maxPointsTheta = Convert.ToInt32(Math.Floor(Math.Min((Math.PI * 2) / SpacingTheta, int.MaxValue)));
             // The loops below run from index 0 to the limit inclusive, so they make limit + 1
             // theta divisions. Capping at max - 1 keeps the count at most max, so no division
             // lands on top of theta zero.
@@ -262,7 +262,7 @@ namespace IXRARIX.Data.Grids
             var lines = new List<GridLine>();
             // This assumes every sphere has the same number of points. That holds because the cap
             // condition and the limits do not depend on the radius.
-            int pointsInOneSphere = gridPoints.Count / PointsR;
+            int pointsInOneSphere = PointsR != 0 ? gridPoints.Count / PointsR : 0;
             for (int i = 0; i < this.PointsR; i++)
             {
                 // make lines from the positive axis point to the first phi point of each theta division
