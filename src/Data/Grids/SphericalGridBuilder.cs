@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.IO;
 using IXRARIX.Core.Interfaces;
@@ -31,12 +32,12 @@ namespace IXRARIX.Data.Grids
         /// </summary>
         public SphericalGridBuilder()
         {
-            // The angle defaults are in the builder's angle units, set by the Units attribute.
+            // The angle defaults are given in degrees and converted to radians here.
             // SphericalGrid treats spacing as radians when it compares against pi, so any
             // conversion has to happen before the values reach the grid.
             SpacingR = 120;
-            SpacingTheta = 30.0;
-            SpacingPhi = 15.0;
+            SpacingTheta = 30.0 * Math.PI / 180.0;
+            SpacingPhi = 15.0 * Math.PI / 180.0;
             // These defaults pass SphericalGrid.IsValid, since every spacing and count is
             // positive.
             PointsR = 1;
