@@ -49,10 +49,12 @@ namespace IXRARIX.Data
             {
                 text = ".*";
             }
-            // For "Beam.rbm" the pattern is "Beam*.rbm"; it also matches other projects whose
-            // names start with "Beam".
-            string searchPattern = $"{fileNameWithoutExtension}*{text}";
-            string[] array = Directory.GetFiles(userFolder, searchPattern);
+            // For "Beam.rbm" the pattern is "Beam_*.rbm"; only names of exactly "Beam_" plus a
+            // ten-character date are kept, so other projects whose names start with "Beam" are skipped.
+            string searchPattern = $"{fileNameWithoutExtension}_*{text}";
+            string[] array = Directory.GetFiles(userFolder, searchPattern)
+                .Where((string f) => Path.GetFileNameWithoutExtension(f).Length == fileNameWithoutExtension.Length + 11)
+                .ToArray();
             string todayString = DateTime.Today.ToString("yyyy-MM-dd");
             int num = array.Count();
             if (num > 0)
