@@ -158,7 +158,7 @@ namespace IXRARIX.Data
                 // is. Otherwise only the entries found in every list remain. For example, {A,B,C}
                 // and {B,C,D} leave {B,C}.
                 if (options.Varies(EqualRef.Instance))
-                    return Intersect(options);
+                    return Intersect(options.Select(o => o ?? ifEmpty));
                 else
                     return options[0];
             }
