@@ -279,7 +279,7 @@ namespace IXRARIX.Data.Load.ASCE7
             var Fv = ASCE716Spec.Fv(input.Site);
             string FvFoonote = ASCE716Spec.FvFootnote(input.Site);
 
-            // The explicit casts would throw on an errored Return, so only arithmetic happens
+            // An errored Return casts to 0 rather than throwing, so only arithmetic happens
             // here. The error is checked right after, before any value is used.
             double SMs = (double)Fa * input.Site.Ss;
             double SM1 = (double)Fv * input.Site.S1;
@@ -716,12 +716,12 @@ namespace IXRARIX.Data.Load.ASCE7
         }
 
         /// <summary>
-        /// Only a 2D ridge with the site downwind uses the wider multiplier 4; every other case
-        /// uses 1.5.
+        /// Only a 2D escarpment with the site downwind uses the wider multiplier 4; every other
+        /// case uses 1.5.
         /// </summary>
         private static double NormalOrDowndwindFactor(TopoParameters kzt)
         {
-            if (kzt.SiteIsDownwind && kzt.HillType == TopoHillShape.Ridge2D)
+            if (kzt.SiteIsDownwind && kzt.HillType == TopoHillShape.Escarpment2D)
                 return 4;
             else
                 return 1.5;
