@@ -254,7 +254,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             {
                 return new BuildingParameters(PlanNSDim, PlanEWDim, MeanRoofHt,
                     BuildStories(mStoryHeights, mEsubRNS, mEsubREW),
-                    BaseLevel(IncludeForceAtGround, mStoryHeights[0], mEsubRNS[0], mEsubREW[0]));
+                    mStoryHeights.Count > 0 ? BaseLevel(IncludeForceAtGround, mStoryHeights[0], mEsubRNS[0], mEsubREW[0]) : null);
             }
 
             public static IEnumerable<SingleStory> BuildStories(IReadOnlyList<double> storyHeights, IReadOnlyList<double> erNS, IReadOnlyList<double> erEW)
