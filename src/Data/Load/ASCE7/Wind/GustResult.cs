@@ -62,7 +62,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
 
         [DisplayName("Iz-bar")]
         [Description("The intensity of turbulence at height z-bar.")]
-        [Units(ETUnit.INERTIA_UNIT)]
+        [Units(ETUnit.UNITLESS_UNIT)]
         public double? Iz { get { return mIZ; } }
 
         [DisplayName("Lz-bar")]
