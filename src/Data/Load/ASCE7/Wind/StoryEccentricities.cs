@@ -134,13 +134,13 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
 		public DataTable GetReportTable(string title)
 		{
 			// Column headers come from the first entry only, so every entry is assumed to share
-			// the same three directions; an empty collection throws IndexOutOfRangeException here.
+			// the same three directions; an empty collection falls back to the property names.
 			TableColumn[] columns = {
 				new TableColumn("Building Level"),
 				new TableColumn("Level Height", ETUnit.LENGTH_LARGE_UNIT),
-				new TableColumn(mData[0].DisplayName(nameof(LevelEccentricity.PrimaryEcc)), ETUnit.LENGTH_LARGE_UNIT.showUnit()),
-				new TableColumn(mData[0].DisplayName(nameof(LevelEccentricity.SecondaryEcc1)), ETUnit.LENGTH_LARGE_UNIT.showUnit()),
-				new TableColumn(mData[0].DisplayName(nameof(LevelEccentricity.SecondaryEcc2)), ETUnit.LENGTH_LARGE_UNIT.showUnit())
+				new TableColumn(mCount > 0 ? mData[0].DisplayName(nameof(LevelEccentricity.PrimaryEcc)) : nameof(LevelEccentricity.PrimaryEcc), ETUnit.LENGTH_LARGE_UNIT.showUnit()),
+				new TableColumn(mCount > 0 ? mData[0].DisplayName(nameof(LevelEccentricity.SecondaryEcc1)) : nameof(LevelEccentricity.SecondaryEcc1), ETUnit.LENGTH_LARGE_UNIT.showUnit()),
+				new TableColumn(mCount > 0 ? mData[0].DisplayName(nameof(LevelEccentricity.SecondaryEcc2)) : nameof(LevelEccentricity.SecondaryEcc2), ETUnit.LENGTH_LARGE_UNIT.showUnit())
 			};
 			// Rows follow the enumeration order, so the table lists levels from the highest down.
 			return Utilities.GetDataTable(title, columns, this.Select(i => MakeRow(i, columns)));
