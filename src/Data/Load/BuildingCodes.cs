@@ -431,6 +431,14 @@ namespace IXRARIX.Data.Load
             }
             else
             {
+                if (toRename.IsCustom && (toRename.Name != newName))
+                {
+                    // keep the old name so WriteCustomData removes its file
+                    var oldSet = new BuildingCodeEquationSet(toRename);
+                    oldSet.Name = toRename.Name;
+                    oldSet.IsCustom = true;
+                    mDeletedSets.Add(oldSet);
+                }
                 toRename.Name = newName;
             }
 
