@@ -161,8 +161,6 @@ namespace IXRARIX.Data.Load
             LoadSource.Wind_NegYPosZ_Loads, LoadSource.Wind_NegYNegZ_Loads, LoadSource.Wind_PosZPosX_Loads, LoadSource.Wind_PosZNegX_Loads, 
             LoadSource.Wind_NegZPosX_Loads, LoadSource.Wind_NegZNegX_Loads,
 	        LoadSource.Wind_On_Ice_PosX_Loads, LoadSource.Wind_On_Ice_NegX_Loads, LoadSource.Wind_On_Ice_PosY_Loads,
-            LoadSource.Wind_On_Ice_NegY_Loads, LoadSource.Wind_On_Ice_PosZ_Loads, LoadSource.Wind_On_Ice_NegZ_Loads,
-			LoadSource.Wind_On_Ice_PosX_Loads, LoadSource.Wind_On_Ice_NegX_Loads, LoadSource.Wind_On_Ice_PosY_Loads,
             LoadSource.Wind_On_Ice_NegY_Loads, LoadSource.Wind_On_Ice_PosZ_Loads, LoadSource.Wind_On_Ice_NegZ_Loads};
         public static bool IsWind(LoadSource source) { return mAllWindSources.Contains((source)); }
         /// <summary>
