@@ -176,7 +176,7 @@ namespace IXRARIX.Data.Management
                 // For example, 'c:\dir\foo.vap' gives DefaultPath 'c:\dir' and CurrentName 'foo'.
                 FileInfo fileInfo = new FileInfo(fileNameAndPath);
                 mDefaultPath = fileInfo.DirectoryName;
-                mCurrentName = fileInfo.Name.Replace(fileInfo.Extension, "");
+                mCurrentName = Path.GetFileNameWithoutExtension(fileInfo.Name);
                 // The name and path are taken from the new file before writing. If the write
                 // fails, the project still points at the new file and the close warning stays set.
                 if (WriteProjectData(filter))
@@ -250,7 +250,7 @@ namespace IXRARIX.Data.Management
                 {
                     FileInfo fileInfo = new FileInfo(fileNameAndPath);
                     mDefaultPath = fileInfo.DirectoryName;
-                    mCurrentName = fileInfo.Name.Replace(fileInfo.Extension, "");
+                    mCurrentName = Path.GetFileNameWithoutExtension(fileInfo.Name);
                     if ( ReadProjectData () )
                     {
                         mNeedsCloseWarning = false;
