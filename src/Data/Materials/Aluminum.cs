@@ -419,9 +419,9 @@ namespace IXRARIX.Data.Materials
 
     double IYield.FyMin
     {
-      // The lowest of the four yield values is returned, welded ones included. For the default
-      // material that is min(35, 15, 35, 15) = 15.
-      get { return MoreLinq.Enumerate(Fty, Ftyw, Fcy, Fcyw).Min(); }
+      // The lowest of the four yield values is returned, welded ones included when the material
+      // can be welded. For the default material that is min(35, 15, 35, 15) = 15.
+      get { return CanBeWelded ? MoreLinq.Enumerate(Fty, Ftyw, Fcy, Fcyw).Min() : Math.Min(Fty, Fcy); }
     }
 
     /// <summary>
