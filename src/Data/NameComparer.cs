@@ -130,7 +130,7 @@ namespace IXRARIX.Data
                 return null;
             }
 
-            return GetNumber(name, GetPattern(prefix));
+            return GetNumber(name, GetPattern(prefix + "\\s*"));
         }
 
         /// <summary>
