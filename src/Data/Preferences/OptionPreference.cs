@@ -90,8 +90,8 @@ namespace IXRARIX.Data.Preferences
 			// If no text matches, the value is read as an index. For example, "1" with three
 			// options selects the second one. A value below zero or at the count or above is
 			// refused.
-			int val = StringHelpers.atoi(text);
-			if (val >= 0 && val < Options.Count())
+			int val;
+			if (int.TryParse(text, out val) && val >= 0 && val < Options.Count())
 			{
 				CurrentOption = val;
 				return true;
