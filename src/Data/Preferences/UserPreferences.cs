@@ -83,9 +83,9 @@ namespace IXRARIX.Data.Preferences
 		public void AddDialogControl(string dialogName,Action dialog)
 		{
 			// This selects one entry for each category, null where that category has no preference
-			// with the given name. The count is therefore the number of categories, not the number
+			// with the given name, and drops the nulls. The count is therefore the number
 			// of matches.
-			IEnumerable<IPreferenceItem> DlgPreferences = mCategories.Select(cat => cat.Preferences.FirstOrDefault(pr => pr.Name == dialogName));
+			IEnumerable<IPreferenceItem> DlgPreferences = mCategories.Select(cat => cat.Preferences.FirstOrDefault(pr => pr.Name == dialogName)).Where(pr => pr != null);
 			if (DlgPreferences?.Count() == 1 && DlgPreferences.First() is IDialogPreference)
 				((IDialogPreference)DlgPreferences.First()).DialogValue = dialog;
 		}
