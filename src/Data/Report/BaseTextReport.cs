@@ -1004,10 +1004,10 @@ namespace IXRARIX.Data.Report
         /// </summary>
         protected NameFilter NameFilter<T>()
         {
-            // The filter is looked up with typeof(T) even when GetFilterableType resolved to the
-            // base type, so a derived T with only a base-type filter reaches the indexer with a
-            // key it does not contain.
-            return this.GetFilterableType(typeof(T)) != null ? this.mFilters[typeof(T)].NameFilter : IXRARIX.Core.Utility.NameFilter.DefaultNameFilter;
+            // The filter is looked up with the type GetFilterableType resolved, so a derived T
+            // with only a base-type filter uses its base type's name filter.
+            Type type = this.GetFilterableType(typeof(T));
+            return type != null ? this.mFilters[type].NameFilter : IXRARIX.Core.Utility.NameFilter.DefaultNameFilter;
         }
 
         /// <summary>
