@@ -159,8 +159,8 @@ namespace IXRARIX.Data.Report
 
             mTitle = table.Title;
 
-            // The sort column is not copied, so the clone keeps its own index; that index is
-            // clamped when read through SortColumn.
+            // The sort column index is copied; it is clamped when read through SortColumn.
+            mSortColumn = table.mSortColumn;
             mIncludedColumns.Clear();
 
             mShowColumnHeaders = table.mShowColumnHeaders;
@@ -487,11 +487,19 @@ namespace IXRARIX.Data.Report
             mIncludedColumns.RemoveAt(oldIndex);
             mIncludedColumns.Insert(newIndex, toMove);
 
-            // Only a move of the sort column itself is tracked; moving another column across it
-            // leaves the stored index pointing at a different column.
+            // The stored index follows the sort column, whether it moves itself or another
+            // column moves across it.
             if (mSortColumn == oldIndex)
             {
                 mSortColumn = newIndex;
+            }
+            else if (oldIndex < mSortColumn && newIndex >= mSortColumn)
+            {
+                --mSortColumn;
+            }
+            else if (oldIndex > mSortColumn && newIndex <= mSortColumn)
+            {
+                ++mSortColumn;
             }
 
             mGenerationNeeded = true;
@@ -583,7 +591,6 @@ namespace IXRARIX.Data.Report
             set 
             {
                 mWhiteColumnHeaders = value;
-                mWhiteColumnHeaders = true;
             }
         }
 
