@@ -54,6 +54,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             this.ShearArea1 = shearArea1;
             this.ShearArea2 = shearArea2;
             this.PrincipalAngle = pricnipleAngle;
+            mOutlines = new List<List<Arc2D>>();
+            mHoles = new List<List<Arc2D>>();
         }
         /// <summary>
         /// Default is a 3 by 3 square centred on the origin: area 9, I = 3*3^3/12 = 6.75, S =
