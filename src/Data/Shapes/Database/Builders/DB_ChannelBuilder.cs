@@ -475,7 +475,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = XML.ParseDouble(xChannel, "A");
             Ix = XML.ParseDouble(xChannel, "Ix");
             Iy = XML.ParseDouble(xChannel, "Iy");
-            J = XML.ParseDouble(xChannel, "J");
+            J = XML.ParseNullDouble(xChannel, "J");
             // Older files name these elements ShearAreaX and ShearAreaY. The new name wins when
             // present. If neither element gives a value, the shear area becomes 0.
             if (xChannel.Elements("ShearArea1").Any())
@@ -496,11 +496,11 @@ namespace IXRARIX.Data.Shapes.Database.Builders
                 ShearArea2 = XML.ParseNullDouble(xChannel, "ShearAreaY") ?? 0.0;
             }
 
-            ShearCenterX = XML.ParseDouble(xChannel, "ShearCenterX");
+            ShearCenterX = XML.ParseNullDouble(xChannel, "ShearCenterX");
             Width = XML.ParseDouble(xChannel, "Width");
             Depth = XML.ParseDouble(xChannel, "Depth");
             CentroidX = XML.ParseDouble(xChannel, "CentroidX");
-            Cw = XML.ParseDouble(xChannel, "Cw");
+            Cw = XML.ParseNullDouble(xChannel, "Cw");
             Zx = XML.ParseDouble(xChannel, "Zx");
             Zy = XML.ParseDouble(xChannel, "Zy");
             FlangeThickness = XML.ParseDouble(xChannel, "FlangeThickness");
