@@ -519,7 +519,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = XML.ParseDouble(xDoubleAngle, "A");
             Ix = XML.ParseDouble(xDoubleAngle, "Ix");
             Iy = XML.ParseDouble(xDoubleAngle, "Iy");
-            J = XML.ParseDouble(xDoubleAngle, "J");
+            J = XML.ParseNullDouble(xDoubleAngle, "J");
             // The shear areas are read as optional values, so XML without these elements loads
             // them as zero instead of failing.
             ShearArea1 = XML.ParseNullDouble(xDoubleAngle, "ShearArea1") ?? 0;
@@ -527,8 +527,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             CentroidY = XML.ParseDouble(xDoubleAngle, "CentroidY");
             Width = XML.ParseDouble(xDoubleAngle, "Width");
             Depth = XML.ParseDouble(xDoubleAngle, "Depth");
-            Cw = XML.ParseDouble(xDoubleAngle, "Cw");
-            Ro = XML.ParseDouble(xDoubleAngle, "Ro");
+            Cw = XML.ParseNullDouble(xDoubleAngle, "Cw");
+            Ro = XML.ParseNullDouble(xDoubleAngle, "Ro");
             Zx = XML.ParseDouble(xDoubleAngle, "Zx");
             Zy = XML.ParseDouble(xDoubleAngle, "Zy");
             Thickness = XML.ParseDouble(xDoubleAngle, "Thickness");
