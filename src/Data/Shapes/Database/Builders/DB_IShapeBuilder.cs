@@ -308,14 +308,14 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = xIShape.ParseDouble("A");
             Ix = xIShape.ParseDouble("Ix");
             Iy = xIShape.ParseDouble("Iy");
-            // J and Cw are always written, even when null, and are read back with ParseDouble.
-            J = xIShape.ParseDouble("J");
+            // J and Cw are always written, even when null, and are read back with ParseNullDouble.
+            J = xIShape.ParseNullDouble("J");
             // When ShearArea1 or ShearArea2 is missing from the XML it is read as 0.
             ShearArea1 = xIShape.ParseNullDouble("ShearArea1") ?? 0;
             ShearArea2 = xIShape.ParseNullDouble("ShearArea2") ?? 0;
             Width = xIShape.ParseDouble("Width");
             Depth = xIShape.ParseDouble("Depth");
-            Cw = xIShape.ParseDouble("Cw");
+            Cw = xIShape.ParseNullDouble("Cw");
             Zx = xIShape.ParseDouble("Zx");
             Zy = xIShape.ParseDouble("Zy");
             Kdes = xIShape.ParseDouble("Kdes");
