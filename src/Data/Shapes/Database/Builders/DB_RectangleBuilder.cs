@@ -164,7 +164,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 			str += this.Report(this.Width, ETUnit.LENGTH_SMALL_UNIT);
 			str += this.Report(this.Depth, ETUnit.LENGTH_SMALL_UNIT);
 			str += this.Report(this.J.Value, ETUnit.INERTIA_UNIT);
-            str += this.Report(this.Cw.Value, ETUnit.WARPING_CONSTANT_UNIT);
+            str += this.Report(this.Cw ?? 0.0, ETUnit.WARPING_CONSTANT_UNIT);
 			return str;
 		}
 
