@@ -340,8 +340,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 			Area = XML.ParseDouble(xTube, "A");
 			Ix = XML.ParseDouble(xTube, "Ix");
 			Iy = XML.ParseDouble(xTube, "Iy");
-			// Read with ParseDouble, so J always comes back with a value.
-			J = XML.ParseDouble(xTube, "J");
+			// Read with ParseNullDouble, so a null J, written as an empty element, comes back as null.
+			J = XML.ParseNullDouble(xTube, "J");
 			// Missing shear areas default to zero.
 			ShearArea1 = XML.ParseNullDouble(xTube, "ShearArea1") ?? 0;
 			ShearArea2 = XML.ParseNullDouble(xTube, "ShearArea2") ?? 0;
