@@ -359,15 +359,15 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             this.Area = XML.ParseDouble(xTee, "A");
             this.Ix = XML.ParseDouble(xTee, "Ix");
             this.Iy = XML.ParseDouble(xTee, "Iy");
-            this.J = XML.ParseDouble(xTee, "J");
+            this.J = XML.ParseNullDouble(xTee, "J");
             // Shear areas default to 0 when absent so files without these elements still load;
-            // every other element goes through ParseDouble.
+            // J and Cw stay nullable, and every other element goes through ParseDouble.
             this.ShearArea1 = XML.ParseNullDouble(xTee, "ShearArea1") ?? 0;
             this.ShearArea2 = XML.ParseNullDouble(xTee, "ShearArea2") ?? 0;
             this.Width = XML.ParseDouble(xTee, "Width");
             this.Depth = XML.ParseDouble(xTee, "Depth");
             this.CentroidY = XML.ParseDouble(xTee, "CentroidY");
-            this.Cw = XML.ParseDouble(xTee, "Cw");
+            this.Cw = XML.ParseNullDouble(xTee, "Cw");
             this.Zx = XML.ParseDouble(xTee, "Zx");
             this.Zy = XML.ParseDouble(xTee, "Zy");
             this.FlangeThickness = XML.ParseDouble(xTee, "FlangeThickness");
