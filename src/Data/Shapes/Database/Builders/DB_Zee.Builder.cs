@@ -346,14 +346,14 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = XML.ParseDouble(xZee, "A");
             Ix = XML.ParseDouble(xZee, "Ix");
             Iy = XML.ParseDouble(xZee, "Iy");
-            J = XML.ParseDouble(xZee, "J");
+            J = XML.ParseNullDouble(xZee, "J");
             // Missing shear-area elements fall back to 0, so XML without them still loads. The
             // other elements have no such fallback.
             ShearArea1 = XML.ParseNullDouble(xZee, "ShearArea1") ?? 0;
             ShearArea2 = XML.ParseNullDouble(xZee, "ShearArea2") ?? 0;
             I2 = XML.ParseDouble(xZee, "I2");
             Depth = XML.ParseDouble(xZee, "Depth");
-            Cw = XML.ParseDouble(xZee, "Cw");
+            Cw = XML.ParseNullDouble(xZee, "Cw");
             PrincipalAngle = XML.ParseDouble(xZee, "PrincipalAngle");
             Zx = XML.ParseDouble(xZee, "Zx");
             Zy = XML.ParseDouble(xZee, "Zy");
