@@ -649,8 +649,8 @@ namespace IXRARIX.Data.Shapes.Database
             var category = FindCategory(database, original.DB_ShapeCategory);
             if (category == null) return "Could not find parent category.";
 
-            // If Add throws, the original shape has already been taken out of the category and is
-            // not put back. mAllShapes still holds it.
+            // If Add throws, the original shape is put back into the category. mAllShapes still
+            // holds it.
             category.Remove(original);
             try
             {
@@ -658,6 +658,7 @@ namespace IXRARIX.Data.Shapes.Database
             }
             catch (Exception e)
             {
+                category.Add(MoreLinq.Enumerate(original));
                 return e.Message;
             }
             mAllShapes.Remove(original);
@@ -798,7 +799,7 @@ namespace IXRARIX.Data.Shapes.Database
             if (!database.IsCustom)
                 return "Only custom databases can be modified";
 
-            foreach (var c in database.Categories.SelectMany(cat => cat))
+            foreach (var c in (FindDatabase(true, database.DatabaseName) ?? database).Categories.SelectMany(cat => cat))
                 mAllShapes.Remove(c);
             // This first tries to remove by reference. If the caller passed a copy, such as one
             // from ShapeTree(), it falls back to removing by name.
