@@ -608,7 +608,7 @@ namespace IXRARIX.Data.Shapes
                 }
                 // Compares the largest bending stress magnitude against fy; shear stress plays no
                 // part here.
-                if (Math.Max(Math.Abs(fb_pipe_min), Math.Abs(fb_pipe_max)) > fy)
+                if (fy > 0 && Math.Max(Math.Abs(fb_pipe_min), Math.Abs(fb_pipe_max)) > fy)
                 {
                     properties.Add("Material yield stress has been exceeded!");
                 }
