@@ -203,6 +203,8 @@ namespace IXRARIX.Data.Shapes.Parametric
 			AddStraightEdge(Pt9, Pt3, mOutline, false);
 
 			AddCurvedEdge(Pt3, Pt4, Pt5, Sweep.Clockwise, mOutline, true);
+
+			AddStraightEdge(B2, Y21, B2, Y11, mOutline, false);
 		}
 
 		protected override void CalculateProperties()
