@@ -363,9 +363,8 @@ namespace IXRARIX.Data.Shapes.Parametric
 			// Measured to the outer face of the web, half a thickness past the centreline. The
 			// defaults give (5 + 0.25)/2 = 2.625.
 			get { return (mWidth + mThickness) / 2.0; }
-			// Unlike the other setters, this one does not call SetupShape, so the outline is not
-			// rebuilt here.
-			set { mWidth = 2.0 * value - mThickness; }
+			// Like the other setters, this one calls SetupShape, so the outline is rebuilt here.
+			set { mWidth = 2.0 * value - mThickness; SetupShape(false); }
 		}
 		#endregion
 
