@@ -127,9 +127,9 @@ namespace IXRARIX.Data.Shapes.Parametric
 			// Flange width measured from the web centreline to the flange tip; the default b = 5,
 			// t = 0.25 gives 2.625.
 			get { return (mWidth + mThickness) / 2.0; }
-			// This setter writes mWidth without rebuilding the shape, so the outline and
-			// properties stay at their old values until another setter runs.
-			set { mWidth = 2 * value - mThickness; }
+			// This setter writes mWidth and rebuilds the shape, so the outline and
+			// properties follow the new width.
+			set { mWidth = 2 * value - mThickness; SetupShape(false); }
 		}
 
 		public double Kdes
