@@ -40,7 +40,7 @@ namespace IXRARIX.Data.Shapes.Parametric.ParametricCalculators
 			else
 			{
 				//tapered flanges
-				double AklR = R * delta * System.Math.Sqrt(1.0 / System.Math.Pow(delta,2) + 1 - 1 - (tw1 / (2.0 * R)));
+				double AklR = R * delta * (System.Math.Sqrt(1.0 / System.Math.Pow(delta,2) + 1) - 1 - (tw1 / (2.0 * R)));
 				double AkL1 = (System.Math.Pow((AklR + tkp1),2) + tw1 * (R + tw1 / 4.0)) / (AklR + R + tkp1);
 				It = (b - tw1) / 12.0 * (tf1 + tf2) * (System.Math.Pow(tf1,2) + System.Math.Pow(tf2,2)) + 1.0 / 3.0 * tw1 * System.Math.Pow(tf1,3) + (d - tf1) / 12.0 * (tw1 + tw2) * (System.Math.Pow(tw1,2) + System.Math.Pow(tw2,2)) + AwT * System.Math.Pow(AkL1,4) - 2 * A2 * System.Math.Pow(tf2,4) - 0.105 * System.Math.Pow(tw,4);
 			}
