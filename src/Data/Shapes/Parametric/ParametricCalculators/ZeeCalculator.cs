@@ -116,7 +116,7 @@ namespace IXRARIX.Data.Shapes.Parametric.ParametricCalculators
 			var e = bf - tw / 2.0;
 			// hf is the distance between flange centrelines and e is the flange length from the
 			// web centreline.
-			return tf * System.Math.Pow(hf, 2) * System.Math.Pow(e, 3) / 12.0 * ((e * tf + 2.0 * hf * tw) / (hf * tw + 2.0 * e * tw));
+			return tf * System.Math.Pow(hf, 2) * System.Math.Pow(e, 3) / 12.0 * ((e * tf + 2.0 * hf * tw) / (hf * tw + 2.0 * e * tf));
 		}
 	}
 }
