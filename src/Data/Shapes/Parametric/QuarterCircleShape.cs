@@ -179,9 +179,9 @@ namespace IXRARIX.Data.Shapes.Parametric
 
 		    mIx = mIy = n * Math.Pow(a, 4); 
 
-		    // Parallel-axis transfer: Ixy about the corner is r^4/8, minus A*x*y to move it to the
-		    // centroid.
-		    mIxy = Math.Pow(a, 4) / 8 - mArea * (x2 * y2);
+		    // Parallel-axis transfer: Ixy about the corner is -r^4/8 (the disc lies left of and above
+		    // it), plus A*x*y to move it to the centroid.
+		    mIxy = -(Math.Pow(a, 4) / 8 - mArea * (x2 * y2));
 		}
 
         #region Load and save stuff
