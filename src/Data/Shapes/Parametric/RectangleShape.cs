@@ -177,7 +177,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             // http://homepages.engineering.auckland.ac.nz/~pkel015/SolidMechanicsBooks/Part_I/BookSM_Part_I/08_Torsion/08_Torsion_09_Examples.pdf
             double a = Math.Max(mWidth, mDepth);
             double b = Math.Min(mWidth, mDepth);
-            SetCalculatedJ((1.0 / 3 - 0.2 * (b / a)) * a * Math.Pow(b, 3));
+            SetCalculatedJ((1.0 / 3 - 0.21 * (b / a)) * a * Math.Pow(b, 3));
         }
 
         #region Load and save stuff
