@@ -81,7 +81,7 @@ namespace IXRARIX.Data.Shapes.Parametric
 				string dims = string.Format( "{0} {1} x {2}",
 					Name,
 					Unit.show( ETUnit.LENGTH_SMALL_UNIT, mSideLength, ETUnitFormat.NICE_UNIT, -1, ETShowUnit.NO_UNIT ),
-					Unit.show( ETUnit.LENGTH_SMALL_UNIT, mSides, ETUnitFormat.NICE_UNIT, -1, ETShowUnit.NO_UNIT ) );
+					mSides );
 
 				return dims;
 			}
