@@ -112,9 +112,10 @@ namespace IXRARIX.Data.Shapes.Parametric
             if (mWidth <= minDimension) return "Rectangle width must be positive.";
             // A zero radius fails here even though Outline can draw square corners when r is zero.
             if (mRadius <= minDimension) return "Corner Radius must be positive.";
-            // Only width limits the radius, so depth must be at least as large as width for the
-            // corners to fit; with width 4 the radius must be below (4 - minDimension) / 2.
+            // Both width and depth limit the radius so the corners fit; with width 4 the radius
+            // must be below (4 - minDimension) / 2.
             if (mRadius >= (mWidth - minDimension) / 2) return "Corner radius must be less than half the rectangle width.";
+            if (mRadius >= (mDepth - minDimension) / 2) return "Corner radius must be less than half the rectangle depth.";
             return null;
         }
 
