@@ -133,13 +133,12 @@ namespace IXRARIX.Data.Shapes.Parametric
 
         /// <summary>
         /// Each flange runs from the far edge to the web's far face: (Width + tw)/2. Example: 5
-        /// wide with tw 0.25 gives 2.625. The setter does not call SetupShape, so the outline keeps
-        /// the old width until another rebuild.
+        /// wide with tw 0.25 gives 2.625. The setter rebuilds the outline with the new width.
         /// </summary>
         public double FlangeWidth
         {
             get { return (mWidth + mWebThickness) / 2; }
-            set { mWidth = 2 * value - mWebThickness; }
+            set { mWidth = 2 * value - mWebThickness; SetupShape(false); }
         }
 
         public double FlangeThickness
