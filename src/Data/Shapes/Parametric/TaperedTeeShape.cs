@@ -271,9 +271,9 @@ namespace IXRARIX.Data.Shapes.Parametric
             // 1.5) / 2 / (9 - 1) = 0.21875. A web that is wider at the bottom gives a negative
             // value.
             double slopeOfWeb = (mWebThicknessTop - mWebThicknessBottom) / 2 / (mDepth - mFlangeThickness);
-            // The tee warping formula is applied only when the slope is 0.05 or less, using the
-            // bottom web thickness. Otherwise mCw keeps the value it held before this step.
-            if (slopeOfWeb <= 0.05)
+            // The tee warping formula is applied only when the magnitude of the slope is 0.05 or
+            // less, using the bottom web thickness. Otherwise mCw keeps the value it held before this step.
+            if (Math.Abs(slopeOfWeb) <= 0.05)
             {
                 mCw = TeeCalculator.Cw(mDepth, mWidth, mFlangeThickness, mWebThicknessBottom);
             }
