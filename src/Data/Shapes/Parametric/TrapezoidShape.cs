@@ -168,9 +168,9 @@ namespace IXRARIX.Data.Shapes.Parametric {
             // defaults, (72 + 36 - 12 - 12 - 9) / 27 is approximately 2.778.
             double distBetweenCentroidAndBottomCenterX = (2 * Wb * Wb + 2 * Wb * topWidth
                 - rightOffset * Wb - 2 * rightOffset * topWidth - topWidth * topWidth) / (3 * (Wb + topWidth));
-            // Vertical distance from the origin down to the base. With the defaults, 8 / 3 * 15 /
-            // 9 is approximately 4.444, which puts the top edge near y = 3.556.
-            double distBetweenCentroidAndBottomCenterY = h / 3 * (2 * Wb + topWidth) / (Wb + topWidth);
+            // Vertical distance from the origin down to the base. With the defaults, 8 / 3 * 12 /
+            // 9 is approximately 3.556, which puts the top edge near y = 4.444.
+            double distBetweenCentroidAndBottomCenterY = h / 3 * (Wb + 2 * topWidth) / (Wb + topWidth);
 
             double x1 = -1 * distBetweenCentroidAndBottomCenterX;
             double y1 = -1 * distBetweenCentroidAndBottomCenterY;
