@@ -247,31 +247,31 @@ namespace IXRARIX.Data.Shapes
 			if (mArea <= 0)
 				return "Area must be positive.";
 
-			// Adding the tolerance lets values a hair below zero fail, while zero itself still
-			// fails the "<=" test.
-			if (mI1 + DoubleUtility.Tolerance <= 0)
+			// These values are compared with zero directly, so zero and any negative value
+			// fail the "<=" test.
+			if (mI1 <= 0)
 				return "I1 must be positive.";
 
-			if (mI2 + DoubleUtility.Tolerance <= 0)
+			if (mI2 <= 0)
 				return "I2 must be positive.";
 
-			if (mJ + DoubleUtility.Tolerance <= 0)
+			if (mJ <= 0)
 				return "J must be positive.";
 
 			// Cw may be zero; only a negative value fails.
 			if (mCw + DoubleUtility.Tolerance < 0)
 				return "Cw cannot be negative.";
 
-			if (mS1Plus + DoubleUtility.Tolerance <= 0)
+			if (mS1Plus <= 0)
 				return "S1Plus must be positive.";
 
-			if (mS1Minus + DoubleUtility.Tolerance <= 0)
+			if (mS1Minus <= 0)
 				return "S1Minus must be positive.";
 
-			if (mS2Plus + DoubleUtility.Tolerance <= 0)
+			if (mS2Plus <= 0)
 				return "S2Plus must be positive.";
 
-			if (mS2Minus + DoubleUtility.Tolerance <= 0)
+			if (mS2Minus <= 0)
 				return "S2Minus must be positive.";
 
 			if (mShearArea1 + DoubleUtility.Tolerance < 0)
