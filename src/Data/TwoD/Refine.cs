@@ -10,10 +10,10 @@ namespace IXRARIX.Data.TwoD;
 public static class Refine
 {
     /// <summary>
-    /// Offset outlines are generated for every point in the sequence, because Work2 yields each
-    /// input point before its ring points.
+    /// Offset outlines are generated for every point in the sequence, because Work yields each
+    /// input point before its outline points.
     /// </summary>
-    public static IEnumerable<IPoint3D> Work(IEnumerable<IRefine> points) => points.SelectMany(Work2);
+    public static IEnumerable<IPoint3D> Work(IEnumerable<IRefine> points) => points.SelectMany(Work);
 
     // Two-point linear interpolation between the element lengths over the offset distance.
     internal static double LinearInterpolate(double x, MeshRefinement refinement)
@@ -45,10 +45,10 @@ public static class Refine
     /// <summary>
     /// Rings are generated for every point; this is the concentric counterpart of Work.
     /// </summary>
-    public static IEnumerable<IPoint3D> Work2(IEnumerable<IRefine> points) => points.SelectMany(Work);
+    public static IEnumerable<IPoint3D> Work2(IEnumerable<IRefine> points) => points.SelectMany(Work2);
 
     private static double ConcentricInterpolation(double x, MeshRefinement refinement, ref (double rc, double ro) a)
-        => x < a.rc ? refinement.ElementLength1 : IXRARIX.Core.Utility.DoubleUtility.LinearInterpolateY3(x - a.rc, refinement.ElementLength1, a.ro, refinement.ElementLength2, x);
+        => x < a.rc ? refinement.ElementLength1 : IXRARIX.Core.Utility.DoubleUtility.LinearInterpolateY3(a.rc, refinement.ElementLength1, a.ro, refinement.ElementLength2, x);
 
     internal static IEnumerable<IPoint3D> Work2(IRefine pt)
     {
