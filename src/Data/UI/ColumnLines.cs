@@ -178,10 +178,9 @@ namespace IXRARIX.Data.UI
 
 		void CreateBoxNames()
 		{
-			// Sorting orders lines by X, then Y, and HorizontalLine/VerticalLine count through
-			// this order. Horizontal lines share a start X, so among them Y decides, and bay names
-			// follow that order.
-			gridLines.Sort((x, y) => x.X < y.X ? -1 : (x.X > y.X ? 1 : (x.Y < y.Y ? -1 : 1)));
+			// Sorting orders horizontal lines by Y and vertical lines by X, and
+			// HorizontalLine/VerticalLine count through this order, so bay names follow it.
+			gridLines.Sort((x, y) => x.Direction != y.Direction ? x.Direction.CompareTo(y.Direction) : (x.Direction == ColumnLineXY.ETGridLineXYDir.X ? x.Y.CompareTo(y.Y) : x.X.CompareTo(y.X)));
 
 			List<Tuple<string, IPolygon3D>> names = new List<Tuple<string, IPolygon3D>>();
 			// Bays run between consecutive lines in each direction; n lines give n - 1 bays, and
@@ -438,8 +437,8 @@ namespace IXRARIX.Data.UI
 			mGridPoints = new List<IPoint3D>();
 			closeTolerance = 1;
 			PrivateProjectSetID(99999);
-			// Shares the same list with the source object, not a copy.
-			gridLines = copy.gridLines;
+			// Takes its own copy of the source object's list.
+			gridLines = new List<ColumnLineXY>(copy.gridLines);
 			selectedGridLine = copy.SelectedGridLine;
 			boundingBox = copy.boundingBox;
 			bGridVisible = copy.bGridVisible;
@@ -524,6 +523,7 @@ namespace IXRARIX.Data.UI
 					if (gridLines[i] == selectedGridLine)
 					{
 						gridLines.RemoveAt(i);
+						selectedGridLine = null;
 
 						ResetGridData();
 						return;
@@ -807,10 +807,10 @@ namespace IXRARIX.Data.UI
 							label = "";
 							count++;
 							int c = count % 26;
-							// Letter repeats grow with the line index, not the counter: lines 0 to
-							// 25 get one letter, 26 to 51 get two of the same letter, so 26 lines
-							// give A..Z and the 27th gives AA, then BB.
-							for (int b = (a / 26) + 1; b > 0; b--)
+							// Letter repeats grow with the counter: counts 0 to 25 give one
+							// letter, 26 to 51 give two of the same letter, so 26 lines give A..Z
+							// and the 27th gives AA, then BB.
+							for (int b = (count / 26) + 1; b > 0; b--)
 							{
 								label += ("ABCDEFGHIJKLMNOPQRSTUVWXYZ")[c];
 							}
@@ -966,16 +966,16 @@ namespace IXRARIX.Data.UI
 			}
 
 			/// <summary>
-			/// Sets the size to the given values rather than adding them, keeping the centre fixed.
-			/// Callers pass width * inflationAmount, so with 0.25 a 100 by 40 box becomes 25 by 10
+			/// Grows the box by the given values on each side, keeping the centre fixed.
+			/// Callers pass width * inflationAmount, so with 0.25 a 100 by 40 box becomes 150 by 60
 			/// around the same centre.
 			/// </summary>
 			public void Inflate(float x, float y)
 			{
 				double cx = X + Width / 2;
 				double cy = Y + Height / 2;
-				Width = x;
-				Height = y;
+				Width += 2 * (double)x;
+				Height += 2 * (double)y;
 				X = cx - Width / 2;
 				Y = cy - Height / 2;
 			}
