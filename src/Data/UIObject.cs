@@ -472,8 +472,8 @@ namespace IXRARIX.Data
         string ReportDisplayValue( IXRARIXPropertyInfo property )
         {
             // Uses the raw value's ToString, so units, number formats and yes/no text are not
-            // applied. A null value throws here.
-            return property.GetValue().ToString();
+            // applied. A null value is shown as an empty string.
+            return property.GetValue()?.ToString() ?? string.Empty;
         }
         #endregion
 
