@@ -140,7 +140,7 @@ namespace IXRARIX.Design.Members.Aluminum {
         case AluminumShape.ShapeType.Pipe:
           return shape.Iy;
         case AluminumShape.ShapeType.RectangularTube:
-          return 2 * shape.Tf * Math.Pow( shape.Depth - 2 * shape.Tw, 3 ) / 12;
+          return 2 * shape.Tf * Math.Pow( shape.Width - 2 * shape.Tw, 3 ) / 12;
         default: return 0.0;
       }
     }
