@@ -257,8 +257,8 @@ namespace IXRARIX.Design.Members.Aluminum {
         case AluminumShape.MemberAndStressType.BendingCurved_Compression: // AA6.4.5.2.4
           // Both sides take the difference between the bending-curved and axial-curved B and D
           // lines. If those D values come out equal, this divides by zero.
-          return ( CalcBucklingBNormal( type, Fcy, Fsy ) - CalcBucklingBNormal( AluminumShape.MemberAndStressType.AxialCurved_Compression, Fcy, Fsy ) )
-               / ( CalcBucklingDNormal( type, E, Fcy, Fsy ) - CalcBucklingDNormal( AluminumShape.MemberAndStressType.AxialCurved_Compression, E, Fcy, Fsy ) );
+          return System.Math.Pow( ( CalcBucklingBNormal( type, Fcy, Fsy ) - CalcBucklingBNormal( AluminumShape.MemberAndStressType.AxialCurved_Compression, Fcy, Fsy ) )
+               / ( CalcBucklingDNormal( type, E, Fcy, Fsy ) - CalcBucklingDNormal( AluminumShape.MemberAndStressType.AxialCurved_Compression, E, Fcy, Fsy ) ), 2 );
 
         default:
           throw new IXRARIXException( "Add new AluminumShape.MemberAndStressType?" );
@@ -277,8 +277,8 @@ namespace IXRARIX.Design.Members.Aluminum {
         case AluminumShape.MemberAndStressType.AxialCurved_Compression:
           return Ct( shape );
         case AluminumShape.MemberAndStressType.BendingCurved_Compression:
-          return ( CalcBucklingBHeat( type, Fcy, Fsy ) - CalcBucklingBHeat( AluminumShape.MemberAndStressType.AxialCurved_Compression, Fcy, Fsy ) )
-               / ( CalcBucklingDHeat( type, E, Fcy, Fsy ) - CalcBucklingDHeat( AluminumShape.MemberAndStressType.AxialCurved_Compression, E, Fcy, Fsy ) );
+          return System.Math.Pow( ( CalcBucklingBHeat( type, Fcy, Fsy ) - CalcBucklingBHeat( AluminumShape.MemberAndStressType.AxialCurved_Compression, Fcy, Fsy ) )
+               / ( CalcBucklingDHeat( type, E, Fcy, Fsy ) - CalcBucklingDHeat( AluminumShape.MemberAndStressType.AxialCurved_Compression, E, Fcy, Fsy ) ), 2 );
 
         default:
           throw new IXRARIXException( "Add new AluminumShape.MemberAndStressType?" );
