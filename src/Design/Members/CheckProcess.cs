@@ -346,7 +346,7 @@ namespace IXRARIX.Design.Members {
         /// </summary>
         protected IEnumerable<CheckPoint> WeakBendingCheckLocations() {
             return MoreLinq.Enumerate(new[] { ExtremeMethod.Maximum, ExtremeMethod.Minimum })
-                              .SelectMany(method => Bracing.Bays(BraceLocation.Strong)
+                              .SelectMany(method => Bracing.Bays_AnyWeak()
                                                            .SelectMany(bay => BayLocations(bay,
                                                                                            MemberForce.My,
                                                                                            method)));
