@@ -780,7 +780,7 @@ namespace IXRARIX.Design.Members.Concrete
 			var m = DoubleUtility.IsZero(m2) ? 1e30 : Math.Abs(m1/m2); // capped at 40
 			// Non-sway k is 34 − 12·(M1/M2), capped at 40. Sway uses 22.
 			var k = isSideSway ? 22 : Math.Min(34 - 12 * m, 40); // If ratio < 200, then m is negative (negative curvature in beam) which raises k above 34, alternately, M2,min will be applied for positive curvature beams.
-			return (kl)/(c * k) > r;
+			return k <= 0 || (kl)/(c * k) > r;
 		}
 
 		#region General Notes & Min/Max
