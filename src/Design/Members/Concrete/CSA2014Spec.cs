@@ -708,7 +708,7 @@ namespace IXRARIX.Design.Members.Concrete {
 			var dv = ShearD(section, ConcreteBeamFitGuide.TensionOnBottom(section, mu));
 			// The maximum spacing is halved when the factored shear exceeds 0.125·λ·ϕc·f'c·bw·dv,
 			// or when torsion applies.
-			var doubleSpacingCoefficient = vu > TransverseShearLimit(section.Concrete, bw, dv) || AboveTorsionThreshold(section, fx, tu) ? 0.5 : 1;
+			var doubleSpacingCoefficient = Abs(vu) > TransverseShearLimit(section.Concrete, bw, dv) || AboveTorsionThreshold(section, fx, tu) ? 0.5 : 1;
 			// The maximum spacing is min(0.7·dv, 600 mm). For dv = 500 mm this gives 350 mm, or
 			// 175 mm when halved.
 			var maxSpacing = Math.Min(0.7 * dv, MetricUtility.ToInches(600.0)) * doubleSpacingCoefficient;
@@ -902,7 +902,7 @@ namespace IXRARIX.Design.Members.Concrete {
 			//11.3.8
 			var depth = section.Reinforcement.IsRectanglePattern() ? ShearD(BeamFromColumn(section, shearSet.IsWeakShear), shearSet.Mu) : RoundShearDepth(section.Depth);
 			var effWebWidth = EffectiveWebWidth(section, shearSet);
-			var doubleSpacingCoefficient = shearSet.Vu > TransverseShearLimit(section.Concrete, effWebWidth, depth) ? 0.5 : 1;
+			var doubleSpacingCoefficient = Abs(shearSet.Vu) > TransverseShearLimit(section.Concrete, effWebWidth, depth) ? 0.5 : 1;
 			var spacing = section.Reinforcement.ConfinementSpacing;
 			var maxSpacing = Math.Min(0.7 * depth, MetricUtility.ToInches(600.0)) * doubleSpacingCoefficient;
 			return new CheckUnity(spacing > maxSpacing ? 10 : 0, "11.3.8").WithDetail("s,act", spacing, ETUnit.LENGTH_SMALL_UNIT).WithDetail("s,max", maxSpacing, ETUnit.LENGTH_SMALL_UNIT);
