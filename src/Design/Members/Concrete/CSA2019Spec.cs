@@ -951,7 +951,7 @@ namespace IXRARIX.Design.Members.Concrete
             double dv = EffectiveShearDepth(section, mu);
             // Spacing limits are halved under high shear (over 0.125 λ ϕc f'c bw dv) or
             // above-threshold torsion.
-            double torsionSpacingReduction = vu > TransverseShearLimit(section.Concrete, bw, dv) || AboveTorsionThreshold(section, fx, tu) ? 0.5 : 1.0;
+            double torsionSpacingReduction = Math.Abs(vu) > TransverseShearLimit(section.Concrete, bw, dv) || AboveTorsionThreshold(section, fx, tu) ? 0.5 : 1.0;
             // Example: dv = 30 in gives min(21, 23.6) = 21 in, and 10.5 in when halved.
             double maxHoopSpacing = Math.Min(0.7 * dv, 600.0.ToInches()) * torsionSpacingReduction;
 
@@ -1196,7 +1196,7 @@ namespace IXRARIX.Design.Members.Concrete
             }
             double dv = effectiveShearDepth();
             double bw = EffectiveWebWidth(section, shearSet);
-            double factor = shearSet.Vu > TransverseShearLimit(section.Concrete, bw, dv) ? 0.5 : 1.0;
+            double factor = Math.Abs(shearSet.Vu) > TransverseShearLimit(section.Concrete, bw, dv) ? 0.5 : 1.0;
             double maxHoopSpacing = factor * Math.Min(0.7 * dv, 600.0.ToInches());
 
             return new CheckUnity(section.Reinforcement.ConfinementSpacing > maxHoopSpacing ? 10.0 : 0.0, "11.3.8")
