@@ -357,6 +357,11 @@ namespace IXRARIX.Design.Members.Concrete
 
         private IEnumerable<CheckResult> CheckTorsion()
         {
+            if (mIgnoreShearAndTorsion)
+            {
+                return Enumerable.Empty<CheckResult>();
+            }
+
             var demands = DemandSearch.CheckPoints(DesiredResults, XStart, XEnd);
             var points = demands.Where(AboveTorsionThreshold);
             return points.Select(CheckTorsionHere);
