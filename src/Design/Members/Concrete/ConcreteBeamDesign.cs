@@ -73,6 +73,7 @@ namespace IXRARIX.Design.Members.Concrete
                         BeamReinforcement.Empty
                         .With(BeamBarLocation.TopContinuous, bendingTop.BarCount(BeamBarLocation.TopContinuous), bendingTop.BarSize(BeamBarLocation.TopContinuous))
                         .With(BeamBarLocation.BottomContinuous, bendingBottom.BarCount(BeamBarLocation.BottomContinuous), bendingBottom.BarSize(BeamBarLocation.BottomContinuous))
+                        .With(parameters.Reinforcement.Fy)
                         );
                         ShearReinforcement shear = DesignShear(member, parameters, cancel, beam.Height);
                         if (shear != null)
@@ -153,11 +154,11 @@ namespace IXRARIX.Design.Members.Concrete
 
         /// <summary>
         /// This is the number of bars that fit in one row after side cover. Each bar takes its
-        /// diameter plus 1 of spacing, and the result is rounded up. For a width of 12, side cover
-        /// of 1.5 and diameter 0.5, that is ceil(10/1.5) = 7.
+        /// diameter plus 1 of spacing, and the result is rounded down. For a width of 12, side cover
+        /// of 1.5 and diameter 0.5, that is floor(10/1.5) = 6.
         /// </summary>
         private static int RowLimit(RebarSize size, double width, double sideCover) =>
-            (int)System.Math.Ceiling((width - 2 * sideCover + 1) / (Rebar.RebarDiameter(size) + 1));
+            (int)System.Math.Floor((width - 2 * sideCover + 1) / (Rebar.RebarDiameter(size) + 1));
 
         private static ShearReinforcement DesignShear(
             DesignMember member, ConcreteBeamParameters parameters, CancellationToken cancel, double height)
