@@ -196,8 +196,21 @@ namespace IXRARIX.Design.Members.Concrete
             this.Height = height;
             this.Width = width;
             this.EffectiveWidth = effectiveWidth;
-            // FlangeWidth is never set here, so a clone has a FlangeWidth of zero.
+            // FlangeWidth is never set here; the overload below sets it for a clone.
             this.SlabThickness = slabThickness;
+        }
+
+        /// <summary>
+        /// Only for use by the clone function; also carries the flange width.
+        /// </summary>
+        private ConcreteBeamSection([NotNull] Concrete concrete, [NotNull] IEnumerable<RebarSet> topBars, 
+            [NotNull] IEnumerable<RebarSet> bottomBars, [NotNull] RebarSet sideBars, double mainFy, [NotNull] ConcreteBeamCover cover, [NotNull] 
+            Stirrup stirrup, double? stirrupSpacing, bool hasStirrupsAnywhere, [NotNull] ConcreteBeamType type, 
+            double height, double width, double effectiveWidth, double slabThickness, double flangeWidth)
+            : this(concrete, topBars, bottomBars, sideBars, mainFy, cover, stirrup, stirrupSpacing, 
+                hasStirrupsAnywhere, type, height, width, effectiveWidth, slabThickness)
+        {
+            this.FlangeWidth = flangeWidth;
         }
 
         public Concrete Concrete { get; }
@@ -272,7 +285,7 @@ namespace IXRARIX.Design.Members.Concrete
             Debugging.AssertCondition(this.Type != ConcreteBeamType.Rectangle, "why set an effective flange width on a rectangle?");
             return new ConcreteBeamSection(this.Concrete, this.TopBars, this.BottomBars, this.SideBars, 
                 this.Fy, this.Cover, this.Stirrup, this.StirrupSpacing, this.HasStirrupsAnywhere, this.Type, 
-                this.Height, this.Width, effectiveWidth, this.SlabThickness);
+                this.Height, this.Width, effectiveWidth, this.SlabThickness, this.FlangeWidth);
         }
 
         private static RebarSize MaxBarSize(IEnumerable<RebarSet> barSet)
