@@ -329,14 +329,14 @@ namespace IXRARIX.Design.Members.Concrete {
                 return false;
             // This compares the load ratio P/M with the ratio at the diagram's compression point.
             // For example, pu = 500 and mu = 100 give 5. PhiPn = 2000 and PhiMn = 200 give 10.
-            // Since 5 is not above 10, this is not reported as tension.
+            // Since 5 is below 10, this is reported as tension.
             var e_k = pu/mu;
             var pt_pure = capacity.Points[capacity.CompressionPoint];
             // The division on the next line relies on PhiMn being positive at the compression
             // point.
             Debugging.AssertCondition(pt_pure.PhiMn > 0, "Interaction diagram should have PhiMn capacity greater than zero.");
             var e_kb = pt_pure.PhiPn/pt_pure.PhiMn;
-            return e_k > e_kb;
+            return e_k < e_kb;
         }
 
         #endregion
