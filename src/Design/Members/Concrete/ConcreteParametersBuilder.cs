@@ -15,7 +15,7 @@ namespace IXRARIX.Design.Members.Concrete
     {
         /// <summary>
         /// Beam defaults start at three #4 bars top and bottom and open #3 stirrups, then are
-        /// converted to the unit system the criteria ask for. The metric flag itself stays false.
+        /// converted to the unit system the criteria ask for. The metric flag follows the criteria.
         /// </summary>
         public ConcreteParametersBuilder(DesignParameterCriteria criteria, bool isColumn)
         {
@@ -24,21 +24,20 @@ namespace IXRARIX.Design.Members.Concrete
             mIsColumn = isColumn;
             mIncrementDepth = 1;
             mIncrementWidth = 1;
-            mUseMetricBars = false;
+            mUseMetricBars = criteria.UseMetricRebar;
 
             mBeamSpacing = 12;
             mBeamSymmetricStirrups = true;
             mBeamCover = ConcreteBeamCover.GetPreferred();
 
-            // This object converts to metric when criteria.UseMetricRebar is set, while
-            // mUseMetricBars is left false, so the bars and the flag can disagree until
-            // UseMetricBars is set.
+            // This object converts to metric when criteria.UseMetricRebar is set, as do the
+            // stirrups and column bars, so the bars match mUseMetricBars.
             mBeamReinforcement = BeamReinforcement.Empty.With(DefaultRebarFy.DoubleValue)
                               .With(BeamBarLocation.TopContinuous, 3, RebarSize.REBAR_4)
                               .With(BeamBarLocation.BottomContinuous, 3, RebarSize.REBAR_4)
                               .ToggleUSorMetric(criteria.UseMetricRebar);
             mBeamShearReinforcement = ShearReinforcement.Empty.WithStirrup(Stirrup.Default.WithSize(RebarSize.REBAR_3).WithFy(DefaultStirrupFy.DoubleValue)
-                                                                                        .WithClosed(false));
+                                                                                        .WithClosed(false)).ToggleUSorMetric(criteria.UseMetricRebar);
 
             mFramingSizeAtStart = 0.0;
             mFramingSizeAtEnd = 0.0;
@@ -55,6 +54,8 @@ namespace IXRARIX.Design.Members.Concrete
             // The round default is used for every new builder; InitializeColumnRebar replaces it
             // once the section shape is known.
             mColumnReinforcement = IXRARIX.Design.Members.Concrete.Column.RoundPattern.SixNumberFours;
+            if (criteria.UseMetricRebar)
+                mColumnReinforcement = mColumnReinforcement.ToMetric();
 
         }
 
@@ -357,14 +358,16 @@ namespace IXRARIX.Design.Members.Concrete
         }
         /// <summary>
         /// Circular sections get six #4 bars in a round pattern, and every other section gets four
-        /// #6 bars in a rectangular pattern. This replaces any existing column layout, and throws
-        /// if the builder is frozen.
+        /// #6 bars in a rectangular pattern, converted to metric when metric bars are used. This
+        /// replaces any existing column layout, and throws if the builder is frozen.
         /// </summary>
         public void InitializeColumnRebar(ISection section)
         {
             CheckFreeze();
             mColumnReinforcement = section is ICircle ?     IXRARIX.Design.Members.Concrete.Column.RoundPattern.SixNumberFours : 
                                                             IXRARIX.Design.Members.Concrete.Column.RectangularPattern.FourNumberSixes;     
+            if (mUseMetricBars)
+                mColumnReinforcement = mColumnReinforcement.ToMetric();
         }
 
         // __ Vars _____________________________________________________________________________
