@@ -340,7 +340,7 @@ namespace IXRARIX.Design.Members.Concrete
 			// Switch on enum and return the corresponding values
 			switch (find)
 			{
-				case ETFindRebar.EVEN_ONLY: nBars = 0; increment = 2; break;
+				case ETFindRebar.EVEN_ONLY: nBars = 2; increment = 2; break;
 				case ETFindRebar.TWO_MINIMUM: nBars = 2; increment = 1; break;
 				case ETFindRebar.NO_MINIMUM: nBars = 0; increment = 1; break;
 				case ETFindRebar.FOUR_MINIMUM_ADD_BY_TWO: nBars = 4; increment = 2; break;
