@@ -15,8 +15,8 @@ namespace IXRARIX.Design.Members.KFactors
         private readonly bool mIsWeak;
 
         /// <summary>
-        /// This is the state the wrapper started from. Each setter builds Template from this value,
-        /// never from the current Template.
+        /// This is the state the wrapper started from. Each setter builds Template from the current
+        /// Template, and HasChange compares against this value.
         /// </summary>
         private KParameters mOriginal;
 
@@ -63,12 +63,11 @@ namespace IXRARIX.Design.Members.KFactors
         [BooleanText("Yes", "No")]
         public bool ManualK
         {
-            // The getters read mOriginal, not Template, so an edit does not show up here until
-            // ResetTemplate is called with the edited value.
-            get { return mOriginal.HasOverride; }
-            // Each setter starts again from mOriginal, so setting one property drops any earlier
-            // edit made through another property.
-            set { Template = mOriginal.WithOverride(value); }
+            // The getters read Template, so an edit shows up here straight away.
+            get { return Template.HasOverride; }
+            // Each setter starts from the current Template, so earlier edits made through another
+            // property are kept.
+            set { Template = Template.WithOverride(value); }
         }
 
         /// <summary>
@@ -79,8 +78,8 @@ namespace IXRARIX.Design.Members.KFactors
         public double K
         {
             // When no override is set, the value 1.0 is shown.
-            get { return mOriginal.Override ?? 1.0; }
-            set { Template = mOriginal.WithOverride(value); }
+            get { return Template.Override ?? 1.0; }
+            set { Template = Template.WithOverride(value); }
         }
 
         /// <summary>
@@ -91,8 +90,8 @@ namespace IXRARIX.Design.Members.KFactors
         [Description("Choose yes if the member is part of sway frame in the specified direction.\r\nChoose no if it is part of a braced frame in this plane.")]
         public bool IsSideSway
         {
-            get { return mOriginal.IsSideSway; }
-            set { Template = mOriginal.WithSway(value); }
+            get { return Template.IsSideSway; }
+            set { Template = Template.WithSway(value); }
         }
 
         /// <inheritdoc />
@@ -129,7 +128,7 @@ namespace IXRARIX.Design.Members.KFactors
         public override bool Visible(string propertyName, string categoryName)
         {
             // K and IsSideSway are shown one at a time. The manual value appears only with an
-            // override, and the sway choice appears only without one, both going by the original
+            // override, and the sway choice appears only without one, both going by the current
             // state.
             if (propertyName == nameof(K)) return ManualK;
             if (propertyName == nameof(IsSideSway)) return !ManualK;
