@@ -780,7 +780,7 @@ namespace IXRARIX.Design.Members.Steel
 				}
 
 				//If we didn't find a range for the zero, we have a problem
-				if (FeGuess >= upperLimit)
+				if (closeHigher <= closeLower)
 				{
 					return new SpecCapacity("Cannot solve the cubic equation E4-6", ETUnit.STRESS_UNIT, "E4-6");
 				}
