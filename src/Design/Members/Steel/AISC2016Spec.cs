@@ -540,7 +540,7 @@ public class AISC2016Spec : ISteelSpec
 
             // When no sign change is found up to 99999, the result is an error capacity, not a
             // number.
-            if (num >= 100000)
+            if (upBound <= 0)
             {
                 return new SpecCapacity("Cannot solve the cubic equation E4-6", ETUnit.STRESS_UNIT, "E4-4"); // don't have over and under boundaries
             }
