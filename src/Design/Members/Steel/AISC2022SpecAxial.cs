@@ -247,12 +247,14 @@ namespace IXRARIX.Design.Members.Steel
 					.WithDetail(Fe(fey, "y"))
 					.WithDetail(Fe(fez, "z"));
 
-				// The smaller root of the two-term interaction. An infinite term is passed
-				// straight through so that inf/inf does not produce NaN.
+				// The smaller root of the two-term interaction. An infinite term gives the other
+				// term as the limit so that inf/inf does not produce NaN.
 				double FlexuralTorsional(double y, double z)
 				{
-					if (IsInfinity(y) || IsInfinity(z))
-						return Infinity;
+					if (IsInfinity(y))
+						return z;
+					if (IsInfinity(z))
+						return y;
 
 					double H = shape.Shape.H.Value;
 					return (y + z) / (2 * H) * (1 - Math.Sqrt(1 - 4 * y * z * H / Math.Pow(y + z, 2)));
@@ -299,7 +301,7 @@ namespace IXRARIX.Design.Members.Steel
 				}
 
 				// No sign change below 100000 returns an error capacity, not a value.
-				if (guess >= 100000)
+				if (high <= 0)
 					return new SpecCapacity("Cannot solve the cubic equation E4-6", ETUnit.STRESS_UNIT, "E4-4");
 
 				while (high - low > 0.001)
