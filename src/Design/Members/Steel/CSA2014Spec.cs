@@ -749,7 +749,7 @@ namespace IXRARIX.Design.Members.Steel
 						return new SpecCapacity(Seus * shape.Fy, Units.ETUnit.MOMENT_UNIT, "13.5c,iii")
 							.WithDetail("Se", Units.ETUnit.SECTION_MODULUS_UNIT, Seus);
 					case SteelShape.ShapeType.IShape:
-						newShape.Width = lower * shape.Tf;
+						newShape.Width = 2.0 * lower * shape.Tf;
 						if (!newShape.HasValidDimensions)
 							goto case SteelShape.ShapeType.Pipe;
 						Shapes.I_IShape ishape = newShape as Shapes.I_IShape;
@@ -759,7 +759,7 @@ namespace IXRARIX.Design.Members.Steel
 						return new SpecCapacity(Seui * shape.Fy, Units.ETUnit.MOMENT_UNIT, "13.5c,iii")
 							.WithDetail("Se", Units.ETUnit.SECTION_MODULUS_UNIT, Seui);
 					case SteelShape.ShapeType.Tee:
-						newShape.Width = lower * shape.Tf;
+						newShape.Width = 2.0 * lower * shape.Tf;
 						if (!newShape.HasValidDimensions)
 							goto case SteelShape.ShapeType.Pipe;
 						Shapes.ITee tshape = newShape as Shapes.ITee;
@@ -973,9 +973,9 @@ namespace IXRARIX.Design.Members.Steel
 				double sqrtFy = Math.Sqrt(metricFy);
 				// The three ranges of h/w give yield, inelastic and elastic web shear; the last
 				// two formulas are in MPa and are converted to ksi.
-				if (h <= 1014 * sqrtFy)
+				if (h <= 1014 / sqrtFy)
 					return 0.66 * shape.Fy;
-				if (h <= 1435 * sqrtFy)
+				if (h <= 1435 / sqrtFy)
 					return Units.Support.MetricUtility.ToKSI(670 * sqrtFy / h);
 				else
 					return Units.Support.MetricUtility.ToKSI(961200 / Math.Pow(h, 2.0));
