@@ -685,7 +685,7 @@ namespace IXRARIX.Design.Members.Steel
                             Debugging.AssertCondition(strongMfOverS.HasValue && weakMfOverS.HasValue, "Must define Mf/S for biaxial bending web slenderness");
                             // When the weak-axis Mf/S exceeds 90% of the strong-axis value, the
                             // lower 525/sqrt(Fy) Class 2 web limit applies.
-                            return (weakMfOverS > 0.9 * strongMfOverS)
+                            return (Math.Abs(weakMfOverS.Value) > 0.9 * Math.Abs(strongMfOverS.Value))
                                 ? withinLimit(525 / root, 1900 * (1 - 0.65 * Cf_Cy.Value) / root)
                                 : withinLimit(1700 * (1 - 0.61 * Cf_Cy.Value) / root, 1900 * (1 - 0.65 * Cf_Cy.Value) / root);
                         }
@@ -916,10 +916,9 @@ namespace IXRARIX.Design.Members.Steel
                     }
                 }
 
-                // After a full scan without a sign change, increment ends at kMaxStep - 1, so this
-                // test cannot pass and the midpoint of the untouched bounds (0 and 0) is returned
-                // instead.
-                if (increment >= kMaxStep)
+                // After a full scan without a sign change, the bounds are untouched (0 and 0), so
+                // the cubic is reported as unsolvable.
+                if (Fyupper <= FyLower)
                     return finishAsymmetricFe("Cannot solve the cubic equation 13.3.1.1.c.", Fex, Fey, Fez);
 
                 // Bisection keeps Fy1 as the cubic value at the lower bound so each sign test
@@ -1520,11 +1519,11 @@ namespace IXRARIX.Design.Members.Steel
 
                 double Fs;
                 double root = Math.Sqrt(Core.Units.Support.MetricUtility.ToMPa(shape.Fy));
-                // The 1014 and 1435 limits multiply sqrt(Fy) and do not divide it, which differs
-                // from the other limits in this file.
-                if (ratio <= 1014 * root)
+                // The 1014 and 1435 limits divide by sqrt(Fy), as the other limits in this file
+                // do.
+                if (ratio <= 1014 / root)
                     Fs = 0.66 * shape.Fy;
-                else if (ratio <= 1435 * root)
+                else if (ratio <= 1435 / root)
                     Fs = Core.Units.Support.MetricUtility.ToKSI((670 * root) / ratio);
                 else
                     Fs = Core.Units.Support.MetricUtility.ToKSI(961200 / Math.Pow(ratio, 2));
