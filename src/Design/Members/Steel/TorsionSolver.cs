@@ -210,7 +210,7 @@ namespace IXRARIX.Design.Members.Steel
         /// <summary>
         /// This is a classical RK4 for phi''' = rhs - a*phi', applied to the states phi, phi', and
         /// phi''. The midpoint load is taken as the average of the neighbouring samples. The slope
-        /// terms are unscaled, with h applied only in the final update.
+        /// terms are unscaled, with h applied to the stage states and to the final update.
         /// </summary>
         private static void RungeK(double[] phi, double[] phi1, double[] phi2, double[] phi3, double[] rhs, double a, double h)
         {
@@ -226,16 +226,16 @@ namespace IXRARIX.Design.Members.Steel
                 w1 = phi2[i-2];
                 v1 = rhs[i-2] - a*phi1[i-2];
 
-                t2 = phi1[i-2]+0.5*w1;
-                w2 = phi2[i-2]+0.5*v1;
+                t2 = phi1[i-2]+0.5*h*w1;
+                w2 = phi2[i-2]+0.5*h*v1;
                 v2 = 0.5*(rhs[i-2]+rhs[i-1]) - a*t2;
 
-                t3 = phi1[i-2]+0.5*w2;
-                w3 = phi2[i-2]+0.5*v2;
+                t3 = phi1[i-2]+0.5*h*w2;
+                w3 = phi2[i-2]+0.5*h*v2;
                 v3 = 0.5*(rhs[i-2]+rhs[i-1]) - a*t3;
 
-                t4 = phi1[i-2]+w3;
-                w4 = phi2[i-2]+v3;
+                t4 = phi1[i-2]+h*w3;
+                w4 = phi2[i-2]+h*v3;
                 v4 = rhs[i-1] - a*t4;
 
                 phi[i-1] = phi[i-2]+h*(t1+2.0*t2+2.0*t3+t4)/6.0;
