@@ -42,9 +42,9 @@ namespace IXRARIX.Design.Members
 
 			var initial = SearchParametersFactory.Initial(section, material, constraints);
 
-			// When the chosen type disagrees with the factory's preferred kind for this section,
-			// the type is switched to match that preference, overriding the type of current.
-			if (IsDatabase() != initial is DatabaseSearchParameters)
+			// With no current parameters, when the default type disagrees with the factory's preferred
+			// kind for this section, the type is switched to match that preference.
+			if (current == null && IsDatabase() != initial is DatabaseSearchParameters)
 			{
 				SearchType = IsDatabase() ? "Parametric" : "Database";
 			}
