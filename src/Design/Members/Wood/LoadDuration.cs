@@ -18,8 +18,8 @@ namespace IXRARIX.Design.Members.Wood
 
 			public Term(double factor, LoadSource source)
 			{
-				// A negative load factor is rejected; zero is allowed, so a term with factor 0
-				// still counts toward the duration.
+				// A negative load factor is rejected; zero is allowed, and a term with factor 0
+				// is treated as permanent when finding the duration.
 				if (factor < 0) { throw new ArgumentOutOfRangeException(nameof(factor)); }
 				Factor = factor;
 				Source = source;
@@ -48,7 +48,7 @@ namespace IXRARIX.Design.Members.Wood
 			// Enum order runs from shortest to longest, so the smallest value is the shortest load
 			// in the combination. For example, dead plus snow plus wind gives TenMinutes and Cd
 			// 1.6. Reordering the enum would change every result.
-			return equation.Select(term => GetDuration(term.Source)).MinBy(duration => (int)duration);
+			return equation.Select(term => TermDuration(term)).MinBy(duration => (int)duration);
 		}
 
 		private static double CdTable(Duration duration)
@@ -91,7 +91,7 @@ namespace IXRARIX.Design.Members.Wood
 
 		private static bool AllPermanent(IEnumerable<Term> equation)
 		{
-			return equation.Select(t => GetDuration(t.Source))
+			return equation.Select(t => TermDuration(t))
 					.All(duration => duration == Duration.Permanent);
 		}
 				
@@ -101,7 +101,7 @@ namespace IXRARIX.Design.Members.Wood
 			// shorter duration. For example, 1.2D + 1.6L + 0.5S picks L and gives TenYears, so
 			// lambda is 0.8.
 			return equation
-				.Where(t => GetDuration(t.Source) != Duration.Permanent)
+				.Where(t => TermDuration(t) != Duration.Permanent)
 				.OrderByDescending(t => t.Factor)
 				.ThenBy(t => (int)GetDuration(t.Source))
 				.Select(term => term.Source)
@@ -175,6 +175,11 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			if (lc == null) { throw new ArgumentNullException(nameof(lc)); }
 			return new Term(lc.Factor, lc.Source);
+		}
+
+		private static Duration TermDuration(Term term)
+		{
+			return term.Factor == 0 ? Duration.Permanent : GetDuration(term.Source);
 		}
 
 		private static Duration GetDuration(LoadSource source)
