@@ -140,7 +140,7 @@ namespace IXRARIX.Design.Members.Wood
 		public CheckUnity CheckTension(WoodShape shape, WoodParameters woodParams, double Fx, double CD)
 		{
 			NDS2018Spec.AdjustedStress fprime = this.AllowableTensionStress(shape, woodParams, CD);
-			return new CheckUnity(Fx / shape.Area, fprime.Stress, ETUnit.STRESS_UNIT, "3.8.1").WithDetails(fprime.Details).WithDetail("Fx", Fx, ETUnit.FORCE_UNIT);
+			return new CheckUnity(Fx / this.CalculateAxialArea(shape, woodParams), fprime.Stress, ETUnit.STRESS_UNIT, "3.8.1").WithDetails(fprime.Details).WithDetail("Fx", Fx, ETUnit.FORCE_UNIT);
 		}
 		public CheckUnity CheckCompression(WoodShape shape, WoodParameters woodParams, double Fx, double CD, double KLz, double KLy)
 		{
