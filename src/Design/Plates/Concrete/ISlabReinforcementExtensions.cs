@@ -30,7 +30,8 @@ namespace IXRARIX.Design.Plates.Concrete
 							.WithTopMat( oneMat.Mat )
 							.WithBottomMat( oneMat.Mat.WithYOnTop() )
 							.WithTopCover( 0.5 )
-							.WithBottomCover( 0.5 );
+							.WithBottomCover( 0.5 )
+							.WithFy( oneMat.Fy );
 
 						return newReinf;
 					}
