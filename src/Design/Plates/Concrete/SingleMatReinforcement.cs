@@ -112,13 +112,13 @@ namespace IXRARIX.Design.Plates.Concrete
 		}
 
 		/// <summary>
-		/// Puts the mat's mid-depth at half the thickness. The cover is measured to the lower
-		/// layer, so the upper layer's diameter is taken off. Example: thickness 8 with 0.5 bars on
-		/// top gives cover 3.5.
+		/// Puts the mat's mid-depth at half the thickness. Half of each layer's diameter is taken
+		/// off, so the top and bottom covers are equal. Example: thickness 8 with 0.5 bars in both
+		/// directions gives cover 3.5.
 		/// </summary>
 		public SingleMatReinforcement WithCenteredMat(double plateThickness)
 		{
-			double cover = 0.5*plateThickness - (this.Mat.IsXOnTop ? this.Mat.YBars.Diameter : this.Mat.XBars.Diameter);
+			double cover = 0.5*(plateThickness - this.Mat.XBars.Diameter - this.Mat.YBars.Diameter);
 			return this.WithBottomCover(cover);
 		}
 
