@@ -89,9 +89,13 @@ public class AnalysisElementCalculations
 				Polygon3D polygon3D = new Polygon3D(plate.Nodes);
 				IPoint3D centroid = polygon3D.Centroid;
 				bool flag = plate.SetupPlateInterpolation(centroid.X, centroid.Y, centroid.Z, out var pPCs, out var pLocs);
-				// For triangles the interpolated centroid values are added on top of the average,
-				// not substituted for it. When interpolation setup fails, the average stays
+				// For triangles the interpolated centroid values are substituted for the average.
+				// When interpolation setup fails, the average stays
 				// unchanged.
+				if (flag)
+				{
+					Array.Clear(disp, num - 6, 6);
+				}
 				for (int i = 0; i < 3; i++)
 				{
 					if (flag)
@@ -713,11 +717,11 @@ public class AnalysisElementCalculations
 			analysisSpring.AssembleYourDisplacementVector(displacementIndices2, nc.id, v, array6);
 			double num5 = 0.0 - analysisSpring.RecoverStresses(array6);
 			SpringResult springResult = pRC.GetOrAddResult(item);
+			NullCheck(springResult);
+			springResult.SetRawResults(array6, num5);
 			pBR[0] += springResult.Force(GlobalDOF.DX);
 			pBR[1] += springResult.Force(GlobalDOF.DY);
 			pBR[2] += springResult.Force(GlobalDOF.DZ);
-			NullCheck(springResult);
-			springResult.SetRawResults(array6, num5);
 		}
 		// Base shear adds the spring force components read above to the reactions of every nodal
 		// result.
