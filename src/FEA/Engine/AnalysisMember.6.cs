@@ -52,6 +52,14 @@ namespace IXRARIX.FEA.Engine
             switch(direction)
             {
                 case GlobalDOF.DX:
+                    if (!isFullLength)
+                    {
+                        double wA1 = w01 + (w02 - w01) * pos_1 / L;
+                        double wA2 = w01 + (w02 - w01) * pos_2 / L;
+                        w01 = wA1;
+                        w02 = wA2;
+                        L = pos_2 - pos_1;
+                    }
                     // This is the end-J axial reaction for a linear load on a section whose area
                     // varies between w01 and w02.
                     double R = L * (-2 * wy1 * w02 * w02 * Math.Log(w02) + 2 * wy1 * w02 * w02 * Math.Log(w01) +
