@@ -250,11 +250,11 @@ namespace IXRARIX.FEA.Engine
                         }
                         else
                         {
-                            if ((sectionNum - 1) == section1)
+                            if ((sectionNum - 1) == section1 && section1 != section2)
                             {
                                 bending = p1 * (deltaX*(double)sectionNum - x1);
                             }
-                            else if ((sectionNum - 1) == section2)
+                            else if ((sectionNum - 1) == section2 && section1 != section2)
                             {
                                 bending = p1 * (x2 - deltaX*(sectionNum-1));
 
@@ -276,7 +276,7 @@ namespace IXRARIX.FEA.Engine
                     {
                         if (pML.Direction == GlobalDOF.DY || pML.Direction == GlobalDOF.DZ)
                         {
-                            if ((sectionNum - 1) == section1)
+                            if ((sectionNum - 1) == section1 && section1 != section2)
                             {
                                 if (!DoubleUtility.IsZero(x1 - x2))
                                 {
@@ -300,7 +300,7 @@ namespace IXRARIX.FEA.Engine
                                     }
                                 }
                             }
-                            else if ((sectionNum - 1) == section2)
+                            else if ((sectionNum - 1) == section2 && section1 != section2)
                             {
                                 if (!DoubleUtility.IsZero(x1 - x2))
                                 {
@@ -372,7 +372,7 @@ namespace IXRARIX.FEA.Engine
                         }
                         else
                         {
-                        if ((sectionNum - 1) == section1) // first section contains part load
+                        if ((sectionNum - 1) == section1 && section1 != section2) // first section contains part load
                         {
                             if (!DoubleUtility.IsZero(x2 - x1))
                             {
@@ -386,7 +386,7 @@ namespace IXRARIX.FEA.Engine
                             }
                            
                         }
-                        else if ((sectionNum - 1) == section2) // last section contains part load
+                        else if ((sectionNum - 1) == section2 && section1 != section2) // last section contains part load
                         {
                             if (!DoubleUtility.IsZero(x1 - x2))
                             {
@@ -1057,8 +1057,8 @@ namespace IXRARIX.FEA.Engine
                 double u = (1.0 - alpha) * localDisp[0] + alpha * localDisp[6];
                 double v = ck[0] * localDisp[1] + ck[1] * localDisp[5] +
                             ck[2] * localDisp[7] + ck[3] * localDisp[11];
-                double w = ck[0] * localDisp[2] + ck[1] * localDisp[4] +
-                            ck[2] * localDisp[8] + ck[3] * localDisp[10];
+                double w = ck[0] * localDisp[2] - ck[1] * localDisp[4] +
+                            ck[2] * localDisp[8] - ck[3] * localDisp[10];
 
                 s[i * NUMPTDATA + 6] = u;
                 s[i * NUMPTDATA + 7] = v;
