@@ -163,6 +163,7 @@ namespace IXRARIX.FEA.Engine
             nodalForces[4] = -nodalForces[4];
             nodalForces[10] = -nodalForces[10];
             nodalForces[3] = -nodalForces[3];
+            nodalForces[9] = -nodalForces[9];
         }
 
         /// <summary>
