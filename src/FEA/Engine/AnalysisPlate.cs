@@ -1096,6 +1096,11 @@ namespace IXRARIX.FEA.Engine
                         vecLoads1[ikk] = loadVectors[ikk];
                     }
                     Shelltraction(x_ls, y_ls, m_bTriangle, gv5, gv6, vecLoads1);
+
+                    for (int ikk = 0; ikk < loadVectors.Length; ikk++)
+                    {
+                        loadVectors[ikk] = vecLoads1[ikk];
+                    }
                 }
 
                 for (k = 0; k < 6; k++)
@@ -1152,7 +1157,7 @@ namespace IXRARIX.FEA.Engine
 
                 if (m_uncndLocalK[j - 1, j - 1] > 0.0)
                 {
-                    for (int k = 1; k <= j; k++)
+                    for (int k = 1; k < j; k++)
                     {
                         temp = -m_uncndLocalK[j - 1, k - 1] / m_uncndLocalK[j - 1, j - 1];
                         loadvector[k - 1] = loadvector[k - 1] + temp * loadvector[j - 1];
