@@ -293,9 +293,8 @@ namespace IXRARIX.FEA.LoadGeneration
 								double numberOfPointsPerArea = System.Math.Sqrt( 1000.0 / totalGridSize );
 
 								// mat03..05 is normal × span. Projecting onto it and onto the span
-								// gives in-plane coordinates. The offset along the normal is not
-								// added back here, so the sample points lie in the plane through
-								// the origin.
+								// gives in-plane coordinates. The offset along the normal is
+								// added back below, so the sample points lie in the area's plane.
 								double totalints = ( int ) ( dotGridSize * numberOfPointsPerArea );
 								double vertints = ( int ) ( crossDotGridSize * numberOfPointsPerArea );
 
@@ -316,9 +315,9 @@ namespace IXRARIX.FEA.LoadGeneration
 								{
 									for( double crossDotIndex = crossDotFirst; crossDotIndex <= maxCrossDot; crossDotIndex += crossDotIncrement )
 									{
-										double xPoint = dotIndex * mat00 + crossDotIndex * mat03;
-										double yPoint = dotIndex * mat01 + crossDotIndex * mat04;
-										double zPoint = dotIndex * mat02 + crossDotIndex * mat05;
+										double xPoint = dotIndex * mat00 + crossDotIndex * mat03 + mAreaNormalXPlaneD;
+										double yPoint = dotIndex * mat01 + crossDotIndex * mat04 + mAreaNormalYPlaneD;
+										double zPoint = dotIndex * mat02 + crossDotIndex * mat05 + mAreaNormalZPlaneD;
 
 										Point3D pnt = new Point3D( xPoint, yPoint, zPoint );
 
