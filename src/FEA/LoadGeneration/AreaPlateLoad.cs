@@ -125,13 +125,13 @@ namespace IXRARIX.FEA.LoadGeneration
 				double m = IXRARIX.Core.Engineering.MeshResults.TriangleIntegration.Integrate_YPhi(tr, cps);
 				// yBar is the Y of the load's resultant; the moment about X is the force times its
 				// offset from the centroid. For V = 10 and yBar 0.5 above the centroid, RX = 5.
-				double yBar = m / V;
+				double yBar = V == 0d ? 0d : m / V;
 				return (yBar - Plate.Centroid.Y) * V;
 			}
 			else if (dof == GlobalDOF.RY)
 			{
 				double m = IXRARIX.Core.Engineering.MeshResults.TriangleIntegration.Integrate_XPhi(tr, cps);
-				double xBar = m / V;
+				double xBar = V == 0d ? 0d : m / V;
 				// Sign is negated because a positive force at positive X offset gives a negative
 				// moment about Y.
 				return -(xBar - Plate.Centroid.X) * V;
