@@ -138,9 +138,9 @@ namespace IXRARIX.FEA.Model
                 return retval;
             }
 
-            // A cable no longer than the chord, or with no plan span (vertical), has no catenary
-            // shape, so points are interpolated on the chord instead.
-            if (catLength < input.Start.DistanceTo(input.End) || DoubleUtility.EqualsWithTolerance(results.Lx, 0, DoubleUtility.Tolerance) || DoubleUtility.Equals(catLength, input.Start.DistanceTo(input.End)))
+            // A cable within 1% of the chord length, or with no plan span (vertical), is treated as
+            // having no catenary shape, so points are interpolated on the chord instead.
+            if (catLength <= 1.01 * input.Start.DistanceTo(input.End) || DoubleUtility.EqualsWithTolerance(results.Lx, 0, DoubleUtility.Tolerance) || DoubleUtility.Equals(catLength, input.Start.DistanceTo(input.End)))
             {
                 // straight line
                 retval.X = x0 + fraction * dx;
@@ -232,11 +232,10 @@ namespace IXRARIX.FEA.Model
             double p2 = w / 2.0 * (-v * Math.Cosh(mK) / Math.Sinh(mK) + catLength);
             int count = 0;
             bool converged = false;
-            // Within 1% of the chord the cable is treated as straight and the initial guesses are
-            // kept unrefined; CatenaryLocation then interpolates only when length is at or below
-            // the chord, so lengths between 1.0 and 1.01 times the chord use these guesses in the
-            // curve formulas.
-            if (catLength / straightLineDistance <= 1.01)
+            // Within 1% of the chord, or with no plan span, the cable is treated as straight and
+            // the initial guesses are kept unrefined; CatenaryLocation then interpolates on the
+            // chord, so these guesses are not used in the curve formulas.
+            if (DoubleUtility.EqualsWithTolerance(h, 0, DoubleUtility.Tolerance) || catLength / straightLineDistance <= 1.01)
             {
                 converged = true; // straight line so no convergence
             }
