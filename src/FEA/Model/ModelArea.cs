@@ -701,6 +701,8 @@ namespace IXRARIX.FEA.Model
             // here, so their counts stay zero.
             for ( int i = 0; i < Area.Holes.Count(); i++ )
             {
+                if ( Area.Hole( i ) == null )
+                    continue;
                 for ( int j = 0; j < Area.Hole( i ).CornerCount; j++ )
                 {
                     vCounter++;
@@ -747,10 +749,8 @@ namespace IXRARIX.FEA.Model
                 }
             }
             mInteriorLineNodeInformation.Clear();
-            // If no node lies on any interior line, the old counts are left in place. They still
-            // hold whatever they had before, which is an empty list after
-            // CleanUpAreaResultInformation.
-            if ( InteriorLineCount() > 0 && internalNodalInformation.Count() > 0 )
+            // Every interior line gets a count entry, which stays zero when no node lies on it.
+            if ( InteriorLineCount() > 0 )
             {
                 mInteriorLineNodeCounts.Clear();
                 for ( int i = 0; i < InteriorLineCount(); i++ )
