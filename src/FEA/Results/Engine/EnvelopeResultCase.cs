@@ -94,9 +94,9 @@ namespace IXRARIX.FEA.Results.Engine
 					mMax.Superimpose( c, factor );
 					break;
 				case ResultCaseType.Envelope:
-					// An envelope source feeds only the extreme of the same kind, so a low extreme
-					// never mixes into the high side.
-					if( ( (EnvelopeResultCase.ExtremeCase)c ).IsMinimum )
+					// An envelope source feeds only the extreme of the same kind once scaled, so a
+					// negative factor sends a low extreme to the high side and the reverse.
+					if( ( (EnvelopeResultCase.ExtremeCase)c ).IsMinimum != ( factor < 0 ) )
 						mMin.Superimpose( c, factor );
 					else
 						mMax.Superimpose( c, factor );
