@@ -54,6 +54,7 @@ namespace IXRARIX.FEA.Results.Engine
 
 		public void ToggleSignConvention()
 		{
+			mCore = null;
 			mBuilder.ToggleSignConvention();
 		}
 
