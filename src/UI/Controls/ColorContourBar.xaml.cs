@@ -25,7 +25,7 @@ namespace IXRARIX.UI.Controls
         private double mCurrentSliderRangeEnd;
 
         private ETUnit mUnits;
-        private static ImageBrush mGradientBrush = null;
+        private ImageBrush mGradientBrush = null;
         private int mColorStopCount;
         private System.Windows.Media.Color mLastColor = Colors.Red;
         private string mName = "";
@@ -772,7 +772,7 @@ namespace IXRARIX.UI.Controls
 
         private void PART_LeftThumb_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow; 
+            Mouse.OverrideCursor = null; 
         }
 
         /// <summary>
