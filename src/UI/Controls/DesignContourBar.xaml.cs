@@ -340,11 +340,12 @@ namespace IXRARIX.UI.Controls
                 return NoResultsBrush.Color;
             }
 
-            // Only offsets from CurrentStops are compared with unity here, so unity is treated as
-            // a fraction along the bar. CurrentStops is null until UpdateGraphics has built it,
+            // Offsets from CurrentStops are compared with the position of unity as a fraction
+            // along the data range. CurrentStops is null until UpdateGraphics has built it,
             // and Last()/First() throw if no stop lies on that side of unity.
-            var beforeIndex = CurrentStops.Where(n => n.Offset <= unity).OrderBy(n => n.Offset).Last();
-            var afterIndex = CurrentStops.Where(n => n.Offset >= unity).OrderBy(n => n.Offset).First();
+            double pos = Math.Min(1.0, Math.Max(0.0, (unity - mRangeStart) / (mRangeEnd - mRangeStart)));
+            var beforeIndex = CurrentStops.Where(n => n.Offset <= pos).OrderBy(n => n.Offset).Last();
+            var afterIndex = CurrentStops.Where(n => n.Offset >= pos).OrderBy(n => n.Offset).First();
             float frac = 0.0F;
             // When unity falls exactly on a stop, both neighbours are that stop and frac stays 0,
             // which avoids dividing by zero.
@@ -352,7 +353,7 @@ namespace IXRARIX.UI.Controls
             {
                 // Worked example: stops Blue at 0.2 and Green at 0.8 with unity 0.5 give frac =
                 // (0.5 - 0.2) / 0.6 = 0.5, so the colour is halfway between them.
-                frac = (float)((unity - beforeIndex.Offset) / (afterIndex.Offset - beforeIndex.Offset));
+                frac = (float)((pos - beforeIndex.Offset) / (afterIndex.Offset - beforeIndex.Offset));
             }
             // Interpolation uses the ScRGB (linear float) channels, so the midpoint of Blue and
             // Green is (0, 0.5, 0.5) in linear light rather than in sRGB bytes.
@@ -575,8 +576,8 @@ namespace IXRARIX.UI.Controls
         {
             // The default 0..1 data is applied only when no gradient exists yet. Because the brush
             // is static, a later instance keeps the data already set.
-            if (mGradientBrush == null) SetData(0, 1, ETUnit.UNITLESS_UNIT);
             this.Width = 450;
+            if (mGradientBrush == null) SetData(0, 1, ETUnit.UNITLESS_UNIT);
             UpdateRangeSliderLabels();
         }
 
