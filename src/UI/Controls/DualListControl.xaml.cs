@@ -85,20 +85,23 @@ namespace IXRARIX.UI.Controls
                 return;
             }
 
-            ObservableCollection<string> sampleItems = new ObservableCollection<string>();
-            foreach (string s in mStartingList1)
+            if (listView1.ItemsSource == null || listView2.ItemsSource == null)
             {
-                sampleItems.Add(s);
-            }
-            listView1.ItemsSource = sampleItems;
+                ObservableCollection<string> sampleItems = new ObservableCollection<string>();
+                foreach (string s in mStartingList1)
+                {
+                    sampleItems.Add(s);
+                }
+                listView1.ItemsSource = sampleItems;
 
-            ObservableCollection<string> sampleItems2 = new ObservableCollection<string>();
-            foreach (string s in mStartingList2)
-            {
-                sampleItems2.Add(s);
+                ObservableCollection<string> sampleItems2 = new ObservableCollection<string>();
+                foreach (string s in mStartingList2)
+                {
+                    sampleItems2.Add(s);
+                }
+                listView1.ItemsSource = sampleItems;
+                listView2.ItemsSource = sampleItems2;
             }
-            listView1.ItemsSource = sampleItems;
-            listView2.ItemsSource = sampleItems2;
 
             dragMgr1 = new ListViewDragDropManager<string>(this.listView1);
             dragMgr2 = new ListViewDragDropManager<string>(this.listView2);
