@@ -405,6 +405,10 @@ namespace IXRARIX.UI.Controls
                 // are used as given.
                 if (UseAutoSettings)
                 {
+                    // Data with no spread rounds to equal limits, so the top is raised one step.
+                    if (xMax <= xMin) xMax = xMin + XIncrement;
+                    if (yMax <= yMin) yMax = yMin + YIncrement;
+
                     //Update the min max ranges
                     mExtents.ExpandToInclude(new Point3D(xMax, yMax, 0));
                     mExtents.ExpandToInclude(new Point3D(xMin, yMin, 0));
@@ -435,7 +439,7 @@ namespace IXRARIX.UI.Controls
             double tmp = 0;
             double val;
             int exp = 0;
-            double increment;
+            double increment = 0;
                      
             //Increments "round numbers" for x axis
 
@@ -452,7 +456,6 @@ namespace IXRARIX.UI.Controls
             if (intermediate.IsZero())
             {
                 mXIncrement = 1;
-                return;
             }
             else
             {
@@ -700,7 +703,7 @@ namespace IXRARIX.UI.Controls
                     segCol.Add(segment2);
 
                     // Setup a PathFigure, which draws a path on screen.  PathGeometry adds the actual lines to draw...
-                    PathFigure fig = new PathFigure(new System.Windows.Point((-XMin) * mScaleX + mGraphCushion, -(YMax * mScaleY) + mGraphCushion), segCol, true);
+                    PathFigure fig = new PathFigure(new System.Windows.Point(mGraphCushion, -(YMax * mScaleY) + mGraphCushion), segCol, true);
                     // The figure starts at x = XMin, y = 0 and is closed, so the filled area runs
                     // from there through every point and straight back to that start.
                     geom.Figures.Add(fig);
@@ -745,7 +748,7 @@ namespace IXRARIX.UI.Controls
                     segCol.Add(segment2);
 
                     // Setup a PathFigure, which draws a path on screen.  PathGeometry adds the actual lines to draw...
-                    PathFigure fig = new PathFigure(new System.Windows.Point((-XMin) * mScaleX + mGraphCushion, -(YMax * mScaleY) + mGraphCushion), segCol, false);
+                    PathFigure fig = new PathFigure(new System.Windows.Point(mGraphCushion, -(YMax * mScaleY) + mGraphCushion), segCol, false);
                     // This figure is open and starts at x = XMin, y = 0, so the line first runs
                     // from that spot to the first point.
                     geom.Figures.Add(fig);
