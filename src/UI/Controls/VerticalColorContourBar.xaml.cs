@@ -28,10 +28,9 @@ namespace IXRARIX.UI.Controls
         private int mEvenColorStepCount;
         private System.Collections.Generic.List<System.Tuple<string, double>> mDiscreteColorBandSteps;
         /// <summary>
-        /// This field is static, so every instance of the control shares and overwrites the same
-        /// brush.
+        /// Each instance of the control keeps its own brush.
         /// </summary>
-        private static ImageBrush mGradientBrush = null;
+        private ImageBrush mGradientBrush = null;
 
         private GradientStopCollection mGradientStopCollection;
         private Color mStartColor = Colors.Blue;
@@ -702,12 +701,12 @@ namespace IXRARIX.UI.Controls
             // In band mode the thumbs keep the normal cursor.
             if (HaveDiscreteBands) return;
 
-            // OverrideCursor applies application-wide until MouseLeave sets it back to Arrow.
+            // OverrideCursor applies application-wide until MouseLeave clears it.
             Mouse.OverrideCursor = Cursors.SizeNS;
         }
         private void PART_TopThumb_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         /* Hint local property */
