@@ -64,7 +64,9 @@ namespace IXRARIX.UI.Dialogs.LoadHelper
 
             // Gathers the UnitTextBoxes in this window's logical tree so a unit or precision
             // change can refresh them.
-            UnitsControls.AddRange(GetLogicalChildCollectionList<UnitTextBox>(this));
+            var unitBoxes = new List<UnitTextBox>(GetLogicalChildCollectionList<UnitTextBox>(this));
+            UnitsControls.AddRange(unitBoxes);
+            Closed += (s, e) => UnitsControls.RemoveAll(unitBoxes.Contains);
             mSeismicInitialized = false;
             mSeismicCriteria = seismicCriteria;
             mRisk = risk;
