@@ -347,7 +347,7 @@ namespace IXRARIX.UI.Dialogs.LoadHelper.Seismic
             // The design standard is fixed to "asce7-16". For latitude 34.05 and longitude -118.25
             // the query reads latitude=34.05&longitude=-118.25, followed by the risk enum name,
             // the site class JSON name and the product name as the title.
-            string web = string.Format( "https://earthquake.usgs.gov/ws/designmaps/{0}.json?latitude={1}&longitude={2}&riskCategory={3}&siteClass={4}&title={5}", "asce7-16", lat, longit, risk, siteClass, appName );
+            string web = string.Format( System.Globalization.CultureInfo.InvariantCulture, "https://earthquake.usgs.gov/ws/designmaps/{0}.json?latitude={1}&longitude={2}&riskCategory={3}&siteClass={4}&title={5}", "asce7-16", lat, longit, risk, siteClass, appName );
 
             return web;
         }
