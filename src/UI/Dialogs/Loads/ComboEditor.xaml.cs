@@ -54,7 +54,7 @@ namespace IXRARIX.UI.Dialogs.Loads
             A.DeleteEquationSet(mCurrentSet);
             OnPropertyChanged(nameof(CombinationSets));
 
-            CurrentSet = setList[index];
+            CurrentSet = setList.Count > 0 ? setList[index] : null;
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
