@@ -47,12 +47,17 @@ namespace IXRARIX.UI.Dialogs.Materials
       {
          // MaterialFromDialog also returns null when the dialog throws, after showing the error,
          // so that case is treated like a cancel.
-         Material mat = MaterialFromDialog(seed, editMode);     // get user's choice
-         if (mat == null) return null;                          // null means they cancelled
-         bool fail = !(editMode ? EditFunc(seed, mat) : AddFunc(mat)); // perform add, or replace the original with the user's modified material
-         // On failure the dialog reopens, seeded with the rejected material so the user's input is
-         // kept. This repeats until the operation succeeds or the user cancels.
-         return fail ? InternalAddEdit(mat, editMode) : mat;    // if edit failed, go back to dialog; otherwise return material
+         Material original = seed;
+         while (true)
+         {
+            Material mat = MaterialFromDialog(seed, editMode);     // get user's choice
+            if (mat == null) return null;                          // null means they cancelled
+            bool fail = !(editMode ? EditFunc(original, mat) : AddFunc(mat)); // perform add, or replace the original with the user's modified material
+            // On failure the dialog reopens, seeded with the rejected material so the user's input is
+            // kept. This repeats until the operation succeeds or the user cancels.
+            if (!fail) return mat;                                 // if edit succeeded, return material
+            seed = mat;                                            // otherwise go back to dialog
+         }
       }
 
       private static Material MaterialFromDialog(Material original, bool editMode)
