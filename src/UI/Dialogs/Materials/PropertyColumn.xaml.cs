@@ -38,7 +38,7 @@ namespace IXRARIX.UI.Dialogs.Materials
         private Style SetCellStyle(TextAlignment alignment)
         {
             var setter = new Setter(TextBlock.TextAlignmentProperty, alignment);
-            return new Style(typeof(TextBlock))
+            return new Style(typeof(DataGridCell))
             {
                 Setters = { setter }
             };
