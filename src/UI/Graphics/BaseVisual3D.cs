@@ -2817,7 +2817,10 @@ namespace IXRARIX.UI.Graphics
                     }
                     runePts.Clear();
                     runePts.Add(new Point(newX, 0.0));
-                    i++;
+                    if (DoubleUtility.IsZero(positions[i].Y))
+                    {
+                        i++;
+                    }
                     if (i < positions.Count)
                     {
                         signY = Math.Sign(positions[i].Y);
