@@ -22,7 +22,11 @@ namespace IXRARIX.UI.Graphics
         /// </summary>
         public static readonly DependencyProperty ShowAxisLabelsProperty =
             DependencyProperty.Register("ShowAxisLabels", typeof(bool), typeof(CoordinateAxes),
-                new PropertyMetadata(true, OnPropertyChanged));
+                new PropertyMetadata(true, (d, e) =>
+                {
+                    ((CoordinateAxes)d).linesGroup = null;
+                    OnPropertyChanged(d, e);
+                }));
 
         /// <summary>
         /// Gets or sets whether the axis labels are shown.
@@ -253,6 +257,7 @@ namespace IXRARIX.UI.Graphics
 
         public void CameraChanged(object sender, EventArgs e)
         {
+            linesGroup = null;
             CreateModel();
         }
     }
