@@ -146,9 +146,10 @@ namespace IXRARIX.UI.Graphics
             // remove layer from old parent
             if(this.mParent != null)
             {
-                // This only takes the layer out of the old parent's visible Children. The old
-                // parent's mAllChildLayers list is not touched here.
+                // This takes the layer out of the old parent's visible Children and out of the old
+                // parent's mAllChildLayers list.
                 mParent.RemoveVisibleChildLayer(this);
+                mParent.mAllChildLayers.Remove(this);
             }
 
             //Clear the visible children marked type as well
@@ -827,7 +828,7 @@ namespace IXRARIX.UI.Graphics
             {
                 // A data object with a positive ID is only selected through its current visual.
                 // Any other visual left for it is ignored.
-                if (bv3d.DataObject.ID > 0 && bv3d.DataObject.Visual != v3d)  //if thas a valid SiD, but this isnt its current visual, do not process
+                if (bv3d.DataObject == null || (bv3d.DataObject.ID > 0 && bv3d.DataObject.Visual != v3d))  //if thas a valid SiD, but this isnt its current visual, do not process
                 {
                     return;
                 }
