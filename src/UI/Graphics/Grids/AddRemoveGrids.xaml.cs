@@ -32,7 +32,7 @@ namespace IXRARIX.UI.Graphics.Grids
 				AddComboBox.Items.Add(grid.Name);
 			}
 
-			AddComboBox.SelectedIndex = 0;
+			AddComboBox.SelectedIndex = -1;
 		}
 
 		private void MyGridsListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -42,9 +42,9 @@ namespace IXRARIX.UI.Graphics.Grids
 
 		private void AddComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			// Setting index 0 on load raises this handler too. The "> 0" check keeps that initial
-			// selection from adding a grid.
-			if (AddComboBox.SelectedIndex > 0)
+			// The combo box starts with no selection on load, so every entry, including the first,
+			// can be picked to add a grid.
+			if (AddComboBox.SelectedIndex >= 0)
 			{
 				string gridName = AddComboBox.SelectedItem.ToString();
 
