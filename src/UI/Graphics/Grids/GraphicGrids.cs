@@ -285,9 +285,9 @@ namespace IXRARIX.UI.Graphics.Grids
                         BackMaterial = mMaterial.Value
                     };
                     ret.Children.Add(model);
-                    // The radius doubles on each pass, so with SpacingR 2 and PointsR 3 the
-                    // spheres have radii 2, 4 and 8, not 2, 4 and 6.
-                    rad += rad;
+                    // The radius grows by SpacingR on each pass, so with SpacingR 2 and PointsR 3
+                    // the spheres have radii 2, 4 and 6.
+                    rad += s.SpacingR;
                 }
                 catch (Exception)
                 {
