@@ -78,6 +78,7 @@ public class GridInspector : SingleInspector
     private class UIGridManager : UIObject
     {
         private GridBuilder mSelectedGrid;
+        private string mSelectedName;
         private readonly Action mBroadCaster;
         private readonly bool mXYOnly;
 
@@ -125,6 +126,7 @@ public class GridInspector : SingleInspector
             set
             {
                 mSelectedGrid = value;
+                mSelectedName = value?.Name;
                 if (mSelectedGrid != null)
                     mSelectedGrid.XYOnly = mXYOnly;
                 // The shown categories depend on the selection, so they must be rebuilt.
@@ -134,8 +136,8 @@ public class GridInspector : SingleInspector
 
         public void Modify()
         {
-            // The stored grid is looked up by the builder's current name.
-            Modify(ByName(CurrentGrid), Selected?.ToImmutableBase());
+            // The stored grid is looked up by the name it had when it was last loaded or stored.
+            Modify(ByName(mSelectedName), Selected?.ToImmutableBase());
         }
 
         private void Modify(BaseGrid current, BaseGrid template)
@@ -148,10 +150,14 @@ public class GridInspector : SingleInspector
 
                 // Reassigning reloads the builder from the stored grid, dropping the rejected
                 // edit.
-                CurrentGrid = CurrentGrid;
+                CurrentGrid = mSelectedName;
             }
             else
             {
+                // The store adds the grid last, under a name made unique among the other grids,
+                // which can differ from the name typed in the builder.
+                if (current != null && current.Name == mSelectedName)
+                    mSelectedName = Selected.Name = GridManager.Manager.Grids.Last().Name;
                 // Listeners are told only when the store accepted the change.
                 mBroadCaster();
             }
