@@ -365,8 +365,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 				if ( columnIndex != t.SortColumn )
 					t.SortColumn = columnIndex;
 				t.ToggleSortOrder();
-				// The selected table is recorded, which may differ from the table found by name.
-				FinishChange( change, ActiveTable );
+				FinishChange( change, t );
 			}
 		}
 
@@ -388,7 +387,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 			if ( t != null )
 			{
 				t.MoveColumn( iColumnFrom, iColumnTo );
-				FinishChange( change, ActiveTable );
+				FinishChange( change, t );
 			}
 		}
 
@@ -401,8 +400,6 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 			if ( t != null )
 			{
 				t.ChangeColumnWidths( fractions );
-				// Unlike the sort and move handlers, the table found by name is recorded here, not
-				// the selected table.
 				FinishChange( change, t );
 			}
 		}
