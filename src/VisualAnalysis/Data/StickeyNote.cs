@@ -114,6 +114,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 mConnectedObject.ChangeEvent += OnReferenceNotification;
             mIsHighlighted = sourceNote.mIsHighlighted;
             mLocationInitialized = sourceNote.mLocationInitialized;           
+            mViewType = sourceNote.mViewType;
         }
 
         #region Write
