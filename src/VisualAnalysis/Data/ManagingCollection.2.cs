@@ -21,6 +21,7 @@ namespace IXRARIX.VisualAnalysis.Data
 		{
 			BaseData[] array = new BaseData[data.Count];
 			int num = 0;
+			var backups = new List<Tuple<T, T>>();
 			foreach (ModificationPair<T> current in data)
 			{
 				T original = current.Original;
@@ -33,8 +34,11 @@ namespace IXRARIX.VisualAnalysis.Data
 				{
 					break;
 				}
-				// The original is overwritten before it is checked, so when a later check fails it
-				// already holds the template's values and they are not restored here.
+				// The original is overwritten before it is checked; it is backed up first so that any
+				// error restores the earlier values.
+				T backup = (T)Activator.CreateInstance(original.GetType());
+				backup.PrivateProjectAssignment(original);
+				backups.Add(Tuple.Create(original, backup));
 				original.PrivateProjectAssignment(template);
 				change.ErrorMsg = original.IsValid();
 				if (change.ErrorMsg != null)
@@ -51,6 +55,14 @@ namespace IXRARIX.VisualAnalysis.Data
 				if (change.ErrorMsg == null)
 				{
 					change.ModifyRange(array);
+				}
+			}
+			if (change.ErrorMsg != null)
+			{
+				backups.Reverse();
+				foreach (var entry in backups)
+				{
+					entry.Item1.PrivateProjectAssignment(entry.Item2);
 				}
 			}
 		}
