@@ -5,6 +5,7 @@ using IXRARIX.ConcreteBending.Data;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
 using IXRARIX.Core.Utility;
+using IXRARIX.Data;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.Data.Load;
 using IXRARIX.ConcreteBending.Data.Loads;
@@ -71,6 +72,19 @@ namespace ConcreteBending.Tests.Program
 			Assert.Null(project.ChangeSelection(project.Design.DesignPlates, false).ErrorMsg);
 			Assert.Null(project.CreateSelectedDesignReport(DesignViewResult.SteelRequired, ReinforcingPatternBoundary.ByPlates).ErrorMsg);
 			Assert.Contains(((TextReport)project.ActiveTextReport).GetGeneratedReportTables(), t => t.Title.StartsWith("Flexure Design Table"));
+		}
+
+		[Fact]
+		public void ModificationRefusedByTheCollectionLeavesTheOriginalsAsTheyWere()
+		{
+			using var ui = new UIThread();
+			var project = LShapedSlab(new List<Change>());
+			var supports = project.PointSupports.Take(2).ToList();
+			var names = supports.Select(s => s.Name).ToList();
+			// the second support renamed to the first's name, as the inspector sends it
+			var renamed = new PointSupport(supports[1]) { Name = names[0] };
+			Assert.NotNull(project.ModifyPointSupports(ModificationSet.Create(supports[1], renamed)).ErrorMsg);
+			Assert.Equal(names, supports.Select(s => s.Name));
 		}
 
 		[Fact]
