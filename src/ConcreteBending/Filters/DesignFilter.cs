@@ -725,7 +725,7 @@ namespace IXRARIX.ConcreteBending.Filters
         /// </summary>
         public static void ReplaceFilter(DesignFilter filter)
         {
-            mInstance.CopyFilter(filter);
+            Filter.CopyFilter(filter);
             mInstance.OnFilterPropertyChanged("PlateResultType", MethodInfo.GetCurrentMethod().DeclaringType);
         }
 
