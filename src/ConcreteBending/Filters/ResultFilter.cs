@@ -164,11 +164,10 @@ namespace IXRARIX.ConcreteBending.Filters
         /// <summary>
         /// The shared instance is updated in place rather than replaced, so anything bound to
         /// Filter keeps its reference. A single change event is raised after all fields are copied.
-        /// Filter or a prior construction must have created the instance first.
         /// </summary>
         public static void ReplaceFilter(ResultFilter filter)
         {
-            mInstance.CopyFilter(filter);
+            Filter.CopyFilter(filter);
             // One notification is raised for the whole copy instead of one per field.
             mInstance.OnFilterPropertyChanged("PlateResultType", typeof(ResultFilter));
         }
