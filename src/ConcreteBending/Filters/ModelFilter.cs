@@ -105,8 +105,7 @@ namespace IXRARIX.ConcreteBending.Filters
 
         /// <summary>
         /// Copies every display field and the visible case ID, but not the service case list; that
-        /// list is rebuilt from the project in OnChange. The name filters are shared by reference,
-        /// not duplicated, so editing one filter's name rules affects the copy as well.
+        /// list is rebuilt from the project in OnChange. The name filters are copied by value.
         /// </summary>
         private void CopyFilter(ModelFilter f)
         {
@@ -157,11 +156,11 @@ namespace IXRARIX.ConcreteBending.Filters
             mAreaSnaps = f.mAreaSnaps;
             mVisibleServiceCase = f.mVisibleServiceCase;
             mDrawMode = f.mDrawMode;
-            mBeamNameFilter = f.mBeamNameFilter;
-            mPointSupportNameFilter = f.mPointSupportNameFilter;
-            mLineSupportNameFilter = f.mLineSupportNameFilter;
-            mLoadPointNameFilter = f.mLoadPointNameFilter;
-            mAreaNameFilter = f.mAreaNameFilter;
+            mBeamNameFilter.SetFilter(f.mBeamNameFilter.FilterString);
+            mPointSupportNameFilter.SetFilter(f.mPointSupportNameFilter.FilterString);
+            mLineSupportNameFilter.SetFilter(f.mLineSupportNameFilter.FilterString);
+            mLoadPointNameFilter.SetFilter(f.mLoadPointNameFilter.FilterString);
+            mAreaNameFilter.SetFilter(f.mAreaNameFilter.FilterString);
 
         }
 
