@@ -272,7 +272,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             get
             {
                 // Get wall height from global wall information
-                double maxHeight = Management.CB.Controller.Project.Areas.Max(a => a.Mesh.Thickness);
+                double maxHeight = Management.CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
 
                 return wallHeight + maxHeight;
             }
