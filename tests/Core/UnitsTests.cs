@@ -30,6 +30,7 @@ namespace ConcreteBending.Tests.Core
 		[InlineData(ETUnit.LENGTH_SMALL_UNIT, "254mm", 10.0)]
 		[InlineData(ETUnit.FORCE_UNIT, "10 kN", 2.248089)]
 		[InlineData(ETUnit.MOMENT_UNIT, "1 kN-m", 8.850746)]
+		[InlineData(ETUnit.UNITLESS_UNIT, "2pi", 6.283185307)]
 		public void ParseReadsTypedUnitsIntoInternalUnits(ETUnit unit, string text, double expected)
 		{
 			var error = ETUnitError.LIMIT_UNIT_ERROR;
