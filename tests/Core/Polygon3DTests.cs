@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using IXRARIX.Core.Engineering.Plate;
 using IXRARIX.Core.Geometry;
 using IXRARIX.Core.Interfaces;
+using IXRARIX.Core.Utility;
 using Xunit;
 
 namespace ConcreteBending.Tests.Core
@@ -118,6 +120,15 @@ namespace ConcreteBending.Tests.Core
 			Assert.Equal(2.0, piece.Item2.Single().Area, 6);
 
 			Assert.False(Polygon3DClipper.Default.HaveIntersection(opening, Polygon3D.TryConstructRectangle(3, 4, 3, 4)));
+		}
+
+		[Fact]
+		public void StripAlongASegmentIsTheThicknessWideAndCentredOnIt()
+		{
+			List<IPoint3D> strip = null;
+			BoundaryCreator.CreateRectangle(new Point3D(0, 0), new Point3D(10, 0), 4, ref strip);
+			Assert.Equal(-2.0, strip.Min(p => p.Y), 5);
+			Assert.Equal(2.0, strip.Max(p => p.Y), 5);
 		}
 	}
 }
