@@ -332,9 +332,9 @@ namespace IXRARIX.Data.Shapes.Database.Builders
          Area = XML.ParseDouble(xAngle, "A");
          Ix = XML.ParseDouble(xAngle, "Ix");
          Iy = XML.ParseDouble(xAngle, "Iy");
-         // J and Cw are read with ParseDouble, while shear areas use ParseNullDouble with a
-         // fallback of 0.
-         J = XML.ParseDouble(xAngle, "J");
+         // J and Cw are read with ParseNullDouble, so a null written as an empty element stays
+         // null, while shear areas use ParseNullDouble with a fallback of 0.
+         J = XML.ParseNullDouble(xAngle, "J");
          //for backward-compatibility
          if (xAngle.Elements("ShearArea1").Any())
          {
@@ -357,7 +357,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
          Depth = XML.ParseDouble(xAngle, "Depth");
          CentroidX = XML.ParseDouble(xAngle, "CentroidX");
          CentroidY = XML.ParseDouble(xAngle, "CentroidY");
-         Cw = XML.ParseDouble(xAngle, "Cw");
+         Cw = XML.ParseNullDouble(xAngle, "Cw");
          PrincipalAngle = XML.ParseDouble(xAngle, "PrincipalAngle");
          Zx = XML.ParseDouble(xAngle, "Zx");
          Zy = XML.ParseDouble(xAngle, "Zy");
