@@ -345,8 +345,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = ParseDouble(xBlob, "A");
             I1 = ParseDouble(xBlob, "I1");
             I2 = ParseDouble(xBlob, "I2");
-            // J is read as a required double here, unlike the nullable binary form.
-            J = ParseDouble(xBlob, "J");
+            // J is read as a nullable double, like the nullable binary form.
+            J = ParseNullDouble(xBlob, "J");
             S1Plus = ParseDouble(xBlob, "S1Plus");
             S1Minus = ParseDouble(xBlob, "S1Minus");
             S2Plus = ParseDouble(xBlob, "S2Plus");
