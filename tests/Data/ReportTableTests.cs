@@ -81,5 +81,22 @@ namespace ConcreteBending.Tests.Data
 			Assert.Equal("Moment", moved.IncludedColumns[0].Header);
 			Assert.Equal(table.IncludedColumns[1].TableFractionWidth, moved.IncludedColumns[0].TableFractionWidth);
 		}
+
+		[Fact]
+		public void ACloneSortsOnTheSameColumn()
+		{
+			var table = new MomentTable { ExtremeFilter = ExtremeFilter.ShowAllDefault, SortColumn = 1 };
+
+			Assert.Equal(new[] { "B", "D", "A", "C" }, Names(ReportTable.Clone(table)));
+		}
+
+		[Fact]
+		public void TheSortColumnStaysWhenAnotherColumnMovesPastIt()
+		{
+			var table = new MomentTable { ExtremeFilter = ExtremeFilter.ShowAllDefault, SortColumn = 1 };
+			table.MoveColumn(0, 1);
+
+			Assert.Equal(new[] { "B", "D", "A", "C" }, Names(table));
+		}
 	}
 }
