@@ -1,5 +1,6 @@
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Database;
+using IXRARIX.Data.Shapes.Parametric;
 using Xunit;
 
 namespace ConcreteBending.Tests.Data
@@ -32,6 +33,18 @@ namespace ConcreteBending.Tests.Data
 			Assert.Equal("HSS8X4X.250", hss.Name);
 			Assert.Equal(42.5, hss.Ix);
 			Assert.Equal(0.233, hss.Thickness);
+		}
+
+		[Fact]
+		public void BentHatAreaCountsItsClosedOutline()
+		{
+			Databases.InitializeUnits();
+
+			// Sharp inside bends: the outline with chords across the four outer bends (radius t) encloses
+			// 2.0; the bends add about 0.07.
+			var hat = new BentHatShape(5.0, 2.0, 2.0, 0.25, 0.0);
+
+			Assert.Equal(2.07, hat.Area, 2);
 		}
 	}
 }
