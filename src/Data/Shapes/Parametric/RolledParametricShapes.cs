@@ -628,9 +628,9 @@ namespace IXRARIX.Data.Shapes.Parametric
             // thickness, not the averaged tf.
             SetCalculatedJ(j);
 
-            // Cw from TeeCalculator is set only when the web taper is at most .05. Otherwise mCw
-            // keeps whatever CalculatePropertiesUsingShapeCalculator left in it.
-            if (wtl <= .05)
+            // Cw from TeeCalculator is set only when the magnitude of the web taper is at most
+            // .05. Otherwise mCw keeps whatever CalculatePropertiesUsingShapeCalculator left in it.
+            if (Math.Abs(wtl) <= .05)
             {
                 mCw = TeeCalculator.Cw(mDepth, mWidth, tf, mBottomWebThickness);
             }
