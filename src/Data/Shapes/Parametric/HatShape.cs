@@ -250,10 +250,10 @@ namespace IXRARIX.Data.Shapes.Parametric
         protected override void CalculateProperties()
         {
             CalculatePropertiesUsingShapeCalculator();
-            // The torsion constant uses the thin-rectangle estimate (1/3 - 0.2 t/b) b t^3. It
+            // The torsion constant uses the thin-rectangle estimate (1/3 - 0.21 t/b) b t^3. It
             // counts one strip of length depth and two strips of length width.
-            double j = (1.0 / 3.0 - 0.2 * mThickness / mDepth) * mDepth * Math.Pow(mThickness, 3) +
-                2.0 * (1.0 / 3.0 - 0.2 * mThickness / mWidth) * mWidth * Math.Pow(mThickness, 3);
+            double j = (1.0 / 3.0 - 0.21 * mThickness / mDepth) * mDepth * Math.Pow(mThickness, 3) +
+                2.0 * (1.0 / 3.0 - 0.21 * mThickness / mWidth) * mWidth * Math.Pow(mThickness, 3);
                 
             SetCalculatedJ(j);
 
