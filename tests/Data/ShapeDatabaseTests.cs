@@ -1,6 +1,7 @@
 using IXRARIX.Data.Shapes;
 using IXRARIX.Data.Shapes.Database;
 using IXRARIX.Data.Shapes.Parametric;
+using IXRARIX.Data.Shapes.Parametric.ParametricCalculators;
 using Xunit;
 
 namespace ConcreteBending.Tests.Data
@@ -45,6 +46,24 @@ namespace ConcreteBending.Tests.Data
 			var hat = new BentHatShape(5.0, 2.0, 2.0, 0.25, 0.0);
 
 			Assert.Equal(2.07, hat.Area, 2);
+		}
+
+		[Fact]
+		public void ZeeWarpingConstantUsesTheFlangeThicknessWhereItDiffersFromTheWeb()
+		{
+			// d 11, b 8, tf 1, tw 0.5: h = d - tf = 10 between flange centrelines, flange b' = 4 from the
+			// web centreline. Cw = tf b'^3 h^2 / 12 (b' tf + 2 h tw) / (2 b' tf + h tw)
+			// = 1 * 64 * 100 / 12 * 14 / 13 = 574.36.
+			Assert.Equal(574.36, ZeeCalculator.Cw(11, 8, 1, 0.5), 2);
+		}
+
+		[Fact]
+		public void QuarterCircleProductOfInertiaIsPositiveForItsLeftAndUpOrientation()
+		{
+			// The disc lies left of and above its right-angle corner: Ixy about the corner is -r^4/8, the
+			// centroid sits at (-4r/3pi, +4r/3pi) from it, so Ixy = -r^4/8 + (pi r^2/4)(4r/3pi)^2
+			// = r^4 (4/(9 pi) - 1/8) = 10.294 for r = 5 (the outline's own integration gives +10.19).
+			Assert.Equal(10.294, new QuarterCircleShape(5).Ixy, 3);
 		}
 	}
 }
