@@ -944,7 +944,7 @@ namespace IXRARIX.Design.Members.Concrete {
 			var req = (25 - 10 * ratio) / Sqrt(-fx / (shape.Fc * shape.Area));
 			// The radius of gyration is 0.3 times the dimension for rectangles and 0.25 times the
 			// diameter for round shapes.
-			return kl / (pf * req) > lt;
+			return req <= 0 || kl / (pf * req) > lt;
 		}
 
 		public SpecCapacity PhiPn(ConcreteColumnShape shape) {
