@@ -472,7 +472,7 @@ public class AISC2016Spec : ISteelSpec
         }
         /// <summary>
         /// E4-3 coupled flexural-torsional stress for a singly symmetric shape. If either Fe is
-        /// infinite, the coupled value is infinite too.
+        /// infinite, the coupled value is the other one (its limit).
         /// </summary>
         private static SpecCapacity E4_FeSinglySymmetric(SteelShape shape, double KL_rSymmetry, double KLtor)
         {
@@ -490,7 +490,7 @@ public class AISC2016Spec : ISteelSpec
             {
                 return !IsInfinity(fey) && !IsInfinity(fez)
                            ? (fey + fez) / (2 * shape.Shape.H.Value) * (1 - Math.Sqrt(1 - 4 * fey * fez * shape.Shape.H.Value / Math.Pow(fey + fez, 2)))
-                           : double.PositiveInfinity;
+                           : IsInfinity(fey) ? fez : fey;
             }
         }
         /// <summary>
