@@ -701,10 +701,10 @@ namespace IXRARIX.Design.Members.Steel
 			//E4-5
 			private static double Fe_Eqn_E4_5(double Fey, double Fez, double H)
 			{
-				// If either input is infinite the combined stress is infinite. This avoids
-				// infinity/infinity inside the square root.
+				// If either input is infinite the combined stress is the other input (its limit).
+				// This avoids infinity/infinity inside the square root.
 				return (IsInfinity(Fey) || IsInfinity(Fez))
-					? Infinity
+					? (IsInfinity(Fey) ? Fez : Fey)
 					: ((Fey + Fez) / (2 * H)) * (1 - Math.Sqrt(1 - (4 * Fey * Fez * H / Math.Pow(Fey + Fez, 2))));
 			}
 
