@@ -72,5 +72,22 @@ namespace ConcreteBending.Tests.Design
             Assert.False(ACI2019Spec.Instance.AboveTorsionThreshold(beam, -100.0, 0.99*phiTthCompressed));
             Assert.True(ACI2019Spec.Instance.AboveTorsionThreshold(beam, -100.0, 1.01*phiTthCompressed));
         }
+
+        // A tee keeps its flange width when the effective width is narrowed, so Acp and pcp still see the flange (ACI 318-19 9.2.4.4).
+        [Fact]
+        public void Aci2019TeeTorsionThresholdKeepsTheFlangeAfterEffectiveWidth()
+        {
+            // 24 in deep, 48 in flange 6 in thick, 12 in web: flange width min(12 + 2*18, 12 + 8*6, 48) = 48,
+            // Acp = 24*12 + 6*(48 - 12) = 504, pcp = 2*(24 + 48) = 144.
+            var tee = new ConcreteBeamSection(new TeeShape(24.0, 48.0, 6.0, 12.0), FourKsi,
+                                              new[] { new RebarSet(2, RebarSize.REBAR_4) },
+                                              new[] { new RebarSet(3, RebarSize.REBAR_8) },
+                                              RebarSet.Empty, 60.0, ConcreteBeamCover.Default.WithTop(1.5).WithBottom(1.5).WithSide(1.5),
+                                              new Stirrup(RebarSize.REBAR_3, 2, 60.0, true), 10.0, true).WithEffectiveWidth(40.0);
+            double phiTth = 0.75*System.Math.Sqrt(4000.0)/1000.0*504.0*504.0/144.0; // about 83.7 kip-in
+
+            Assert.False(ACI2019Spec.Instance.AboveTorsionThreshold(tee, 0.0, 0.99*phiTth));
+            Assert.True(ACI2019Spec.Instance.AboveTorsionThreshold(tee, 0.0, 1.01*phiTth));
+        }
     }
 }
