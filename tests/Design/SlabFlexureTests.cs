@@ -30,6 +30,24 @@ namespace ConcreteBending.Tests.Design
             Assert.Equal(0.0, ACI2019SlabSpec.Instance.AsPerUnitLength_Required(0.01, 5.0, 4.0, 60.0));
         }
 
+        // A centred single mat of #4 and #6 bars in an 8 in slab leaves (8 - 0.5 - 0.75)/2 = 3.375 in on each face.
+        [Fact]
+        public void CenteredSingleMatHasEqualCoversWithUnequalBars()
+        {
+            var reinf = SingleMatReinforcement.Default
+                .WithMat(ReinforcingMat.FoursAtTwelve.WithYBars(new SlabRebarSet(RebarSize.REBAR_6, 12.0)))
+                .WithCenteredMat(8.0);
+
+            Assert.Equal(3.375, reinf.BottomCover, 6);
+            Assert.Equal(3.375, reinf.GetTopCover(8.0), 6);
+        }
+
+        [Fact]
+        public void SingleMatToTwoLayersKeepsFy()
+        {
+            Assert.Equal(75.0, SingleMatReinforcement.Default.WithFy(75.0).ToTwoLayers().Fy);
+        }
+
         // One-way slab shear without stirrups is ACI 318-19 22.5.5.1(c), 8 λs λ ρw^(1/3) √f'c b d, with the size effect λs of 22.5.5.1.3.
         [Fact]
         public void Aci2019SlabOneWayShearTakesTheSizeEffectWithoutStirrups()
