@@ -47,7 +47,7 @@ namespace ConcreteBending.Tests.FEA
 		}
 
 		// A square slab in triangles, as ConcreteBending meshes it: nodes held in plane, corners fixed.
-		private static List<Plate> TriangleSlab(StructuralProject project, double size, double thickness)
+		private static List<Plate> TriangleSlab(StructuralProject project, double size, double thickness, double z = 0)
 		{
 			const int n = 2;
 			var nodes = new Node[n + 1, n + 1];
@@ -55,7 +55,7 @@ namespace ConcreteBending.Tests.FEA
 				for (int j = 0; j <= n; j++)
 				{
 					bool corner = (i == 0 || i == n) && (j == 0 || j == n);
-					nodes[i, j] = new Node($"N{i}{j}", new Point3D(i * size / n, j * size / n, 0), corner ? SupportDOFs.Fixed : SupportDOFs.DX | SupportDOFs.DY | SupportDOFs.RZ);
+					nodes[i, j] = new Node($"N{i}{j}", new Point3D(i * size / n, j * size / n, z), corner ? SupportDOFs.Fixed : SupportDOFs.DX | SupportDOFs.DY | SupportDOFs.RZ);
 					project.theModel.Add(nodes[i, j]);
 				}
 			var concrete = new Material("Concrete", 3600.0, 0.2, 5.5e-6, 8.68e-5);
@@ -128,6 +128,27 @@ namespace ConcreteBending.Tests.FEA
 			Assert.All(result.SpringResults, r => Assert.Equal(-load / 4, r.LocalForce * r.Spring.Direction.Z, 4));
 		}
 
+		// A short axial load inside one recovery step: the member carries it up to the load and nothing past it.
+		[Fact]
+		public void ShortAxialLoadLeavesNoForceAtTheFreeEnd()
+		{
+			const double L = 120.0, p = 1.0;
+			var project = NewProject();
+			var fixedEnd = new Node("A", new Point3D(0, 0, 0), SupportDOFs.Fixed);
+			var tip = new Node("B", new Point3D(L, 0, 0), SupportDOFs.None);
+			project.theModel.Add(fixedEnd);
+			project.theModel.Add(tip);
+			Member beam = Beam("M1", fixedEnd, tip);
+			project.theModel.Add(beam);
+			var lc = new StaticLoadCase("Axial", project.theModel);
+			lc.AddMemberLoad(new MemberLoad("w", beam, MemberLoadType.MEMBER_UNIFORM, p, p, 10.2, 11.0, GlobalDOF.DX, true, false));
+
+			MemberResult result = Solve(project, lc).Result(beam);
+
+			Assert.Equal(0.8 * p, Math.Abs(result[MemberForce.Fx, 0]), 6);
+			Assert.Equal(0.0, result[MemberForce.Fx, result.Locations - 1], 6);
+		}
+
 		[Fact]
 		public void CompressionOnlySupportLiftsOffAndCarriesNothing()
 		{
@@ -177,6 +198,19 @@ namespace ConcreteBending.Tests.FEA
 
 			Assert.Equal(generated, result.StaticsCheck.Applied(GlobalDOF.DZ), 6);
 			Assert.Equal(0.0, result.StaticsCheck.Balance(GlobalDOF.DZ), 4);
+		}
+
+		// On a slab above the origin the plates the load's edge cuts get their share too.
+		[Fact]
+		public void AreaLoadOnARaisedSlabLoadsThePlatesItsEdgeCuts()
+		{
+			const double size = 96.0, q = -0.05, edge = 72.0, z = 120.0;
+			List<Plate> plates = TriangleSlab(NewProject(), size, 8.0, z);
+			var load = new UniformAreaLoad(new Polygon3D(new Point3D(0, 0, z), new Point3D(edge, 0, z), new Point3D(edge, size, z), new Point3D(0, size, z)), q);
+			var generator = new AreaLoadGenerator<UniformAreaLoad, IDLine, IDPlate>(load, null, load);
+
+			Assert.True(generator.GenerateLoads(plates.Select(p => new IDPlate(p, p.ID)), Enumerable.Empty<IDLine>(), Performance.Normal, () => { }));
+			Assert.InRange(generator.PlateLoads.Sum(l => l.Resultant(GlobalDOF.DZ)) / (q * edge * size), 0.97, 1.03);
 		}
 
 		// The slab's self-weight (gravity factor -1 in Z) is unit weight x thickness x area.
