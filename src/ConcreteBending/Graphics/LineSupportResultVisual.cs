@@ -4,6 +4,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Collections.Generic;
 using System.Linq;
+using IXRARIX.Core.Utility;
 using IXRARIX.UI.Graphics;
 using IXRARIX.UI.Utilities;
 using IXRARIX.Core.Interfaces;
@@ -272,7 +273,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             get
             {
                 // Get wall height from global wall information
-                double maxHeight = Management.CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
+                double maxHeight = Management.CB.Controller.Project.Areas.MaxOrZero(a => a.Mesh.Thickness);
 
                 return wallHeight + maxHeight;
             }

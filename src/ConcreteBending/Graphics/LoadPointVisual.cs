@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 using System.Windows;
+using IXRARIX.Core.Utility;
 using IXRARIX.Core.Geometry;
 using IXRARIX.ConcreteBending.Data.Structure;
 using IXRARIX.ConcreteBending.Data;
@@ -167,7 +168,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         // The length is 12 above the thickest slab in the project, e.g. 12 + 8 = 20 for a max
         // thickness of 8. With no areas the thickness counts as zero.
         double extrudeLength = 12;
-        double maxThickness = CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
+        double maxThickness = CB.Controller.Project.Areas.MaxOrZero(a => a.Mesh.Thickness);
         return extrudeLength + maxThickness;
       }
     }

@@ -263,7 +263,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                     return 12;
                 else
                 {
-                    var t = ConcreteBending.Management.CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
+                    var t = ConcreteBending.Management.CB.Controller.Project.Areas.MaxOrZero(a => a.Mesh.Thickness);
                     return 24 + t;
                 }
 

@@ -346,7 +346,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             {
                 // When the project has no areas the thickest area counts as 0. The length is 24
                 // plus the thickest area mesh, so with a 10 unit slab the support is drawn 34 long.
-                var maxBoundaryThickness = IXRARIX.ConcreteBending.Management.CB.Controller.Project.Areas.Select(a => a.Mesh.Thickness).DefaultIfEmpty().Max();
+                var maxBoundaryThickness = IXRARIX.ConcreteBending.Management.CB.Controller.Project.Areas.MaxOrZero(a => a.Mesh.Thickness);
                 // Every point support uses the same length, taken from the thickest area in the
                 // project rather than the boundary it sits on.
                 return 24 + maxBoundaryThickness;
