@@ -178,7 +178,7 @@ namespace IXRARIX.Design.Members.Concrete
         private ConcreteBeamSection([NotNull] Concrete concrete, [NotNull] IEnumerable<RebarSet> topBars, 
             [NotNull] IEnumerable<RebarSet> bottomBars, [NotNull] RebarSet sideBars, double mainFy, [NotNull] ConcreteBeamCover cover, [NotNull] 
             Stirrup stirrup, double? stirrupSpacing, bool hasStirrupsAnywhere, [NotNull] ConcreteBeamType type, 
-            double height, double width, double effectiveWidth, double slabThickness)
+            double height, double width, double effectiveWidth, double slabThickness, double flangeWidth)
         {
             // The inputs are not checked again here, because they come from an instance that
             // already passed the public constructor.
@@ -196,21 +196,8 @@ namespace IXRARIX.Design.Members.Concrete
             this.Height = height;
             this.Width = width;
             this.EffectiveWidth = effectiveWidth;
-            // FlangeWidth is never set here; the overload below sets it for a clone.
-            this.SlabThickness = slabThickness;
-        }
-
-        /// <summary>
-        /// Only for use by the clone function; also carries the flange width.
-        /// </summary>
-        private ConcreteBeamSection([NotNull] Concrete concrete, [NotNull] IEnumerable<RebarSet> topBars, 
-            [NotNull] IEnumerable<RebarSet> bottomBars, [NotNull] RebarSet sideBars, double mainFy, [NotNull] ConcreteBeamCover cover, [NotNull] 
-            Stirrup stirrup, double? stirrupSpacing, bool hasStirrupsAnywhere, [NotNull] ConcreteBeamType type, 
-            double height, double width, double effectiveWidth, double slabThickness, double flangeWidth)
-            : this(concrete, topBars, bottomBars, sideBars, mainFy, cover, stirrup, stirrupSpacing, 
-                hasStirrupsAnywhere, type, height, width, effectiveWidth, slabThickness)
-        {
             this.FlangeWidth = flangeWidth;
+            this.SlabThickness = slabThickness;
         }
 
         public Concrete Concrete { get; }
