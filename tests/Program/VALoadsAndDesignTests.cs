@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ConcreteBending.Tests.Program
 {
-	public class VADataMendTests
+	public class VALoadsAndDesignTests
 	{
 		[Fact]
 		public void SupportTimeHistoryCaseWithoutYAndZFactorsCanBeWritten()
