@@ -210,7 +210,7 @@ namespace Ab3d.Cameras
 			Refresh();
 		}
 
-		/// <summary>Brings Heading and Attitude into -180..180 degrees.</summary>
+		/// <summary>Brings Heading, Attitude and Bank into -180..180 degrees.</summary>
 		public void NormalizeAngles()
 		{
 			mHeading = Normalize(mHeading);
