@@ -127,8 +127,8 @@ namespace IXRARIX.FEA.Engine
 
             // Sections run from 1 to numResultPts-1. Section k covers ((k-1)dx, k*dx].
             double deltaX = mlength / ((double)numResultPts - 1.0);
-            double x1 = (double)pML.StartOffset;
-            double x2 = (double)pML.EndOffset;
+            double x1 = pML.StartOffset;
+            double x2 = pML.EndOffset;
 
             double sectionStart = (double)(resultPt - 1) * deltaX;
             double sectionEnd = (double)resultPt * deltaX;
@@ -305,7 +305,7 @@ namespace IXRARIX.FEA.Engine
                                 if (!DoubleUtility.IsZero(x1 - x2))
                                 {
                                     double m = (p1 - p2) / (x1 - x2);
-                                    double d = p1 + m * ((double)(sectionNum - 1.0) * deltaX - x1) ;
+                                    double d = p1 + m * ((sectionNum - 1.0) * deltaX - x1) ;
                                     double e = p2;
                                     shear = (d + e) / 2.0 * (x2 -  (sectionNum - 1) * deltaX);
                                     double l = x2 - (sectionNum - 1) * deltaX;

@@ -904,7 +904,7 @@ namespace IXRARIX.FEA.Engine
                         p = iRows[j] + (i - j); //this will get us to the required element numbers
                     }
                     Check.ConditionCheck((p >= 0));
-                    sum += ((double)K[p]*d[j]); //now add to the sum
+                    sum += (K[p]*d[j]); //now add to the sum
                 }
                 // f is added to, not overwritten, so the caller must clear it first.
                 f[i] += sum; //the end product to be returned

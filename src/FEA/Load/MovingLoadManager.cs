@@ -528,7 +528,7 @@ namespace IXRARIX.FEA.Load
             Debugging.AssertCondition(pSC != null && pSC.HaveMovingLoads, "bad pSC in truck time steps");
             if (pSC != null && pSC.HaveMovingLoads && pSC.MovingLoads.ElementAt(0).Truck.AxleLoads > 0)
             {
-                int result = (int)pSC.MovingLoads.Count * InfluencePointsPerMember;
+                int result = pSC.MovingLoads.Count * InfluencePointsPerMember;
                 if (pSC.MovingLoads.ElementAt(0).IsReversible)
                     result *= 2;
 
