@@ -191,7 +191,7 @@ public class AnalysisElementCalculations
 				int num = mMembers.Count - 1;
 				// With fewer than 101 cached members this goes negative and is clamped to 0, so
 				// the whole list is searched.
-				int num2 = num - 100;
+				int num2 = num - CACHE_SIZE;
 				if (num2 < 0)
 				{
 					num2 = 0;
@@ -238,7 +238,7 @@ public class AnalysisElementCalculations
 				// Plates use the same window of the last 100 cached objects as members. With an
 				// empty cache num6 is -1 and the loop body never runs.
 				int num6 = mPlates.Count - 1;
-				int num7 = num6 - 100;
+				int num7 = num6 - CACHE_SIZE;
 				if (num7 < 0)
 				{
 					num7 = 0;
