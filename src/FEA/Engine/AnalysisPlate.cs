@@ -23,7 +23,7 @@ namespace IXRARIX.FEA.Engine
         {
             // The gravity loads use 386.4, in in/s^2, so the factors and mass terms are taken as
             // inch-based units.
-            double grav = 386.4; //gravitational acceleration
+            double grav = Gravity; //gravitational acceleration
 
             double gfx = pLC.GravityFactor(IXRARIX.Core.Interfaces.Cartesian.X);
             double gfy = pLC.GravityFactor(IXRARIX.Core.Interfaces.Cartesian.Y);
