@@ -241,28 +241,28 @@ namespace IXRARIX.FEA.Engine
 			// retained DOFs and the values already recovered.
 			for (int i = 0; i < this.mReleaseCount; i++)
 			{
-				int num = ndof - 1 - i;
-				int num2 = this.mReleaseIndex[num];
-				disp[num2] = 0.0;
+				int slot = ndof - 1 - i;
+				int releasedDof = this.mReleaseIndex[slot];
+				disp[releasedDof] = 0.0;
 			}
 			// Releases are solved in reverse of their condensation order; a zero combined pivot
 			// leaves that DOF at 0.
 			for (int j = this.mReleaseCount - 1; j >= 0; j--)
 			{
-				int num3 = ndof - 1 - j;
-				int num4 = this.mReleaseIndex[num3];
-				double num5 = 0.0;
-				double num6 = this.mStiffnessPivots[j] + this.mGeometricStiffnessPivots[j];
-				if (!DoubleUtility.IsZero(num6))
+				int slot = ndof - 1 - j;
+				int releasedDof = this.mReleaseIndex[slot];
+				double coupling = 0.0;
+				double pivot = this.mStiffnessPivots[j] + this.mGeometricStiffnessPivots[j];
+				if (!DoubleUtility.IsZero(pivot))
 				{
 					for (int k = 0; k <= ndof - 1; k++)
 					{
 						// The stored factors are divided by the pivot, so multiplying back gives
 						// the raw stiffness coupling.
-						double num7 = this.mCondensationFactors[j * ndof + k] * num6;
-						num5 += num7 * disp[k];
+						double stiffness = this.mCondensationFactors[j * ndof + k] * pivot;
+						coupling += stiffness * disp[k];
 					}
-					disp[num4] = (this.mOriginalF[num4] - num5) / num6;
+					disp[releasedDof] = (this.mOriginalF[releasedDof] - coupling) / pivot;
 				}
 			}
 			this.LocalToGlobalVector(ndof, disp);
@@ -272,8 +272,8 @@ namespace IXRARIX.FEA.Engine
 		{
 			for (int i = 0; i < this.mReleaseCount; i++)
 			{
-				int num = nDof - 1 - i;
-				if (this.mReleaseIndex[num] == dof)
+				int slot = nDof - 1 - i;
+				if (this.mReleaseIndex[slot] == dof)
 				{
 					return true;
 				}
