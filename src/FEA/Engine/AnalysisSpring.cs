@@ -87,22 +87,22 @@ namespace IXRARIX.FEA.Engine
 			{
 				return;
 			}
-			int num = this.Start();
-			int num2 = num + 3;
+			int firstDof = this.Start();
+			int endDof = firstDof + 3;
 			// Only the upper triangle (j ≥ i) is visited; the larger and smaller equation numbers
 			// are swapped so that packed storage receives each term once. Equation 0 or below is a
 			// restrained DOF and is skipped.
-			for (int i = num; i < num2; i++)
+			for (int i = firstDof; i < endDof; i++)
 			{
-				for (int j = i; j < num2; j++)
+				for (int j = i; j < endDof; j++)
 				{
-					int num3 = id[nodes[0], i];
-					int num4 = id[nodes[0], j];
-					int num5 = Math.Max(num3, num4);
-					int num6 = Math.Min(num3, num4);
-					if (num6 > 0)
+					int eqI = id[nodes[0], i];
+					int eqJ = id[nodes[0], j];
+					int icol = Math.Max(eqI, eqJ);
+					int irow = Math.Min(eqI, eqJ);
+					if (irow > 0)
 					{
-						structureStiffness[GlobalMembersEngObj.SLOC(num5, num6, mData)] += this.Cos(i) * this.K[0] * this.Cos(j);
+						structureStiffness[GlobalMembersEngObj.SLOC(icol, irow, mData)] += this.Cos(i) * this.K[0] * this.Cos(j);
 					}
 				}
 			}
