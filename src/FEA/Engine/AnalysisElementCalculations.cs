@@ -58,8 +58,8 @@ public class AnalysisElementCalculations
 			NullCheck(plateResult);
 			// Six DOFs per corner node plus one extra block of six for the plate centre. For a
 			// quad that is 6 * 5 = 30 entries.
-			int num = 6 * (plate.NodeCount + 1);
-			double[] disp = new double[num];
+			int dispLength = 6 * (plate.NodeCount + 1);
+			double[] disp = new double[dispLength];
 			for (int i = 0; i < plate.NodeCount; i++)
 			{
 				Node pN = plate.Node(i);
@@ -75,7 +75,7 @@ public class AnalysisElementCalculations
 			// 2, 3 and 6 the centre DX is 3.
 			for (int dof = 0; dof < 6; dof++)
 			{
-				disp[num - 6 + dof] = Enumerable.Range(0, plate.NodeCount).Average((int iNode) => disp[iNode * 6 + dof]);
+				disp[dispLength - 6 + dof] = Enumerable.Range(0, plate.NodeCount).Average((int iNode) => disp[iNode * 6 + dof]);
 			}
 			if (!plate.IsATriangle)
 			{
@@ -88,25 +88,25 @@ public class AnalysisElementCalculations
 			{
 				Polygon3D polygon3D = new Polygon3D(plate.Nodes);
 				IPoint3D centroid = polygon3D.Centroid;
-				bool flag = plate.SetupPlateInterpolation(centroid.X, centroid.Y, centroid.Z, out var pPCs, out var pLocs);
+				bool interpolated = plate.SetupPlateInterpolation(centroid.X, centroid.Y, centroid.Z, out var pPCs, out var pLocs);
 				// For triangles the interpolated centroid values are substituted for the average.
 				// When interpolation setup fails, the average stays
 				// unchanged.
-				if (flag)
+				if (interpolated)
 				{
-					Array.Clear(disp, num - 6, 6);
+					Array.Clear(disp, dispLength - 6, 6);
 				}
 				for (int i = 0; i < 3; i++)
 				{
-					if (flag)
+					if (interpolated)
 					{
-						int num2 = pLocs[i].NodeIndex();
-						disp[num - 6] += disp[num2 * 6] * pPCs[i];
-						disp[num - 6 + 1] += disp[num2 * 6 + 1] * pPCs[i];
-						disp[num - 6 + 2] += disp[num2 * 6 + 2] * pPCs[i];
-						disp[num - 6 + 3] += disp[num2 * 6 + 3] * pPCs[i];
-						disp[num - 6 + 4] += disp[num2 * 6 + 4] * pPCs[i];
-						disp[num - 6 + 5] += disp[num2 * 6 + 5] * pPCs[i];
+						int nodeIndex = pLocs[i].NodeIndex();
+						disp[dispLength - 6] += disp[nodeIndex * 6] * pPCs[i];
+						disp[dispLength - 6 + 1] += disp[nodeIndex * 6 + 1] * pPCs[i];
+						disp[dispLength - 6 + 2] += disp[nodeIndex * 6 + 2] * pPCs[i];
+						disp[dispLength - 6 + 3] += disp[nodeIndex * 6 + 3] * pPCs[i];
+						disp[dispLength - 6 + 4] += disp[nodeIndex * 6 + 4] * pPCs[i];
+						disp[dispLength - 6 + 5] += disp[nodeIndex * 6 + 5] * pPCs[i];
 					}
 				}
 			}
@@ -115,10 +115,10 @@ public class AnalysisElementCalculations
 			double[] rawDisplacements = plateResult.GetRawDisplacements();
 			for (int i = 0; i < plate.NodeCount; i++)
 			{
-				int num3 = i + 1;
-				rawDisplacements[num3 * 3] += disp[i * 6];
-				rawDisplacements[num3 * 3 + 1] += disp[i * 6 + 1];
-				rawDisplacements[num3 * 3 + 2] += disp[i * 6 + 2];
+				int point = i + 1;
+				rawDisplacements[point * 3] += disp[i * 6];
+				rawDisplacements[point * 3 + 1] += disp[i * 6 + 1];
+				rawDisplacements[point * 3 + 2] += disp[i * 6 + 2];
 			}
 			rawDisplacements[0] += disp[plate.NodeCount * 6];
 			rawDisplacements[1] += disp[plate.NodeCount * 6 + 1];
@@ -147,10 +147,10 @@ public class AnalysisElementCalculations
 				// The fraction runs from 0 at Node1 to 1 at Node2. It needs at least two
 				// locations, which is why the count is checked above. With 5 locations the
 				// fractions are 0, 0.25, 0.5, 0.75 and 1.
-				double num4 = (double)i / (locations - 1);
-				rawDisplacements2[i, 3] = (1.0 - num4) * nodalResult2.Displacement(GlobalDOF.DX) + num4 * nodalResult3.Displacement(GlobalDOF.DX);
-				rawDisplacements2[i, 4] = (1.0 - num4) * nodalResult2.Displacement(GlobalDOF.DY) + num4 * nodalResult3.Displacement(GlobalDOF.DY);
-				rawDisplacements2[i, 5] = (1.0 - num4) * nodalResult2.Displacement(GlobalDOF.DZ) + num4 * nodalResult3.Displacement(GlobalDOF.DZ);
+				double fraction = (double)i / (locations - 1);
+				rawDisplacements2[i, 3] = (1.0 - fraction) * nodalResult2.Displacement(GlobalDOF.DX) + fraction * nodalResult3.Displacement(GlobalDOF.DX);
+				rawDisplacements2[i, 4] = (1.0 - fraction) * nodalResult2.Displacement(GlobalDOF.DY) + fraction * nodalResult3.Displacement(GlobalDOF.DY);
+				rawDisplacements2[i, 5] = (1.0 - fraction) * nodalResult2.Displacement(GlobalDOF.DZ) + fraction * nodalResult3.Displacement(GlobalDOF.DZ);
 				// Only translations are filled in, by linear interpolation between the end nodes.
 				// Columns 0 to 2 are cleared.
 				rawDisplacements2[i, 0] = 0.0;
@@ -182,33 +182,33 @@ public class AnalysisElementCalculations
 		foreach (Member member in theModel.Members)
 		{
 			NullCheck(member);
-			bool flag = false;
+			bool found = false;
 			if (!theEngine.RequiresIteration)
 			{
 				// Only the last 100 cached members (CACHE_SIZE) are compared, so matching stays
 				// bounded on large models. For 250 cached members, indices 149 to 249 are checked.
 				// An identical member outside this window gets a new object.
-				int num = mMembers.Count - 1;
+				int lastIndex = mMembers.Count - 1;
 				// With fewer than 101 cached members this goes negative and is clamped to 0, so
 				// the whole list is searched.
-				int num2 = num - CACHE_SIZE;
-				if (num2 < 0)
+				int firstIndex = lastIndex - CACHE_SIZE;
+				if (firstIndex < 0)
 				{
-					num2 = 0;
+					firstIndex = 0;
 				}
-				for (int i = num2; i <= num; i++)
+				for (int i = firstIndex; i <= lastIndex; i++)
 				{
 					NullCheck(mMembers[i]);
 					if (!requiresIteration && mMembers[i].IsSameAs(member))
 					{
 						mMembers[i].UsageCount++;
-						flag = true;
+						found = true;
 						member.SetEngineObject(mMembers[i]);
 						break;
 					}
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				AnalysisMember analysisMember = new AnalysisMember(theEngine, member);
 				NullCheck(analysisMember);
@@ -220,69 +220,69 @@ public class AnalysisElementCalculations
 		// Cached members that no model member matched in this pass keep UsageCount 0 and are
 		// dropped. The loop walks backwards so RemoveAt does not shift entries that are still to
 		// be checked.
-		for (int num3 = mMembers.Count - 1; num3 >= 0; num3--)
+		for (int index = mMembers.Count - 1; index >= 0; index--)
 		{
-			NullCheck(mMembers[num3]);
-			if (mMembers[num3].UsageCount < 1)
+			NullCheck(mMembers[index]);
+			if (mMembers[index].UsageCount < 1)
 			{
-				mMembers.RemoveAt(num3);
+				mMembers.RemoveAt(index);
 			}
 		}
-		int num4 = 0;
-		int num5 = theModel.Plates.Count();
+		int plateNumber = 0;
+		int plateCount = theModel.Plates.Count();
 		foreach (Plate plate in theModel.Plates)
 		{
 			if (plate != null && !theModel.IsTorsionAnalysis)
 			{
-				bool flag2 = false;
+				bool found = false;
 				// Plates use the same window of the last 100 cached objects as members. With an
-				// empty cache num6 is -1 and the loop body never runs.
-				int num6 = mPlates.Count - 1;
-				int num7 = num6 - CACHE_SIZE;
-				if (num7 < 0)
+				// empty cache lastIndex is -1 and the loop body never runs.
+				int lastIndex = mPlates.Count - 1;
+				int firstIndex = lastIndex - CACHE_SIZE;
+				if (firstIndex < 0)
 				{
-					num7 = 0;
+					firstIndex = 0;
 				}
-				int num8 = num7;
-				for (; num8 <= num6; num8++)
+				int index = firstIndex;
+				for (; index <= lastIndex; index++)
 				{
-					NullCheck(mPlates[num8]);
-					if (mPlates[num8].IsSameAs(plate))
+					NullCheck(mPlates[index]);
+					if (mPlates[index].IsSameAs(plate))
 					{
-						mPlates[num8].IncrementUsageCount();
-						flag2 = true;
-						plate.SetEngineObject(mPlates[num8]);
+						mPlates[index].IncrementUsageCount();
+						found = true;
+						plate.SetEngineObject(mPlates[index]);
 						break;
 					}
 				}
-				if (!flag2)
+				if (!found)
 				{
 					AnalysisPlate analysisPlate = new AnalysisPlate(theEngine, plate);
 					NullCheck(analysisPlate);
 					analysisPlate.IncrementUsageCount();
 					mPlates.Add(analysisPlate);
 					// The search loop only exits here without a match after running past its last
-					// index, so num8 equals the old Count, which is the index of the plate just
+					// index, so index equals the old Count, which is the index of the plate just
 					// added.
-					plate.SetEngineObject(mPlates[num8]);
+					plate.SetEngineObject(mPlates[index]);
 				}
 			}
 			else if (plate != null && theModel.IsTorsionAnalysis)
 			{
 				// Torsional plates are numbered from 1 in model order. The constructor also
 				// receives the total number of plates.
-				num4++;
-				AnalysisTorsionalPlate analysisTorsionalPlate = new AnalysisTorsionalPlate(theEngine, plate, num4, num5);
+				plateNumber++;
+				AnalysisTorsionalPlate analysisTorsionalPlate = new AnalysisTorsionalPlate(theEngine, plate, plateNumber, plateCount);
 				mTorsionalPlates.Add(analysisTorsionalPlate);
 				plate.SetEngineObject(analysisTorsionalPlate);
 			}
 		}
-		for (int num9 = mPlates.Count - 1; num9 >= 0; num9--)
+		for (int index = mPlates.Count - 1; index >= 0; index--)
 		{
-			NullCheck(mPlates[num9]);
-			if (mPlates[num9].UsageCount < 1)
+			NullCheck(mPlates[index]);
+			if (mPlates[index].UsageCount < 1)
 			{
-				mPlates.RemoveAt(num9);
+				mPlates.RemoveAt(index);
 			}
 		}
 	}
@@ -314,15 +314,15 @@ public class AnalysisElementCalculations
 		// Rigid links and drag struts are sized from the extreme diagonals of all the other
 		// elements, so those elements must be processed first. If nothing set a positive value,
 		// 1E10 and 1E-05 are used as the bounds.
-		double num = 10000000000.0;
+		double maximumDiagonal = 10000000000.0;
 		if (m_maximumStiffnessDiagonal > 0.0)
 		{
-			num = m_maximumStiffnessDiagonal;
+			maximumDiagonal = m_maximumStiffnessDiagonal;
 		}
-		double num2 = 1E-05;
+		double minimumDiagonal = 1E-05;
 		if (m_minimumStiffnessDiagonal > 0.0)
 		{
-			num2 = m_minimumStiffnessDiagonal;
+			minimumDiagonal = m_minimumStiffnessDiagonal;
 		}
 		// The bounds are passed through copies, so these elements cannot change the recorded
 		// maximum and minimum diagonals.
@@ -331,7 +331,7 @@ public class AnalysisElementCalculations
 			NullCheck(mMember2);
 			if (mMember2.IsRigidLink || mMember2.IsDragStrut)
 			{
-				mMember2.CalculateLinearStiffness(ref num, ref num2);
+				mMember2.CalculateLinearStiffness(ref maximumDiagonal, ref minimumDiagonal);
 				mMember2.CalculateMass();
 			}
 		}
