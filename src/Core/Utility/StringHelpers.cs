@@ -224,23 +224,23 @@ namespace IXRARIX.Core.Utility
 
                 // Remove the root directory.
                 string[] names = pathname.Substring(rootname.Length).Split(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
-                int num_names = (System.Int32)names.GetLength(0);
+                int num_names = names.GetLength(0);
                 int max_index = num_names - 1;
 
                 // Handle the special case where there are no path
                 // separators in the path.
                 if (System.Convert.ToInt32(names.GetLength(0)) == 1)
                 {
-                    if (((System.String)names[0]).Length > 5)
+                    if (names[0].Length > 5)
                     {
                         if ((rootname.Length + 6) >= maxLength)
                         {
                             // This is a really small window.
-                            return rootname + ((System.String)names[0]).Substring(0, 3) + "...";
+                            return rootname + names[0].Substring(0, 3) + "...";
                         }
                         else
                         {
-                            return (System.String)pathname.Substring(0, maxLength - 3) + "...";
+                            return pathname.Substring(0, maxLength - 3) + "...";
                         }
                     }
                     else
@@ -252,14 +252,14 @@ namespace IXRARIX.Core.Utility
 
                 // Special Case: The first name (besides the root)
                 // is too long by itself. So must be shortened.
-                if (rootname.Length + 4 + ((System.String)names[max_index]).Length > maxLength)
+                if (rootname.Length + 4 + names[max_index].Length > maxLength)
                 {
                     rootname += "...\\";
-                    num_names = ((System.String)names[max_index]).Length;
+                    num_names = names[max_index].Length;
                     if (num_names < 6)
                     {
                         // No shortening possible
-                        return rootname + (System.String)names[max_index];
+                        return rootname + names[max_index];
                     }
 
                     if ((rootname.Length + 6) >= maxLength)
@@ -272,14 +272,14 @@ namespace IXRARIX.Core.Utility
                         num_names = maxLength - rootname.Length - 3;
                     }
 
-                    return rootname + ((System.String)names[max_index]).Substring(0, num_names) + "...";
+                    return rootname + names[max_index].Substring(0, num_names) + "...";
                 }
 
                 // Handle the special case where there is
                 // only one path separator in the path.
                 if (num_names == 2)
                 {
-                    return rootname + "...\\" + (System.String)names[1];
+                    return rootname + "...\\" + names[1];
                 }
 
                 // Find the longest directory name.
@@ -287,10 +287,10 @@ namespace IXRARIX.Core.Utility
                 int longest_length = 0;
                 for (int i = 0; i < max_index; i++)
                 {
-                    if (((System.String)names[i]).Length > longest_length)
+                    if (names[i].Length > longest_length)
                     {
                         longest = i;
-                        longest_length = ((System.String)names[i]).Length;
+                        longest_length = names[i].Length;
                     }
                 }
                 // This is the length that remains once the longest folder becomes "...";
@@ -305,7 +305,7 @@ namespace IXRARIX.Core.Utility
                     {
                         // Each dropped folder saves its own length minus one, counting its
                         // separator against the marker already allowed for.
-                        chars_to_remove -= ((System.String)names[--longest]).Length - 1;
+                        chars_to_remove -= names[--longest].Length - 1;
                         if (chars_to_remove <= maxLength)
                         {
                             break;
@@ -313,7 +313,7 @@ namespace IXRARIX.Core.Utility
                     }
                     if (end < max_index)
                     {
-                        chars_to_remove -= ((System.String)names[++end]).Length - 1;
+                        chars_to_remove -= names[++end].Length - 1;
                     }
                     // Stops when no folders are left to drop, so the result can still be longer
                     // than maxLength.
@@ -326,17 +326,17 @@ namespace IXRARIX.Core.Utility
                 // Assemble the result string.
                 for (int i = 0; i < longest; i++)
                 {
-                    rootname = rootname + (System.String)names[i] + "\\";
+                    rootname = rootname + names[i] + "\\";
                 }
 
                 rootname += "...\\";
 
                 for (int i = end; i < max_index; i++)
                 {
-                    rootname = rootname + (System.String)names[i] + "\\";
+                    rootname = rootname + names[i] + "\\";
                 }
 
-                return rootname + (System.String)names[max_index];
+                return rootname + names[max_index];
             }
         }
 
