@@ -17,9 +17,9 @@ namespace IXRARIX.Core.Mesher
             SweepLine
         }
 
-        private static readonly MesherOptions Default1;
+        private static readonly MesherOptions m_Default;
 
-        public static MesherOptions Default { get { return Default1; } }
+        public static MesherOptions Default { get { return m_Default; } }
 
         private readonly Algorithm       m_TriangulationAlgorithm;
         private readonly double          m_MinimumAngle;
@@ -40,7 +40,7 @@ namespace IXRARIX.Core.Mesher
         {
             // Default is Dwyer, 20-degree minimum angle, no maximum angle, no smoothing and no
             // segment spacing.
-            Default1 = new MesherOptions(Algorithm.Dwyer, 20d.ToRadians(), null, false, null);
+            m_Default = new MesherOptions(Algorithm.Dwyer, 20d.ToRadians(), null, false, null);
         }
 
         public Algorithm TriangulationAlgorithm     { get { return m_TriangulationAlgorithm;    } }
