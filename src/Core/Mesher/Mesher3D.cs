@@ -471,7 +471,7 @@ namespace IXRARIX.Core.Mesher
                             }
                         }
 
-                        List<CommonSegment> platePlateedSegments = new List<CommonSegment>();
+                        List<CommonSegment> plateSegments = new List<CommonSegment>();
                         foreach (CommonSegment commonSegment in mSegmentArray)
                         {
                             if (commonSegment != null)
@@ -481,7 +481,7 @@ namespace IXRARIX.Core.Mesher
                                     MeshArea owner = commonSegment.Area(i);
                                     if (owner == plate)
                                     {
-                                        platePlateedSegments.Add(commonSegment);        // save in common array of segments on this plate
+                                        plateSegments.Add(commonSegment);        // save in common array of segments on this plate
                                         List<IPoint3D> points = new List<IPoint3D>();
                                         List<ETAdvancedAreaHit> hits = new List<ETAdvancedAreaHit>();
                                         // The segment returns its subdivision points for this
