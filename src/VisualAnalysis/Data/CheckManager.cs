@@ -1545,7 +1545,7 @@ namespace IXRARIX.VisualAnalysis.Data
             // restraints, by a Y spread of DZ restraints, or by any DY or DZ translation spring.
             if (Criteria.CanNodesDisplace(GlobalDOF.RX) && !bSomeRX)
             {
-                if (!Criteria.CanNodesDisplace(GlobalDOF.DY) || !((dyMaxZ - dyMinZ) > 0.0)) // Correction in Bug 3015
+                if (!Criteria.CanNodesDisplace(GlobalDOF.DY) || !((dyMaxZ - dyMinZ) > 0.0))
                 {
                     if (!Criteria.CanNodesDisplace(GlobalDOF.DZ) || !((dzMaxY - dzMinY) > 0.0))
                     {
@@ -2469,7 +2469,7 @@ namespace IXRARIX.VisualAnalysis.Data
             return true;
         }
 
-        // Defect 4418 - look for large displacements (> 5% of the overall dimensions of the model),
+        // Look for large displacements (> 5% of the overall dimensions of the model),
         // because big errors, like initial model or loads not in the expected units, exist in models.
         // Also checks that applied loads and reactions balance.
         private bool CheckResultsForLargeDisplacementsAndStaticsProblems(out string msg_out)
@@ -2535,7 +2535,7 @@ namespace IXRARIX.VisualAnalysis.Data
         }
 
 
-        // Defect 4470 - Post results for compressive failure analysis need a P-Delta check for
+        // Post results for compressive failure analysis need a P-Delta check for
         // the difference between the P-Delta result and the 1st order result.
         private bool CheckResultsForLargePDeltaChanges(double percentFactor, out string msg_out)
         {
@@ -2620,7 +2620,7 @@ namespace IXRARIX.VisualAnalysis.Data
         }
 
 
-        // Defect 4422 - the stupid little stress check, you know, one stress too big and the whole
+        // The stupid little stress check, you know, one stress too big and the whole
         // thing ships out. Hardly says the thing is ready for engineering though...
         // kind of a poor check, but hey what can one do?
         private bool CheckResultsForLargeStresses(out string msg_out)

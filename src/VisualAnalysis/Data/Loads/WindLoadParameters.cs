@@ -47,7 +47,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         public enum WindExposure
         {
             B,
-            C,   // Bug: 6351 - User Selection should be C, not D
+            C,   // User Selection should be C, not D
             D
         }
 
@@ -990,7 +990,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             double cf = 1.6; // assume an elongated member
             if (member.Section.IsRound)
             {
-                cf = 0.9; // @bug 5793 round members should use element Cf = 0.9 
+                cf = 0.9; // round members should use element Cf = 0.9 
             }
             else if (member.Section.IsRectangleOrSquare)
             {
