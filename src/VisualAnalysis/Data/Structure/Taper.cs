@@ -289,7 +289,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
             get
             {
                 // For example, a start fraction of 0.25 on a 120 member gives 30.
-                return mStartFraction * (double)mMemberLength;
+                return mStartFraction * mMemberLength;
             }
             set
             {
@@ -307,7 +307,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
         {
             get
             {
-                return mEndFraction * (double)mMemberLength;
+                return mEndFraction * mMemberLength;
             }
             set
             {
