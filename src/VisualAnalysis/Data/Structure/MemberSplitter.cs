@@ -172,12 +172,12 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     {
                         // The intersection is with the plane extended without bound, so it still
                         // has to be checked against the member's own segment.
-                        var houseFlipper = p.Plane.InfiniteLineIntersection(m);
+                        var intersection = p.Plane.InfiniteLineIntersection(m);
 
-                        if (houseFlipper != null)
+                        if (intersection != null)
                         {
                             // Only a point lying within the member segment counts as a crossing.
-                            if (m.IsOnSegment(houseFlipper))
+                            if (m.IsOnSegment(intersection))
                             {
                                 mHaveCrossingPlanes = true;
                                 mSplitMethod = MemberSplitMethod.CrossingPlanes;
@@ -521,15 +521,15 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
 
                                 foreach (var p in allPlanes)
                                 {
-                                    var houseFlipper = p.Plane.InfiniteLineIntersection(m);
+                                    var intersection = p.Plane.InfiniteLineIntersection(m);
 
-                                    if (houseFlipper != null)
+                                    if (intersection != null)
                                     {
-                                        if (m.IsOnSegment(houseFlipper))
+                                        if (m.IsOnSegment(intersection))
                                         {
                                             // Only points that lie within the member segment are
                                             // added, matching the check done in the constructor.
-                                            oneResult.Add(houseFlipper);
+                                            oneResult.Add(intersection);
                                         }
                                     }
                                 }
