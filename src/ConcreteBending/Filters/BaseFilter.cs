@@ -254,7 +254,7 @@ namespace IXRARIX.ConcreteBending.Filters
         /// <param name="stream"></param>
         public virtual void Read(BinaryReader stream)
         {
-            int version = (int)ReadFile.CheckVersion(stream, "VAFilter", 20170622);
+            int version = ReadFile.CheckVersion(stream, "VAFilter", 20170622);
 
             // Fields must be read in the same order and with the same types as Write uses them.
             mDrawingQuality = (GraphicQuality)stream.ReadInt32();

@@ -605,8 +605,8 @@ namespace IXRARIX.ConcreteBending.Graphics
                 else
                 {
                     SlabRebarSet slabRebarSet = check.MomentSteel(isTop, isXDirection);
-                    if (slabRebarSet != (SlabRebarSet) null)
-                        num = slabRebarSet != null ? (double) slabRebarSet.AreaPerInch : 10.0;
+                    if (slabRebarSet != null)
+                        num = slabRebarSet != null ? slabRebarSet.AreaPerInch : 10.0;
                     else
                         num = 10.0;
                     num = CB.Controller.Project.Criteria.ConcreteCriteria.QuantityPerUnitWidth(num);
@@ -736,7 +736,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                 if (buf1.Length > 0 || buf2.Length > 0)
                 {
                     GraphicText graphicText = new GraphicText();
-                    Point3D point3D = new Point3D((double)this.mDesignPlate.Plate.Centroid.X, (double)this.mDesignPlate.Plate.Centroid.Y, (double)this.mDesignPlate.Plate.Centroid.Z);
+                    Point3D point3D = new Point3D(this.mDesignPlate.Plate.Centroid.X, this.mDesignPlate.Plate.Centroid.Y, this.mDesignPlate.Plate.Centroid.Z);
                     graphicText.LineSpacing = 0.0;
                     graphicText.Location3D = point3D;
                     if (buf1.Length > 0 && buf2.Length > 0)
@@ -1060,8 +1060,8 @@ namespace IXRARIX.ConcreteBending.Graphics
                                 break;
                             case ReinforcingPatternBoundary.ByPlates:
                                 SlabRebarSet slabRebarSet = check.MomentSteel(IsPositiveMoment, IsXReinforcing);
-                                if (slabRebarSet != (SlabRebarSet) null)
-                                    value = slabRebarSet != null ? (double) slabRebarSet.AreaPerInch : 10.0;
+                                if (slabRebarSet != null)
+                                    value = slabRebarSet != null ? slabRebarSet.AreaPerInch : 10.0;
                                 else
                                     value = 10.0;
                                 value = this.GetSuggestedBarValueForTexture(value);
@@ -1131,8 +1131,8 @@ namespace IXRARIX.ConcreteBending.Graphics
                                 break;
                             case ReinforcingPatternBoundary.ByPlates:
                                 SlabRebarSet slabRebarSet = check.MomentSteel(IsPositiveMoment, IsXReinforcing);
-                                if (slabRebarSet != (SlabRebarSet) null)
-                                    value = slabRebarSet != null ? (double) slabRebarSet.AreaPerInch : 10.0;
+                                if (slabRebarSet != null)
+                                    value = slabRebarSet != null ? slabRebarSet.AreaPerInch : 10.0;
                                 else
                                     value = 10.0;
                                 value = this.GetSuggestedBarValueForTexture(value);

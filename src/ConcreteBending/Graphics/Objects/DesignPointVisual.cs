@@ -123,7 +123,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Objects
             var CrossSection = new List<List<Point>>();
             var l = new List<Point>();
             foreach (var p in mPoint.Item.LocalSection)
-                l.Add(new Point((double)p.X, (double)p.Y));
+                l.Add(new Point(p.X, p.Y));
             CrossSection.Add(l);
 
             // The cross-section outline is extruded to PointLength, with no holes.

@@ -538,10 +538,10 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Results
 					//extremely high values displaced width.
 					if (size.Z / realModelSize < 0.01)
 						multiple = Math.Min(multiple,
-											 (double)(factor * realModelSize / globalDisplacement));
+											 factor * realModelSize / globalDisplacement);
 					else
 						multiple = Math.Min(multiple,
-											 (double)(factor * size.Z / globalDisplacement));
+											 factor * size.Z / globalDisplacement);
 				}
 				// Multiple is still Double.MaxValue when the extreme Dz is at or below the
 				// threshold, so it collapses to 0 and the shape is drawn undisplaced instead of at
