@@ -532,7 +532,7 @@ namespace IXRARIX.ConcreteBending.Management.ViewModels
         /// <summary>
         /// The grid limits the tolerance to 0.001 to 36.0 in the small-length unit.
         /// </summary>
-        [DisplayName("Point Tolerance"), Description("A setting specifying how close points (e.g. support points, load points, ends of beams) \r\nmay be placed before they are combined."), Category("Miscellaneous"), Units(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.SPECIFIED_RANGE, 0.001, 36.0)]
+        [DisplayName("Point Tolerance"), Description("A setting specifying how close points (e.g. support points, load points, ends of beams) \r\nmay be placed before they are combined."), Category("Miscellaneous"), Units(ETUnit.LENGTH_SMALL_UNIT, ETUnitRange.SPECIFIED_RANGE, Criteria.LOW_NODE_TOLERANCE, Criteria.HIGH_NODE_TOLERANCE)]
         public double NodalTolerance
         {
             get
