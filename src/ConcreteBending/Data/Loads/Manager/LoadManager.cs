@@ -201,8 +201,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads.Manager
 
     public void Read(BinaryReader stream, IReadReference project)
     {
-      const string LozTable = "LoadManager";
-      int version = ReadFile.CheckVersion(stream, LozTable, CurrentVersion);
+      int version = ReadFile.CheckVersion(stream, "LoadManager", CurrentVersion);
 
       mServiceCases.Read(stream, project);
 
