@@ -57,9 +57,9 @@ namespace IXRARIX.ConcreteBending.Graphics
 
         private static Material MakeMaterial(Color color)
         {
-            var bishBash = new SolidColorBrush(color);
-            bishBash.Freeze();
-            var mat = new DiffuseMaterial(bishBash);
+            var brush = new SolidColorBrush(color);
+            brush.Freeze();
+            var mat = new DiffuseMaterial(brush);
             mat.Freeze();
             return mat;
         }

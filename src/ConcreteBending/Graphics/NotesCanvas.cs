@@ -250,11 +250,11 @@ namespace IXRARIX.ConcreteBending.Graphics
                     {
                         // The change is made on a copy and passed with the original to ModifyNote,
                         // so the controller receives both the old and the new note.
-                        StickeyNote mnsn = new StickeyNote(_sn);
+                        StickeyNote modifiedNote = new StickeyNote(_sn);
                         Point center = new Point(pt.X + moveX, pt.Y + moveY);
-                        if (SetNoteLocation(mnsn, center))
+                        if (SetNoteLocation(modifiedNote, center))
                         {
-                            CB.Controller.ModifyNote(_sn, mnsn);
+                            CB.Controller.ModifyNote(_sn, modifiedNote);
                             _sn.PrivateProjectSelect(BaseData.SelectAction.Unset);
                         }
                     }
@@ -304,11 +304,11 @@ namespace IXRARIX.ConcreteBending.Graphics
                             if (tb1.Text.Count() > 0)
                             {
                                 Point center = new Point(msgPopup.HorizontalOffset, msgPopup.VerticalOffset);
-                                StickeyNote mnsn = new StickeyNote(_sn);
-                                if (SetNoteLocation(mnsn, center))
+                                StickeyNote modifiedNote = new StickeyNote(_sn);
+                                if (SetNoteLocation(modifiedNote, center))
                                 {
-                                    mnsn.Text = tb1.Text;
-                                    CB.Controller.ModifyNote(_sn, mnsn);
+                                    modifiedNote.Text = tb1.Text;
+                                    CB.Controller.ModifyNote(_sn, modifiedNote);
                                     _sn.PrivateProjectSelect(BaseData.SelectAction.Unset);
                                 }
                             }
@@ -343,11 +343,11 @@ namespace IXRARIX.ConcreteBending.Graphics
                 if (!sn.LocationHasBeenInitialized)
                 {
                     BaseView vw = ((MainWindow)Application.Current.MainWindow).TabbedWindowFrame.ActiveGraphicView;
-                    StickeyNote mnsn = new StickeyNote(sn);
+                    StickeyNote modifiedNote = new StickeyNote(sn);
                     Point center = new Point(sn.Location.X, sn.Location.Y);
-                    if (SetNoteLocation(mnsn, center))
+                    if (SetNoteLocation(modifiedNote, center))
                     {
-                        CB.Controller.ModifyNote(sn, mnsn);
+                        CB.Controller.ModifyNote(sn, modifiedNote);
                         sn.PrivateProjectSelect(BaseData.SelectAction.Unset);
                     }
                 }

@@ -145,12 +145,12 @@ namespace IXRARIX.ConcreteBending.Graphics
             // the call starts a free line of zero length at the mouse.
             if (endPoint != null && gridline != null)
             {
-                ColumnLineDrawing.ColumnGridSymbol(gridline, out Point3D startP, out Point3D endP, out Size gul);
+                ColumnLineDrawing.ColumnGridSymbol(gridline, out Point3D startP, out Point3D endP, out Size symbolSize);
                 //need to transfer size into 3D width and height
                 MainWindow mw = (MainWindow)System.Windows.Application.Current.MainWindow;
                 // The symbol size is in model units. Projecting (width, height) and the origin and
                 // taking the difference gives its size in screen pixels.
-                var pin1 = mw.TabbedWindowFrame.GraphicController.GetTextCanvasPoint(new Point3D(gul.Width, gul.Height, 0));
+                var pin1 = mw.TabbedWindowFrame.GraphicController.GetTextCanvasPoint(new Point3D(symbolSize.Width, symbolSize.Height, 0));
                 var pin2 = mw.TabbedWindowFrame.GraphicController.GetTextCanvasPoint(new Point3D(0, 0, 0));
                 //the symbol height
                 double symbolHeight = Math.Abs(pin1.Y - pin2.Y);

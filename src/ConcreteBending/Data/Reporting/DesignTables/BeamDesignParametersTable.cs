@@ -88,7 +88,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
                 row.AddCell(col++, SideBarText(beam.ConcreteBeamParams.Reinforcement));
                 row.AddCell(col++, beam.ConcreteBeamParams.Stirrups.SizeDisplay + " \n" + beam.ConcreteBeamParams.Stirrups.SpacingDisplayWithBreaks);
                 row.AddCell(col++, beam.ConcreteBeamParams.Cover.TextWithBreaks ?? "");
-                row.AddCell(col++, hft(beam.DisableChecks));
+                row.AddCell(col++, YesNo(beam.DisableChecks));
                 row.AddCell(col++, beam.ConcreteBeamParams.CheckLevel.DisplayName());
                 // Both framing sizes are shown as bare numbers, with the length unit written once
                 // at the end, e.g. "12 : 14 in".
@@ -97,9 +97,9 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
                 // heading.
                 row.AddCell(col++, beam.ConcreteBeamParams.IgnoreShearFromStartToD.YesNoText() + " : " + beam.ConcreteBeamParams.IgnoreShearFromDToEnd.YesNoText());
                 row.AddCell(col++, beam.ConcreteBeamParams.CodeType.Name());
-                row.AddCell(col++, hft(beam.ConcreteBeamParams.HighSeismic));
+                row.AddCell(col++, YesNo(beam.ConcreteBeamParams.HighSeismic));
                 // This is the last column, so col is not incremented.
-                row.AddCell(col, hft(beam.ConcreteBeamParams.UseSeismicOverstrength));
+                row.AddCell(col, YesNo(beam.ConcreteBeamParams.UseSeismicOverstrength));
             }
 
             return any;
@@ -126,7 +126,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
             return input + "\n" + Unit.ShowWithUnit(fy, ETUnit.STRESS_UNIT);
         }
 
-        internal static string hft(bool b)
+        internal static string YesNo(bool b)
         {
             return b ? "Yes" : "No";
         }

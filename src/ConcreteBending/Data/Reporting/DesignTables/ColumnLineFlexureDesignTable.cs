@@ -216,8 +216,8 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
 
       // Pads an unfilled trailing column with blank text so every row has both cells, e.g. an odd
       // count leaves column 1 empty. If there are no subcategories, the first row gets two blanks.
-      for (int soq = icy; soq < 2; soq++)
-        row.AddCell(soq, "   ");
+      for (int column = icy; column < 2; column++)
+        row.AddCell(column, "   ");
       return true;
     }
   }
@@ -263,7 +263,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
 
         var row = AddRow(null);
         var icx = 0;
-        var mlq = "";
+        var summaryText = "";
         // A check passes when its worst unity is at or below this limit. For example, 1.00 against
         // a limit of 1.00 is reported as OK.
         var unityLimit = IXRARIX.Design.Members.DesignParameters.GetPreferedSuccessLimit();
@@ -273,7 +273,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
           double punchingDemand =
             project.Design.DesignPunchingGroups.Max(dp => dp.Check.WorstCaseUnity);
 
-          mlq += "     Punching OK? " + (punchingDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
+          summaryText += "     Punching OK? " + (punchingDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
                  Units.Unit.show(Units.ETUnit.UNITLESS_UNIT, punchingDemand, Units.ETUnitFormat.FIXED_UNIT, 2) + ")\n";
         }
 
@@ -284,33 +284,33 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.DesignTables
           if (project.Design.DesignPlates.Any(dp => dp.Check.FlexureChecks.Any()))
           {
             var flexDemand = project.Design.DesignPlates.SelectMany(dp => dp.Check.FlexureChecks).Max(fc => fc.Unity);
-            mlq += "     Slab Flexure OK? " + (flexDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
+            summaryText += "     Slab Flexure OK? " + (flexDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
                    Units.Unit.show(Units.ETUnit.UNITLESS_UNIT, flexDemand, Units.ETUnitFormat.FIXED_UNIT, 2) + ")\n";
           }
           else
-            mlq += "     No slab flexure checks\n";
+            summaryText += "     No slab flexure checks\n";
           // The same guard applies to shear, so an empty sequence never reaches Max.
           if (project.Design.DesignPlates.Any(dp => dp.Check.ShearChecks.Any()))
           {
             var shearDemand = project.Design.DesignPlates.SelectMany(dp => dp.Check.ShearChecks).Max(fc => fc.Unity);
-            mlq += "     Slab Shear OK? " + (shearDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
+            summaryText += "     Slab Shear OK? " + (shearDemand <= unityLimit ? "Yes" : "No") + "  (unity = " +
                    Units.Unit.show(Units.ETUnit.UNITLESS_UNIT, shearDemand, Units.ETUnitFormat.FIXED_UNIT, 2) + ")\n";
           }
           else
-            mlq += "     No slab shear checks\n";
+            summaryText += "     No slab shear checks\n";
         }
 
         if (project.Design.HaveMemberChecks)
         {
           // Members with a null Check are skipped. Beams are reported as OK unless some checked
           // member's worst unity is strictly above the limit.
-          mlq += "     Beam Design OK? " +
+          summaryText += "     Beam Design OK? " +
                  (project.Design.DesignMembers.Any(m => m.Check != null && m.Check.WorstUnity > unityLimit)
                     ? "No"
                     : "Yes") + "\n";
         }
 
-        row.AddCell(icx++, mlq);
+        row.AddCell(icx++, summaryText);
         args = true;
       }
       return args;

@@ -3085,29 +3085,29 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
 
             if (areaLoad.FullArea == null) return null;
 
-            var somebound = Boundary.ConstantPropertiesMeshAreas?.FirstOrDefault();
-            if (somebound == null) return null;
+            var firstMeshArea = Boundary.ConstantPropertiesMeshAreas?.FirstOrDefault();
+            if (firstMeshArea == null) return null;
 
             // The load area is clipped to the first constant-properties mesh area, then both sets
             // of holes are subtracted.
-            if (Polygon3DClipper.Default.Intersect(somebound.Boundary, areaLoad.FullArea.Boundary, out var all))
+            if (Polygon3DClipper.Default.Intersect(firstMeshArea.Boundary, areaLoad.FullArea.Boundary, out var all))
             {
-                var blah = Polygon3DClipper.Default.Subtract(all, 
-                    somebound.Holes.Concat(areaLoad.FullArea.Holes).ToList());
-                if (blah == null) return null;
+                var clippedPieces = Polygon3DClipper.Default.Subtract(all, 
+                    firstMeshArea.Holes.Concat(areaLoad.FullArea.Holes).ToList());
+                if (clippedPieces == null) return null;
 
-                var meh = new List<IMeshArea>();
-                foreach (var intermediate in blah)
+                var meshAreas = new List<IMeshArea>();
+                foreach (var intermediate in clippedPieces)
                 {
                     MeshArea ma = new MeshArea(intermediate.Item1);
                     foreach (var hole in intermediate.Item2)
                     {
                         ma.AddTrustWorthyHole(hole);
                     }
-                    meh.Add(ma);
+                    meshAreas.Add(ma);
                 }
                 
-                return meh;
+                return meshAreas;
             }
             return null;
         }

@@ -219,12 +219,12 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
                     // True when at least one non-null check has no moment steel for the chosen
                     // layer and direction. These plates are drawn with the extra band and a gray
                     // last colour instead of red.
-                    bool hasStingray = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).Where(
+                    bool hasCheckWithoutMomentSteel = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).Where(
                             ck => ck != null && ck.MomentSteel(isTop, isX) == null).Any();
                     // The raw area value is replaced with the converted maximum so both bounds
                     // given to SetPlateResultBounds use the same units.
                     maxBandValue = r.Max;
-                    if (hasStingray)
+                    if (hasCheckWithoutMomentSteel)
                     {
                         // The band label is "Failed" when any area specifies its slab
                         // reinforcement and "Nothing Available" otherwise.
@@ -240,7 +240,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
 
                     mPlateVerticalColorBar.SetColorBandSteps(colorBandSteps);
                     lastColor = Colors.Red;
-                    if (hasStingray)
+                    if (hasCheckWithoutMomentSteel)
                         lastColor = Colors.Gray;
                     SetPlateResultBounds(r.Min, maxBandValue, resultName, r.Unit, lastColor);
                     break;
@@ -455,10 +455,10 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Design
                         var quantityPerUnitIn = CB.Controller.Project.Criteria.ConcreteCriteria.QuantityPerUnitWidth(b.AreaPerInch);
                         colorBandSteps.Add(quantityPerUnitIn);
                     }
-                    bool hasStingray = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).Where(
+                    bool hasCheckWithoutMomentSteel = CB.Controller.Project.Design.DesignPlates.Select(dp => dp.Check).Where(
                            ck => ck != null && ck.MomentSteel(isTop, isX) == null).Any();
                     maxBandValue = r.Max;
-                    if (hasStingray)
+                    if (hasCheckWithoutMomentSteel)
                     {
                         // Keeps index alignment with the legend built in UpdatePlateResultColors,
                         // which inserts the same 120 placeholder first.

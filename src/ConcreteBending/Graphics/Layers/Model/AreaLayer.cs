@@ -20,8 +20,8 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
         {
             VertexGroup = new GraphicObjectLayer("Vertices", filter, "ShowAreaVertices", this);
             AreasGroup = new GraphicObjectLayer("Areas", filter, "true", this);
-            Vertex.GraphicsFactory = evm;
-            Area.GraphicsFactory = evn;
+            Vertex.GraphicsFactory = AssignVertexVisual;
+            Area.GraphicsFactory = AssignAreaVisual;
             filter.PropertyChanged += Filter_PropertyChanged;
         }
 
@@ -46,7 +46,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
         /// <summary>
         /// Attaches a new vertex visual that belongs to VertexGroup.
         /// </summary>
-        private void evm(Vertex v)
+        private void AssignVertexVisual(Vertex v)
         {
             v.SetVisual(new VertexVisual(v, VertexGroup));
         }
@@ -54,7 +54,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
         /// <summary>
         /// Attaches a new area visual that belongs to AreasGroup.
         /// </summary>
-        private void evn(Area a)
+        private void AssignAreaVisual(Area a)
         {
             a.SetVisual(new AreaVisual(a, AreasGroup));
         }
