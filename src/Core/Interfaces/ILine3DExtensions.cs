@@ -587,14 +587,14 @@ namespace IXRARIX.Core.Interfaces
 			// would almost never accept a closest-approach gap as zero.
 			Debugging.AssertCondition(distanceTolerance > 0.000000000000001, "distanceTolerance must be positive and not too small!");
 
-			Line3D badaBoom = me.ShortestLineBetween(line);
-			if (badaBoom == null)
+			Line3D shortest = me.ShortestLineBetween(line);
+			if (shortest == null)
 				return null; //parallel
 
 			// The lines count as intersecting only if their closest approach is within the
 			// tolerance. The point on 'me' is returned as the intersection.
-			if (badaBoom.Length.IsZeroWithTolerance(distanceTolerance))
-				return new Point3D(badaBoom.StartPoint);
+			if (shortest.Length.IsZeroWithTolerance(distanceTolerance))
+				return new Point3D(shortest.StartPoint);
 
 			return null;
 
