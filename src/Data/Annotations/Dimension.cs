@@ -210,15 +210,15 @@ namespace IXRARIX.Data.Annotations
                         case Measure.X:
                             // X, Y and Z measure only the spread along one axis, e.g. (0,0,0) to
                             // (3,4,0) gives 3 for X and 4 for Y, while Parallel gives 5.
-                            num = Math.Abs((double) (iPointd.X - iPointd2.X));
+                            num = Math.Abs(iPointd.X - iPointd2.X);
                             break;
 
                         case Measure.Y:
-                            num = Math.Abs((double) (iPointd.Y - iPointd2.Y));
+                            num = Math.Abs(iPointd.Y - iPointd2.Y);
                             break;
 
                         case Measure.Z:
-                            num = Math.Abs((double) (iPointd.Z - iPointd2.Z));
+                            num = Math.Abs(iPointd.Z - iPointd2.Z);
                             break;
                     }
                 }
@@ -544,7 +544,7 @@ namespace IXRARIX.Data.Annotations
             // offset moves it to the other side.
             Vector3D zd = new Line3D(this.mStart.CurrentLocation, this.mEnd.CurrentLocation).Cross(Vector3D.GlobalZ);
             zd.Normalize();
-            IXRARIX.Core.Geometry.Point3D point2 = new IXRARIX.Core.Geometry.Point3D((double) (zd.X * this.mPerpendicularOffset), (double) (zd.Y * this.mPerpendicularOffset), (double) 0.0);
+            IXRARIX.Core.Geometry.Point3D point2 = new IXRARIX.Core.Geometry.Point3D(zd.X * this.mPerpendicularOffset, zd.Y * this.mPerpendicularOffset, 0.0);
             point.MoveBy(point2.X, point2.Y, point2.Z);
             return point;
         }
@@ -571,7 +571,7 @@ namespace IXRARIX.Data.Annotations
             // The leader is shifted by 0.125 toward its far end, leaving a gap at the picked
             // point. The overall length stays the same, so the leader overshoots the dimension
             // line by the same amount.
-            line.MoveBy((double) (zd.X * 0.125), (double) (zd.Y * 0.125), (double) (zd.Z * 0.125));
+            line.MoveBy(zd.X * 0.125, zd.Y * 0.125, zd.Z * 0.125);
             return line;
         }
 

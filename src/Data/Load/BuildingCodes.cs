@@ -167,7 +167,7 @@ namespace IXRARIX.Data.Load
         {
             // Nothing is written unless the whole catalogue passes IsValid. A null return means
             // success; otherwise the text describes the first problem found.
-            var errorMessage = (string)IsValid();
+            var errorMessage = IsValid();
 
             if (errorMessage == null)
             {

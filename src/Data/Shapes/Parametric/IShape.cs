@@ -255,13 +255,13 @@ namespace IXRARIX.Data.Shapes.Parametric
         {
             // The version marker is written both before and after the data. Read checks both
             // markers, so the field order here must match Read exactly.
-            stream.Write((int)20140923);
+            stream.Write(20140923);
             base.Write(stream);
             stream.Write(mDepth);
             stream.Write(mWidth);
             stream.Write(mFlangeThickness);
             stream.Write(mWebThickness);
-            stream.Write((int)20140923);
+            stream.Write(20140923);
         }
 
         public override void Read(BinaryReader stream)
