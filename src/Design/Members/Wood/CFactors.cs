@@ -100,7 +100,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			// Same version number written before and after the entries so the reader can check
 			// both ends of the block.
-			stream.Write((int)20200916); //version number
+			stream.Write(20200916); //version number
 			// The count is written first because the reader reads exactly this many pairs back.
 			stream.Write(mFactorDictionary.Count);
 			foreach (var keyValue in mFactorDictionary)
@@ -108,7 +108,7 @@ namespace IXRARIX.Design.Members.Wood
 				WoodParameterEnums.WriteCFactor(stream, keyValue.Key);
 				keyValue.Value.Write(stream);
 			}
-			stream.Write((int)20200916); //version number
+			stream.Write(20200916); //version number
 		}
 
 		public CFactors(BinaryReader stream)
@@ -257,12 +257,12 @@ namespace IXRARIX.Design.Members.Wood
 		#region File Methods
 		public void Write(BinaryWriter stream)
 		{
-			stream.Write((int)20161006); //version number
+			stream.Write(20161006); //version number
 			stream.Write((short)UseOption);
 			// The nullable value is written even when not Override, so the read side must always
 			// read it back.
 			ReadFile.WriteNull(Value, stream);
-			stream.Write((int)20161006); //version number
+			stream.Write(20161006); //version number
 		}
 
 		public CFactorInfo(BinaryReader stream)

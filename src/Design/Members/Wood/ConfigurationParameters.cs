@@ -106,11 +106,11 @@ namespace IXRARIX.Design.Members.Wood
             var version = ReadFile.CheckVersion(stream, nameof(ConfigurationParameters), 20161006);
             mHasMultiPieceLams = stream.ReadBoolean();
             mNotchType = (NotchType)stream.ReadInt16();
-            mNotchDepth = (double)stream.ReadDouble();
-            mNotchOffset = (double)stream.ReadDouble();
+            mNotchDepth = stream.ReadDouble();
+            mNotchOffset = stream.ReadDouble();
             mUseBoltHoleReduction = stream.ReadBoolean();
-            mBoltHoleDiameter = (double)stream.ReadDouble();
-            mNumBolts = (int)stream.ReadInt32();
+            mBoltHoleDiameter = stream.ReadDouble();
+            mNumBolts = stream.ReadInt32();
             ReadFile.DoubleCheckVersion(stream, version);
         }
 

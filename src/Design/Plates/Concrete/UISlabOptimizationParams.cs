@@ -174,7 +174,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		[Description( "Max bar spacing to use for the optimization of the reinforcement during design checks." )]
 		public double MaxDesignBarSpacing
 		{
-			get { return (double)mWrapped.MaxBarSpacing; }
+			get { return mWrapped.MaxBarSpacing; }
 			set
 			{
 				if( !DoubleUtility.Equals( MaxDesignBarSpacing, value ) )
@@ -190,7 +190,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		[Description( "Min bar spacing to use for the optimization of the reinforcement during design checks." )]
 		public double MinDesignBarSpacing
 		{
-			get { return (double)mWrapped.MinBarSpacing; }
+			get { return mWrapped.MinBarSpacing; }
 			set
 			{
 				if( !DoubleUtility.Equals( MinDesignBarSpacing, value ) )
@@ -206,7 +206,7 @@ namespace IXRARIX.Design.Plates.Concrete
 		[Description( "Value to increment the spacing by in the optimization of the reinforcement during design checks." )]
 		public double DesignSpacingIncrement
 		{
-			get { return (double)mWrapped.SpacingIncrement; }
+			get { return mWrapped.SpacingIncrement; }
 			set
 			{
 				if( !DoubleUtility.Equals( DesignSpacingIncrement, value ) )
