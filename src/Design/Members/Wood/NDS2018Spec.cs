@@ -1478,7 +1478,7 @@ namespace IXRARIX.Design.Members.Wood
 				{
 					// A round post is converted to the side of a square of equal area before the
 					// depth formula. Example: d = 16 gives 14.18 and CF ≈ 0.982.
-					return NDS2018Spec.DepthSizeFactor(System.Math.Sqrt(3.141592653589793 * actualD * actualD / 4.0));
+					return NDS2018Spec.DepthSizeFactor(System.Math.Sqrt(System.Math.PI * actualD * actualD / 4.0));
 				}
 				return 1.0;
 			default:
@@ -2103,7 +2103,7 @@ namespace IXRARIX.Design.Members.Wood
 			{
 				double angle = System.Math.Asin(y / num);
 				double halfChord = num * System.Math.Cos(angle);
-				double num2 = 3.141592653589793 * num * num * (3.141592653589793 + 2.0 * angle) / 2.0 / 3.141592653589793;
+				double num2 = System.Math.PI * num * num * (System.Math.PI + 2.0 * angle) / 2.0 / System.Math.PI;
 				double num4 = halfChord * y;
 				// Clamping at zero keeps rounding from returning a negative area.
 				return System.Math.Max(num2 + num4, 0.0);
@@ -2116,7 +2116,7 @@ namespace IXRARIX.Design.Members.Wood
 				y = System.Math.Abs(y);
 				double angle2 = System.Math.Asin(y / num);
 				double halfChord2 = num * System.Math.Cos(angle2);
-				double num3 = 3.141592653589793 * num * num * (3.141592653589793 + 2.0 * angle2) / 2.0 / 3.141592653589793;
+				double num3 = System.Math.PI * num * num * (System.Math.PI + 2.0 * angle2) / 2.0 / System.Math.PI;
 				double num5 = halfChord2 * y;
 				return System.Math.Max(state.shape.Area - num3 - num5, 0.0);
 			}
