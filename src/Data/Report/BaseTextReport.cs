@@ -139,11 +139,11 @@ namespace IXRARIX.Data.Report
 
             // copy
             mIncludedTables.Clear();
-            foreach (var itshared in style.IncludedTables)
+            foreach (var table in style.IncludedTables)
             {
                 // Tables are cloned so this report never shares table instances, and their
                 // generated rows, with the style it copies.
-                var clone = ReportTable.Clone((ReportTable)itshared);
+                var clone = ReportTable.Clone((ReportTable)table);
                 mIncludedTables.Add(clone);
             }
             // The selection moves to the first cloned table, or null when the style has no tables,

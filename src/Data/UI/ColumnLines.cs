@@ -88,7 +88,7 @@ namespace IXRARIX.Data.UI
 				int level = stream.ReadInt32();
 				for (int i = 0; i < level; i++)
 				{
-					int dollig = stream.ReadInt32();
+					int skipped = stream.ReadInt32();
 				}
 			}
 
