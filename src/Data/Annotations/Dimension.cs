@@ -385,8 +385,7 @@ namespace IXRARIX.Data.Annotations
                 vectord.Normalize();
                 if (!vectord.IsZeroLength())
                 {
-                    IVector3D iVectord = vectord;
-                    return iVectord;
+                    return vectord;
                 }
                 return Vector3D.GlobalZ;
             }
