@@ -19,7 +19,7 @@ namespace IXRARIX.UI.Controls
         private ETUnitRange mUnitRange;
         private double mMin;
         private double mMax;
-        private bool upd;
+        private bool mHasError;
         private double mUnitValue;
 
         #endregion
@@ -47,8 +47,8 @@ namespace IXRARIX.UI.Controls
 
         public bool HasError
         {
-            get { return upd; }
-            private set { upd = value; }
+            get { return mHasError; }
+            private set { mHasError = value; }
         }
 
         public double Value

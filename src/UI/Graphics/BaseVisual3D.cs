@@ -2764,18 +2764,18 @@ namespace IXRARIX.UI.Graphics
         {
             triangleIndices = new List<int>();
             trianglePoints = new List<Point>();
-            List<Point> runePts = new List<Point>();
+            List<Point> piecePoints = new List<Point>();
 
             // A start away from the origin is anchored at (0,0) so the first piece closes on the
             // axis.
             if (Math.Abs(positions[0].X) > 0.0001 || Math.Abs(positions[0].Y) > 0.0001)
             {
-                runePts.Add(new Point(0.0, 0.0));
+                piecePoints.Add(new Point(0.0, 0.0));
             }
 
             int signY = Math.Sign(positions[0].Y);
 
-            runePts.Add(positions[0]);
+            piecePoints.Add(positions[0]);
             for (int i = 1; i < positions.Count; ++i)
             {
                 if (Math.Sign(positions[i].Y) != signY || DoubleUtility.IsZero(positions[i].Y))
@@ -2783,7 +2783,7 @@ namespace IXRARIX.UI.Graphics
                     double newX = 0;
                     if (DoubleUtility.IsZero(positions[i].Y))
                     {
-                        runePts.Add(positions[i]);
+                        piecePoints.Add(positions[i]);
                         newX = positions[i].X;
                     }
                     else
@@ -2796,17 +2796,17 @@ namespace IXRARIX.UI.Graphics
                         // Linear interpolation of the zero crossing. (1,2) to (3,-2) gives newX =
                         // 1 - 2 × 2 / (-4) = 2.
                         newX = x1 - y1 * (x2 - x1) / (y2 - y1);
-                        runePts.Add(new Point(newX, 0.0));
+                        piecePoints.Add(new Point(newX, 0.0));
                     }
-                    if (runePts.Count > 2)
+                    if (piecePoints.Count > 2)
                     {
                         List<int> indices;
-                        CreateTriangulatedPolygon(runePts, out indices);
+                        CreateTriangulatedPolygon(piecePoints, out indices);
 
                         // Indices are shifted by the points already collected so that each piece
                         // refers to its own points.
                         int pointOffset = trianglePoints.Count;
-                        foreach (Point pt in runePts)
+                        foreach (Point pt in piecePoints)
                         {
                             trianglePoints.Add(pt);
                         }
@@ -2815,8 +2815,8 @@ namespace IXRARIX.UI.Graphics
                             triangleIndices.Add(i0 + pointOffset);
                         }
                     }
-                    runePts.Clear();
-                    runePts.Add(new Point(newX, 0.0));
+                    piecePoints.Clear();
+                    piecePoints.Add(new Point(newX, 0.0));
                     if (DoubleUtility.IsZero(positions[i].Y))
                     {
                         i++;
@@ -2824,12 +2824,12 @@ namespace IXRARIX.UI.Graphics
                     if (i < positions.Count)
                     {
                         signY = Math.Sign(positions[i].Y);
-                        runePts.Add(positions[i]);
+                        piecePoints.Add(positions[i]);
                     }
                 }
                 else
                 {
-                    runePts.Add(positions[i]);
+                    piecePoints.Add(positions[i]);
                 }
             }
 
@@ -2837,16 +2837,16 @@ namespace IXRARIX.UI.Graphics
             // piece.
             if (!DoubleUtility.IsZeroWithTolerance(positions.Last().Y, 1.0e-2))
             {
-                runePts.Add(new Point(positions.Last().X, 0.0));               
+                piecePoints.Add(new Point(positions.Last().X, 0.0));               
             }
 
-            if (runePts.Count > 2)
+            if (piecePoints.Count > 2)
             {
                 List<int> indices;
-                CreateTriangulatedPolygon(runePts, out indices);
+                CreateTriangulatedPolygon(piecePoints, out indices);
 
                 int pointOffset = trianglePoints.Count;
-                foreach (Point pt in runePts)
+                foreach (Point pt in piecePoints)
                 {
                     trianglePoints.Add(pt);
                 }

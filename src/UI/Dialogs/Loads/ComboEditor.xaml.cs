@@ -10,14 +10,14 @@ namespace IXRARIX.UI.Dialogs.Loads
     {
         private Data.Load.BuildingCodeEquationSet mCurrentSet;
         // The shared combinations database that the handlers edit.
-        private static Data.Load.BuildingCodes A => Data.Load.BuildingCodes.Combos;
+        private static Data.Load.BuildingCodes Combos => Data.Load.BuildingCodes.Combos;
 
         public ComboEditor()
         {
             WindowOwner.TrySetOwner(this);
             // Null when no sets exist, which leaves HaveSelectedSet false. The field is set before
             // the bindings are built, so no change notification is needed.
-            mCurrentSet = A.AllEquationSets.FirstOrDefault();
+            mCurrentSet = Combos.AllEquationSets.FirstOrDefault();
             DataContext = this;
             InitializeComponent();
         }
@@ -25,7 +25,7 @@ namespace IXRARIX.UI.Dialogs.Loads
         #region Events
         private void AddSet_Click(object sender, RoutedEventArgs e)
         {
-            var newSet = A.AddEmptyEquationSet();
+            var newSet = Combos.AddEmptyEquationSet();
             OnPropertyChanged(nameof(CombinationSets));
 
             CurrentSet = newSet;
@@ -33,7 +33,7 @@ namespace IXRARIX.UI.Dialogs.Loads
 
         private void CopySet_Click(object sender, RoutedEventArgs e)
         {
-            var newSet = A.AddFromTemplate(mCurrentSet);
+            var newSet = Combos.AddFromTemplate(mCurrentSet);
             OnPropertyChanged(nameof(CombinationSets));
 
             CurrentSet = newSet;
@@ -43,7 +43,7 @@ namespace IXRARIX.UI.Dialogs.Loads
         {
             // This copy is taken before deletion so the neighbouring set can still be looked up
             // afterwards.
-            var setList = A.AllEquationSets.ToList();
+            var setList = Combos.AllEquationSets.ToList();
             int index = setList.IndexOf(mCurrentSet);
 
             setList.Remove(mCurrentSet);
@@ -51,7 +51,7 @@ namespace IXRARIX.UI.Dialogs.Loads
             // deleted. Example: deleting index 2 selects the set that was at index 1.
             index = index == 0 ? 0 : index - 1;
 
-            A.DeleteEquationSet(mCurrentSet);
+            Combos.DeleteEquationSet(mCurrentSet);
             OnPropertyChanged(nameof(CombinationSets));
 
             CurrentSet = setList.Count > 0 ? setList[index] : null;
@@ -61,7 +61,7 @@ namespace IXRARIX.UI.Dialogs.Loads
         {
             // Null means every combination passed validation; otherwise this is the error text to
             // show.
-            var errors = A.IsValid();
+            var errors = Combos.IsValid();
             if (errors != null)
             {
                 string message = "The following errors were found in the load combinations:\n\n";
@@ -79,7 +79,7 @@ namespace IXRARIX.UI.Dialogs.Loads
                 }
             }
 
-            var writeError = A.WriteCustomData();
+            var writeError = Combos.WriteCustomData();
             if (writeError == null)
             {
                 // Setting DialogResult closes the window. Unhooking OnClosing first stops
@@ -120,7 +120,7 @@ namespace IXRARIX.UI.Dialogs.Loads
         /// Each read returns a new list, so raising PropertyChanged makes bound controls pick up
         /// added or deleted sets.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<Data.Load.BuildingCodeEquationSet> CombinationSets => A.AllEquationSets.ToList();
+        public System.Collections.Generic.IEnumerable<Data.Load.BuildingCodeEquationSet> CombinationSets => Combos.AllEquationSets.ToList();
         public Data.Load.BuildingCodeEquationSet CurrentSet
         {
             get => mCurrentSet;

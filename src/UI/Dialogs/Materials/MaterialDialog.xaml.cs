@@ -193,9 +193,9 @@ namespace IXRARIX.UI.Dialogs.Materials
       private void OnAddMaterialClick(object sender, RoutedEventArgs e)
       {
          // Get the selected UIMaterial when invoked from the context menu (nothing otherwise, so the default is used).
-         UIMaterial svb = sender is MenuItem ? MaterialTable?.SelectedItem as UIMaterial : null;
+         UIMaterial selected = sender is MenuItem ? MaterialTable?.SelectedItem as UIMaterial : null;
          // Send UIMaterial's Material to Add routine, and get back it's value (which might be null indicating the operation was cancelled).
-         Material cust = CustomMaterialDialog.Add(svb?.Material);
+         Material cust = CustomMaterialDialog.Add(selected?.Material);
          if (cust == null) return; // cancelled
          cust.Tee(Refresh);
       }

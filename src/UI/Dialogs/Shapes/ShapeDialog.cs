@@ -19,8 +19,8 @@ namespace IXRARIX.UI.Dialogs.Shapes
 {
     public partial class ShapeDialog : Window, INotifyPropertyChanged
     {
-        private ShapeList uat;
-        private ShapeProperties uau;
+        private ShapeList mShapeList;
+        private ShapeProperties mShapeProperties;
 
         public static IXRARIX.Data.Shapes.Database.DB_Base Show(IXRARIX.Data.Shapes.Database.DB_Base initiallySelected)
         {
@@ -74,17 +74,17 @@ namespace IXRARIX.UI.Dialogs.Shapes
 
         public ShapeList ShapeList
         {
-            get { return uat; }
+            get { return mShapeList; }
             private set
             {
-                uat = value;
+                mShapeList = value;
             }
         }
 
         public ShapeProperties ShapeProperties
         {
-            get { return uau; }
-            private set { uau = value; }
+            get { return mShapeProperties; }
+            private set { mShapeProperties = value; }
         }
 
         public List<string> UnitStyles { get { return Unit.UnitStyleNames.ToList(); } }
