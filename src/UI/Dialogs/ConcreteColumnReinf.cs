@@ -309,7 +309,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
                 get => Reinf.ConfinementSpacing; 
                 // WithConfinementSpacing's result is converted with 'as'. Reinf becomes null if
                 // that result is not a RectangularPattern.
-                set => Reinf = (Reinf.WithConfinementSpacing((double)value) as RectangularPattern); 
+                set => Reinf = (Reinf.WithConfinementSpacing(value) as RectangularPattern); 
             }
         }
 
@@ -336,7 +336,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
                 get => Reinf.ConfinementSpacing; 
                 // WithConfinementSpacing's result is converted with 'as'. Reinf becomes null if
                 // that result is not a RoundPattern.
-                set => Reinf = (Reinf.WithConfinementSpacing((double)value) as RoundPattern); 
+                set => Reinf = (Reinf.WithConfinementSpacing(value) as RoundPattern); 
             }
 
             [DisplayName("Is Confinement Spiral")]

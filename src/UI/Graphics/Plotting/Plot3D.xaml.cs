@@ -146,12 +146,12 @@ namespace IXRARIX.UI.Graphics.Plotting
 			double zRange = z1 - z0;
 			// The axes are padded by a twentieth of the data range on each side, so the outermost
 			// points do not sit on the bounding box.
-			Pe3do1.PeGrid.Configure.ManualMinX = (double)(x0 - xRange / 20);
-			Pe3do1.PeGrid.Configure.ManualMaxX = (double)(x1 + xRange / 20);
-			Pe3do1.PeGrid.Configure.ManualMinY = (double)(y0 - yRange / 20);
-			Pe3do1.PeGrid.Configure.ManualMaxY = (double)(y1 + yRange / 20);
-			Pe3do1.PeGrid.Configure.ManualMinZ = (double)(z0 - zRange / 20);
-			Pe3do1.PeGrid.Configure.ManualMaxZ = (double)(z1 + zRange / 20);
+			Pe3do1.PeGrid.Configure.ManualMinX = x0 - xRange / 20;
+			Pe3do1.PeGrid.Configure.ManualMaxX = x1 + xRange / 20;
+			Pe3do1.PeGrid.Configure.ManualMinY = y0 - yRange / 20;
+			Pe3do1.PeGrid.Configure.ManualMaxY = y1 + yRange / 20;
+			Pe3do1.PeGrid.Configure.ManualMinZ = z0 - zRange / 20;
+			Pe3do1.PeGrid.Configure.ManualMaxZ = z1 + zRange / 20;
 
 			int counter = 0;
 

@@ -982,7 +982,7 @@ namespace IXRARIX.UI.Graphics.Plotting
                         FileStream fs = new FileStream(fileName, FileMode.Open);
                         // The version byte is read and skipped.
                         fs.ReadByte();
-                        int count = (int)fs.ReadByte();
+                        int count = fs.ReadByte();
                         // A count of 0 or a -1 read at end of file keeps the current methods.
                         if (count > 0)
                         {
