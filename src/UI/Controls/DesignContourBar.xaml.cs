@@ -568,8 +568,7 @@ namespace IXRARIX.UI.Controls
 
         private SolidColorBrush CreateBrush(Color brushColor)
         {
-            SolidColorBrush _brush = new SolidColorBrush(brushColor);
-            return _brush;
+            return new SolidColorBrush(brushColor);
         }
 
         private void rangeSlider_Loaded(object sender, RoutedEventArgs e)

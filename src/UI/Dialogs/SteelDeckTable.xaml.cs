@@ -85,8 +85,7 @@ namespace IXRARIX.UI.Dialogs
 
         private static IEnumerable<MaterialProperty> PropertiesToDisplay(UISteelDeck uiDeck)
         {
-            var ret = uiDeck.Properties.ToList();
-            return ret;
+            return uiDeck.Properties.ToList();
         }
 
         // -------------------------------------------  Nested classes --------------------------------------------------
