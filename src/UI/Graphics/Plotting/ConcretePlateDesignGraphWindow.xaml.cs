@@ -60,8 +60,8 @@ namespace IXRARIX.UI.Graphics.Plotting
 
             // The filter is a shared static instance. These values override whatever it held from
             // an earlier window before the inspector binds to it.
-            ConcretePlateDesignGraphFilter.Filter.IsXDirectionReinforcementDropdown = wantXReinf ? "X" : "Y";
-            ConcretePlateDesignGraphFilter.Filter.ReinforcementLayer = wantTopReinf ? "Top" : "Bottom";
+            ConcretePlateDesignGraphFilter.Filter.IsXDirectionReinforcementDropdown = wantXReinf ? ConcretePlateDesignGraphFilter.REINFORCEMENT_X : ConcretePlateDesignGraphFilter.REINFORCEMENT_Y;
+            ConcretePlateDesignGraphFilter.Filter.ReinforcementLayer = wantTopReinf ? ConcretePlateDesignGraphFilter.TOPLAYER : ConcretePlateDesignGraphFilter.BOTTOMLAYER;
             ConcretePlateDesignGraphFilter.Filter.DisplayReinforcementLayer = displayReinforcementLayer;
 
             InitializeComponent();
