@@ -349,8 +349,8 @@ namespace IXRARIX.UI.Graphics
                 centerPoint.X += xOffset;
                 centerPoint.Y += yOffset;
 
-                Model3D grideLine = Ab3d.Models.Text3DFactory.CreateCenteredText3D(centerPoint, new System.Windows.Media.Media3D.Vector3D(Math.Cos(zangle), Math.Sin(zangle), 0), up, txt, lineColor, mFontSize, 1.5, parent);
-                visualGroup.Children.Add(grideLine);
+                Model3D dimensionText = Ab3d.Models.Text3DFactory.CreateCenteredText3D(centerPoint, new System.Windows.Media.Media3D.Vector3D(Math.Cos(zangle), Math.Sin(zangle), 0), up, txt, lineColor, mFontSize, 1.5, parent);
+                visualGroup.Children.Add(dimensionText);
             }
         }
     }
