@@ -10,7 +10,7 @@ namespace IXRARIX.Data.Materials
 	{
 		#region Private fields
 
-		private static readonly Concrete mxw;
+		private static readonly Concrete mDefault;
 		private readonly string mxx;
 		private readonly double mxy;
 
@@ -37,7 +37,7 @@ namespace IXRARIX.Data.Materials
 
 		#region Public properties
 
-		public static Concrete Default => mxw;
+		public static Concrete Default => mDefault;
 
 		#endregion
 
@@ -128,7 +128,7 @@ namespace IXRARIX.Data.Materials
 		/// failing validation there surfaces as a type initialization error on first use of
 		/// Concrete.
 		/// </summary>
-		static Concrete() => mxw = new Concrete();
+		static Concrete() => mDefault = new Concrete();
 
 		#endregion
 	}

@@ -10,7 +10,7 @@ namespace IXRARIX.Data.Materials
 	{
 		#region Private fields
 
-		private static readonly General myy;
+		private static readonly General mDefault;
 		private readonly string myz;
 		
 		#endregion
@@ -35,7 +35,7 @@ namespace IXRARIX.Data.Materials
 
 		#region Public properties
 
-		public static General Default => myy;
+		public static General Default => mDefault;
 
 		#endregion
 
@@ -111,7 +111,7 @@ namespace IXRARIX.Data.Materials
 		/// The shared default is built once through the parameterless constructor; a validation
 		/// failure there would surface as a type initialization error.
 		/// </summary>
-		static General() => myy = new General();
+		static General() => mDefault = new General();
 
 		#endregion
 	}

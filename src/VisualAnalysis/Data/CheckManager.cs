@@ -1111,10 +1111,10 @@ namespace IXRARIX.VisualAnalysis.Data
                     // see if rotational springs are attached
                     bool thisSpring = Model.Springs.Where(s => ReferenceEquals(s.Node, pN) && s.SpringType == DOFType.Rotation).Any();
                     // see if nodes are touching a meshed member -- check the 'kinks'
-                    bool aTapErs = Model.MemberMeshResults.Information.Where(inf => inf.Location.IsClose(pN, Criteria.NodalTolerance)).Any();
+                    bool thisMeshPoint = Model.MemberMeshResults.Information.Where(inf => inf.Location.IsClose(pN, Criteria.NodalTolerance)).Any();
                     // Plates, rotational springs or member mesh points at the node already resist
                     // spinning, so only nodes with none of these are checked.
-                    if (thisPlate == false && thisSpring == false && aTapErs == false)
+                    if (thisPlate == false && thisSpring == false && thisMeshPoint == false)
                     {
                         var connectMem = Model.Members.Where(m => ReferenceEquals(m.Node1, pN) || ReferenceEquals(m.Node2, pN)); // find all members connected to this node
                         if (connectMem != null && connectMem.Count() > 0)
@@ -1612,9 +1612,9 @@ namespace IXRARIX.VisualAnalysis.Data
             foreach (var mem in Model.Members)
             {
                 CheckCancel();
-                var mmrivs = Model.MemberMeshResults.Results(mem.ID);
-                if (mmrivs != null && mmrivs.Count > 0)
-                    numMeshMembs += (mmrivs.Count + 1); // every member has extra stations to try mesh plus its node
+                var meshResults = Model.MemberMeshResults.Results(mem.ID);
+                if (meshResults != null && meshResults.Count > 0)
+                    numMeshMembs += (meshResults.Count + 1); // every member has extra stations to try mesh plus its node
                 else
                     numMeshMembs += 1; // or the member and its nodes in its stiffness add one each for total DOF count
             }
@@ -1803,7 +1803,7 @@ namespace IXRARIX.VisualAnalysis.Data
                     unstableEndReleases.Add(pM.Name);
                 }
 
-                var mmrivs = Model.MemberMeshResults.Results(pM.ID);
+                var meshResults = Model.MemberMeshResults.Results(pM.ID);
 
                 // check if we do not have a flying member at hand...
                 Node pN1 = pM.Node1;
@@ -1823,7 +1823,7 @@ namespace IXRARIX.VisualAnalysis.Data
                             bool anyFaultyNodes = pN1.Support.IsFree && pN2.Support.IsFree;
                             // Mesh results mean other objects connect along the member, so it is
                             // not reported.
-                            bool canBeResolvedByMeshing = mmrivs.Count() > 0;
+                            bool canBeResolvedByMeshing = meshResults.Count() > 0;
                             bool anyNodeSufficientlySupported = false;
 
                             // With one end supported, the member is still reported if the other

@@ -214,14 +214,14 @@ namespace IXRARIX.ConcreteBending.Data.Design.Beams
         #region Project Assignment
         public override void PrivateProjectAssignment(IBaseData idata)
         {
-            DesignMember pelist = idata as DesignMember;
-            base.PrivateProjectAssignment(pelist);
+            DesignMember toCopy = idata as DesignMember;
+            base.PrivateProjectAssignment(toCopy);
             // Assignment takes over the other member reference but does not subscribe to its
             // change event here.
-            mMember = pelist.Member;
-            mCheck = pelist.Check;
-            mConcreteBeamParams = pelist.ConcreteBeamParams;
-            mDisableChecks = pelist.DisableChecks;
+            mMember = toCopy.Member;
+            mCheck = toCopy.Check;
+            mConcreteBeamParams = toCopy.ConcreteBeamParams;
+            mDisableChecks = toCopy.DisableChecks;
         }
         #endregion //Project Assignment
 
