@@ -37,123 +37,123 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 
 		public double Area
 		{
-			get { return mgi; }
-			set { mgi = value; }
+			get { return mArea; }
+			set { mArea = value; }
 		}
-		private double mgi;
+		private double mArea;
 
 		public double Ix
 		{
-			get { return mgj; }
-			set { mgj = value; }
+			get { return mIx; }
+			set { mIx = value; }
 		}
-		private double mgj;
+		private double mIx;
 
 		public double Iy
 		{
-			get { return mgk; }
-			set { mgk = value; }
+			get { return mIy; }
+			set { mIy = value; }
 		}
-		private double mgk;
+		private double mIy;
 
 		public double? J
 		{
-			get { return mgl; }
-			set { mgl = value; }
+			get { return mJ; }
+			set { mJ = value; }
 		}
-		private double? mgl;
+		private double? mJ;
 
 		public double ShearArea1
 		{
-			get { return mgm; }
-			set { mgm = value; }
+			get { return mShearArea1; }
+			set { mShearArea1 = value; }
 		}
-		private double mgm;
+		private double mShearArea1;
 
 		public double ShearArea2
 		{
-			get { return mgn; }
-			set { mgn = value; }
+			get { return mShearArea2; }
+			set { mShearArea2 = value; }
 		}
-		private double mgn;
+		private double mShearArea2;
 
 		public double Width
 		{
-			get { return mgo; }
-			set { mgo = value; }
+			get { return mWidth; }
+			set { mWidth = value; }
 		}
-		private double mgo;
+		private double mWidth;
 
 		public double Depth
 		{
-			get { return mgp; }
-			set { mgp = value; }
+			get { return mDepth; }
+			set { mDepth = value; }
 		}
-		private double mgp;
+		private double mDepth;
 
 		public double? Cw
 		{
-			get { return mgq; }
-			set { mgq = value; }
+			get { return mCw; }
+			set { mCw = value; }
 		}
-		private double? mgq;
+		private double? mCw;
 
 
 		public double Zx
 		{
-			get { return mgr; }
-			set { mgr = value; }
+			get { return mZx; }
+			set { mZx = value; }
 		}
-		private double mgr;
+		private double mZx;
 
 		public double Zy
 		{
-			get { return mgs; }
-			set { mgs = value; }
+			get { return mZy; }
+			set { mZy = value; }
 		}
-		private double mgs;
+		private double mZy;
 
 		public double Thickness
 		{
-			get { return mgt; }
-			set { mgt = value; }
+			get { return mThickness; }
+			set { mThickness = value; }
 		}
-		private double mgt;
+		private double mThickness;
 
 		public double C
 		{
-			get { return mgu; }
-			set { mgu = value; }
+			get { return mC; }
+			set { mC = value; }
 		}
-		private double mgu;
+		private double mC;
 
 		public double B_t
 		{
-			get { return mgv; }
-			set { mgv = value; }
+			get { return mB_t; }
+			set { mB_t = value; }
 		}
-		private double mgv;
+		private double mB_t;
 
 		public double Ht_t
 		{
-			get { return mgw; }
-			set { mgw = value; }
+			get { return mHt_t; }
+			set { mHt_t = value; }
 		}
-		private double mgw;
+		private double mHt_t;
 
 		public double InsideFillet
 		{
-			get { return mgx; }
-			set { mgx = value; }
+			get { return mInsideFillet; }
+			set { mInsideFillet = value; }
 		}
-		private double mgx;
+		private double mInsideFillet;
 
 		public double OutsideFillet
 		{
-			get { return mgy; }
-			set { mgy = value; }
+			get { return mOutsideFillet; }
+			set { mOutsideFillet = value; }
 		}
-		private double mgy;
+		private double mOutsideFillet;
 
 
 		public override string CalculateProperties()
