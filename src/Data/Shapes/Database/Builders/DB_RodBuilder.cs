@@ -30,10 +30,10 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		[DisplayName("Type")]
 		public string Type
 		{
-			get { return mgf; }
-			set { mgf = value; }
+			get { return mType; }
+			set { mType = value; }
 		}
-		private string mgf;
+		private string mType;
 
 		public static Return<DB_Rod> BuildFromText(string database, string category, string line)
 		{

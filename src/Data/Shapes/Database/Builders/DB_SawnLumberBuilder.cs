@@ -48,10 +48,10 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		[DisplayName("Nominal Width")]
 		public double NominalWidth
 		{
-			get { return mgb; }
-			set { mgb = value; }
+			get { return mNominalWidth; }
+			set { mNominalWidth = value; }
 		}
-		private double mgb;
+		private double mNominalWidth;
 
 		[Category("Dimensions")]
 		[Description("Depth designated in shape name, length units.")]
@@ -59,10 +59,10 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 		[DisplayName("Nominal Depth")]
 		public double NominalDepth
 		{
-			get { return mgc; }
-			set { mgc = value; }
+			get { return mNominalDepth; }
+			set { mNominalDepth = value; }
 		}
-		private double mgc;
+		private double mNominalDepth;
 
 		public static Return<DB_SawnLumber> BuildFromText(string database, string category, string line)
 		{
