@@ -11,8 +11,8 @@ namespace IXRARIX.Data.Materials
 		#region Private fields
 
 		private static readonly Concrete mDefault;
-		private readonly string mxx;
-		private readonly double mxy;
+		private readonly string mName;
+		private readonly double mFc;
 
 		#endregion
 
@@ -24,8 +24,8 @@ namespace IXRARIX.Data.Materials
 		/// </summary>
 		public Concrete(double e, double nu, double alpha, double gamma, string name, double fc, bool isCustom) : base(e, nu, alpha, gamma, isCustom)
 		{
-			mxy = fc;
-			mxx = name;
+			mFc = fc;
+			mName = name;
 			string validate = IsValid();
 			if (validate != null)
 			{
@@ -44,8 +44,8 @@ namespace IXRARIX.Data.Materials
 		#region IMaterial Members
 
 		public override MaterialBuilder ToBuilder() => new ConcreteBuilder(this);
-		public string Name => mxx;
-		public double Fc => mxy;
+		public string Name => mName;
+		public double Fc => mFc;
 
 		/// <summary>
 		/// The path ends in Name, so two concrete materials with the same name collide in the
@@ -115,8 +115,8 @@ namespace IXRARIX.Data.Materials
 
 		public Concrete() : base(3122d, 0.17, 7.22e-06, 8.68e-05, false)
 		{
-			mxy = 3;
-			mxx = "Concrete (F'c = 3 ksi)";
+			mFc = 3;
+			mName = "Concrete (F'c = 3 ksi)";
 			string validate = IsValid();
 			if (validate != null)
 			{

@@ -11,7 +11,7 @@ namespace IXRARIX.Data.Materials
 		#region Private fields
 
 		private static readonly General mDefault;
-		private readonly string myz;
+		private readonly string mName;
 		
 		#endregion
 
@@ -23,7 +23,7 @@ namespace IXRARIX.Data.Materials
 		/// </summary>
 		public General(string name, double e, double nu, double alpha, double gamma, bool isCustom) : base(e, nu, alpha, gamma, isCustom)
 		{
-			myz = name;
+			mName = name;
 			string validate = IsValid();
 			if (validate != null)
 			{
@@ -43,7 +43,7 @@ namespace IXRARIX.Data.Materials
 
 		public override MaterialBuilder ToBuilder() => new GeneralBuilder(this);
 		
-		public string Name => myz;
+		public string Name => mName;
 
 		public override string ShortName => Name;
 
@@ -99,7 +99,7 @@ namespace IXRARIX.Data.Materials
 
 		public General() : base(29000d, 0.29, 6.389e-06, 0.000284, false)
 		{
-			myz = "General";
+			mName = "General";
 			string validate = IsValid();
 			if (validate != null)
 			{
