@@ -18,23 +18,23 @@ namespace IXRARIX.Design.Members.Wood
 		: DesignParameters
 		, IWoodParameters
 	{
-		private readonly WoodCodes.Specification qqp;
-		private readonly CData qqq;
-		private readonly ConfigurationParameters qqr;
-		private readonly WoodBeamType qqs;
-		private readonly LoadingPattern qqt;
-		private readonly ConditionTreatment qqu;
-		private readonly bool qqv;
-		private readonly bool qqw;
-		private readonly int qqx;
-		private readonly double? qqy;
-		private readonly double qqz;
-		private readonly double qra;
-		private readonly bool qrb;
-		private readonly bool qrc;
-		private readonly bool qrd;
-		private readonly bool qre;
-		private readonly bool qrf;
+		private readonly WoodCodes.Specification mCodeType;
+		private readonly CData mCData;
+		private readonly ConfigurationParameters mConfigParams;
+		private readonly WoodBeamType mBeamType;
+		private readonly LoadingPattern mLoadingPattern;
+		private readonly ConditionTreatment mConditionTreatment;
+		private readonly bool mNeglectMaterialSizeConstraints;
+		private readonly bool mTensionFlangeOnBottom;
+		private readonly int mPolePileGroupCount;
+		private readonly double? mLengthBetweenInflections;
+		private readonly double mBearingLengthStart;
+		private readonly double mBearingLengthEnd;
+		private readonly bool mCheckBearingAtStart;
+		private readonly bool mCheckBearingAtEnd;
+		private readonly bool mBearingForceIsVy;
+		private readonly bool mIgnoreShearFromStartToD;
+		private readonly bool mIgnoreShearFromDToEnd;
 
 		public WoodParameters(double unitySuccessLimit, bool useSeismicOverstrength, double? liveLoadReduction, DeflectionLimit strong, DeflectionLimit weak, SizeConstraint sizeLimits,
 			WoodCodes.Specification codeType, CData cData, ConfigurationParameters configParams, WoodBeamType beamType, LoadingPattern loadingPattern, ConditionTreatment conditionTreatment,
@@ -42,30 +42,30 @@ namespace IXRARIX.Design.Members.Wood
 			bool checkBearingAtStart, bool checkBearingAtEnd, bool bearingForceIsVy, bool ignoreShearFromStartToD, bool ignoreShearFromDToEnd, CheckLevel checkLevel)
 			: base(unitySuccessLimit, codeType.Level(), useSeismicOverstrength, liveLoadReduction, strong, weak, sizeLimits, checkLevel)
 		{
-			qqp = codeType;
-			qqq = cData;
-			qqr = configParams;
-			qqs = beamType;
-			qqt = loadingPattern;
-			qqu = conditionTreatment;
-			qqv = neglectMaterialSizeConstraints;
-			qqw = tensionFlangeOnBottom;
-			qqx = polePileGroupCount;
-			qqy = lengthBetweenInflections;
-			qqz = bearingLengthStart;
-			qra = bearingLengthEnd;
-			qrb = checkBearingAtStart;
-			qrc = checkBearingAtEnd;
-			qrd = bearingForceIsVy;
-			qre = ignoreShearFromStartToD;
-			qrf = ignoreShearFromDToEnd;
+			mCodeType = codeType;
+			mCData = cData;
+			mConfigParams = configParams;
+			mBeamType = beamType;
+			mLoadingPattern = loadingPattern;
+			mConditionTreatment = conditionTreatment;
+			mNeglectMaterialSizeConstraints = neglectMaterialSizeConstraints;
+			mTensionFlangeOnBottom = tensionFlangeOnBottom;
+			mPolePileGroupCount = polePileGroupCount;
+			mLengthBetweenInflections = lengthBetweenInflections;
+			mBearingLengthStart = bearingLengthStart;
+			mBearingLengthEnd = bearingLengthEnd;
+			mCheckBearingAtStart = checkBearingAtStart;
+			mCheckBearingAtEnd = checkBearingAtEnd;
+			mBearingForceIsVy = bearingForceIsVy;
+			mIgnoreShearFromStartToD = ignoreShearFromStartToD;
+			mIgnoreShearFromDToEnd = ignoreShearFromDToEnd;
 		}
 
 		public WoodCodes.Specification CodeType
 		{
 			get
 			{
-				return qqp;
+				return mCodeType;
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqq;
+				return mCData;
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqr;
+				return mConfigParams;
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqs;
+				return mBeamType;
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqt;
+				return mLoadingPattern;
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqu;
+				return mConditionTreatment;
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqv;
+				return mNeglectMaterialSizeConstraints;
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqw;
+				return mTensionFlangeOnBottom;
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqx;
+				return mPolePileGroupCount;
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqy;
+				return mLengthBetweenInflections;
 			}
 		}
 
@@ -145,7 +145,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qqz;
+				return mBearingLengthStart;
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qra;
+				return mBearingLengthEnd;
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qrb;
+				return mCheckBearingAtStart;
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qrc;
+				return mCheckBearingAtEnd;
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qrd;
+				return mBearingForceIsVy;
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qre;
+				return mIgnoreShearFromStartToD;
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace IXRARIX.Design.Members.Wood
 		{
 			get
 			{
-				return qrf;
+				return mIgnoreShearFromDToEnd;
 			}
 		}
 
