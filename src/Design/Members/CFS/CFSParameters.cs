@@ -12,39 +12,39 @@ namespace IXRARIX.Design.Members.CFS
 {
     public sealed partial class CFSParameters : DesignParameters
     {
-        readonly ColdFormCodes.Specification rqn;
-        readonly bool rqo;
-        readonly ColdFormCodes.BracedFlange rqp;
-        readonly double rqq;
-        readonly double rqr;
-        readonly double? rqs;
-        readonly double? rqt;
-        readonly double? rqu;
-        readonly double? rqv;
-        readonly bool rqw;
+        readonly ColdFormCodes.Specification mSpecification;
+        readonly bool mAllowColdWorkIncrease;
+        readonly ColdFormCodes.BracedFlange mBracedFlange;
+        readonly double mR;
+        readonly double mKf;
+        readonly double? mCbz;
+        readonly double? mCby;
+        readonly double? mCmz;
+        readonly double? mCmy;
+        readonly bool mElasticBuckling;
 
         public CFSParameters(double unitySuccessLimit, bool useSeismicOverstrength, double? liveLoadReduction, DeflectionLimit strong, DeflectionLimit weak, SizeConstraint sizeLimits,
             ColdFormCodes.Specification specification, bool allowColdWorkIncrease, ColdFormCodes.BracedFlange bracedFlange, double r, double kf,
             double? cbz, double? cby, double? cmz, double? cmy, bool elasticBuckling, CheckLevel checkLevel)
             : base(unitySuccessLimit, specification.Level(), useSeismicOverstrength, liveLoadReduction, strong, weak, sizeLimits, checkLevel)
         {
-            rqn = specification;
-            rqo = allowColdWorkIncrease;
-            rqp = bracedFlange;
-            rqq = r;
-            rqr = kf;
-            rqs = cbz;
-            rqt = cby;
-            rqu = cmz;
-            rqv = cmy;
-            rqw = elasticBuckling;
+            mSpecification = specification;
+            mAllowColdWorkIncrease = allowColdWorkIncrease;
+            mBracedFlange = bracedFlange;
+            mR = r;
+            mKf = kf;
+            mCbz = cbz;
+            mCby = cby;
+            mCmz = cmz;
+            mCmy = cmy;
+            mElasticBuckling = elasticBuckling;
         }
 
         public ColdFormCodes.Specification Specification
         {
             get
             {
-                return rqn;
+                return mSpecification;
             }
         }
 
@@ -52,7 +52,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqo;
+                return mAllowColdWorkIncrease;
             }
         }
 
@@ -60,7 +60,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqp;
+                return mBracedFlange;
             }
         }
 
@@ -68,7 +68,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqq;
+                return mR;
             }
         }
 
@@ -76,7 +76,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqr;
+                return mKf;
             }
         }
 
@@ -84,7 +84,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqs;
+                return mCbz;
             }
         }
 
@@ -92,7 +92,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqt;
+                return mCby;
             }
         }
 
@@ -100,7 +100,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqu;
+                return mCmz;
             }
         }
 
@@ -108,7 +108,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqv;
+                return mCmy;
             }
         }
 
@@ -116,7 +116,7 @@ namespace IXRARIX.Design.Members.CFS
         {
             get
             {
-                return rqw;
+                return mElasticBuckling;
             }
         }
 
