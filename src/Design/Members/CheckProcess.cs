@@ -36,28 +36,28 @@ namespace IXRARIX.Design.Members {
     /// </remarks>
     public abstract partial class CheckProcess<TParameters> : IDesignProcess
         where TParameters : DesignParameters {
-        private readonly DesignMember qcp;
+        private readonly DesignMember mMember;
 
-        private readonly TParameters qcq;
+        private readonly TParameters mParameters;
 
-        private readonly CancellationToken qcr;
+        private readonly CancellationToken mCancel;
 
         private readonly Dictionary<CbInput, MomentDistribution> mCbCache;
 
         /// <summary>
         /// The member being checked.
         /// </summary>
-        protected DesignMember Member { get { return qcp; } }
+        protected DesignMember Member { get { return mMember; } }
 
         /// <summary>
         /// The design parameters being used.
         /// </summary>
-        protected TParameters Parameters { get { return qcq; } }
+        protected TParameters Parameters { get { return mParameters; } }
 
         /// <summary>
         /// The cancellation object used to monitor the design processes.
         /// </summary>
-        protected CancellationToken Cancel { get { return qcr; } }
+        protected CancellationToken Cancel { get { return mCancel; } }
 
         /// <summary>
         /// Each process is a one-shot thing to calculate the unity of a
@@ -73,9 +73,9 @@ namespace IXRARIX.Design.Members {
             Debugging.AssertCondition(parameters.IsValid() == null, "parameters should be valid in CheckProcess.");
             Debugging.AssertObject(cancel, "cancel sent to CheckProcess");
 
-            qcp = member;
-            qcq = parameters;
-            qcr = cancel;
+            mMember = member;
+            mParameters = parameters;
+            mCancel = cancel;
             mCbCache = new Dictionary<CbInput, MomentDistribution>();
         }
 
@@ -690,29 +690,29 @@ namespace IXRARIX.Design.Members {
         /// inputs to a Cb formula.
         /// </summary>
         protected class MomentDistribution {
-            private readonly double qcy;
+            private readonly double mExtreme;
 
-            private readonly double qcz;
+            private readonly double mQuarter;
 
-            private readonly double qda;
+            private readonly double mHalf;
 
-            private readonly double qdb;
+            private readonly double mThreeQuarter;
 
-            private readonly double qdc;
+            private readonly double mMinimum;
 
-            private readonly double qdd;
+            private readonly double mMaximum;
 
-            public double Extreme { get { return qcy; } }
+            public double Extreme { get { return mExtreme; } }
 
-            public double Quarter { get { return qcz; } }
+            public double Quarter { get { return mQuarter; } }
 
-            public double Half { get { return qda; } }
+            public double Half { get { return mHalf; } }
 
-            public double ThreeQuarter { get { return qdb; } }
+            public double ThreeQuarter { get { return mThreeQuarter; } }
 
-            public double Minimum { get { return qdc; } }
+            public double Minimum { get { return mMinimum; } }
 
-            public double Maximum { get { return qdd; } }
+            public double Maximum { get { return mMaximum; } }
 
             public MomentDistribution(double extreme,
                                       double quarter,
@@ -720,32 +720,32 @@ namespace IXRARIX.Design.Members {
                                       double threeQuarter,
                                       double minimum,
                                       double maximum) {
-                qcy = extreme;
-                qcz = quarter;
-                qda = half;
-                qdb = threeQuarter;
-                qdc = minimum;
-                qdd = maximum;
+                mExtreme = extreme;
+                mQuarter = quarter;
+                mHalf = half;
+                mThreeQuarter = threeQuarter;
+                mMinimum = minimum;
+                mMaximum = maximum;
             }
         }
 
         private class CbInput {
-            private readonly MemberDemands qcv;
+            private readonly MemberDemands mResult;
 
-            private readonly BraceBay qcw;
+            private readonly BraceBay mBay;
 
-            private readonly MemberForce qcx;
+            private readonly MemberForce mDirection;
 
-            public MemberDemands Result { get { return qcv; } }
+            public MemberDemands Result { get { return mResult; } }
 
-            public BraceBay Bay { get { return qcw; } }
+            public BraceBay Bay { get { return mBay; } }
 
-            public MemberForce Direction { get { return qcx; } }
+            public MemberForce Direction { get { return mDirection; } }
 
             public CbInput(MemberDemands result, BraceBay bay, MemberForce direction) {
-                qcv = result;
-                qcw = bay;
-                qcx = direction;
+                mResult = result;
+                mBay = bay;
+                mDirection = direction;
             }
 
             public override bool Equals(object obj) {
