@@ -285,23 +285,23 @@ public class AISC2016Spec : ISteelSpec
 
             // The larger of the two slenderness ratios gives the lower Euler stress. That stress
             // governs flexural buckling.
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
             // An error in the Euler stress stops the calculation and is returned as a force-unit
             // error, not a capacity.
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
-            SpecCapacity enl = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
-            SpecCapacity FTB = ForceCapacity(enl, shape);
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
             SpecCapacity e4 = E4_FeDoublySymmetric(shape, KLtor);
             if(e4.Error != null) { return ForceCapacity(e4, shape); }
-            SpecCapacity jel = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
+            SpecCapacity fcrTorsional = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
 
-            SpecCapacity FTBdetail = ForceCapacity(jel, shape);
+            SpecCapacity FTBdetail = ForceCapacity(fcrTorsional, shape);
             SpecCapacity CFTB = ConstrainedAxisFTB(shape, KLtor, checkConstrainedFTB);
 
             // The effective area is evaluated at the lower of the flexural and torsional Fcr.
             // Using the higher one would overstate the E7 capacity.
-            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(enl, jel);
+            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(fcrFlexural, fcrTorsional);
             double ae = LocalBucklingArea(shape, E3_Fcr.Capacity);
 
             SpecCapacity el = Pn_E7(E3_Fcr, ae);
@@ -318,20 +318,20 @@ public class AISC2016Spec : ISteelSpec
         private static SpecCapacity Pn_Channel(SteelShape shape, double KL1, double KL2, double KLtor)
         {
             (double ryAdj, double rxAdj) = GetSlenderness(shape, KL1, KL2);
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
-            SpecCapacity enl = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
 
-            SpecCapacity FTB = ForceCapacity(enl, shape);
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
             // Cw must exist before E4-3. Otherwise E4_Fez would read a missing Cw value.
             if (!shape.Cw.HasValue) { throw new IXRARIXException("The steel shape must have a positive value for Cw."); }
             SpecCapacity e4 = E4_FeSinglySymmetric(shape, ryAdj, KLtor);
             if(e4.Error != null) { return ForceCapacity(e4, shape); }
-            SpecCapacity jel = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
-            SpecCapacity FTBdetail = ForceCapacity(jel, shape);
+            SpecCapacity fcrTorsional = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
+            SpecCapacity FTBdetail = ForceCapacity(fcrTorsional, shape);
 
-            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(enl, jel);
+            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(fcrFlexural, fcrTorsional);
             double ae = LocalBucklingArea(shape, E3_Fcr.Capacity);
 
             SpecCapacity el = Pn_E7(E3_Fcr, ae);
@@ -344,13 +344,13 @@ public class AISC2016Spec : ISteelSpec
             (double ryAdj, double rxAdj) = GetSlenderness(shape, KL1, KL2);
             // Closed tubes have no torsional buckling step. Only flexural buckling and local
             // buckling are compared.
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
-            SpecCapacity fel = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
-            SpecCapacity FTB = ForceCapacity(fel, shape);
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
-            double le = LocalBucklingArea(shape, fel.Capacity);
-            SpecCapacity el = Pn_E7(fel, le);
+            double le = LocalBucklingArea(shape, fcrFlexural.Capacity);
+            SpecCapacity el = Pn_E7(fcrFlexural, le);
 
             return SpecCapacityComparer.Controlling(FTB, el);
         }
@@ -358,13 +358,13 @@ public class AISC2016Spec : ISteelSpec
         private static SpecCapacity Pn_Pipe(SteelShape shape, double KL1, double KL2)
         {
             (double ryAdj, double rxAdj) = GetSlenderness(shape, KL1, KL2);
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
-            SpecCapacity enl = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
-            SpecCapacity FTB = ForceCapacity(enl, shape);
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
-            double ae = LocalBucklingArea(shape, enl.Capacity);
-            SpecCapacity el = Pn_E7(enl, ae);
+            double ae = LocalBucklingArea(shape, fcrFlexural.Capacity);
+            SpecCapacity el = Pn_E7(fcrFlexural, ae);
 
             return SpecCapacityComparer.Controlling(FTB, el);
         }
@@ -377,18 +377,18 @@ public class AISC2016Spec : ISteelSpec
         {
             (double firstSlendernessRatio, double symmetrySlendernessRatio) = GetSlenderness_Tand2L(shape, KL1, KL2);
 
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(firstSlendernessRatio, symmetrySlendernessRatio));
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
-            SpecCapacity enl = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
-            SpecCapacity FTB = ForceCapacity(enl, shape);
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(firstSlendernessRatio, symmetrySlendernessRatio));
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
             if (!shape.Cw.HasValue) { throw new IXRARIXException("The steel shape must have a positive value for Cw."); }
             SpecCapacity e4 = E4_FeSinglySymmetric(shape, symmetrySlendernessRatio, KLtor);
             if(e4.Error != null) { return ForceCapacity(e4, shape); }
-            SpecCapacity jel = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
-            SpecCapacity FTBdetail = ForceCapacity(jel, shape);
+            SpecCapacity fcrTorsional = Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4));
+            SpecCapacity FTBdetail = ForceCapacity(fcrTorsional, shape);
 
-            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(enl, jel);
+            SpecCapacity E3_Fcr = SpecCapacityComparer.Controlling(fcrFlexural, fcrTorsional);
             double ae = LocalBucklingArea(shape, E3_Fcr.Capacity);
 
             SpecCapacity el = Pn_E7(E3_Fcr, ae);
@@ -402,26 +402,26 @@ public class AISC2016Spec : ISteelSpec
             double KL_r1 = KL1 / shape.Shape.R1,
                    KL_r2 = KL2 / shape.Shape.R2;
 
-            SpecCapacity lel = Fe_Euler(shape.E, Math.Max(KL_r1, KL_r2));
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(KL_r1, KL_r2));
 
-            if(lel.Error != null) { return ForceCapacity(lel, shape); }
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
 
-            SpecCapacity enl = Fcr_E3(shape, lel.Capacity).WithDetail(Fe(lel));
-            SpecCapacity FTB = ForceCapacity(enl, shape);
+            SpecCapacity fcrFlexural = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
+            SpecCapacity FTB = ForceCapacity(fcrFlexural, shape);
 
             // Torsional buckling is only counted when the thinner leg ratio exceeds 0.71
-            // sqrt(E/Fy). Below that, jel stays null and Controlling skips it.
+            // sqrt(E/Fy). Below that, pnTorsional stays null and Controlling skips it.
             double FTB_Section_Max = Math.Max(shape.b_t, shape.h_tw);
             SpecCapacity e4 = E4_FeUnsymmetric(shape, KL_r1, KL_r2, KLtor);
             if(e4.Error != null) { return ForceCapacity(e4, shape); }
-            SpecCapacity? jel = FTB_Section_Max > 0.71 * shape.Sqrt_E_Fy ? ForceCapacity(Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4)), shape) : null;
+            SpecCapacity? pnTorsional = FTB_Section_Max > 0.71 * shape.Sqrt_E_Fy ? ForceCapacity(Fcr_E3(shape, e4.Capacity).WithDetail(Fe(e4)), shape) : null;
 
             // The effective area is evaluated at the flexural Fcr only, because torsional buckling
             // may not be included.
-            double ae = LocalBucklingArea(shape, enl.Capacity);
-            SpecCapacity el = Pn_E7(enl, ae);
+            double ae = LocalBucklingArea(shape, fcrFlexural.Capacity);
+            SpecCapacity el = Pn_E7(fcrFlexural, ae);
 
-            return SpecCapacityComparer.Controlling(FTB, jel, el);
+            return SpecCapacityComparer.Controlling(FTB, pnTorsional, el);
         }
 
         /// <summary>
@@ -431,9 +431,9 @@ public class AISC2016Spec : ISteelSpec
         {//shape is solid so no local buckling
 
             (double ryAdj, double rxAdj) = GetSlenderness(shape, KL1, KL2);
-            SpecCapacity fel = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
-            if(fel.Error != null) { return ForceCapacity(fel, shape); }
-            return ForceCapacity(Fcr_E3(shape, fel.Capacity), shape).WithDetail(Fe(fel));
+            SpecCapacity fe = Fe_Euler(shape.E, Math.Max(ryAdj, rxAdj));
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            return ForceCapacity(Fcr_E3(shape, fe.Capacity), shape).WithDetail(Fe(fe));
         }
 
 
@@ -481,12 +481,12 @@ public class AISC2016Spec : ISteelSpec
             SpecCapacity fez = E4_Fez(shape, KLtor);
             if(fez.Error != null) { return fez; }
 
-            return StressCapacity(qun(fex.Capacity, fez.Capacity), "E4-3").WithDetail(Fe(fex, "y"))
+            return StressCapacity(FlexuralTorsional(fex.Capacity, fez.Capacity), "E4-3").WithDetail(Fe(fex, "y"))
                                                                           .WithDetail(Fe(fez, "z"));
 
             // Fe = (Fey+Fez)/(2H) * (1 - sqrt(1 - 4 Fey Fez H/(Fey+Fez)^2)). H must be present on
             // Shape, because .Value is read directly.
-            double qun(double fey, double fez)
+            double FlexuralTorsional(double fey, double fez)
             {
                 return !IsInfinity(fey) && !IsInfinity(fez)
                            ? (fey + fez) / (2 * shape.Shape.H.Value) * (1 - Math.Sqrt(1 - 4 * fey * fez * shape.Shape.H.Value / Math.Pow(fey + fez, 2)))
@@ -582,12 +582,12 @@ public class AISC2016Spec : ISteelSpec
                    G = shape.G,
                    J = shape.J;
 
-            double pvr = shape.Shape.Ro.Value;
+            double ro = shape.Shape.Ro.Value;
 
             // KLtor of 0 gives an infinite Fez, so torsional buckling never governs in that case.
             double Cw = shape.IsTee || shape.IsDoubleAngle ? 0 : shape.Cw.Value,
                    num = KLtor > 0 ? (Math.Pow(Math.PI, 2) * E * Cw / Math.Pow(KLtor, 2) + G * J)
-                                         / (area * Math.Pow(pvr, 2))
+                                         / (area * Math.Pow(ro, 2))
                                          : double.PositiveInfinity;
 
             return StressCapacity(num, "E4-7"); //E4-4 to E4-7 all use same Fe_z for torsional buckling
@@ -601,11 +601,11 @@ public class AISC2016Spec : ISteelSpec
             Debugging.AssertCondition(shape.IsIShape, "ConstrainedAxisFTB only applies to IShapes.");
             if(!checkConstrainedFTB) { return null; }
 
-            SpecCapacity cel = E4_FeCFTB(shape, KLtor);
-            if(cel.Error != null) { return ForceCapacity(cel, shape); }
-            SpecCapacity cnl = Fcr_E3(shape, cel.Capacity).WithDetail(Fe(cel));
+            SpecCapacity fe = E4_FeCFTB(shape, KLtor);
+            if(fe.Error != null) { return ForceCapacity(fe, shape); }
+            SpecCapacity fcr = Fcr_E3(shape, fe.Capacity).WithDetail(Fe(fe));
 
-            return ForceCapacity(cnl, shape);
+            return ForceCapacity(fcr, shape);
         }
 
         /// <summary>
@@ -1898,14 +1898,14 @@ public class AISC2016Spec : ISteelSpec
 
             if (!isWeak)
             {
-                return quo(shape.b_t, shape.SzMinimum, shape.Depth);
+                return EffectiveS(shape.b_t, shape.SzMinimum, shape.Depth);
             }
 
-            return quo(shape.h_tw, shape.SyMinimum, shape.Width);
+            return EffectiveS(shape.h_tw, shape.SyMinimum, shape.Width);
 
             // An ineffective width of zero leaves S unchanged. Otherwise the lost width is removed
             // from both faces through the depth.
-            double quo(double b_t, double s, double d)
+            double EffectiveS(double b_t, double s, double d)
             {
                 Debugging.AssertCondition(DoubleUtility.NotZero(b_t), "Zero b/t in TubeSeff");
                 double flR = 1.92 * shape.Tf * shape.Sqrt_E_Fy * (1 - 0.38 * shape.Sqrt_E_Fy / b_t),
