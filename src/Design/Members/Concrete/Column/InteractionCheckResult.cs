@@ -10,10 +10,10 @@ namespace IXRARIX.Design.Members.Concrete.Column
     public class InteractionCheckResult : IXRARIX.Design.Members.Results.CheckResult
     {
         #region Constructors
-        private readonly InteractionDemand sme;
+        private readonly InteractionDemand m_Demand;
         public InteractionDemand Demand
         {
-            get { return sme; }
+            get { return m_Demand; }
         }
         public InteractionCheckResult(CheckType type, CheckPoint point, CheckUnity unity,
             InteractionDemand demand)
@@ -22,7 +22,7 @@ namespace IXRARIX.Design.Members.Concrete.Column
             // The demand must not be null. Demand never re-checks it, and the field is readonly,
             // so it cannot change later.
             Debugging.AssertObject(demand, "demand sent to InteractionCheckResult");
-            this.sme = demand;
+            this.m_Demand = demand;
         }
 
         #endregion
