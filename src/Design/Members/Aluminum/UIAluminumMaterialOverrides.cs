@@ -14,7 +14,7 @@ namespace IXRARIX.Design.Members.Aluminum
     public class UIAluminumMaterialOverrides : UIObject
     {
         #region Fields
-        private AluminumMaterialOverrides sxo;
+        private AluminumMaterialOverrides mAMO;
         #endregion
         #region Properties
         /// <summary>
@@ -26,13 +26,13 @@ namespace IXRARIX.Design.Members.Aluminum
         {
             get
             {
-                return sxo;
+                return mAMO;
             }
             // Only ResetTemplate and the property setters assign it; every edit stores the result
             // of a With* call rather than mutating the current object.
             private set
             {
-                sxo = value;
+                mAMO = value;
             }
         }
         #endregion
