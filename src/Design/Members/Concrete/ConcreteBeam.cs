@@ -14,7 +14,7 @@ namespace IXRARIX.Design.Members.Concrete
     {
         #region Members
 
-        private readonly IReadOnlyList<ConcreteBeamRegion> saw;
+        private readonly IReadOnlyList<ConcreteBeamRegion> mBendingRegions;
 
         #endregion
 
@@ -25,7 +25,7 @@ namespace IXRARIX.Design.Members.Concrete
             // The regions come out in the order ConcreteEnums.BeamRegions gives them. GetRegion
             // returns the first region that matches, so at a shared boundary the earlier region in
             // this list wins.
-            saw = ConcreteEnums.BeamRegions.Select(MakeRegion).ToImmutableList();
+            mBendingRegions = ConcreteEnums.BeamRegions.Select(MakeRegion).ToImmutableList();
 
             ConcreteBeamRegion MakeRegion(BeamRegion region)
             {
@@ -41,7 +41,7 @@ namespace IXRARIX.Design.Members.Concrete
         /// </summary>
         private ConcreteBeam(IEnumerable<ConcreteBeamRegion> bendingRegions)
         {
-            saw = bendingRegions.ToImmutableList();
+            mBendingRegions = bendingRegions.ToImmutableList();
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace IXRARIX.Design.Members.Concrete
 
         #region Properties
 
-        public IReadOnlyList<ConcreteBeamRegion> BendingRegions => saw;
+        public IReadOnlyList<ConcreteBeamRegion> BendingRegions => mBendingRegions;
 
         /// <summary>
         /// This returns null when the offset is outside every region.
