@@ -2297,16 +2297,16 @@ namespace IXRARIX.Design.Members.Steel
                 // The composite centroid is measured from the bottom of the steel, which sits at
                 // depth/2, with the slab force at depth + ycon. For example, A 10, d 12, Astud 5
                 // and ycon 2 give (60 + 70)/15 = 8.67.
-                var dcs = (shape.Area * ysTemp + Astud * (2.0 * ysTemp + ycon)) / (shape.Area + Astud);
-                var ijf = shape.Iz + shape.Area * Math.Pow(dcs - ysTemp, 2.0) +
-                          Astud * Math.Pow(2.0 * ysTemp + ycon - dcs, 2.0);
+                var ybar = (shape.Area * ysTemp + Astud * (2.0 * ysTemp + ycon)) / (shape.Area + Astud);
+                var IStar = shape.Iz + shape.Area * Math.Pow(ybar - ysTemp, 2.0) +
+                          Astud * Math.Pow(2.0 * ysTemp + ycon - ybar, 2.0);
 
                 // The result is the ratio of bare to composite inertia, used to scale deflection.
                 // A non-positive inertia returns 0 rather than dividing.
-                var iRatio = ijf <= 0 ? 0 : shape.Iz / ijf;
+                var iRatio = IStar <= 0 ? 0 : shape.Iz / IStar;
 
                 var details = MoreLinq.Enumerate(
-                    new PhysicalDetail("ILB", ETUnit.INERTIA_UNIT, ijf),
+                    new PhysicalDetail("ILB", ETUnit.INERTIA_UNIT, IStar),
                     new PhysicalDetail("Effective Studs", ETUnit.UNITLESS_UNIT, Nstuds),
                     new PhysicalDetail("ΣQn", ETUnit.FORCE_UNIT, fphi));
 
