@@ -8,9 +8,9 @@ namespace IXRARIX.FEA.Model
     /// </summary>
     public class MemberTransform
     {
-        private readonly IVector3D fsp;
-        private readonly IVector3D fsq;
-        private readonly IVector3D fsr;
+        private readonly IVector3D localX;
+        private readonly IVector3D localY;
+        private readonly IVector3D localZ;
 
         public static MemberTransform Create(IPoint3D n1, IPoint3D n2, double beta)
         {
@@ -21,14 +21,14 @@ namespace IXRARIX.FEA.Model
 
         private MemberTransform(double[,] t)
         {
-            fsp = new ImmutableVector(t[0, 0], t[0, 1], t[0, 2]);
-            fsq = new ImmutableVector(t[1, 0], t[1, 1], t[1, 2]);
-            fsr = new ImmutableVector(t[2, 0], t[2, 1], t[2, 2]);
+            localX = new ImmutableVector(t[0, 0], t[0, 1], t[0, 2]);
+            localY = new ImmutableVector(t[1, 0], t[1, 1], t[1, 2]);
+            localZ = new ImmutableVector(t[2, 0], t[2, 1], t[2, 2]);
         }
 
-        public IVector3D LocalX { get { return fsp; } }
-        public IVector3D LocalY { get { return fsq; } }
-        public IVector3D LocalZ { get { return fsr; } }
+        public IVector3D LocalX { get { return localX; } }
+        public IVector3D LocalY { get { return localY; } }
+        public IVector3D LocalZ { get { return localZ; } }
 
         /// <summary>
         /// Row i picks the axis and column j the component; any index other than 0 or 1 falls
