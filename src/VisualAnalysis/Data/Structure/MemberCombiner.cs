@@ -511,7 +511,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 }
             }
 
-            List<ILine3D> asd = new List<ILine3D>();
+            List<ILine3D> memberLines = new List<ILine3D>();
 
             IVector3D lastVector = theList.ElementAt(0).LocalX;
             foreach (Member member in theList)
@@ -520,16 +520,16 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                 // so the chain runs one way even when some members were drawn reversed.
                 if (lastVector.Dot(member.LocalX) > 0)
                 {
-                    asd.Add(new Line3D(member.Node1, member.Node2));
+                    memberLines.Add(new Line3D(member.Node1, member.Node2));
                 }
                 else
                 {
-                    asd.Add(new Line3D(member.Node2, member.Node1));
+                    memberLines.Add(new Line3D(member.Node2, member.Node1));
                 }
             }
             // Only an open, connected chain is accepted; a gap, branch or loop leaves mChain null
             // and the combiner reports the chain as invalid.
-            mChain = ChainUtilities.GetOpenChain(asd);
+            mChain = ChainUtilities.GetOpenChain(memberLines);
             if (mChain == null)
                 return "Not a valid chain";
             return null;
