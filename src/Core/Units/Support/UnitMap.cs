@@ -237,10 +237,10 @@ namespace IXRARIX.Core.Units.Support
                     // ETUnit name exactly throws and the whole map load fails.
                     ETUnit quantity = (ETUnit)Enum.Parse(typeof(ETUnit), unitType.name);
                     List<QuantityUnit> internalUnitList = new List<QuantityUnit>();
-                    foreach (var stuff in unitType.optList)
+                    foreach (var unitOption in unitType.optList)
                     {
-                        String unit = stuff.Element("SpecificUnit").Value;
-                        String factor = stuff.Element("ConversionValue").Value;
+                        String unit = unitOption.Element("SpecificUnit").Value;
+                        String factor = unitOption.Element("ConversionValue").Value;
 
                         // Allow scientific notation.
                         NumberStyles style = NumberStyles.Any;
@@ -315,10 +315,10 @@ namespace IXRARIX.Core.Units.Support
                 {
                     ETUnit quantity = (ETUnit)Enum.Parse(typeof(ETUnit), unitType.name);
                     List<QuantityUnit> internalUnitList = new List<QuantityUnit>();
-                    foreach (var stuff in unitType.optList)
+                    foreach (var unitOption in unitType.optList)
                     {
-                        String unit = stuff.Element("SpecificUnit").Value;
-                        String factor = stuff.Element("ConversionValue").Value;
+                        String unit = unitOption.Element("SpecificUnit").Value;
+                        String factor = unitOption.Element("ConversionValue").Value;
 
                         // Allow scientific notation.
                         NumberStyles style = NumberStyles.Any;
