@@ -39,7 +39,7 @@ namespace IXRARIX.UI.Graphics
 
         bool mShowZ;
         double mTextSize;
-        Model3DGroup lgz;
+        Model3DGroup mZGroup;
 
         public CoordinateAxes(bool showZ = true)
         {
@@ -194,31 +194,31 @@ namespace IXRARIX.UI.Graphics
 
                     linesGroup.Children.Add(yGroup);
 
-                    // The Z label needs both a visible colour and mShowZ. Otherwise lgz is
+                    // The Z label needs both a visible colour and mShowZ. Otherwise mZGroup is
                     // cleared.
                     if (ZAxisColor != Colors.Transparent && mShowZ)
                     {
-                        lgz = new Model3DGroup();
+                        mZGroup = new Model3DGroup();
                         var start3 = new Point3D(start.X, start.Y, start.Z);
                         // Z: top bar, a diagonal from top right to bottom left, then a bottom bar.
                         var zLine1 = Line(new Point3D(start3.X + lineLen, start3.Y + lineLen, start3.Z), new Point3D(start3.X - lineLen, start3.Y + lineLen, start3.Z), thickness: sX, color: ZAxisColor);
-                        lgz.Children.Add(zLine1);
+                        mZGroup.Children.Add(zLine1);
 
                         var zLine2 = Line(new Point3D(start3.X + lineLen, start3.Y + lineLen, start3.Z), new Point3D(start3.X - lineLen, start3.Y - lineLen, start3.Z), thickness: sX, color: ZAxisColor);
-                        lgz.Children.Add(zLine2);
+                        mZGroup.Children.Add(zLine2);
 
                         var zLine3 = Line(new Point3D(start3.X - lineLen, start3.Y - lineLen, start3.Z), new Point3D(start3.X + lineLen, start3.Y - lineLen, start3.Z), thickness: sX, color: ZAxisColor);
-                        lgz.Children.Add(zLine3);
+                        mZGroup.Children.Add(zLine3);
 
                         Transform3DGroup zTransform = new Transform3DGroup();
                         zTransform.Children.Add(arrowsTransform);
                         zTransform.Children.Add(new TranslateTransform3D(0, 0, offset));
-                        lgz.Transform = zTransform;
+                        mZGroup.Transform = zTransform;
 
-                        linesGroup.Children.Add(lgz);
+                        linesGroup.Children.Add(mZGroup);
                     }
                     else
-                        lgz = null;
+                        mZGroup = null;
                 }
             }
 
