@@ -86,8 +86,8 @@ namespace IXRARIX.Design.Plates.Concrete
                 .MapIf(asReqd != null, cu => cu.WithDetail(new LinearAreaDetail("As,reqd", asReqd.Value)));
             // Phi falls back to 0 when the capacity carries no Phi detail. That happens in the
             // zero-steel and strain-failure branches of PhiMn.
-            var deets = new FlexureDetails(mu >= 0.0, xDirection, spec.TryGetDetailValue("Phi") ?? 0.0, d, asReqd, areaOfSteel);
-            return (u, deets);
+            var details = new FlexureDetails(mu >= 0.0, xDirection, spec.TryGetDetailValue("Phi") ?? 0.0, d, asReqd, areaOfSteel);
+            return (u, details);
         }
 
         /// <summary>
