@@ -107,15 +107,15 @@ namespace IXRARIX.Design.Plates.Concrete
             get => mOriginal.JointSpacing != null;
             set
             {
-                var xvar = value;
-                var diff = HasMovementJoints != xvar;
+                var hasMovementJoints = value;
+                var diff = HasMovementJoints != hasMovementJoints;
                 Template = null;
                 if (diff)
                 {
                     UpdateTemplate();
                     // Turning joints on seeds a spacing of 480.0 in the stored length unit.
                     // Turning them off stores null.
-                    Template = xvar
+                    Template = hasMovementJoints
                         ? Template = mOriginal.WithJointSpacing(480.0)
                         : mOriginal.WithJointSpacing(null);
                 }
@@ -283,14 +283,14 @@ namespace IXRARIX.Design.Plates.Concrete
             get => mOriginal.Gamma != null;
             set
             {
-                var gxvar = value;
-                var diff = HasGamma != gxvar;
+                var hasGamma = value;
+                var diff = HasGamma != hasGamma;
                 Template = null;
                 if (diff)
                 {
                     UpdateTemplate();
                     // Turning the override on seeds a unitless 1.0. Turning it off stores null.
-                    Template = gxvar
+                    Template = hasGamma
                         ? Template = mOriginal.WithGamma(1.0)
                         : mOriginal.WithGamma(null);
                 }
