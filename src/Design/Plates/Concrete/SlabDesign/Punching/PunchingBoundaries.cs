@@ -37,7 +37,7 @@ namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching
             // Create the left over groups of overlapping punchers 
             ImmutableList<Group> groups =
                 punchers.Where(p => p.AboveSlab == aboveSlab)
-                    .Select(pucher => Group.Initial(pucher, Perimeter(pucher, mModel.Thickness(pucher.Location))))
+                    .Select(puncher => Group.Initial(puncher, Perimeter(puncher, mModel.Thickness(puncher.Location))))
                     .Where(g => !Skip(g.Boundary, aboveSlab))
                     .ToImmutableList();
             // Merges one overlapping pair per pass and restarts the scan, so a merged group can go
