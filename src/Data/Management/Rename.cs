@@ -76,7 +76,7 @@ public class Rename {
     public static IEnumerable<string> Options(params (IEnumerable<BaseData>, string)[] data) {
         return Enumerable.Concat(Test(d => d.IsSelected, "Selected"), Test(d => true, "All")).Where(i => i != null);
 
-        IEnumerable<string> Test(Func<BaseData, bool> preciate, string prefix) => data.Select(set => !set.Item1.Any(preciate) ? null : prefix + " " + set.Item2);
+        IEnumerable<string> Test(Func<BaseData, bool> predicate, string prefix) => data.Select(set => !set.Item1.Any(predicate) ? null : prefix + " " + set.Item2);
     }
 }
 }
