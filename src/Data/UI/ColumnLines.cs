@@ -71,7 +71,7 @@ namespace IXRARIX.Data.UI
 		public override void Read(BinaryReader stream, IReadReference project)
 		{
 			base.Read(stream, project);
-			int oversion = ReadFile.CheckVersion(stream, "ColumnLines", 20210720);
+			int version = ReadFile.CheckVersion(stream, "ColumnLines", 20210720);
 
 			int count = stream.ReadInt32();
 			gridLines = new List<ColumnLineXY>();
@@ -83,7 +83,7 @@ namespace IXRARIX.Data.UI
 			}
 			// Files older than this version hold an extra count of integers and a spare boolean;
 			// they are read and dropped to keep the stream aligned.
-			if (oversion < 20210720)
+			if (version < 20210720)
 			{
 				int level = stream.ReadInt32();
 				for (int i = 0; i < level; i++)
@@ -102,7 +102,7 @@ namespace IXRARIX.Data.UI
 				// list element, or null when no label matches.
 				selectedGridLine = gridLines.FirstOrDefault(l => l.Label == selected.Label);
 			}
-			if (oversion < 20210720)
+			if (version < 20210720)
 			{
 				bool spare = stream.ReadBoolean();
 			}
@@ -118,7 +118,7 @@ namespace IXRARIX.Data.UI
 
 			mGridPoints = new List<IPoint3D>();
 			// Files before this version hold no grid points.
-			if (oversion >= 20160423)
+			if (version >= 20160423)
 			{
 				count = stream.ReadInt32();
 				for (int i = 0; i < count; i++)
@@ -128,7 +128,7 @@ namespace IXRARIX.Data.UI
 					mGridPoints.Add(ppt);
 				}
 			}
-			ReadFile.DoubleCheckVersion(stream, oversion);
+			ReadFile.DoubleCheckVersion(stream, version);
 
 			// Read loads lines unsorted; this sorts them and rebuilds bay names.
 			CreateBoxNames();
