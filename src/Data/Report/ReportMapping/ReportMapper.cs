@@ -44,27 +44,27 @@ namespace IXRARIX.Data.Report.ReportMapping
 
                 // Pairs each input table with the offset MapGroup gave it, relying on MapGroup
                 // returning offsets in the same order as tablesInGroup.
-                List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>> ttt = new List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>>(); 
+                List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>> tablesWithOffsets = new List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>>(); 
                 for(int i = 0; i < tablesInGroup.Count(); i++)
                 {
-                    ttt.Add(new Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>(tablesInGroup[i], tablesOutGroup[i]));
+                    tablesWithOffsets.Add(new Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>(tablesInGroup[i], tablesOutGroup[i]));
                 }
 
                 // Tables in a group are placed top to bottom by their local Y offset; the final
                 // output order is restored later from tablesIn.
-                List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>> ttt2 = ttt.OrderBy(tup => tup.Item2.Item2).ToList();
+                List<Tuple<Tuple<IReportTable, double, double>, Tuple<double, double>>> sortedTables = tablesWithOffsets.OrderBy(tup => tup.Item2.Item2).ToList();
 
                 List<Tuple<IReportTable, double, double>> newTablesInGroup = new List<Tuple<IReportTable, double, double>>();
                 double max = 0;
-                for(int i = 0; i < ttt2.Count(); i++)
+                for(int i = 0; i < sortedTables.Count(); i++)
                 {
                     // Bottom edge of this table on the whole sheet: local Y + group start + table
                     // height. E.g. local 20, group start 101, height 50 gives 171.
-                    double h = ttt2[i].Item2.Item2 + oldY + ttt2[i].Item1.Item3;
+                    double h = sortedTables[i].Item2.Item2 + oldY + sortedTables[i].Item1.Item3;
                     
                     // Stores the table's sheet position: X as mapped, Y shifted down by the height
                     // of all earlier groups.
-                    newTablesInGroup.Add(new Tuple<IReportTable, double, double>(ttt2[i].Item1.Item1, ttt2[i].Item2.Item1, ttt2[i].Item2.Item2 + oldY));
+                    newTablesInGroup.Add(new Tuple<IReportTable, double, double>(sortedTables[i].Item1.Item1, sortedTables[i].Item2.Item1, sortedTables[i].Item2.Item2 + oldY));
 
                     if (h > max)
                     {
