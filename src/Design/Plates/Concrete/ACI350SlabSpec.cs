@@ -76,9 +76,9 @@ namespace IXRARIX.Design.Plates.Concrete {
 			var d = parameters.Reinforcement.GetD(ConcreteSlabUtility.DummyMoment(isTop), xDirection, thickness);
 			var fpc = concrete.Fc;
 
-			double abcF(double na) {
-				double abc(double x) => (d - x) * CDi(na, x);
-				return Integrate(0.0, d, abc);
+			double C_c(double na) {
+				double intFunc(double x) => (d - x) * Stress(na, x);
+				return Integrate(0.0, d, intFunc);
 			}
 
 			double FindNA() {
@@ -90,17 +90,17 @@ namespace IXRARIX.Design.Plates.Concrete {
 			}
 
 			double CompressionForce(double na) {
-				double cdi(double x) => CDi(na, x);
+				double intFunc(double x) => Stress(na, x);
 				// Integrating over a zero-width block would be pointless, so a zero depth returns
 				// zero force directly.
-				return DoubleUtility.IsZero(na) ? 0.0 : Integrate(0.0, na, cdi);
+				return DoubleUtility.IsZero(na) ? 0.0 : Integrate(0.0, na, intFunc);
 			}
 
 			/// <summary>
 			/// Concrete stress in compression region.  fpc is 'compressive strength of concrete'.
 			/// </summary>
-			double CDi(double na, double x) {
-				double DoIt(double eps) {
+			double Stress(double na, double x) {
+				double fc(double eps) {
 					// The strain is negative in compression. Strains past -0.0038 or in tension
 					// carry no concrete stress.
 					if((eps < -0.0038) || (eps > 0.0)) { return 0.0; }
@@ -121,7 +121,7 @@ namespace IXRARIX.Design.Plates.Concrete {
 				double m = esi/khi;
 				double b = -m*na;
 				double epsi = m*x + b;
-				return DoIt(epsi);
+				return fc(epsi);
 			}
 
 			// The integration uses 100 subdivisions; fewer would coarsen both the neutral axis and
@@ -129,7 +129,7 @@ namespace IXRARIX.Design.Plates.Concrete {
 			static double Integrate(double a, double b, Func<double, double> func) => DoubleUtility.Integrate(a, b, func, 100);
 
 			var c = FindNA();
-			return abcF(c);
+			return C_c(c);
 		}
 
 		private static double CalcFsLimit(bool isTop, bool xDirection, double thickness, ConcreteSlabParameters parameters) {
