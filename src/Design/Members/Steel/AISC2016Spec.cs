@@ -2126,9 +2126,9 @@ public class AISC2016Spec : ISteelSpec
         private static SpecCapacity Vn_Tube(SteelShape shape, bool isWeak)
         {
             // The tube web height is the wall dimension minus 3t.
-            double h__ = (isWeak ? shape.Width : shape.Depth) - 3 * shape.Tw,
-                   Cv2 = Cv2Eqn(h__ / shape.Tw, 5, shape.Material);
-            return ForceCapacity(0.6 * shape.Fy, 2 * h__ * shape.Tw, Cv2, "G4-1");
+            double h0 = (isWeak ? shape.Width : shape.Depth) - 3 * shape.Tw,
+                   Cv2 = Cv2Eqn(h0 / shape.Tw, 5, shape.Material);
+            return ForceCapacity(0.6 * shape.Fy, 2 * h0 * shape.Tw, Cv2, "G4-1");
         }
 
         private static SpecCapacity Vn_Rectangle(SteelShape shape)
