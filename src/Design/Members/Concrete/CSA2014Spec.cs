@@ -333,11 +333,11 @@ namespace IXRARIX.Design.Members.Concrete {
 			var theta = ThetaShear_Eqn11_12(ex);
 			// Vs = Av·fyt·dv / (s·tanθ). Steeper cracks, meaning a smaller θ, engage more
 			// stirrups.
-			var vvV = new SpecCapacity(section.Stirrup.Av * Fyt.Item1 * dv / (section.StirrupSpacing.Value * Math.Tan(theta)), ETUnit.FORCE_UNIT, "11.3.5.1")
+			var vs = new SpecCapacity(section.Stirrup.Av * Fyt.Item1 * dv / (section.StirrupSpacing.Value * Math.Tan(theta)), ETUnit.FORCE_UNIT, "11.3.5.1")
 				.WithDetail("Av", ETUnit.AREA_SMALL_UNIT, section.Stirrup.Av)
 				.WithDetail("s", ETUnit.LENGTH_SMALL_UNIT, section.StirrupSpacing.Value)
 				.WithDetail("θ", ETUnit.ANGLE_UNIT, theta);
-			return vvV.MapIf(Fyt.Item2, v => v.WithDetail("Fyt", ETUnit.STRESS_UNIT, Fyt.Item1));
+			return vs.MapIf(Fyt.Item2, v => v.WithDetail("Fyt", ETUnit.STRESS_UNIT, Fyt.Item1));
 		}
 		private SpecCapacity LongitudinalReinfLimit(ConcreteBeamSection section, double vu, double mu, double fx, double tu, bool tensionSide, ETUnit specCapacityUnit) {
 			var aSteel = LongitudinalAsTorC(section, mu, tensionSide);
