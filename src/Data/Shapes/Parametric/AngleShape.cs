@@ -139,15 +139,15 @@ namespace IXRARIX.Data.Shapes.Parametric
 			// Unshifted bounds are at 0-W (left-right), 0-D (up-down)
 
 			// So the location of the centroid in the unshifted coordinates is:
-			double LGold = (Width - T);
-			double DGold = (Depth - T);
+			double widthLessT = (Width - T);
+			double depthLessT = (Depth - T);
 			// Area is the horizontal leg minus the shared corner plus the full vertical leg. For
 			// the 4x4x0.25 default: 3.75*0.25 + 4*0.25 = 1.9375.
-			double Area = (LGold * T) + (Depth * T);
+			double Area = (widthLessT * T) + (Depth * T);
 			// First moment over area. For the default: (0.25*4*2 + 3.75*0.0625/2) / 1.9375 ≈
 			// 1.093, and yhat gives the same value by symmetry.
-			double xhat = ((Width * T * Width / 2) + (DGold * T * T / 2)) / Area;
-			double yhat = ((T * LGold * T / 2) + (Depth * T * Depth / 2)) / Area;
+			double xhat = ((Width * T * Width / 2) + (depthLessT * T * T / 2)) / Area;
+			double yhat = ((T * widthLessT * T / 2) + (Depth * T * Depth / 2)) / Area;
 
 			// in our new shifted coordinates (y=0 through centroid), we use:
 			double x1 = -xhat;
