@@ -297,8 +297,8 @@ namespace IXRARIX.Data.Load.ASCE7
 
             // The governing category is the worse of the short and 1-second categories, unless the
             // short-period-only option applies.
-            SeismicDesignCategory Short = SDC(input.Site.Ss, input.Site.S1, input.Site.UseSDSOnly, sdcShort, sdcLong);
-            return new DesignCategory((double)Fa, (double)Fv, FvFoonote, SMs, SM1, SDs, SD1, risk.ToString(), Short, sdcShort, sdcLong);
+            SeismicDesignCategory sdc = SDC(input.Site.Ss, input.Site.S1, input.Site.UseSDSOnly, sdcShort, sdcLong);
+            return new DesignCategory((double)Fa, (double)Fv, FvFoonote, SMs, SM1, SDs, SD1, risk.ToString(), sdc, sdcShort, sdcLong);
         }
 
         /// <summary>
