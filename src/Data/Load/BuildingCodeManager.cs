@@ -230,8 +230,8 @@ namespace IXRARIX.Data.Load
 				return;
 
 			// create the equation sets
-			foreach (var bbc in be.Equations)
-				GenerateCombinationEquations(bbc, be.Name, be.CombinationType, serviceCases, liveLoadReductions);
+			foreach (var equation in be.Equations)
+				GenerateCombinationEquations(equation, be.Name, be.CombinationType, serviceCases, liveLoadReductions);
 		}
 
 		private void GenerateCombinationEquations(FactoredSourceEquation baseEquation, string codeName, CombinationType type, IEnumerable<TServiceCase> serviceCases, IEnumerable<double> liveLoadReductions)
