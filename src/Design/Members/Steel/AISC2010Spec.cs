@@ -1455,8 +1455,8 @@ namespace IXRARIX.Design.Members.Steel
 
                 // Lp and Lr for a bar scale with E/Fy times t^2/d. For example, E 29000, Fy 36, t
                 // 1 and d 6 give ely 134.3, so Lp = 10.7 and Lr = 255.
-                var lteslwid = shape.Width * shape.Width;
-                var ely = shape.E_Fy * lteslwid / shape.Depth;
+                var width2 = shape.Width * shape.Width;
+                var ely = shape.E_Fy * width2 / shape.Depth;
                 var LP = 0.08 * ely;
                 var LR = 1.90 * ely;
 
@@ -1464,7 +1464,7 @@ namespace IXRARIX.Design.Members.Steel
                     return LTB_NA(mp, "F11.2", LP);
 
                 var ratio = 0.0;
-                ratio = lb * shape.Depth / lteslwid;
+                ratio = lb * shape.Depth / width2;
 
                 double mnLTB;
 
