@@ -143,9 +143,9 @@ namespace IXRARIX.FEA.Load
                 }
                 else return W.Dot(localY) / side.Length;
             }
-            IEnumerable<(Node node, double[] v)> GetIntegratedLoads(IEnumerable<(Node node, double x)> nodesh)
+            IEnumerable<(Node node, double[] v)> GetIntegratedLoads(IEnumerable<(Node node, double x)> orderedNodes)
             {
-                var nodeList = MoreLinq.Execute(nodesh);
+                var nodeList = MoreLinq.Execute(orderedNodes);
                 // Interior nodes are visited twice, once per adjacent segment, so they receive two
                 // separate load sets.
                 for (int i = 0; i < nodeList.Count - 1; i++)
