@@ -157,16 +157,16 @@ namespace IXRARIX.Core.Geometry
         public void Write(BinaryWriter stream)
         {
             // The version is written at both ends so Read can confirm the whole box was consumed.
-            stream.Write((int)20151117);
+            stream.Write(20151117);
             mMinimum.Write(stream);
             mMaximum.Write(stream);
-            stream.Write((int)20151117);
+            stream.Write(20151117);
         }
         public void Read(BinaryReader stream)
         {
             // Files older than this version hold an extra point before and after the corners; both
             // are read and discarded only to keep the stream in step.
-            int version = ReadFile.CheckVersion(stream, "Box3D", (int)20151117);
+            int version = ReadFile.CheckVersion(stream, "Box3D", 20151117);
             if (version < 20151117)
             {
                 var centerLine = new Point3D();

@@ -381,7 +381,7 @@ namespace IXRARIX.Core.Geometry
 			get
 			{
 				var plane = Plane;
-				return plane == null ? (IVector3D)Vector3D.ZeroVector : plane.Normal;
+				return plane == null ? Vector3D.ZeroVector : plane.Normal;
 			}
 		}
 

@@ -414,7 +414,7 @@ namespace IXRARIX.Core.Interfaces
 			if (me.IsCollinear(line))
 				return InfiniteLineRelation.Collinear;
 
-			if (((IVector3D)me).IsParallel(line))
+			if (me.IsParallel(line))
 				return InfiniteLineRelation.Parallel;
 
 			// otherwise, find the intersection point of the lines of extension of the given segments, if they exist
@@ -450,7 +450,7 @@ namespace IXRARIX.Core.Interfaces
 
 			// Parallel directions alone are not enough. The start of 'line' must also lie on this
 			// line's infinite extension, within this line's length-based tolerance.
-			if (!((IVector3D)me).IsParallel(line, parallelToleranceOverride))
+			if (!me.IsParallel(line, parallelToleranceOverride))
 				return false;
 
 			if (!me.IsOnInfiniteLine(line.StartPoint))
@@ -479,7 +479,7 @@ namespace IXRARIX.Core.Interfaces
 
 			// Parallel lines have no single closest pair of points, so null is returned rather
 			// than an arbitrary pair.
-			if (((IVector3D)me).IsParallel(line))
+			if (me.IsParallel(line))
 				return null;
 
 			//first we determine if the IVector3Ds are skewed or intersecting.
@@ -616,7 +616,7 @@ namespace IXRARIX.Core.Interfaces
 			Vector3D cross = me.Cross(line);
 			// For parallel lines the cross product is zero and cannot give a direction, so the
 			// separation is measured from the start of 'line' to this infinite line instead.
-			if (((IVector3D)me).IsParallel(line))
+			if (me.IsParallel(line))
 				return me.ShortestDistanceToInfiniteLine(line.StartPoint);
 			cross.Normalize();
 			return W_minus_V.Dot(cross);
@@ -824,7 +824,7 @@ namespace IXRARIX.Core.Interfaces
 				return false;
 
 			//next - make sure the segments are parallel
-			if (tolerance.HasValue ? !((IVector3D)me).IsParallel(segment, tolerance.Value) : !((IVector3D)me).IsParallel(segment))
+			if (tolerance.HasValue ? !me.IsParallel(segment, tolerance.Value) : !me.IsParallel(segment))
 				return false;
 
 			//good - now we know the segments are all in the same direction - the next 

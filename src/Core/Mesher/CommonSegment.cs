@@ -67,7 +67,7 @@ namespace IXRARIX.Core.Mesher
 		{
 			get
 			{
-				return ((IPoint3D)(mLine.StartPoint));
+				return mLine.StartPoint;
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace IXRARIX.Core.Mesher
 		{
 			get
 			{
-				return ((IPoint3D)(mLine.EndPoint));
+				return mLine.EndPoint;
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace IXRARIX.Core.Mesher
 		{
 			get
 			{
-				return ((ILine3D)mLine);
+				return mLine;
 			}
 		}
 
@@ -347,7 +347,7 @@ namespace IXRARIX.Core.Mesher
                 for (int j = 0; j < countOfElements; j++)
                 {
                     Point3D point = mLine.PointAtRatio(offsetSource); 
-                    mConstraintPoints.Add(((IPoint3D)(point)));
+                    mConstraintPoints.Add(point);
                     offsetSource += advance;
                     preCount++;
                 }
@@ -365,7 +365,7 @@ namespace IXRARIX.Core.Mesher
             // The end point is copied so that later changes to the line's end do not alter this
             // stored constraint.
             Point3D refPoint = new Point3D(this.EndPoint);       
-            mConstraintPoints.Add(((IPoint3D)(refPoint)));
+            mConstraintPoints.Add(refPoint);
             // The extra one accounts for the end point added just above.
             mConstraintCounts.Add(preCount+1);
         }

@@ -796,7 +796,7 @@ namespace IXRARIX.Core.Mesher
         {
             if (bFinished == false && PercentComplete != 100)
             {
-                ShowProgress("Meshing In Progress", ((double)PercentComplete) / 100.0);
+                ShowProgress("Meshing In Progress", PercentComplete / 100.0);
             }
             else
             {

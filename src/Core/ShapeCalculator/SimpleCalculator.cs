@@ -56,7 +56,7 @@ namespace IXRARIX.Core.ShapeCalculator
 			var I1sc = calc.CustomFunction((x, y) => y * (x*x + y*y), positiveOnly: false) / I1;
 			var sc = new Point3D(xsc, ysc);
 			var cg = new Point3D(xcg, ycg);
-			var scWRT = sc - (IPoint3D)cg;
+			var scWRT = sc - cg;
 			// Rotating by the negative principal angle expresses the shear-centre offset in
 			// principal axes, matching the axes set on calc above, so delta_x1 is measured along
 			// the same axis as I1sc.

@@ -423,7 +423,7 @@ namespace IXRARIX.Core.Utility {
         }
 
         [System.Diagnostics.Contracts.Pure]
-        public static double Line(double start, double end, int locations, int x) => ((end-start) / (locations-1) * (double)x) + start;
+        public static double Line(double start, double end, int locations, int x) => ((end-start) / (locations-1) * x) + start;
 
         /// <summary>Return tuples of all segments of a discretized range.
         /// Hence, count equal to 1 gives one segment and a tuple of the start and end values</summary>

@@ -25,7 +25,7 @@ namespace IXRARIX.Core.Utility
       // -11 is STD_OUTPUT_HANDLE, so text goes to the newly opened console.
       this.mOutHandle = GetStdHandle(-11);
       // Zero is passed as lpReserved, which has to be null.
-      this.mIn = (IntPtr)0;
+      this.mIn = 0;
     }
 
     [DllImport("Kernel32.dll")]

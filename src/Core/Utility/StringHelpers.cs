@@ -64,7 +64,7 @@ namespace IXRARIX.Core.Utility
         /// </summary>
         public static double? TryParse(this string s)
         {
-            return double.TryParse(s, out double value) ? value : (double?)null;
+            return double.TryParse(s, out double value) ? value : null;
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ public static class CableResultExtensions
 
         // The cast selects the ILineResult overload so that this extension method does not call
         // itself.
-        return ((ILineResult<CableResults>)result).GetRange(type, unit, result.CableName);
+        return result.GetRange(type, unit, result.CableName);
     }
 
     public static bool HasNanOrInfinity(this ICableResult result)

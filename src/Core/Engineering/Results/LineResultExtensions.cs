@@ -144,9 +144,9 @@ namespace IXRARIX.Core.Engineering.Results
             if (totalLocations == result.Locations)
                 return func(location);
 
-            double maxLocation = (double)(totalLocations - 1);
+            double maxLocation = totalLocations - 1;
             // Location 2 of 5 gives a ratio of 0.5.
-            double ratio = (double)location / maxLocation;
+            double ratio = location / maxLocation;
             return ValueAtRatio(result, func, ratio);
         }
 
@@ -272,10 +272,10 @@ namespace IXRARIX.Core.Engineering.Results
         {
             (location >= 0 && location < locations).AssertCondition("location out of range in LineResultExtensions.Offset");
 
-            double maxLocation = (double)(locations - 1);
+            double maxLocation = locations - 1;
             // Location 1 of 3 on a length of 6 gives 3. The clamp keeps rounding from going past
             // the ends.
-            double result = (double)location / maxLocation * length;
+            double result = location / maxLocation * length;
             DoubleUtility.CorrectForRange(ref result, 0, length, -1);
 
             return result;

@@ -80,7 +80,7 @@ namespace IXRARIX.Core.Units.Support
                         string msg = "The custom units styles have been modified, you may wish to inspect the changes.";
                         // This replaces any earlier user error report with a notice that the file
                         // was changed.
-                        mUserErrorReport = new DataFileError(mUserUnitsFileName, true, true, (IXRARIXException)null, msg);
+                        mUserErrorReport = new DataFileError(mUserUnitsFileName, true, true, null, msg);
                     }
                 }
             }
