@@ -145,7 +145,7 @@ namespace IXRARIX.FEA.Engine
             {
                 // Runs from 0 at the first end to 1 at the last; with numRsltPts 5 the fractions
                 // are 0, 0.25, 0.5, 0.75, 1.
-                double sloc = (double)i / ((double)(numRsltPts - 1)); // the fraction along the cable
+                double sloc = i / ((double)(numRsltPts - 1)); // the fraction along the cable
 
                 // Vertical tension component grows linearly with weight carried from the first
                 // end; tension is then its hypotenuse with the horizontal tension.
@@ -233,7 +233,7 @@ namespace IXRARIX.FEA.Engine
             CatenaryLength.Results startNewton = null;
             for (int i = 0; i < numRsltPts; i++)
             {
-                double sl = (double)i / ((double)(numRsltPts - 1)); // the fraction along the cable
+                double sl = i / ((double)(numRsltPts - 1)); // the fraction along the cable
 
                 double x1, y1, x2, y2;
                 // The same Newton results object is reused across points via ref so each solve

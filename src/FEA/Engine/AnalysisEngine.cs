@@ -507,7 +507,7 @@ namespace IXRARIX.FEA.Engine
                 {
                     double weightDone = taskStart + ( (double)iCase / this.theProject.theMovingLoadManager.NodalLoadInfluenceCaseCount ) * percentTaskSize;
                     this.ProgressEvent( "Setting up influence load cases", weightDone );
-                    double d = (double)iCase;
+                    double d = iCase;
                     ResultCase rc1 = theProject.theMovingLoadManager.NodalLoadInfluences[ iCase ].ResultCase;
                     NullCheck( rc1 );
                     this.theProject.theMovingLoadManager.SetupInfluenceCase( d );

@@ -126,12 +126,12 @@ namespace IXRARIX.FEA.Engine
             Check.NullCheck(pML);
 
             // Sections run from 1 to numResultPts-1. Section k covers ((k-1)dx, k*dx].
-            double deltaX = mlength / ((double)numResultPts - 1.0);
+            double deltaX = mlength / (numResultPts - 1.0);
             double x1 = pML.StartOffset;
             double x2 = pML.EndOffset;
 
-            double sectionStart = (double)(resultPt - 1) * deltaX;
-            double sectionEnd = (double)resultPt * deltaX;
+            double sectionStart = (resultPt - 1) * deltaX;
+            double sectionEnd = resultPt * deltaX;
 
             switch (pML.LoadType)
             {
@@ -171,7 +171,7 @@ namespace IXRARIX.FEA.Engine
             double bending = 0.0;
 
             // Max of all load types
-            double deltaX = mlength / ((double)numResultPoints - 1.0);
+            double deltaX = mlength / (numResultPoints - 1.0);
             double p1 = pML.StartMagnitude;
             double p2 = pML.EndMagnitude;
             double x1 = pML.StartOffset;
@@ -195,12 +195,12 @@ namespace IXRARIX.FEA.Engine
                             shear = p1;
                             // The moment arm is from the point load to the section end,
                             // sectionNum*dx - x1.
-                            bending = p1 * (deltaX * (double)sectionNum - x1);
+                            bending = p1 * (deltaX * sectionNum - x1);
                         }
                         else if(pML.Direction == GlobalDOF.DZ)
                         {
                             shear = p1;
-                            bending = -(p1 * (deltaX * (double)sectionNum - x1));
+                            bending = -(p1 * (deltaX * sectionNum - x1));
                         }
                         else
                         {
@@ -219,7 +219,7 @@ namespace IXRARIX.FEA.Engine
                                 // centroid to the section end.
                                 double tempPointLoad = p1 * (x2 - x1);
                                 shear = tempPointLoad;
-                                bending = tempPointLoad * (((double)sectionNum * deltaX - x1) - (x2-x1)/2);
+                                bending = tempPointLoad * ((sectionNum * deltaX - x1) - (x2-x1)/2);
                             }
                             else if ((sectionNum - 1) == section2)
                             {
@@ -230,15 +230,15 @@ namespace IXRARIX.FEA.Engine
                             }
                             else if ((sectionNum - 1) == section1)
                             {
-                                double tempPointLoad = p1 * (deltaX * (double)sectionNum - x1);
+                                double tempPointLoad = p1 * (deltaX * sectionNum - x1);
                                 shear = tempPointLoad;
-                                bending = tempPointLoad * (deltaX * (double)sectionNum - x1) / 2;
+                                bending = tempPointLoad * (deltaX * sectionNum - x1) / 2;
                             }
                             else
                             {
                                 // For sections between the two load ends, the loaded length is one
                                 // full dx.
-                                double length = Math.Min(deltaX * (double)sectionNum - x1, deltaX);
+                                double length = Math.Min(deltaX * sectionNum - x1, deltaX);
                                 double tempPointLoad = p1 * length;
                                 shear = tempPointLoad;
                                 bending = tempPointLoad * length / 2;
@@ -252,7 +252,7 @@ namespace IXRARIX.FEA.Engine
                         {
                             if ((sectionNum - 1) == section1 && section1 != section2)
                             {
-                                bending = p1 * (deltaX*(double)sectionNum - x1);
+                                bending = p1 * (deltaX* sectionNum - x1);
                             }
                             else if ((sectionNum - 1) == section2 && section1 != section2)
                             {
@@ -265,7 +265,7 @@ namespace IXRARIX.FEA.Engine
                             }
                             else
                             {
-                                double length = Math.Min(deltaX * (double)sectionNum - x1, deltaX);
+                                double length = Math.Min(deltaX * sectionNum - x1, deltaX);
                                 bending = p1 * length;
                             }
                             bending = -bending;
@@ -282,9 +282,9 @@ namespace IXRARIX.FEA.Engine
                                 {
                                     double m = (p1 - p2) / (x1 - x2);
                                     double d = p1;
-                                    double e = p1 + m * ((double)sectionNum * deltaX - x1);
-                                    shear = (d + e) / 2.0 * ((double)sectionNum * deltaX - x1);
-                                    double l = (double)sectionNum * deltaX - x1;
+                                    double e = p1 + m * (sectionNum * deltaX - x1);
+                                    shear = (d + e) / 2.0 * (sectionNum * deltaX - x1);
+                                    double l = sectionNum * deltaX - x1;
                                     // If the intensities cancel (d + e = 0), the centroid is
                                     // undefined, so the moment is set to zero.
                                     if (!DoubleUtility.IsZero(d + e))
@@ -312,7 +312,7 @@ namespace IXRARIX.FEA.Engine
                                     if (!DoubleUtility.IsZero(d + e))
                                     {
                                         double f = l / 3.0 * (2.0 * d + e) / (d + e) +
-                                            ((double)sectionNum * deltaX - x2);
+                                            (sectionNum * deltaX - x2);
                                         bending = shear * f;
                                     }
                                     else
@@ -331,7 +331,7 @@ namespace IXRARIX.FEA.Engine
                                     {
 
                                         double f = l / 3.0 * (2.0 * p1 + p2) / (p1 + p2) +
-                                            ((double)sectionNum * deltaX - x2);
+                                            (sectionNum * deltaX - x2);
                                         bending = shear * f;
                                     }
                                     else
@@ -343,14 +343,14 @@ namespace IXRARIX.FEA.Engine
                             }
                             else
                             {
-                                double length = Math.Min(deltaX * (double)sectionNum - x1, deltaX);
+                                double length = Math.Min(deltaX * sectionNum - x1, deltaX);
                                 if (!DoubleUtility.IsZero(x1 - x2))
                                 {
                                     double m = (p1 - p2) / (x1 - x2);
                                     // This uses length in place of deltaX, unlike the other
                                     // branches. The two differ only when the section is partly
                                     // loaded.
-                                    double d = (p1 + m * ((double)(sectionNum - 1) * length - x1));
+                                    double d = (p1 + m * ((sectionNum - 1) * length - x1));
                                     double e = d + (m * length);
                                     shear = (d + e) / 2.0 * length;
                                     if (!DoubleUtility.IsZero(d + e))
@@ -376,9 +376,9 @@ namespace IXRARIX.FEA.Engine
                         {
                             if (!DoubleUtility.IsZero(x2 - x1))
                             {
-                                bending = ((deltaX * (double)(sectionNum) - x1) *(2.0 * p1 *
-                                   x2- p1 * x1 + p2 * deltaX * (double)(sectionNum) - p2 * x1 -
-                                    p1 * deltaX * (double)(sectionNum)))/ (x2 - x1) /2.0;
+                                bending = ((deltaX * sectionNum - x1) *(2.0 * p1 *
+                                   x2- p1 * x1 + p2 * deltaX * sectionNum - p2 * x1 -
+                                    p1 * deltaX * sectionNum))/ (x2 - x1) /2.0;
                             }
                             else
                             {
@@ -391,7 +391,7 @@ namespace IXRARIX.FEA.Engine
                             if (!DoubleUtility.IsZero(x1 - x2))
                             {
                                 double m = (p1 - p2) / (x1 - x2);
-                                double d = p1 + m * ((double)(sectionNum - 1) * deltaX - x1);
+                                double d = p1 + m * ((sectionNum - 1) * deltaX - x1);
                                 double l = x2 - (sectionNum - 1) * deltaX;
                                 bending = (d + p2) / 2.0 * l;
                             }
@@ -408,7 +408,7 @@ namespace IXRARIX.FEA.Engine
                         {
                             if (!DoubleUtility.IsZero(-x2 + x1))
                             {
-                                double length = Math.Min(deltaX * (double)sectionNum - x1, deltaX);
+                                double length = Math.Min(deltaX * sectionNum - x1, deltaX);
                                 bending = (length * (p2 * length - p1 * length - 2.0 * p1 * x2 - 2.0 *
                                     p2 * length * sectionNum + 2.0 * p2 * x1 + 2.0 * p1 * length * sectionNum) / (-x2 + x1)) /
                                     2.0;
@@ -637,12 +637,12 @@ namespace IXRARIX.FEA.Engine
 
             // With numRsltPts == 1 this divides by zero. The assertion above only checks that
             // numRsltPts > 0.
-            double sectionLength = mlength / ((double)numRsltPts - 1.0);
+            double sectionLength = mlength / (numRsltPts - 1.0);
 
             // Each result section is split into numPtsPerSection sub-points. For example, 11
             // result points give 10 * 6 + 1 = 61 points, and pointLength = L / 60.
             int numPoints = ((numRsltPts - 1) * numPtsPerSection)+1;
-            double pointLength = mlength / ((double)numPoints- 1.0);
+            double pointLength = mlength / (numPoints - 1.0);
 
             double maxStress = 0.0;
 
@@ -833,7 +833,7 @@ namespace IXRARIX.FEA.Engine
                     forceWeight[0] = 1;
                     forceWeight[numPtsPerSection] = 1;
                     
-                    double deltaX = sectionLength / (double)numPtsPerSection;
+                    double deltaX = sectionLength / numPtsPerSection;
                     
                     double tempStretch = 0.0;
                     double tempA = 0.0, tempADef = 0.0;
@@ -1048,7 +1048,7 @@ namespace IXRARIX.FEA.Engine
             {
                 // alpha runs from 0 to 1 over the result points. For example, with 5 points the
                 // stations are 0, 0.25, 0.5, 0.75 and 1.
-                double alpha = (double)i / (double)(numRsltPts - 1);
+                double alpha = i / (double)(numRsltPts - 1);
                 double x = alpha * mlength;
                 double[] ck = new double[4];
                 StandardCubicShapeFunctions(x, ck);

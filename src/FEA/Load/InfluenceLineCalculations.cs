@@ -68,7 +68,7 @@ namespace IXRARIX.FEA.Load
             StaticLoadCase pLCase = null;
             if (index >= 0 && index < mInfluenceLineValues.Count)
             {
-                pLCase = (mInfluenceLineValues[index] as InfluenceLineResultCase).Parent;
+                pLCase = mInfluenceLineValues[index].Parent;
             }
 
             return pLCase;
@@ -81,7 +81,7 @@ namespace IXRARIX.FEA.Load
             /* Each LoadingCase has 1 memberload of type CONCENTRATED with member non NULL and offsets
              * counting from start of the member- its clear that mass matrix etc will not make use of
              * this accessor */
-            StaticLoadCase pLCase = (mInfluenceLineValues[index] as InfluenceLineResultCase).Parent;
+            StaticLoadCase pLCase = mInfluenceLineValues[index].Parent;
             pM = null;
             x = 0;
             // A case with no parent leaves the member null and the offset 0. That null member
@@ -152,7 +152,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                MemberResult pRes = (pLCase as InfluenceLineResultCase).Result(pM);
+                MemberResult pRes = pLCase.Result(pM);
                 if (pRes != null)
                 {
                     value = pRes.ValueAtOffset(d, x);
@@ -181,7 +181,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                MemberResult pRes = (pLCase as InfluenceLineResultCase).Result(pM);
+                MemberResult pRes = pLCase.Result(pM);
                 if (pRes != null)
                 {
                     value = pRes.ValueAtOffset(d, x);
@@ -265,7 +265,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                NodalResult pRes = (pLCase as InfluenceLineResultCase).Result(pN);
+                NodalResult pRes = pLCase.Result(pN);
                 if (pRes != null)
                 {
                     value = pRes.Reaction(d);
@@ -284,7 +284,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                NodalResult pRes = (pLCase as InfluenceLineResultCase).Result(pN);
+                NodalResult pRes = pLCase.Result(pN);
                 if (pRes != null)
                 {
                     value = pRes.Displacement(d);
@@ -343,7 +343,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                SpringResult pRes = (pLCase as InfluenceLineResultCase).Result(pS);
+                SpringResult pRes = pLCase.Result(pS);
                 if (pRes != null)
                 {
                     value = pRes.Force(d);
@@ -362,7 +362,7 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                SpringResult pRes = (pLCase as InfluenceLineResultCase).Result(pS);
+                SpringResult pRes = pLCase.Result(pS);
                 if (pRes != null)
                 {
                     value = pRes.Displacement(d);
@@ -420,12 +420,12 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                PlateResult pRes = (pLCase as InfluenceLineResultCase).Result(pP);
+                PlateResult pRes = pLCase.Result(pP);
                 if (pRes != null)
                 {
                     // The index picks one raw plate force component and must be below the count
                     // returned by the result.
-                    IReadOnlyList<double> forcesInequivalentDirectionsRaw = (pRes as PlateResult).GetAllRawForces();
+                    IReadOnlyList<double> forcesInequivalentDirectionsRaw = pRes.GetAllRawForces();
                     Debugging.AssertCondition(index >= 0 && index < forcesInequivalentDirectionsRaw.Count, "Bad index in plateForceInfluence");
                     value = forcesInequivalentDirectionsRaw[index];
                 }
@@ -443,10 +443,10 @@ namespace IXRARIX.FEA.Load
             InfluenceLineResultCase pLCase = influenceLineCase(pLoadedMember, iLoadPointIndex, mInfluenceLineValues);
             if (pLCase != null)
             {
-                PlateResult pRes = (pLCase as InfluenceLineResultCase).Result(pP);
+                PlateResult pRes = pLCase.Result(pP);
                 if (pRes != null)
                 {
-                    double[] displacementInequivalentDirectionsRaw = (pRes as PlateResult).GetAllRawDisplacements();
+                    double[] displacementInequivalentDirectionsRaw = pRes.GetAllRawDisplacements();
                     Debugging.AssertCondition(index >= 0 && index < displacementInequivalentDirectionsRaw.Length, "bad index in plateDisplacementInfluence");
                     value = displacementInequivalentDirectionsRaw[index];
                 }

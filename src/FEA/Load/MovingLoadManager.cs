@@ -511,7 +511,7 @@ namespace IXRARIX.FEA.Load
                 this.NullCheck(nl);
                 if (nl.Node == pN && nl.Direction == d)
                 {
-                    result = (double)i;
+                    result = i;
                     return result;
                 }
             }
@@ -663,7 +663,7 @@ namespace IXRARIX.FEA.Load
                 double endTimeLimit = startTimeLimit;
 
                 // add the number of time we divide up the member
-                endTimeLimit += (double)InfluencePointsPerMember;
+                endTimeLimit += InfluencePointsPerMember;
 
                 if (time <= endTimeLimit)
                 {
@@ -688,7 +688,7 @@ namespace IXRARIX.FEA.Load
                 double endTimeLimit = startTimeLimit;
 
                 // add the number of time we divide up the member
-                endTimeLimit += (double)InfluencePointsPerMember;
+                endTimeLimit += InfluencePointsPerMember;
 
                 if (time <= endTimeLimit)
                 {

@@ -1246,7 +1246,7 @@ namespace IXRARIX.FEA.LoadGeneration
 				int n3;
 				for( n3 = n2; n3 <= m2; n3++ )
 				{
-					double v1 = ( ( double ) n3 ) / ( ( double ) dM );
+					double v1 = n3 / ( ( double ) dM );
 					double v2 = ( ( double ) n3 - 1 ) / dM;
 					double v3 = ( ( double ) n3 + 1 ) / dM;
 

@@ -774,7 +774,7 @@ namespace IXRARIX.FEA.Model {
         public static bool operator ==(MemberShape a, MemberShape b) {
             // This handles the case where both references are the same object, including both
             // being null. The object casts avoid calling this operator recursively.
-            if ((object)a == (object)b) return true;
+            if (a == (object)b) return true;
             if (((object)a) == null || ((object)b) == null) return false;
             return a.Equals(b);
         }

@@ -497,7 +497,7 @@ namespace IXRARIX.FEA.Model
                     {
                         // Attachment is tested by reference identity, not by location. A different
                         // node object at the same point does not count as connected.
-                        if ((object)member.Node1 == (object)node || (object)member.Node2 == (object)node)
+                        if (member.Node1 == node || member.Node2 == node)
                         {
                             numConnectedMembers++;
 

@@ -36,7 +36,7 @@ namespace IXRARIX.FEA.Results.Engine
 
         public double Offset(int location)
         {
-            return ((ILineResult)this).EvenlySpacedOffset(location);
+            return this.EvenlySpacedOffset(location);
         }
 
         /// <summary>

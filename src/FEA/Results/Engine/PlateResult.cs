@@ -105,7 +105,7 @@ namespace IXRARIX.FEA.Results.Engine
             Debugging.AssertCondition(results != null, "SetRawForces results do not exist");
             Debugging.AssertCondition(results.Length == 40, "SetRawForces number of results is not correct");
 
-            ((IPlate)mPlate).PlanarTransformationMatrix();
+            mPlate.PlanarTransformationMatrix();
             ClearCache();
             int index = 0;
             foreach (PlanarLocation l in GetLocations())
@@ -156,7 +156,7 @@ namespace IXRARIX.FEA.Results.Engine
             Debugging.AssertCondition(globalDisplacements != null, "SetRawDisplacements results do not exist");
             Debugging.AssertCondition(globalDisplacements.Length == 3 * (mPlate.NodeCount + 1), "SetRawDisplacements number of results is not correct");
 
-            ((IPlate)mPlate).PlanarTransformationMatrix();
+            mPlate.PlanarTransformationMatrix();
             ClearCache();
             int index = 0;
             foreach (PlanarLocation l in GetLocations())
