@@ -76,7 +76,7 @@ namespace IXRARIX.Data
         }
         public IEnumerator<T> GetEnumerator()
         {
-            return (IEnumerator<T>)mItems.GetEnumerator();
+            return mItems.GetEnumerator();
         }
         IEnumerator IEnumerable.GetEnumerator()
         {

@@ -102,7 +102,7 @@ namespace IXRARIX.Data
         }
         public IEnumerator<ModificationPair<T>> GetEnumerator()
         {
-            return (IEnumerator<ModificationPair<T>>)mPairs.GetEnumerator();
+            return mPairs.GetEnumerator();
         }
         IEnumerator IEnumerable.GetEnumerator()
         {

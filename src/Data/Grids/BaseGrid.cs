@@ -95,7 +95,7 @@ namespace IXRARIX.Data.Grids
         {
             // Rotates first and then offsets by Center, so the rotation is applied about the local
             // origin rather than about the center.
-            return ((IPoint3D)mRotation.Transform(pt)).WithAdd(Center).ToImmutable();
+            return mRotation.Transform(pt).WithAdd(Center).ToImmutable();
         }
 
         public Point3D Rotate(IPoint3D pt)

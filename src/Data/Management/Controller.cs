@@ -213,7 +213,7 @@ namespace IXRARIX.Data.Management
         {
             // No printers counts as an error that requires closing, because the last constructor
             // argument is true.
-            return HavePrinters() ? (IReadOnlyList<BaseDataError>)ImmutableList<BaseDataError>.Empty :
+            return HavePrinters() ? ImmutableList<BaseDataError>.Empty :
                 new BaseDataError("No printers are currently installed", "Install at least one printer and make sure you have a default printer set up.", "Control Panel", "", true).SequenceOne().ToList();
         }
 
@@ -288,17 +288,17 @@ namespace IXRARIX.Data.Management
         /// <summary>
         /// File name without path information of the current open project, null if project is not open.
         /// </summary>
-        public string CurrentFileName => IsProjectOpen ? mProjectFile.CurrentName : (string)null;
+        public string CurrentFileName => IsProjectOpen ? mProjectFile.CurrentName : null;
 
         /// <summary>
         /// Full path and file information of the current project, null if project is not open.
         /// </summary>
-        public string FullFileName => IsProjectOpen ? mProjectFile.FullFileName : (string)null;
+        public string FullFileName => IsProjectOpen ? mProjectFile.FullFileName : null;
 
         /// <summary>
         /// Full path and file information of the current project, null if project is not open.
         /// </summary>
-        public string FullFileNameAndPath => IsProjectOpen ? mProjectFile.FullFileNameAndPath : (string)null;
+        public string FullFileNameAndPath => IsProjectOpen ? mProjectFile.FullFileNameAndPath : null;
 
         /// <summary>
         /// Controls the project's recent file list.

@@ -132,7 +132,7 @@ namespace IXRARIX.Data.Management
                     //Only items with the same name prefix as item can be toggled
                     string prefix;
                     dataList = HasNamePrefix(item, out prefix) 
-                        ? (IEnumerable<BaseData>)dataList.Where(obj => HasSameNamePrefix(obj, prefix)).ToList()
+                        ? dataList.Where(obj => HasSameNamePrefix(obj, prefix)).ToList()
                         : new[] { item };
                     action = BaseData.SelectAction.Set;
                 }

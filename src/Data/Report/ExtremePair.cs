@@ -75,7 +75,7 @@ namespace IXRARIX.Data.Report
 
         private static double? ZeroIfConsidered(bool considerZero)
         {
-            return considerZero ? 0.0 : (double?)null;
+            return considerZero ? 0.0 : null;
         }
 
         private static double ExtendOrStart(double? d, double newValue, Func<double, double, double> func)
@@ -88,7 +88,7 @@ namespace IXRARIX.Data.Report
             // Clears the stored value when its sign matches the predicate, or when it is zero and
             // zeros are skipped; a null stored value is treated as -newValue, so its sign comes
             // from the new value.
-            return Core.Utility.FunctionalExtensions.Map(Math.Sign(d ?? -newValue), i => func(i) || SkipZero(i, considerZero) ? (double?)null : d);
+            return Core.Utility.FunctionalExtensions.Map(Math.Sign(d ?? -newValue), i => func(i) || SkipZero(i, considerZero) ? null : d);
         }
 
         public static bool IsHigh(ExtremePair pair, double value, Included method, bool considerZero)

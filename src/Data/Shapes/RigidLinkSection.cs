@@ -52,8 +52,8 @@ namespace IXRARIX.Data.Shapes
 		public double Area { get { return 1.0E10; } }
 		public double I1 { get { return 1.0E10; } }
 		public double I2 { get { return 1.0E10; } }
-		public double? J { get { return (double?)1.0E10; } }
-		public double? Cw { get { return (double?)0; } }
+		public double? J { get { return 1.0E10; } }
+		public double? Cw { get { return 0; } }
 		public double S1Plus { get { return 1.0E10; } }
 		public double S1Minus { get { return 1.0E10; } }
 		public double S2Plus { get { return 1.0E10; } }

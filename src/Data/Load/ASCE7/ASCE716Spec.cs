@@ -420,7 +420,7 @@ namespace IXRARIX.Data.Load.ASCE7
 
             // Height is stored in inches and converted to feet for the formula. For example, CT =
             // 0.02, a height of 1200 in (100 ft) and x = 0.75 give Ta of about 0.63 s.
-            return (Period)new ApproximatePeriodMethod(CT * Math.Pow(height / 12.0, x), CT, height, x);
+            return new ApproximatePeriodMethod(CT * Math.Pow(height / 12.0, x), CT, height, x);
         }
 
         private static Return<Period> Eqn12_8_8(SeismicCriteria input)
@@ -433,7 +433,7 @@ namespace IXRARIX.Data.Load.ASCE7
             if (input.BuildingInfo.StoryHeights.Average() < 120)
                 return "Average story height must be at least " + Unit.show(ETUnit.LENGTH_LARGE_UNIT, 120, ETUnitFormat.FIXED_UNIT, 1, ETShowUnit.SHOW_UNIT) + ".";
             else
-                return (Period)new MomentFramePeriodMethod(0.1 * input.BuildingInfo.N, input.BuildingInfo.N);
+                return new MomentFramePeriodMethod(0.1 * input.BuildingInfo.N, input.BuildingInfo.N);
         }
 
         private static Return<Period> Eqn12_8_9(SeismicCriteria input)
@@ -451,7 +451,7 @@ namespace IXRARIX.Data.Load.ASCE7
             double AB = 14400 * sum_AiHi / input.Period.BaseArea;
             double Ta = 0.0019 * input.BuildingInfo.BuildingHeight / (12 * Math.Sqrt(AB));
 
-            return (Period)new ShearWallPeriodMethod(Ta, AB, input.BuildingInfo.BuildingHeight);
+            return new ShearWallPeriodMethod(Ta, AB, input.BuildingInfo.BuildingHeight);
 
             double AiHi(double wallArea, double wallLength)
             {

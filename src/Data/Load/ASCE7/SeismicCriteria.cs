@@ -229,7 +229,7 @@ namespace IXRARIX.Data.Load.ASCE7
             IEnumerable<UIObject> items = MoreLinq.Enumerate<IASCE7Data>(Site, SeismicForceSystem, BuildingInfo, Period)
                 .Select<IASCE7Data, UIObject>(i => i.ToBuilder())
                 .Prepend(new RiskUI(risk));
-            IEnumerable<ReportCategory> reports = items.Select(i => (ReportCategory)i.BuildReport());
+            IEnumerable<ReportCategory> reports = items.Select(i => i.BuildReport());
             return Utilities.ThreeColumnDataTable("Seismic Criteria", reports);
         }
 

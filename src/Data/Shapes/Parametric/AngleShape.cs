@@ -99,7 +99,7 @@ namespace IXRARIX.Data.Shapes.Parametric
 
 		// IAngle implementations
 		public double Kdes { get { return mThickness; } }
-		public double Beta1 { get { return (this as ISection).CalcBeta1(); } }
+		public double Beta1 { get { return this.CalcBeta1(); } }
 
 		// override
 		public override string ValidateDimensions()

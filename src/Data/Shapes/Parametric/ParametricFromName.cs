@@ -132,7 +132,7 @@ namespace IXRARIX.Data.Shapes.Parametric {
          // Values are read as small length units and must be positive; zero, negative or
          // unitless-invalid input yields null rather than throwing.
          var u = Unit.parse(ETUnit.LENGTH_SMALL_UNIT, input, ref err, ETUnitRange.POSITIVE_VALUE);
-         return err == ETUnitError.NO_UNIT_ERROR ? (double?)u : null;
+         return err == ETUnitError.NO_UNIT_ERROR ? u : null;
       }
 
       internal static string DetailedName(string name, params double[] dimensions) {

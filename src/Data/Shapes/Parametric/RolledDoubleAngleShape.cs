@@ -334,7 +334,7 @@ namespace IXRARIX.Data.Shapes.Parametric
         public override void Write(BinaryWriter stream)
         {
             // write version
-            stream.Write((Int32)20140923);
+            stream.Write(20140923);
 
             // Field order here must match Read exactly. Reordering, adding or removing a field
             // needs a new version number.
@@ -347,7 +347,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             stream.Write(mSpacing);
 
             // write version
-            stream.Write((Int32)20140923);
+            stream.Write(20140923);
         }
 
         /// <summary>

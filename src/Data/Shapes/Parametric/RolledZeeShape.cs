@@ -305,7 +305,7 @@ namespace IXRARIX.Data.Shapes.Parametric
         public override void Write(BinaryWriter stream)
         {
             // write version
-            stream.Write((Int32)20140923);
+            stream.Write(20140923);
 
             base.Write(stream);
             stream.Write(mDepth);
@@ -316,7 +316,7 @@ namespace IXRARIX.Data.Shapes.Parametric
             stream.Write(mCenterFillet);
 
             // write version
-            stream.Write((Int32)20140923);
+            stream.Write(20140923);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace IXRARIX.Data.Shapes.Parametric
         /// Copy constructor.
         /// </summary>
         /// <param name="toCopy">Shape to copy.</param>
-        public SpandrelShape ( SpandrelShape toCopy ) : base ( (BaseParametricShape)toCopy )
+        public SpandrelShape ( SpandrelShape toCopy ) : base (toCopy)
         {
             mDepth = toCopy.mDepth;
             mFlangeWidth = toCopy.mFlangeWidth;

@@ -135,8 +135,8 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
 				// The secondary force and torsion stay null only when every matching story lacks
 				// them; otherwise the missing stories count as zero. For example, stories with 3,
 				// null and 5 sum to 8, while no matching stories at all gives null.
-				mSecondaryForce = !filtered.All( f => f.SecondaryForce == null ) ? (double?)filtered.Sum( f => f.SecondaryForce ?? 0.0 ) : null;
-				mTorsionalMoment = !filtered.All( f => f.TorsionalMoment == null ) ? (double?)filtered.Sum( f => f.TorsionalMoment ?? 0.0 ) : null;
+				mSecondaryForce = !filtered.All( f => f.SecondaryForce == null ) ? filtered.Sum(f => f.SecondaryForce ?? 0.0) : null;
+				mTorsionalMoment = !filtered.All( f => f.TorsionalMoment == null ) ? filtered.Sum(f => f.TorsionalMoment ?? 0.0) : null;
 			}
 
 			/// <summary>

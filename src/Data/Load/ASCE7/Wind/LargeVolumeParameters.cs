@@ -63,7 +63,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
             {
                 // When AogFromEnclosure is set, any typed Aog is dropped and null is stored; this
                 // is how the immutable form records that choice.
-                return new LargeVolumeParameters(RiFactor(), AogFromEnclosure ? (double?)null : Aog, Vi);
+                return new LargeVolumeParameters(RiFactor(), AogFromEnclosure ? null : Aog, Vi);
             }
 
             /// <summary>

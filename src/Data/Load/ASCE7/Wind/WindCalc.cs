@@ -66,7 +66,7 @@ namespace IXRARIX.Data.Load.ASCE7.Wind
         /// </summary>
         /// <param name="error">The error message.</param>
         public WindCalc(String error)
-        : this((PressureCoefficients)null, (WindwardPressures)null, (SurfacePressures)null, (StoryForces)null, (BaseShears)null)
+        : this(null, null, null, null, null)
         {
             // An empty message would still count as an error through HasError, so callers must
             // supply real text.

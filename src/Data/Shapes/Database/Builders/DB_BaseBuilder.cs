@@ -106,7 +106,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
     {
       if( result.Error == null )
       {
-        return (DB_Base) result.Item;
+        return result.Item;
       }
       return result.Error;
     }

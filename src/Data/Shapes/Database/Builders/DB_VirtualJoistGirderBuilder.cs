@@ -264,12 +264,12 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             Area = XML.ParseDouble(xIShape, "A");
             Ix = XML.ParseDouble(xIShape, "Ix");
             Iy = XML.ParseDouble(xIShape, "Iy");
-            J = xIShape.Element("J") is XElement xJ && xJ.Value.Length == 0 ? (double?)null : XML.ParseDouble(xIShape, "J");
+            J = xIShape.Element("J") is XElement xJ && xJ.Value.Length == 0 ? null : XML.ParseDouble(xIShape, "J");
             // A single XML value feeds both sides of each axis, matching the constructor's
             // behavior.
             SxPlus = SxMinus = XML.ParseDouble(xIShape, "Sx");
             SyPlus = SyMinus = XML.ParseDouble(xIShape, "Sy");
-            Cw = xIShape.Element("Cw") is XElement xCw && xCw.Value.Length == 0 ? (double?)null : XML.ParseDouble(xIShape, "Cw");
+            Cw = xIShape.Element("Cw") is XElement xCw && xCw.Value.Length == 0 ? null : XML.ParseDouble(xIShape, "Cw");
             AngleLegLength = XML.ParseDouble(xIShape, "AngleLegLength");
             Depth = XML.ParseDouble(xIShape, "Depth");
             FlangeThickness = XML.ParseDouble(xIShape, "FlangeThickness");
