@@ -226,7 +226,7 @@ namespace IXRARIX.Design.Members
 			bool isSidesway = xDesignParameters.ParseBool("IsSidesway" + postfix);
 			bool overrideK = xDesignParameters.ParseBool("OverrideK" + postfix);
 			double K = xDesignParameters.ParseDouble("K" + postfix);
-			double? value = overrideK ? K : (double?)null;
+			double? value = overrideK ? K : null;
 			return new KParameters(isSidesway, value);
 		}
 

@@ -67,7 +67,7 @@ namespace IXRARIX.Design.Members.Aluminum
                 // the edited value instead of reseeding it with 59; turning it off passes null,
                 // which clears the override.
                 if (OverrideFtu != value)
-                    AMO = AMO.WithFtu(value ? 59d : (double?)null);
+                    AMO = AMO.WithFtu(value ? 59d : null);
             }
         }
 
@@ -108,7 +108,7 @@ namespace IXRARIX.Design.Members.Aluminum
                 // Seeds with 1 when switched on; the value row then becomes visible for the real
                 // entry.
                 if (OverrideFty != value)
-                    AMO = AMO.WithFty(value ? 1 : (double?)null);
+                    AMO = AMO.WithFty(value ? 1 : null);
             }
         }
 
@@ -141,7 +141,7 @@ namespace IXRARIX.Design.Members.Aluminum
             set
             {
                 if (OverrideFcy != value)
-                    AMO = AMO.WithFcy(value ? 1d : (double?)null);
+                    AMO = AMO.WithFcy(value ? 1d : null);
             }
         }
 
@@ -174,7 +174,7 @@ namespace IXRARIX.Design.Members.Aluminum
             set
             {
                 if (OverrideFsu != value)
-                    AMO = AMO.WithFsu(value ? 1d : (double?)null);
+                    AMO = AMO.WithFsu(value ? 1d : null);
             }
         }
 
@@ -208,7 +208,7 @@ namespace IXRARIX.Design.Members.Aluminum
             {
                 // Seeds the heat-affected ultimate tensile override with 24 when switched on.
                 if (OverrideFtuw != value)
-                    AMO = AMO.WithFtuWeld(value ? 24d : (double?)null);
+                    AMO = AMO.WithFtuWeld(value ? 24d : null);
             }
         }
 
@@ -241,7 +241,7 @@ namespace IXRARIX.Design.Members.Aluminum
             set
             {
                 if (OverrideFtyw != value)
-                    AMO = AMO.WithFtyWeld(value ? 1 : (double?)null);
+                    AMO = AMO.WithFtyWeld(value ? 1 : null);
             }
         }
 
@@ -274,7 +274,7 @@ namespace IXRARIX.Design.Members.Aluminum
             set
             {
                 if (OverrideFcyw != value)
-                    AMO = AMO.WithFcyWeld(value ? 1d : (double?)null);
+                    AMO = AMO.WithFcyWeld(value ? 1d : null);
             }
         }
 
@@ -306,7 +306,7 @@ namespace IXRARIX.Design.Members.Aluminum
             set
             {
                 if (OverrideFsuw != value)
-                    AMO = AMO.WithFsuWeld(value ? 1d : (double?)null);
+                    AMO = AMO.WithFsuWeld(value ? 1d : null);
             }
         }
 

@@ -465,7 +465,7 @@ namespace IXRARIX.Design.Members.CFS
             /// </summary>
             public override void Write(BinaryWriter stream)
             {
-                stream.Write((Int32)CurrentVersion);
+                stream.Write(CurrentVersion);
                 base.Write(stream);
                 stream.Write((Int32)mSpecification);
                 stream.Write(mAllowColdWorkIncrease);
@@ -477,7 +477,7 @@ namespace IXRARIX.Design.Members.CFS
                 ReadFile.WriteNull(mCmy, stream);
                 stream.Write(mKf);
                 stream.Write(mElasticBucking);
-                stream.Write((Int32)CurrentVersion);
+                stream.Write(CurrentVersion);
             }
 
             public override void Read(BinaryReader stream, IReadReference project)
@@ -532,11 +532,11 @@ namespace IXRARIX.Design.Members.CFS
                 // Cb and Cm coefficients are read only when their override flag is set; otherwise
                 // they stay null, meaning no override.
                 Boolean overrideCb = Core.Utility.XML.ParseBool(xCFSDesignParameters, "OverrideCb");
-                mCbz = overrideCb ? ((double?)Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cbz")) : null;
-                mCby = overrideCb ? ((double?)Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cby")) : null;
+                mCbz = overrideCb ? Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cbz") : null;
+                mCby = overrideCb ? Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cby") : null;
                 Boolean overrideCm = Core.Utility.XML.ParseBool(xCFSDesignParameters, "OverrideCm");
-                mCmz = overrideCm ? ((double?)Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cmz")) : null;
-                mCmy = overrideCm ? ((double?)Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cmy")) : null;
+                mCmz = overrideCm ? Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cmz") : null;
+                mCmy = overrideCm ? Core.Utility.XML.ParseDouble(xCFSDesignParameters, "Cmy") : null;
                 mElasticBucking = false;
             }
 

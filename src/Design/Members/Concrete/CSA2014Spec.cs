@@ -791,7 +791,7 @@ namespace IXRARIX.Design.Members.Concrete {
 			var barsFromLimits = shape.Reinforcement.TotalBarCount;
 			// Spiral columns need at least six bars, and tied columns need four.
 			int barsCountLimit = shape.Reinforcement.IsConfinementSpiral ? 6 : 4;
-			return new CheckUnity(barsFromLimits < barsCountLimit ? 10 : 0, "10.9.3").WithDetail("Min. Bar Count", (double)barsCountLimit, ETUnit.UNITLESS_UNIT).WithDetail("Bar Count", (double)barsFromLimits, ETUnit.UNITLESS_UNIT);
+			return new CheckUnity(barsFromLimits < barsCountLimit ? 10 : 0, "10.9.3").WithDetail("Min. Bar Count", barsCountLimit, ETUnit.UNITLESS_UNIT).WithDetail("Bar Count", barsFromLimits, ETUnit.UNITLESS_UNIT);
 		}
 
 		private static CheckUnity CheckColumnReinfFit(ConcreteColumnShape shape, SpliceType spliceType) {

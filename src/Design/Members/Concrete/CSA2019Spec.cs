@@ -301,7 +301,7 @@ namespace IXRARIX.Design.Members.Concrete
             double? A = XAGross();
             // z = fs (dc·A)^(1/3). If the bars do not fit into rows, A is null, z is null, and the
             // check below reports exceeded.
-            double? z = A == null ? (double?)null : fs * Math.Pow(dc * A.Value, 1.0 / 3.0);
+            double? z = A == null ? null : fs * Math.Pow(dc * A.Value, 1.0 / 3.0);
             // A null result means the check passes. The comparer skips it.
             if (z != null && z <= 30000.0.ToKipPerInch())
             {

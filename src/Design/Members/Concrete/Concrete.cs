@@ -317,7 +317,7 @@ namespace IXRARIX.Design.Members.Concrete
             if (!section.StirrupSpacing.HasValue) { return 0; }
             // Stirrup area per spacing, less the shear demand (negative demand treated as zero),
             // divided per leg and never below zero.
-            return Math.Max(((section.Stirrup.Av / section.StirrupSpacing.Value) - Math.Max(AvOverS_Shear, 0)) / (double)section.Stirrup.Legs, 0);
+            return Math.Max(((section.Stirrup.Av / section.StirrupSpacing.Value) - Math.Max(AvOverS_Shear, 0)) / section.Stirrup.Legs, 0);
         }
 
         public static (double limitedSqrt, bool isLimit) SqrtFcWithLimit(double actualFc, double limit, bool isLimitMax)
@@ -378,7 +378,7 @@ namespace IXRARIX.Design.Members.Concrete
         /// </summary>
         public string Error => Top <= 0 ? "Reinforcing top cover must be positive." :
             Bottom <= 0 ? "Reinforcing bottom cover must be positive." :
-            Side <= 0 ? "Reinforcing side cover must be positive." : (string)null;
+            Side <= 0 ? "Reinforcing side cover must be positive." : null;
         private const int mVERSION = 20170214;
         public void Write(BinaryWriter stream)
         {

@@ -184,7 +184,7 @@ namespace IXRARIX.Design.Members.Concrete
 
             double spacing = (availableWidth - totalBarWidths) / (numberOfCovers - 1);
 
-            return spacing >= 0 ? spacing : (double?)null;
+            return spacing >= 0 ? spacing : null;
         }
 
         public static RebarSize GetMaxBarSize(ConcreteBeamSection section)

@@ -247,8 +247,8 @@ namespace IXRARIX.Design.Members.Concrete
             mColumnMagnifierY = stream.ReadDouble();
             // Must stay paired with the flag written before mColumnReinforcement.Write; the flag
             // picks the constructor that parses the rest of the stream.
-            mColumnReinforcement = stream.ReadBoolean() ? (IColumnReinforcement)new IXRARIX.Design.Members.Concrete.Column.RectangularPattern(stream) :
-                                                            (IColumnReinforcement)new IXRARIX.Design.Members.Concrete.Column.RoundPattern(stream);
+            mColumnReinforcement = stream.ReadBoolean() ? new IXRARIX.Design.Members.Concrete.Column.RectangularPattern(stream) :
+                                                            new IXRARIX.Design.Members.Concrete.Column.RoundPattern(stream);
 
             ReadFile.DoubleCheckVersion(stream, version);
         }

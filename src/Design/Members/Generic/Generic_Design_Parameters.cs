@@ -420,7 +420,7 @@ namespace IXRARIX.Design.Members.Generic
         /// </summary>
         public static Results.CheckUnity CheckCombined(ISection shape, double Fx, double Mz, double My, double tensionLimit, double compressionLimit)
         {
-            var checks = shape.HasRealGeometry() ? shape.AllBoundaryPoints().Select(p => CheckCombined(p, (IAnalysisBlob)shape, Fx, Mz, My, tensionLimit, compressionLimit))
+            var checks = shape.HasRealGeometry() ? shape.AllBoundaryPoints().Select(p => CheckCombined(p, shape, Fx, Mz, My, tensionLimit, compressionLimit))
                                                  : new[] { ETStressCorner.PXPY, ETStressCorner.MXPY, ETStressCorner.MXMY, ETStressCorner.PXMY}.Enumerate().
                                                         Select(c => CornerCheckUnity(shape, c, Fx, Mz, My, tensionLimit, compressionLimit));
 

@@ -104,7 +104,7 @@ namespace IXRARIX.Design.Members.KFactors
         {
             // Turning the override on always sets K to exactly 1.0, replacing any other override
             // value.
-            return WithOverride(wantOverride ? 1.0 : (double?)null);
+            return WithOverride(wantOverride ? 1.0 : null);
         }
 
 
@@ -179,7 +179,7 @@ namespace IXRARIX.Design.Members.KFactors
 
             IsSideSway = stream.ReadBoolean();
             // Must mirror Write: a flag, then a double only if the flag is true.
-            Override = stream.ReadBoolean() ? (double?)stream.ReadDouble() : null;
+            Override = stream.ReadBoolean() ? stream.ReadDouble() : null;
 
 
             ReadFile.DoubleCheckVersion(stream, version);

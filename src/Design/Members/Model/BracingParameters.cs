@@ -167,7 +167,7 @@ namespace IXRARIX.Design.Members.Model
         private static IEnumerable<double> EvenFractions(int nBays)
         {
             // nBays + 1 points including both ends, e.g. 3 gives 0, 1/3, 2/3, 1.
-            return Enumerable.Range(0, nBays + 1).Select(n => (double)n / (double)nBays);
+            return Enumerable.Range(0, nBays + 1).Select(n => n / (double)nBays);
         }
 
         private static Bracing SpecifiedLengthBraces(Bracing bracing, BraceLocation location, double specifiedLength)

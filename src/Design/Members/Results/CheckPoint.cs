@@ -57,7 +57,7 @@ namespace IXRARIX.Design.Members.Results
         {
             // The objects are cast to object here so that these comparisons do not call this
             // operator again and recurse.
-            if ((object)a == (object)b)
+            if (a == (object)b)
                 return true;
             else if ((object)a == null || (object)b == null)
                 return false;

@@ -50,7 +50,7 @@ namespace IXRARIX.Design.Members.Results
             => new MemberCheck(MemberID, results, mWarnings, mErrors);
 
         public double WorstUnity
-            => ((IDesignCheck<CheckResult>)this).WorstUnity();
+            => this.WorstUnity();
 
         public CheckResult WorstCheckByType(CheckType type)
             => this.WorstCheck(cr => cr.Type == type);

@@ -2353,7 +2353,7 @@ namespace IXRARIX.Design.Members.Steel
             private static DetailingError ConcreteLimits(CompositeBeamParameters cb)
             {
                 // Normal-weight concrete allows up to 10; other weights allow up to 6.
-                var maxFc = (ConcreteWeight) cb.ConcreteWeight == ConcreteWeight.N150 ? 10.0 : 6.0;
+                var maxFc = cb.ConcreteWeight == ConcreteWeight.N150 ? 10.0 : 6.0;
 
                 if (cb.Fc < 3.0)
                     return Fc("Concrete compressive strength cannot be less than " +

@@ -696,8 +696,8 @@ namespace IXRARIX.Design.Members.Steel
 					1.95 * shape.E / lb * Math.Sqrt(shape.Shape.Iy * shape.J) * (b.Value + Math.Sqrt(1 + Math.Pow(b.Value, 2))));
 				double my = shape.Fy * Math.Min(shape.Shape.SxMinus, shape.Shape.SxPlus);
 				return (shape.IsTee
-					? BuildSpecCapacity(Math.Min(mcr.Value, my), "F9-13").WithDetail((Detail)mcr)
-					: F10_LTB(my, mcr.Value, "F9-10")).WithDetail((Detail)b);
+					? BuildSpecCapacity(Math.Min(mcr.Value, my), "F9-13").WithDetail(mcr)
+					: F10_LTB(my, mcr.Value, "F9-10")).WithDetail(b);
 			}
 
 			private static bool IsWonkyShape(SteelShape shape)

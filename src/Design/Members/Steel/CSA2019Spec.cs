@@ -252,7 +252,7 @@ namespace IXRARIX.Design.Members.Steel
                     // NonSymmetry is whichever of strong/weak was not picked as Symmetry; if
                     // symmetry equals both (equal slenderness), it matches strong first and
                     // NonSymmetry becomes weak.
-                    mNonSymmetry = symmetry.HasValue ? (DoubleUtility.Equals(symmetry, strong)) ? weak : strong : (double?)null;
+                    mNonSymmetry = symmetry.HasValue ? (DoubleUtility.Equals(symmetry, strong)) ? weak : strong : null;
                 }
 
                 public double Strong { get { return mStrong; } }

@@ -131,7 +131,7 @@ namespace IXRARIX.Design.Members.Steel
 
        private IEnumerable<CheckResult> CheckAxial()
        {
-          return AxialCheckLocations().Select((Func<CheckPoint, CheckResult>)CheckAxialHere);
+          return AxialCheckLocations().Select(CheckAxialHere);
        }
 
        private CheckResult CheckAxialHere(CheckPoint point)
@@ -276,7 +276,7 @@ namespace IXRARIX.Design.Members.Steel
           // torsion ODE is solved once per result and then sampled at each location.
           return DesiredResults.Where(result => CheckAll || Math.Abs(result.ExtremeMx) > 0.01)
              .Select(result => new { MResult = result, TSolution = SolveTorsionProblem(result) })
-             .SelectMany(result => DemandSearch.Locations(result.MResult).Select(loc => Tuple.Create(new CheckPoint(result.MResult, loc), (TwistSet)result.TSolution?.TwistSet(loc.Offset))));
+             .SelectMany(result => DemandSearch.Locations(result.MResult).Select(loc => Tuple.Create(new CheckPoint(result.MResult, loc), result.TSolution?.TwistSet(loc.Offset))));
        }
 
        private TorsionSolution SolveTorsionProblem(MemberDemands result)

@@ -261,7 +261,7 @@ namespace IXRARIX.Design.Members.Steel
                 mFy = ReadNullDouble(stream);
                 // HSS t_des was added at 20180306, so earlier streams have no slot for it and it
                 // stays null.
-                mHSStdes = version >= 20180306 ? ReadNullDouble(stream) : (double?)null;
+                mHSStdes = version >= 20180306 ? ReadNullDouble(stream) : null;
                 mCompositeBeam = ReadNull(() => new CompositeBeamParameters(stream, project), stream);
                 mTorsionParameters = new AdvancedTorsionParameters(stream);
                 mSeismicCompact2005 = (SeismicCompact2005)stream.ReadInt16();
@@ -281,8 +281,8 @@ namespace IXRARIX.Design.Members.Steel
                     // Legacy XML stored the code as an integer whose numbering differs from the
                     // current enum, so it goes through the map; key 1 has no entry.
                     mCodeType = MapLegacyEnum(xSteelDesignParameters, "Code", mSpecificationMap);
-                    mCb  = ParseBool(xSteelDesignParameters, "OverrideCb") ? ParseDouble(xSteelDesignParameters, "Cb") : (double?) null;
-                    mFy  = ParseBool(xSteelDesignParameters, "OverrideFy") ? ParseDouble(xSteelDesignParameters, "Fy") : (double?) null;
+                    mCb  = ParseBool(xSteelDesignParameters, "OverrideCb") ? ParseDouble(xSteelDesignParameters, "Cb") : null;
+                    mFy  = ParseBool(xSteelDesignParameters, "OverrideFy") ? ParseDouble(xSteelDesignParameters, "Fy") : null;
                     // Legacy XML has no t_des, Ry or constrained-FTB settings, so these start at
                     // the same defaults a new builder uses.
                     mHSStdes = null;
@@ -290,10 +290,10 @@ namespace IXRARIX.Design.Members.Steel
                     // The legacy flags collapse into one value: without NeedsSeismicCompact2005
                     // the result is NoRequirements, otherwise SpecialMomentFrame wins over
                     // BucklingRestBracedFrame, and when neither is set it becomes OtherSystem.
-                    mSeismicCompact2005 = (SeismicCompact2005)(ParseBool(xSteelDesignParameters, "NeedsSeismicCompact2005") ?
+                    mSeismicCompact2005 = ParseBool(xSteelDesignParameters, "NeedsSeismicCompact2005") ?
                                                                 ParseBool(xSteelDesignParameters, "IsSpecialMomentFrame") ?
                                                                 SeismicCompact2005.SpecialMomentFrame : ParseBool(xSteelDesignParameters, "IsBucklingRestBracedFrame") ?
-                                                                SeismicCompact2005.BucklingRestBracedFrame : SeismicCompact2005.OtherSystem : SeismicCompact2005.NoRequirements);
+                                                                SeismicCompact2005.BucklingRestBracedFrame : SeismicCompact2005.OtherSystem : SeismicCompact2005.NoRequirements;
                     mMaterialRy = 1.0;
                     mCheckConstrainedFTB = false;
                     mTorsionParameters = ReadAdvancedTorsionParameters(xSteelDesignParameters);

@@ -375,7 +375,7 @@ namespace IXRARIX.Design.Members.Wood
                 // appended after them unchanged, so the merged factors always come first.
                 ImmutableList<Detail> details = check.Unity.Details
                                                              .Select(detail => detail as WoodFactor)
-                                                             .Where(detail => (PhysicalDetail) detail != null)
+                                                             .Where(detail => detail != null)
                                                              .GroupBy(detail => detail.Name)
                                                              .Select(group => new WoodFactor(
                                                                                         group.Key,

@@ -353,7 +353,7 @@ namespace IXRARIX.Design.Members.Wood
 			{
 				// If Cincising is set to Ignore rather than overridden, it reports 1, a neutral
 				// factor. If it is calculated, it stays null.
-				return GetOverride(CFactor.Cincising) ?? (CData.Factors.IsFactorIgnore(CFactor.Cincising) ? (double?)1d : (double?)null);
+				return GetOverride(CFactor.Cincising) ?? (CData.Factors.IsFactorIgnore(CFactor.Cincising) ? 1d : null);
 			}
 		}
 
@@ -911,8 +911,8 @@ namespace IXRARIX.Design.Members.Wood
 				mPolePileGroupCount = XML.ParseInt(xWoodDesignParameters, "PolePileGroupCount");
 				// The stored length is used only when its custom flag is true. Otherwise Lbi stays
 				// null, and the value in the file is ignored even if it is present.
-				mLbi = XML.ParseBool(xWoodDesignParameters, "CustomLengthBetweenInflections") ? XML.ParseDouble(xWoodDesignParameters, "LengthBetweenInflections") : (double?)null;
-				mFt = XML.ParseBool(xWoodDesignParameters, "OverrideFt") ? (double?)XML.ParseDouble(xWoodDesignParameters, "Ft") : null;
+				mLbi = XML.ParseBool(xWoodDesignParameters, "CustomLengthBetweenInflections") ? XML.ParseDouble(xWoodDesignParameters, "LengthBetweenInflections") : null;
+				mFt = XML.ParseBool(xWoodDesignParameters, "OverrideFt") ? XML.ParseDouble(xWoodDesignParameters, "Ft") : null;
 
 				SetDefaultBearingParameters();
 				SetDefaultShearAtSupportParameters();

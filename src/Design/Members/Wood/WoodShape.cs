@@ -26,7 +26,7 @@ namespace IXRARIX.Design.Members.Wood
         public static string ValidateShape(ISection section)
         {
             ISection check = section;
-            Material mat = section is ICircle ? (Material)PilesAndPoles.Default : Timber.Default;
+            Material mat = section is ICircle ? PilesAndPoles.Default : Timber.Default;
             WoodShape validMemberSection;
             return TryConstruct(check, mat, true, false, out validMemberSection);
         }

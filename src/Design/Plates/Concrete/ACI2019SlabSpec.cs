@@ -562,7 +562,7 @@ namespace IXRARIX.Design.Plates.Concrete
                 .WithDetail("β", ETUnit.UNITLESS_UNIT, beta)
                 .WithDetail("αs" + " (" + location.GetNiceName() + ")", ETUnit.UNITLESS_UNIT, alphaS)
                 .MapIf(!DoubleUtility.Equals(lam, 1.0), sc => sc.WithDetail("λ", ETUnit.UNITLESS_UNIT, lam))
-                .MapIf(sqrtFcLimited, sc => sc.WithDetail((Detail)new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
+                .MapIf(sqrtFcLimited, sc => sc.WithDetail(new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
         }
 
         private static SpecCapacity PhiVcPunchingWithReinf(double phiPunch, IXRARIX.Data.Materials.Concrete concrete, PunchingReinforcement reinf, PunchingLocation location, double d, double bo, double beta, bool inner, bool neglectSizeEffect)
@@ -590,7 +590,7 @@ namespace IXRARIX.Design.Plates.Concrete
                     .WithDetail("β", ETUnit.UNITLESS_UNIT, beta)
                     .WithDetail("αs" + " (" + location.GetNiceName() + ")", ETUnit.UNITLESS_UNIT, alphaS)
                     .MapIf(!DoubleUtility.Equals(lam, 1.0), u => u.WithDetail("λ", ETUnit.UNITLESS_UNIT, lam))
-                    .MapIf(sqrtFcLimited, sc => sc.WithDetail((Detail)new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
+                    .MapIf(sqrtFcLimited, sc => sc.WithDetail(new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
             }
 
             return new SpecCapacity(phiPunch * 2.0 * VcEqua, ETUnit.FORCE_UNIT, reinf.AreHeadedStuds ? "22.6.6.1e" : "22.6.6.1a") // stirrup and headed stud 2.0*VcEqua.
@@ -599,7 +599,7 @@ namespace IXRARIX.Design.Plates.Concrete
                     .WithDetail("λs" + " (" + lssSpec + ")", ETUnit.UNITLESS_UNIT, lss)
                     .WithDetail("β", ETUnit.UNITLESS_UNIT, beta)
                     .MapIf(!DoubleUtility.Equals(lam, 1.0), u => u.WithDetail("λ", ETUnit.UNITLESS_UNIT, lam))
-                    .MapIf(sqrtFcLimited, sc => sc.WithDetail((Detail)new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
+                    .MapIf(sqrtFcLimited, sc => sc.WithDetail(new TextDetail("Concrete compressive stress limited by section 22.6.3.1")));
 
             (double, string) SizeEffect()
             {

@@ -150,7 +150,7 @@ namespace IXRARIX.Design.Plates.Concrete
         {
             // The casts to Object compare references, which avoids calling this operator again and
             // recursing.
-            if (a as Object == b as Object)
+            if (a == b as Object)
             {
                 return true;
             }

@@ -67,10 +67,10 @@ namespace IXRARIX.Design.Plates.Concrete
             // The reinforcement default depends on the bar-layers preference. Top cover applies
             // only when two mats are chosen; a single mat uses bottom cover and Fy alone.
             mReinforcement = DefaultBarLayers.BoolValue
-                ? (ISlabReinforcement)TwoMatReinforcement.Default.WithBottomCover(DefaultBottomCover.DoubleValue)
+                ? TwoMatReinforcement.Default.WithBottomCover(DefaultBottomCover.DoubleValue)
                                           .WithTopCover(DefaultTopCover.DoubleValue)
                                           .WithFy(DefaultFy.DoubleValue)
-                : (ISlabReinforcement)SingleMatReinforcement.Default
+                : SingleMatReinforcement.Default
                                           .WithBottomCover(DefaultBottomCover.DoubleValue)
                                           .WithFy(DefaultFy.DoubleValue);
             mOptimizationSettings = SlabOptimizationSettings.Default;
@@ -534,8 +534,8 @@ namespace IXRARIX.Design.Plates.Concrete
             // true means SingleMatReinforcement. Write and Read must keep this flag directly
             // before the reinforcement data.
             mReinforcement = stream.ReadBoolean()
-                ? (ISlabReinforcement) new SingleMatReinforcement(stream)
-                : (ISlabReinforcement) new TwoMatReinforcement(stream);
+                ? new SingleMatReinforcement(stream)
+                : new TwoMatReinforcement(stream);
             mOptimizationSettings = new SlabOptimizationSettings(stream);
             mRebarXVector = new ImmutableVector(stream);
             // Environmental parameters exist only from version 20180710 on. Older files get the

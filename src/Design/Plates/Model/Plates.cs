@@ -65,7 +65,7 @@ public sealed class DesignPlate : IPlate
 
     public IVector3D LocalZ => mTransform.LocalZ;
 
-    public IReadOnlyList<IPoint3D> /*not-null*/ CornerPoints => ((IPoly) mCore).CornerPoints;
+    public IReadOnlyList<IPoint3D> /*not-null*/ CornerPoints => mCore.CornerPoints;
 
     IPoint3D IPlate.Centroid => mCore.Centroid;
 

@@ -170,7 +170,7 @@ namespace IXRARIX.Design.Plates.Concrete.SlabDesign.Punching
             Polygon3D polygon = hull.TryGetHull();
             if (polygon == null) return null;
 
-            return Perimeter((IPolygon3D)polygon, offset);
+            return Perimeter(polygon, offset);
         }
 
         public IPolygon3D Perimeter(Puncher p, Double d)
