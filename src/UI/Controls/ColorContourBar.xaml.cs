@@ -179,7 +179,7 @@ namespace IXRARIX.UI.Controls
                     // 0.25, 0.5, 0.75 and 1.
                     if (stopCount > 1)
                     {
-                        stopColor = GetRelativeColor(((double)i) / ((double)(stopCount - 1)), lastColor);
+                        stopColor = GetRelativeColor(i / ((double)(stopCount - 1)), lastColor);
                     }
                     a.Add(new GradientStop(stopColor, startOffset));
                     startOffset += stopSpanLength;
@@ -255,7 +255,7 @@ namespace IXRARIX.UI.Controls
                     System.Windows.Media.Color stopColor = GetRelativeColor(0, lastColor);
                     if (stopCount > 1)
                     {
-                        stopColor = GetRelativeColor(((double)i) / ((double)(stopCount - 1)), lastColor);
+                        stopColor = GetRelativeColor(i / ((double)(stopCount - 1)), lastColor);
                     }
                     a.Add(new GradientStop(stopColor, startOffset));
                     startOffset += stopSpanLength;

@@ -18,7 +18,7 @@ namespace IXRARIX.UI.Controls
             mouse = new Win32Point();
             GetCursorPos(ref mouse);
 
-            return relativeTo.PointFromScreen(new Point((double)mouse.X, (double)mouse.Y));
+            return relativeTo.PointFromScreen(new Point(mouse.X, mouse.Y));
         }
 
         //The GetCursorPos function retrieves the cursor's position, in screen coordinates.

@@ -159,7 +159,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
                 {
                     mPattern = value;    
                     BaseReinforcement = value == Pattern.Rectangular
-                        ? new UIRectanglePattern(RectangularPattern.FourNumberSixes, BaseReinforcement.UseMetricBars) as UIBaseReinf
+                        ? new UIRectanglePattern(RectangularPattern.FourNumberSixes, BaseReinforcement.UseMetricBars)
                         : new UIRoundPattern(RoundPattern.SixNumberFours, BaseReinforcement.UseMetricBars);
                     InvalidateCategories();
                 }                
@@ -211,7 +211,7 @@ public partial class ConcreteColumnReinf : INotifyPropertyChanged
                 Reinf = reinforcement;
             }
 
-            public override IColumnReinforcement GetReinforcement() =>  (IColumnReinforcement)Reinf;
+            public override IColumnReinforcement GetReinforcement() => Reinf;
 
             [Browsable(false)]
             public T Reinf { get => mReinf; protected set => mReinf = value; }

@@ -662,7 +662,7 @@ namespace IXRARIX.UI.Graphics
             int segments = 11;
             for (int i = 0; i < segments; i++)
             {
-                double theta = 2 * Math.PI * i / (double)(segments);
+                double theta = 2 * Math.PI * i / segments;
                 points.Add(new IXRARIX.Core.Geometry.Point3D(center.X + radius * Math.Cos(theta), center.Y + radius * Math.Sin(theta)));
             }
 

@@ -526,7 +526,7 @@ namespace IXRARIX.UI.Graphics
                 // For opposite axes any perpendicular axis will do. Swapping two unequal
                 // components gives a vector that is not parallel to fromAxis, and crossing with it
                 // gives an axis for the 180° turn.
-                CoreVector3D cross2 = new CoreVector3D( (IVector3D)fromAxis );
+                CoreVector3D cross2 = new CoreVector3D(fromAxis);
                 if (!DoubleUtility.Equals( cross2.X, cross2.Y ))
                 {
                     double tempValue = cross2.Y;

@@ -181,7 +181,7 @@ namespace IXRARIX.UI.Inspector
 				object raw = item.GetRawValue();
 				var check = new CheckBox
 				{
-					IsChecked = raw is bool b ? b : (bool?)null,
+					IsChecked = raw is bool b ? b : null,
 					Content = raw == null ? string.Empty : item.DisplayBoolean(),
 					VerticalAlignment = VerticalAlignment.Center
 				};

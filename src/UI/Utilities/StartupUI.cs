@@ -62,7 +62,7 @@ namespace IXRARIX.UI.Utilities
 		public int? AskMultipleChoice(string question, string[] options)
 		{
 			var dialog = new MultipleChoice(null, mProductName, question, options);
-			return dialog.ShowDialog() == true ? dialog.Choice : (int?)null;
+			return dialog.ShowDialog() == true ? dialog.Choice : null;
 		}
 
 		public void BroadcastChangeMessage(TChange change)

@@ -25,12 +25,12 @@ namespace IXRARIX.UI.Dialogs.Shapes
         public static IXRARIX.Data.Shapes.Database.DB_Base Show(IXRARIX.Data.Shapes.Database.DB_Base initiallySelected)
         {
             // With no filters given, every database and category is shown.
-            return Show(initiallySelected, ((Func<SubShapeDatabase, bool>) (s => true)));
+            return Show(initiallySelected, s => true);
         }
 
         public static IXRARIX.Data.Shapes.Database.DB_Base Show(IXRARIX.Data.Shapes.Database.DB_Base initial, Func<SubShapeDatabase, bool> putDatabaseInTree)
         {
-            return Show(initial, putDatabaseInTree, ((Func<ShapeCategory, bool>) (s => true)));
+            return Show(initial, putDatabaseInTree, s => true);
         }
 
         public static IXRARIX.Data.Shapes.Database.DB_Base Show(IXRARIX.Data.Shapes.Database.DB_Base initial, Func<SubShapeDatabase, bool> putDatabaseInTree, Func<ShapeCategory, bool> putCategoryInTree)

@@ -21,7 +21,7 @@ namespace IXRARIX.UI.Graphics.Meshing
             LineSegment ls = new LineSegment(new Vertex(origin, 0), new Vertex(origin + direction * length, 0));
             Vector? v = FindIntersection(this, ls);
             // Distance from origin to the hit, or null when the two segments do not meet.
-            return v == null ? (double?)null : MyVector.Distance(origin, v.Value);
+            return v == null ? null : MyVector.Distance(origin, v.Value);
         }
 
         public static Vector? FindIntersection(LineSegment a, LineSegment b)

@@ -52,7 +52,7 @@ namespace IXRARIX.UI.Graphics.Objects
                 // Hiding is done by scaling to zero, not by removing the content. The cube keeps
                 // its models and returns at the stored 40x scale.
                 mTransformGroup.Children[0] = value == Visibility.Visible
-                    ? (Transform3D)mScaleTransform
+                    ? mScaleTransform
                     : new ScaleTransform3D(0, 0, 0);
             }
         }

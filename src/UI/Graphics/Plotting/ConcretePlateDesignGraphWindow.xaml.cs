@@ -140,7 +140,7 @@ namespace IXRARIX.UI.Graphics.Plotting
             {
                 yDataPoints[i] = 0;
                 Point3D p = resultLine.PointAtRatio(i / 500d);
-                var result = mPlateDesignResults((IPoint3D)p);
+                var result = mPlateDesignResults(p);
                 if (result != null)
                 {
                     switch (designType)
@@ -232,7 +232,7 @@ namespace IXRARIX.UI.Graphics.Plotting
                 // Spreads the points evenly over the slice length. With 501 points the divisor is
                 // 500, matching the sampling ratio i/500, so each x lines up with the point it was
                 // sampled at. This needs at least two points.
-                plot.PeData.X[0, i] = (float)(xStart +  xLength * (double)i / (yDataPoints.Count - 1));
+                plot.PeData.X[0, i] = (float)(xStart +  xLength * i / (yDataPoints.Count - 1));
                 plot.PeData.Y[0, i] = (float)yDataPoints[i];
             }
 

@@ -164,7 +164,7 @@ namespace IXRARIX.UI.Graphics.Plotting
                 // Points are spread evenly from the start coordinate across the full length, with
                 // the last point landing exactly at start + length. For example, start 2, length
                 // 10 and 5 values give x = 2, 4.5, 7, 9.5, 12.
-                Pesgo1.PeData.X[0, i] = (float)(mStartLocation + (mBeamLength * ((double)i / (double)(_data.Length - 1))));
+                Pesgo1.PeData.X[0, i] = (float)(mStartLocation + (mBeamLength * (i / (double)(_data.Length - 1))));
                 Pesgo1.PeData.Y[0, i] = (float)(_data[i]);
             }
 

@@ -102,9 +102,9 @@ namespace IXRARIX.UI.Graphics.Plotting
 			Pe3do1.PeUserInterface.Scrollbar.MouseDraggingX = true;
 			Pe3do1.PeUserInterface.Scrollbar.MouseDraggingY = true;
 
-			Pe3do1.PeGrid.Option.ShowXAxis = (Gigasoft.ProEssentials.Enums.ShowAxis)0;
-			Pe3do1.PeGrid.Option.ShowYAxis = (Gigasoft.ProEssentials.Enums.ShowAxis)0;
-			Pe3do1.PeGrid.Option.ShowZAxis = (Gigasoft.ProEssentials.Enums.ShowAxis)0;
+			Pe3do1.PeGrid.Option.ShowXAxis = 0;
+			Pe3do1.PeGrid.Option.ShowYAxis = 0;
+			Pe3do1.PeGrid.Option.ShowZAxis = 0;
 
 			Pe3do1.PeString.XAxisLabel = _xLabel;
 			Pe3do1.PeString.YAxisLabel = _yLabel;
@@ -244,8 +244,8 @@ namespace IXRARIX.UI.Graphics.Plotting
 		{
 			// Sizes the control to the working area of the primary screen, which is a Windows
 			// Forms measure in pixels.
-			this.Width = (double)Screen.PrimaryScreen.WorkingArea.Width;
-			this.Height = (double)Screen.PrimaryScreen.WorkingArea.Height;
+			this.Width = Screen.PrimaryScreen.WorkingArea.Width;
+			this.Height = Screen.PrimaryScreen.WorkingArea.Height;
 		}
 
 		private void Plot2D_Resize(object sender, EventArgs e)
