@@ -1261,19 +1261,19 @@ namespace IXRARIX.VisualAnalysis.Data
 
                     // rotations - NodeFree, NodeRestrained (for checking) directions to the view or controller so they can be set if desired.
                     if (Criteria.CanNodesDisplace(GlobalDOF.RX) && pN.IsSupportedIn(SupportDOFs.RX))
-                        rx.Add((IPoint3D)pN);
+                        rx.Add(pN);
                     if (Criteria.CanNodesDisplace(GlobalDOF.RY) && pN.IsSupportedIn(SupportDOFs.RY))
-                        ry.Add((IPoint3D)pN);
+                        ry.Add(pN);
                     if (Criteria.CanNodesDisplace(GlobalDOF.RZ) && pN.IsSupportedIn(SupportDOFs.RZ))
-                        rz.Add((IPoint3D)pN);
+                        rz.Add(pN);
 
                     // translations
                     if (Criteria.CanNodesDisplace(GlobalDOF.DX) && pN.IsSupportedIn(SupportDOFs.DX))
-                        dx.Add((IPoint3D)pN);
+                        dx.Add(pN);
                     if (Criteria.CanNodesDisplace(GlobalDOF.DY) && pN.IsSupportedIn(SupportDOFs.DY))
-                        dy.Add((IPoint3D)pN);
+                        dy.Add(pN);
                     if (Criteria.CanNodesDisplace(GlobalDOF.DZ) && pN.IsSupportedIn(SupportDOFs.DZ))
-                        dz.Add((IPoint3D)pN);
+                        dz.Add(pN);
 
                     // A node with no elements that can still move in any active direction must be
                     // removed or connected. It is queued for deletion only once.
@@ -1342,7 +1342,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         // translations
                         if (Criteria.CanNodesDisplace(GlobalDOF.DX) && pS.SpringType == DOFType.Translation && !DoubleUtility.IsZero(pS.DirectionX))
                         {
-                            dx.Add((IPoint3D)pN);
+                            dx.Add(pN);
                             Interlocked.Increment(ref dxSpringCount);
                             if (pN.IsSupportedIn(SupportDOFs.DX))
                             {
@@ -1362,7 +1362,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         }
                         if (Criteria.CanNodesDisplace(GlobalDOF.DY) && pS.SpringType == DOFType.Translation && !DoubleUtility.IsZero(pS.DirectionY))
                         {                            
-                            dy.Add((IPoint3D)pN);
+                            dy.Add(pN);
                             Interlocked.Increment(ref dySpringCount);
                             if (pN.IsSupportedIn(SupportDOFs.DY))
                             {
@@ -1382,7 +1382,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         }
                         if (Criteria.CanNodesDisplace(GlobalDOF.DZ) && pS.SpringType == DOFType.Translation && !DoubleUtility.IsZero(pS.DirectionZ))
                         {                            
-                            dz.Add((IPoint3D)pN);
+                            dz.Add(pN);
                             Interlocked.Increment(ref dzSpringCount);
                             if (pN.IsSupportedIn(SupportDOFs.DZ))
                             {
@@ -1415,7 +1415,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         // rotations				
                         if (Criteria.CanNodesDisplace(GlobalDOF.RX) && pS.SpringType == DOFType.Rotation && !DoubleUtility.IsZero(pS.DirectionX))
                         {
-                            rx.Add((IPoint3D)pN);                            
+                            rx.Add(pN);                            
                             if (pN.IsSupportedIn(SupportDOFs.RX))
                             {
                                 buffer = string.Format("Spring {0} at node {1} is applied in a supported direction.", pS.Name, pN.Name);
@@ -1426,7 +1426,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         }
                         if (Criteria.CanNodesDisplace(GlobalDOF.RY) && pS.SpringType == DOFType.Rotation && !DoubleUtility.IsZero(pS.DirectionY))
                         {                            
-                            ry.Add((IPoint3D)pN);
+                            ry.Add(pN);
                             if (pN.IsSupportedIn(SupportDOFs.RY))
                             {
                                 buffer = string.Format("Spring {0} at node {1} is applied in a supported direction.", pS.Name, pN.Name);
@@ -1437,7 +1437,7 @@ namespace IXRARIX.VisualAnalysis.Data
                         }
                         if (Criteria.CanNodesDisplace(GlobalDOF.RZ) && pS.SpringType == DOFType.Rotation && !DoubleUtility.IsZero(pS.DirectionZ))
                         {                            
-                            rz.Add((IPoint3D)pN);
+                            rz.Add(pN);
                             if (pN.IsSupportedIn(SupportDOFs.RZ))
                             {
                                 buffer = string.Format("Spring {0} at node {1} is applied in a supported direction.", pS.Name, pN.Name);

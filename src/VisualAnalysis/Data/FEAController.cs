@@ -109,7 +109,7 @@ namespace IXRARIX.VisualAnalysis.Data
                 Return<StructuralProject> buildReturn = CreateProject();
                 feaProject = buildReturn.Item;
                 if (buildReturn.Error != null)
-                    return new AnalysisResult(buildReturn.Error, (AnalysisInformation)null);
+                    return new AnalysisResult(buildReturn.Error, null);
 
                 feaProject.PerformTheAnalysis();
 
@@ -141,7 +141,7 @@ namespace IXRARIX.VisualAnalysis.Data
             {
                 // Any other exception is reported with a fixed message plus the collected
                 // exception messages, and is not tied to any model item.
-                return new AnalysisResult(new PipelineError("Analysis failed unexpectedly.", IXRARIXException.GetExceptionMessages(ex), (int?)null), (AnalysisInformation)null);
+                return new AnalysisResult(new PipelineError("Analysis failed unexpectedly.", IXRARIXException.GetExceptionMessages(ex), null), null);
             }
             finally
             {

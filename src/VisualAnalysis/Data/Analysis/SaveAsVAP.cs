@@ -454,7 +454,7 @@ namespace IXRARIX.VisualAnalysis.Data.Analysis
                Group fc = match.Groups[1];
                ETUnitError error = ETUnitError.NO_UNIT_ERROR;
                double value = Unit.parseRange(ETUnit.STRESS_UNIT, fc.Value, 0.01, 15, ref error);
-               return error == ETUnitError.NO_UNIT_ERROR ? value : (double?) null;
+               return error == ETUnitError.NO_UNIT_ERROR ? value : null;
             }
          }
          catch

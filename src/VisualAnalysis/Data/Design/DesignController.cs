@@ -346,7 +346,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
                     // If the K factors cannot be built, every member in every group fails with
                     // that error and no group is transformed.
                     return kModel.Error != null ? AllFail(kModel.Error) :
-                        GetTransformedGroups(kModel).ToList().Map(groups => Check((IEnumerable<TransformedGroup>)groups));
+                        GetTransformedGroups(kModel).ToList().Map(groups => Check(groups));
                 }
                 catch (OperationCanceledException e)
                 {

@@ -290,7 +290,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
 
 			mIsAutoGroup = XML.ParseBool(xData, "AutoGroup");
 			// An AreaID of zero or below counts as a manual group.
-			mAreaParent = XML.ParseInt(xData, "AreaID") <= 0 ? (int?) null : XML.ParseInt(xData, "AreaID");
+			mAreaParent = XML.ParseInt(xData, "AreaID") <= 0 ? null : XML.ParseInt(xData, "AreaID");
 
 			mParameters = new ConcreteSlabParameterBuilder();
 			mParameters.Read(xData.Element("ConcreteSlabParameters"));

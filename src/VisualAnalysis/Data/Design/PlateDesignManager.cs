@@ -404,7 +404,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design
         /// Detachable allows us to use this class with a Plate-Like Graphics Visual.
         /// </summary>
         public static Action<DesignPlate> GraphicsFactory;
-        public DesignPlate() : this(null as Plate) { }
+        public DesignPlate() : this(null) { }
         public DesignPlate(Plate plate) : this(plate, null) { }
         public DesignPlate(Plate plate, PlateCheck check) : base("DesignPlate")
         {

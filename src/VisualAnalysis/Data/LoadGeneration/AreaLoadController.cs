@@ -146,7 +146,7 @@ namespace IXRARIX.VisualAnalysis.Data.LoadGeneration
 			// divides by zero.
 			if (mProgress != null && mTotalLoads > 0)
 			{
-				double newValue = (double)mLoadsFinished / (double)mTotalLoads;
+				double newValue = mLoadsFinished / (double)mTotalLoads;
 				string message = string.Format("Calculating Area Loads: {0} of {1}", mLoadsFinished, mTotalLoads);
 				mProgress.ReportProgress(message, newValue);
 			}

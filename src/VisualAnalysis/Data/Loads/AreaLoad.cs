@@ -1231,7 +1231,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
                             double steps = 100.0;
                             for (int i = 0; i <= steps; i++)
                             {
-                                sample = low + (high - low) * (((double)i) / steps);
+                                sample = low + (high - low) * (i / steps);
                                 positiveExternalPressure = Math.Max(positiveExternalPressure, caseCriteria.windwardWallPressure(sample, projectCriteria.GroundElevation, projectCriteria.WindSpeed, projectCriteria.GustFactor));
                             }
                         }

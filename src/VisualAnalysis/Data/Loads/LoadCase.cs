@@ -150,11 +150,11 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
 			project.SetObject(this);
 
-			((IManagingCollection)mLoads[typeof(NodeLoad)]).Read(stream, project);
-			((IManagingCollection)mLoads[typeof(PlateLoad)]).Read(stream, project);
-			((IManagingCollection)mLoads[typeof(MemberLoad)]).Read(stream, project);
-			((IManagingCollection)mLoads[typeof(AreaLoad)]).Read(stream, project);
-			((IManagingCollection)mLoads[typeof(AreaSideLoad)]).Read(stream, project);
+            mLoads[typeof(NodeLoad)].Read(stream, project);
+            mLoads[typeof(PlateLoad)].Read(stream, project);
+            mLoads[typeof(MemberLoad)].Read(stream, project);
+            mLoads[typeof(AreaLoad)].Read(stream, project);
+            mLoads[typeof(AreaSideLoad)].Read(stream, project);
 
 			mIncludeInAnalysis = stream.ReadBoolean();
 

@@ -835,7 +835,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             // Zeroing the component along the load direction leaves the member's length as seen
             // from that direction; e.g. a member along global Y loaded in ForceGlobalY gives a
             // fraction of 0. Local and moment directions keep the full length, giving 1.
-            Vector3D temp = new Vector3D((IVector3D)Member);
+            Vector3D temp = new Vector3D(Member);
             switch (mDirection)
             {
                 case MemberLoadDirection.ForceGlobalX:

@@ -378,7 +378,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             // The array always has four slots. On a triangle the unused fourth slot is forced to
             // zero, so writes and the solver load see 0 there.
             if (count == 3) { mNodePressures[3] = 0; }
-            switch ((FEA.Load.PlateLoadType)mType)
+            switch (mType)
             {
                 // For a uniform load, slot 0 is the single magnitude, and the other corners mirror
                 // it.

@@ -303,7 +303,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
 
                 // The steps are spaced so that the last period lands on the cutoff. For example, a
                 // cutoff of 4.0, Ts of 0.587 and 4 points give a step of 0.853.
-                double dTinc = (mCutoff - mTs) / (double)(mPoints);
+                double dTinc = (mCutoff - mTs) / mPoints;
                 for (int i = 0; i < mPoints; ++i)
                 {
                     TValues[i + 3] = TValues[i + 2] + dTinc;

@@ -212,7 +212,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
         /// </summary>
         public void Write(BinaryWriter stream)
         {
-            stream.Write((int)20150625);
+            stream.Write(20150625);
 
             // Enums are written as Int16, so an enum value above Int16 range would be truncated.
             stream.Write((Int16)(int)mWindExposure);
@@ -233,7 +233,7 @@ namespace IXRARIX.VisualAnalysis.Data.Loads
             stream.Write(mWindAirDensityAdjustment);
             stream.Write(mWindAirDensity);
 
-            stream.Write((int)20150625);
+            stream.Write(20150625);
         }
 
         /// <summary>

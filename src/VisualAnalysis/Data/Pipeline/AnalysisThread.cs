@@ -49,7 +49,7 @@ namespace IXRARIX.VisualAnalysis.Data.Pipeline
 			return result;
 		}
 
-		protected override AnalysisResult MakeFaultedTask(PipelineError error) { return new AnalysisResult(error, (AnalysisInformation) null); }
+		protected override AnalysisResult MakeFaultedTask(PipelineError error) { return new AnalysisResult(error, null); }
 
 		/// <summary>
 		/// Results reference copied objects; this swaps each for the live object with the same ID.

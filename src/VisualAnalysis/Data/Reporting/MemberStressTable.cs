@@ -80,7 +80,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
                             // is non-empty.
                             if (testOnly) return true;
 
-                            double ratio = (double)i / (double)(MemberResultLocations - 1);
+                            double ratio = i / (double)(MemberResultLocations - 1);
                             GenerateRow(set.FullName, result, ratio);
                             retReduce = true;
                         }                        

@@ -67,7 +67,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 				{
 					// Matched by reference identity, so a result counts only if it belongs to this
 					// exact node object.
-					foreach ( var nr in rc.NodeResults.Where( nr => (object) nr.DataObject == node ) )
+					foreach ( var nr in rc.NodeResults.Where( nr => nr.DataObject == node ) )
 					{
 						// A test run only needs to know that one row would exist, so it stops at
 						// the first matching result.

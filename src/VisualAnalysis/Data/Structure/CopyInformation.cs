@@ -951,7 +951,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllLoadCases.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mLoadCases.Add(l as LoadCase);
+                            mLoadCases.Add(l);
                         }
                     }
                 }
@@ -971,7 +971,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllNodes.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mNodes.Add(l as Node);
+                            mNodes.Add(l);
                         }
                     }
                 }
@@ -991,7 +991,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllMembers.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mMembers.Add(l as Member);
+                            mMembers.Add(l);
                         }
                     }
                 }
@@ -1011,7 +1011,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllPlates.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mPlates.Add(l as Plate);
+                            mPlates.Add(l);
                         }
                     }
                 }
@@ -1031,7 +1031,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllAreas.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mAreas.Add(l as Area);
+                            mAreas.Add(l);
                         }
                     }
                 }
@@ -1051,7 +1051,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                         var l = mAllAreaSides.First((d) => d.Name == s);
                         if (l != null)
                         {
-                            mAreaSides.Add(l as AreaSide);
+                            mAreaSides.Add(l);
                         }
                     }
                 }

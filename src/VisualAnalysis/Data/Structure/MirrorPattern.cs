@@ -84,7 +84,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     {
                         // Skewed has no single axis vector, so a vector lying between X and Y, off
                         // every global axis, is stored instead.
-                        mNormal.MoveTo((IXRARIX.Core.Interfaces.IVector3D)new IXRARIX.Core.Geometry.Vector3D(.5, .5, 0, true));
+                        mNormal.MoveTo(new IXRARIX.Core.Geometry.Vector3D(.5, .5, 0, true));
                     }
                     else
                     {
@@ -221,7 +221,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                     {
                         dir = new IXRARIX.Core.Geometry.Vector3D(1, 0, 0);
                     }
-                    return new IXRARIX.Core.Geometry.Plane3D((IXRARIX.Core.Interfaces.IVector3D)this.mNormal, (IXRARIX.Core.Interfaces.IVector3D)dir, (IXRARIX.Core.Interfaces.IPoint3D)this.mAxisPoint.Point);
+                    return new IXRARIX.Core.Geometry.Plane3D(mNormal, dir, mAxisPoint.Point);
                 }
             }
         }

@@ -203,7 +203,7 @@ namespace IXRARIX.VisualAnalysis.Data.Structure {
 		//check defined member sections for match
 		MemberSection CreateOrGetMemberShape(ISection shape, Change change) {
 			var memberSection = mMemberSections.FirstOrDefault(o => {
-				var section2 = o as MemberSection;
+				var section2 = o;
 				// Sections match on IsSameShape, so an equal shape reuses the existing section
 				// instead of adding a duplicate.
 				return section2 != null && shape.IsSameShape(section2.BaseShape);

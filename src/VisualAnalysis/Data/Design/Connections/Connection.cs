@@ -224,7 +224,7 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections {
             // Objects with an ID of -1 are not yet project owned, so their notifications are
             // ignored.
             if (ID > -1) {                                                      // Don't worry about this if just being made.
-                if (sender == (object)mMember) {
+                if (sender == mMember) {
                     if (args.State == DataState.NeedsDelete) {
                         // Deleting the member also deletes this connection. Any other change to
                         // the member is passed on as a modify.
