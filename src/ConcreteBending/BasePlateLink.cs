@@ -235,7 +235,7 @@ namespace IXRARIX.ConcreteBending
                         // Loads are matched to the load point by reference identity and not by
                         // name. Only the first PointLoad on that point in each case counts. A case
                         // with no load on this point gives null, which Superimpose ignores.
-                        PointLoad load = pair.Key.Loads.Select(c => c as PointLoad).FirstOrDefault(l => l != null && (object)l.DataElement == (object)loadPoint);
+                        PointLoad load = pair.Key.Loads.Select(c => c as PointLoad).FirstOrDefault(l => l != null && l.DataElement == loadPoint);
                         reaction.Superimpose(load, factor);
                     }
                 }
@@ -343,7 +343,7 @@ namespace IXRARIX.ConcreteBending
 
             public IEnumerator<LoadSet> GetEnumerator()
             {
-                return (IEnumerator<LoadSet>)mLoadSets.Values.GetEnumerator();
+                return mLoadSets.Values.GetEnumerator();
             }
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -418,7 +418,7 @@ namespace IXRARIX.ConcreteBending
 
             public IEnumerator<LoadPointReaction> GetEnumerator()
             {
-                return (IEnumerator<LoadPointReaction>)mLoads.Values.GetEnumerator();
+                return mLoads.Values.GetEnumerator();
             }
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()

@@ -109,7 +109,7 @@ namespace IXRARIX.ConcreteBending.Controls
                     // If headings are duplicated, the first match wins. Re-selecting the shown
                     // inspector is ignored to avoid a redundant refresh.
                     var inspector = mParent.mCachedInspectors.FirstOrDefault(ins => ins.Heading == value);
-                    if (inspector != null && (object)inspector != mParent.mCurrentInspector)
+                    if (inspector != null && inspector != mParent.mCurrentInspector)
                     {
                         mParent.mCurrentInspector = inspector;
                     }

@@ -137,7 +137,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 			// nDivisions segments; every later loop and SetTexture depend on that count.
 			for (int i = 0; i <= nDivisions; i++)
 			{
-				double ratio = (double)i / (double)nDivisions;
+				double ratio = i / (double)nDivisions;
 
 				var p = mMember.OffsetPointAtRatio(ratio);
 

@@ -90,7 +90,7 @@ namespace IXRARIX.ConcreteBending.Graphics
                                     ResultCase resultCase = CB.Controller.IsProjectOpen ? CB.Controller.Project.FindCase(result) : null;
                                     // Compared as objects so the check is on the same case
                                     // instance, not on any equality the case type defines.
-                                    return resultCase != null && (object)resultCase == (object)ResultFilter.Filter.VisibleResultCase;
+                                    return resultCase != null && resultCase == ResultFilter.Filter.VisibleResultCase;
                                 }
                                 // Result-view objects that are not results themselves always show
                                 // in the results view.
@@ -138,7 +138,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             // When arrows would be closer than one arrow length, the count follows the load
             // length, rounded. For example, length 10 and arrow length 4 give (int)(2.5 + 0.5) =
             // 3.
-            if (loadLength / (double)loadArrowsPerLoad < loadArrowLength)
+            if (loadLength / loadArrowsPerLoad < loadArrowLength)
             {
                 loadArrowsPerLoad = (int)(loadLength / loadArrowLength + 0.5);
             }

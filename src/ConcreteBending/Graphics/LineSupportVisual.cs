@@ -27,7 +27,7 @@ namespace IXRARIX.ConcreteBending.Graphics
     static LineSupportVisual()
     {
       // Built from default static values until UpdateStaticObjects first runs.
-      memberPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData((double)memberSize, Brushes.DimGray, new SolidColorBrush(memberColor), 0.8);
+      memberPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData(memberSize, Brushes.DimGray, new SolidColorBrush(memberColor), 0.8);
       BaseGraphics.PreferencesChangedEvent += new EventHandler(OnPreferencesChange);
     }
     private static void OnPreferencesChange(object sender, EventArgs args)
@@ -38,7 +38,7 @@ namespace IXRARIX.ConcreteBending.Graphics
     {
       memberSize = GraphicSizes.MemberThickness;
       memberColor = ColorUtility.ToMediaColor(ProgramColors.LineSupport.ColorValue);
-      memberPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData((double)memberSize, Brushes.DimGray, new SolidColorBrush(memberColor), 0.8);
+      memberPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData(memberSize, Brushes.DimGray, new SolidColorBrush(memberColor), 0.8);
 
       MemberLine = Line(new Point3D(0, 0, 0), new Point3D(0, 0, 1), memberSize, 4);
       MemberLine.Positions.Freeze();

@@ -30,7 +30,7 @@ namespace IXRARIX.ConcreteBending.Graphics
     {
       // Runs before UpdateStaticObjects has set loadPointSize and loadPointColor, so these first
       // preferences use the default zero size and default colour until the first update.
-      loadPointPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData((double)loadPointSize, Brushes.DimGray, new SolidColorBrush(loadPointColor), 0.8);
+      loadPointPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData(loadPointSize, Brushes.DimGray, new SolidColorBrush(loadPointColor), 0.8);
       // Static subscription that is never removed; every preference change rebuilds the shared
       // mesh for all load points.
       BaseGraphics.PreferencesChangedEvent += new EventHandler(OnPreferencesChange);
@@ -46,7 +46,7 @@ namespace IXRARIX.ConcreteBending.Graphics
       loadPointSize = GraphicSizes.MemberThickness * 3;
       loadPointColor = ColorUtility.ToMediaColor(ProgramColors.LoadPointColorPreference.ColorValue);
 
-      loadPointPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData((double)loadPointSize, Brushes.DimGray, new SolidColorBrush(loadPointColor), 0.8);
+      loadPointPreferences = new IXRARIX.UI.Graphics.BaseVisual3D.PreferenceData(loadPointSize, Brushes.DimGray, new SolidColorBrush(loadPointColor), 0.8);
 
       // Unit-length mesh along Z from the origin; lineViewTransform scales and places it, so one
       // frozen mesh serves every load point.

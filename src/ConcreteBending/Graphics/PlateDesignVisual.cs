@@ -92,7 +92,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             PlateDesignVisual.plateSize = GraphicSizes.PlateThickness;
             PlateDesignVisual.plateColor = ColorUtility.ToMediaColor(ProgramColors.MeshedPlateColorPreference.ColorValue);
-            PlateDesignVisual.platePreferences = new BaseVisual3D.PreferenceData((double)PlateDesignVisual.plateSize, new System.Windows.Media.SolidColorBrush(plateColor), new System.Windows.Media.SolidColorBrush(plateColor), 1.0);
+            PlateDesignVisual.platePreferences = new BaseVisual3D.PreferenceData(plateSize, new System.Windows.Media.SolidColorBrush(plateColor), new System.Windows.Media.SolidColorBrush(plateColor), 1.0);
             PlateDesignVisual.lineMaterial = new DiffuseMaterial(System.Windows.Media.Brushes.Black);
             lineMaterial.Freeze();
             PlateDesignVisual.hazyLineMaterial = new DiffuseMaterial(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black) { Opacity = 0.25 });
@@ -482,7 +482,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             p1
           }, new List<List<Point>>(), true, height, true, 0.0);
                     GeometryModel3D geometryModel3D = new GeometryModel3D();
-                    geometryModel3D.Geometry = (Geometry3D)mesh;
+                    geometryModel3D.Geometry = mesh;
                     // Only the last polygon stays referenced in lineViewLines, but every polygon
                     // is added to the group and gets its own texture list.
                     this.lineViewLines = geometryModel3D;

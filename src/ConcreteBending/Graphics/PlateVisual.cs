@@ -74,7 +74,7 @@ namespace IXRARIX.ConcreteBending.Graphics
 
             // Both brushes start with the preference colour; the plate's own material colour
             // replaces them in Preferences.
-            platePreferences = new PreferenceData((Double) plateSize,
+            platePreferences = new PreferenceData(plateSize,
                                                   new SolidColorBrush(plateColor)
                                                 , new SolidColorBrush(plateColor),
                                                   0.8);
@@ -256,7 +256,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         {
             // A plate counts as a triangle when there is no fourth node or the fourth node is the
             // same object as the first.
-            bool b3Sided = (n4 == null || (object) n4 == (object) n1);
+            bool b3Sided = (n4 == null || n4 == n1);
 
             // Rebuilt only when the panel is missing, for example after SetTransformation or
             // Update has cleared the group.

@@ -53,7 +53,7 @@ namespace IXRARIX.ConcreteBending.Graphics
             pointSupportSize = GraphicSizes.MemberThickness * 3;
             pointSupportColor = ColorUtility.ToMediaColor(ProgramColors.PointSupportColorPreference.ColorValue);
 
-            pointSupportPreferences = new PreferenceData((double)PointSupportVisual.pointSupportSize, Brushes.DimGray, new SolidColorBrush(pointSupportColor), 0.8);
+            pointSupportPreferences = new PreferenceData(pointSupportSize, Brushes.DimGray, new SolidColorBrush(pointSupportColor), 0.8);
             PointSupportLine = Line(new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 0.0), new System.Windows.Media.Media3D.Point3D(0.0, 0.0, 1.0), pointSupportSize, 16, true, false);
             // The mesh is frozen so all point support visuals can share one instance; once frozen
             // it cannot be edited, so a change means building a new mesh here.
@@ -69,7 +69,7 @@ namespace IXRARIX.ConcreteBending.Graphics
         /// </summary>
         static PointSupportVisual()
         {
-            pointSupportPreferences = new PreferenceData((double)PointSupportVisual.pointSupportSize, Brushes.DimGray, new SolidColorBrush(pointSupportColor), 0.8);
+            pointSupportPreferences = new PreferenceData(pointSupportSize, Brushes.DimGray, new SolidColorBrush(pointSupportColor), 0.8);
 
             BaseGraphics.PreferencesChangedEvent += PointSupportVisual.OnPreferencesChange;
         }

@@ -1077,7 +1077,7 @@ namespace IXRARIX.ConcreteBending.Management
 			return ModifyBoundary(boundary, s =>
 			{
 				mod(s);
-				return (String) null;
+				return null;
 			});
 		}
 

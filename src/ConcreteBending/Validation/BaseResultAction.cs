@@ -20,7 +20,7 @@ namespace IXRARIX.ConcreteBending.Validation
         #region Helper Methods
 
         protected bool? CheckTrueFalseInput(string checkString, string trueString, string falseString)
-        { return (checkString?.ToLower() == trueString.ToLower()) ? true : (checkString?.ToLower() == falseString.ToLower()) ? false : (bool?)null; }
+        { return (checkString?.ToLower() == trueString.ToLower()) ? true : (checkString?.ToLower() == falseString.ToLower()) ? false : null; }
 
         protected string CheckUnityTokenForError(string token)
         {
@@ -81,7 +81,7 @@ namespace IXRARIX.ConcreteBending.Validation
                 return null;
             }
             // Null when no check result exists or no detail value has that name.
-            return (checkResult == null) ? (double?)null : checkResult.Unity.TryGetDetailValue(sIV);
+            return (checkResult == null) ? null : checkResult.Unity.TryGetDetailValue(sIV);
         }
 
         protected virtual double? GetIntermediateValue(IXRARIX.Design.Plates.Results.CheckResult checkResult, string sIV)
@@ -90,7 +90,7 @@ namespace IXRARIX.ConcreteBending.Validation
             {
                 return null;
             }
-            return (checkResult == null) ? (double?)null : checkResult.Unity.TryGetDetailValue(sIV);
+            return (checkResult == null) ? null : checkResult.Unity.TryGetDetailValue(sIV);
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace IXRARIX.ConcreteBending.Validation
 
             // The cast lets both summary types fit the single ResultSummary return type; the
             // caller casts back.
-            return wantForceResult ? new MemberForceSummary(new IMemberResult[] { mr }, r => mr.Name) : (ResultSummary)new MemberDisplacementSummary(new IMemberResult[] { mr }, r => mr.Name);
+            return wantForceResult ? new MemberForceSummary(new IMemberResult[] { mr }, r => mr.Name) : new MemberDisplacementSummary(new IMemberResult[] { mr }, r => mr.Name);
         }
 
         /// <summary>

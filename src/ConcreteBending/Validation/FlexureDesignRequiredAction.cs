@@ -95,7 +95,7 @@ namespace IXRARIX.ConcreteBending.Validation
             // Every required-area result from every design plate for the chosen face and direction
             // feeds the extreme.
             var areasOfSteel = GetFlexureResults(wantTop, wantX).Select(pair => pair.Item2);
-            return areasOfSteel.Map(a => (double?)Extreme(a, wantMax));
+            return areasOfSteel.Map(a => Extreme(a, wantMax));
         }
 
         private static double? GetAsRequired(IPoint3D point, bool wantTop, bool wantX)
@@ -103,7 +103,7 @@ namespace IXRARIX.ConcreteBending.Validation
             // PointTolerance decides which results count as being at the point; a tighter
             // tolerance can leave none and give null.
             var areasOfSteel = GetFlexureResults(wantTop, wantX).Where(check => check.Item1.IsClose(point, PointTolerance)).Select(check => check.Item2);
-            return areasOfSteel.Map(a => (double?)Extreme(a, true));
+            return areasOfSteel.Map(a => Extreme(a, true));
         }
 
         private static IEnumerable<Tuple<IPoint3D, double>> GetFlexureResults(bool wantTop, bool wantX)

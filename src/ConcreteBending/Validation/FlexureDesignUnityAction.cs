@@ -97,12 +97,12 @@ namespace IXRARIX.ConcreteBending.Validation
             var plate = GetPlateFromPoint(point);
             // Within the plate found at the point, the largest unity among its checks for that
             // face and direction is taken.
-            return plate.Map(p => p == null ? null : p.Check.FlexureByLocation(wantTop, wantX).Where(c => c != null).Select(c => c.Unity).Map(u => (double?)Extreme(u, true)));
+            return plate.Map(p => p == null ? null : p.Check.FlexureByLocation(wantTop, wantX).Where(c => c != null).Select(c => c.Unity).Map(u => Extreme(u, true)));
         }
 
         private static double? GetUnity(bool wantMax, bool wantTop, bool wantX)
         {
-            return GetFlexureChecks(wantTop, wantX).Select(c => c.Unity).Map(u => (double?)Extreme(u, wantMax));
+            return GetFlexureChecks(wantTop, wantX).Select(c => c.Unity).Map(u => Extreme(u, wantMax));
         }
 
         private static IEnumerable<PlateFlexureCheck> GetFlexureChecks(bool wantTop, bool wantX)

@@ -391,7 +391,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
                     UpdateTemplate();
                     // A null ratio in the copy means line supports are excluded; turning the
                     // option on seeds a ratio of 4.
-                    mTemplate.LineGroupAspectRatio = value ? (double?)4 : (double?)null;
+                    mTemplate.LineGroupAspectRatio = value ? 4 : null;
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace IXRARIX.ConcreteBending.Data.Design
                     UpdateTemplate();
                     // A null MaxSubGroup means subgroups are not checked; turning the option on
                     // seeds a size of 4.
-                    mTemplate.MaxSubGroup = value ? (int?)4 : (int?)null;
+                    mTemplate.MaxSubGroup = value ? 4 : null;
                 }
             }
         }

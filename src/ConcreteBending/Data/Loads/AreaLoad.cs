@@ -903,7 +903,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
         {
             // The version tag is written both before and after the fields, so Read can detect a
             // short or misaligned record.
-            stream.Write((int)20170920);
+            stream.Write(20170920);
 
             base.Write(stream);
             // Enums are stored as short; Read casts them back, so reordering enum members changes
@@ -922,7 +922,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
             stream.Write(mMx);
             stream.Write(mMy);
 
-            stream.Write((int)20170920);
+            stream.Write(20170920);
         }
 
         public override void Read(BinaryReader stream, IReadReference project)

@@ -58,7 +58,7 @@ namespace IXRARIX.ConcreteBending.Data.Loads
             // new one is attached.
             set { CheckID(); Subscribe(value); }
         }
-        public override BaseData DataElement { get { return Element as BaseData; } }
+        public override BaseData DataElement { get { return Element; } }
         public override void PrivateProjectAssignment(IBaseData idata)
         {
             Load<T> toCopy = idata as Load<T>;

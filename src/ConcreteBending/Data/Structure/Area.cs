@@ -508,7 +508,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
     {
       // The area's own element size is used only when the mesh settings override it; otherwise the
       // global size applies.
-      return new MeshArea(ID, Name, OutsideBoundary, (IMeshMaterial)null, 1)
+      return new MeshArea(ID, Name, OutsideBoundary, null, 1)
       {
         MeshElementMaximumArea = mMesh.OverrideSize ? mMesh.MaxElementArea : globalElementArea
       };

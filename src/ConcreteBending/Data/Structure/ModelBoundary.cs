@@ -114,7 +114,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
                     // Target element area with a 1.5 allowance. Example: gross area 30 over 100
                     // elements gives 0.3 * 1.5 = 0.45.
                     foreach (var m in meshAreas)
-                        m.MeshElementMaximumArea = (grossArea / (double)meshElementCount) * 1.5;
+                        m.MeshElementMaximumArea = (grossArea / meshElementCount) * 1.5;
 
                     // Only the first mesh area is forced to counter-clockwise order; the others
                     // are left as the binder produced them.

@@ -327,7 +327,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
         public override void Write(BinaryWriter stream)
         {
             // 20211012: First write
-            stream.Write((int)2021_10_12);
+            stream.Write(2021_10_12);
             // The layout is marker, base data, location, shape as an int, four doubles, a nullable
             // refinement, then the same marker again. Read expects this order.
             base.Write(stream);
@@ -340,7 +340,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 
             ReadFile.WriteNull(mRefineMesh, () => mRefineMesh?.Write(stream), stream);
 
-            stream.Write((int)2021_10_12);
+            stream.Write(2021_10_12);
         }
 
         /// <summary>

@@ -796,7 +796,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
 					}
 					else if (s is PlateResultVisual)
 					{
-						var p = (((Data.Results.PlateResult)s.DataObject).ModelObject as Data.Structure.Plate);
+						var p = ((Data.Results.PlateResult)s.DataObject).ModelObject;
 						SnapToPlateNode(p);
 					}
 					else if (s is PlateVisual)

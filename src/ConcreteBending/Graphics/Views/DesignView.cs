@@ -198,7 +198,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             {
                 if (mHitTestResult[0].Type == HitType.Shape)
                 {
-                    CBBaseVisual3D hittedShape = mHitTestResult[0].Shape as CBBaseVisual3D;
+                    CBBaseVisual3D hittedShape = mHitTestResult[0].Shape;
                     if (hittedShape != null)
                     {
                         Controller.ChangeSelection(hittedShape.DataObject);

@@ -261,7 +261,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
             CBBaseVisual3D hittedShape = null;
             if (mHitTestResult.Count > 0 && mHitTestResult[0].Type == HitType.Shape)
             {
-                hittedShape = mHitTestResult[0].Shape as CBBaseVisual3D;
+                hittedShape = mHitTestResult[0].Shape;
                 // Only result objects can be selected in this view; hits on other shape types are
                 // ignored.
                 if (hittedShape != null && hittedShape.ObjectType == BaseVisual3D.VisualObjectType.RESULT_OBJECT)

@@ -121,7 +121,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Views
         {
             // The name must match the CustomizeDialog property name exactly.
             if (propertyName == "CustomizeDialog" && mView != null)
-                ((PlotBase)mView).DoCustomizeDialog();
+                mView.DoCustomizeDialog();
         }
 
         /// <summary>

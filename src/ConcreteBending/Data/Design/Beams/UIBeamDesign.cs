@@ -108,7 +108,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Beams
             // Zero (within DoubleUtility tolerance) is stored as null, meaning no steel shear
             // reinforcement in this region. For example, entering 0 stores null, and the getter
             // reads it back as 0. Any other value is stored as entered.
-            var newSpacing = IXRARIX.Core.Utility.DoubleUtility.IsZero(value) ? (double?)null : (double?)value;
+            var newSpacing = IXRARIX.Core.Utility.DoubleUtility.IsZero(value) ? null : (double?)value;
             builder.Stirrups = Template.ConcreteBeamParams.Stirrups.WithSpacing(region, newSpacing);
 
             return builder.ToImmutable();

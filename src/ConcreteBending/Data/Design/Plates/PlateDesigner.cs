@@ -76,7 +76,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
             // not thrown.
             if (slabResult?.Reinforcement != null)
             {
-                var finalSlabCheck = (ConcretePlateCheck)CheckFinalConfiguration(thisPlate, demands, slabResult.Reinforcement);
+                var finalSlabCheck = CheckFinalConfiguration(thisPlate, demands, slabResult.Reinforcement);
                 return BuildPlateDesign(finalSlabCheck, thisPlate, demands, slabResult.Reinforcement);
             }
             return HandleFailedDesign(thisPlate, demands, slabResult);
@@ -216,7 +216,7 @@ namespace IXRARIX.ConcreteBending.Data.Design.Plates
             // check results.
             var fromInput = ReinfParams(plate)?.Approach == DesignApproach.Specify;
             var slabReinf = result?.Closest() ?? GetSlabParameters(plate).Reinforcement;
-            var finalSlabCheck = (ConcretePlateCheck)CheckFinalConfiguration(plate, demands, slabReinf);
+            var finalSlabCheck = CheckFinalConfiguration(plate, demands, slabReinf);
             var req = result?.RepeatedError();
             var details = result?.PrintLog(fromInput);
             return BuildPlateDesign(finalSlabCheck, plate, demands, slabReinf)

@@ -2211,7 +2211,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                 //don't do it if one is on top of it
                 if (found == null)
                 {
-                    AddPointSupport((IPoint3D)newPoint1, change, pointSupport);
+                    AddPointSupport(newPoint1, change, pointSupport);
 
                     if (change.ErrorMsg == null)
                     {
@@ -2243,7 +2243,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
                 //don't do it if one is on top of it
                 if (found == null)
                 {
-                    AddLoadPoint((IPoint3D)newPoint1, change, loadPoint);
+                    AddLoadPoint(newPoint1, change, loadPoint);
 
                     if (change.ErrorMsg == null)
                     {
@@ -2469,7 +2469,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             if (!DoubleUtility.IsZero(copy.MirrorPattern.Plane.DistanceTo(cPointSupport)))
             {
                 Point3D newPoint = copy.MirrorPattern.Plane.Mirror(cPointSupport);
-                AddPointSupport((IPoint3D)newPoint, change, point);
+                AddPointSupport(newPoint, change, point);
 
                 if (change.ErrorMsg == null)
                 {
@@ -2489,7 +2489,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure.Model
             if (!DoubleUtility.IsZero(copy.MirrorPattern.Plane.DistanceTo(cLoadPoint)))
             {
                 Point3D newPoint = copy.MirrorPattern.Plane.Mirror(cLoadPoint);
-                AddLoadPoint((IPoint3D)newPoint, change, point);
+                AddLoadPoint(newPoint, change, point);
 
                 if (change.ErrorMsg == null)
                 {

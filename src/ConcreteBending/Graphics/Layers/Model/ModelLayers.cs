@@ -335,7 +335,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 			var loadlayer = (ServiceCaseLayer)mAllChildLayers.FirstOrDefault(lay => lay is ServiceCaseLayer && ((ServiceCaseLayer)lay).LoadCaseID == p.Parent.ID);
 			if (loadlayer != null)
 			{
-				return ((ServiceCaseLayer)loadlayer).GetLoadLayer(p);
+				return loadlayer.GetLoadLayer(p);
 			}
 			loadlayer = mServiceCaseLayers.FirstOrDefault(lay => lay.LoadCaseID == p.Parent.ID);
 			if (loadlayer == null)
@@ -344,7 +344,7 @@ namespace IXRARIX.ConcreteBending.Graphics.Layers.Model
 				mServiceCaseLayers.Add(loadlayer);
 			}
 			AddChildLayer(loadlayer);
-			return ((ServiceCaseLayer)loadlayer).GetLoadLayer(p);
+			return loadlayer.GetLoadLayer(p);
 		}
 
 
