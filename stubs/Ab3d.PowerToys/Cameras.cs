@@ -173,7 +173,7 @@ namespace Ab3d.Cameras
 			var m = CameraUtils.RotationMatrix(mHeading, mAttitude, mBank);
 			bool ortho = mCameraType == CameraTypes.OrthographicCamera;
 			if (CurrentCamera == null || (CurrentCamera is OrthographicCamera) != ortho)
-				CurrentCamera = ortho ? (ProjectionCamera)new OrthographicCamera() : new PerspectiveCamera();
+				CurrentCamera = ortho ? new OrthographicCamera() : new PerspectiveCamera();
 			CurrentCamera.LookDirection = m.Transform(new Vector3D(0, 0, -1));
 			CurrentCamera.UpDirection = m.Transform(new Vector3D(0, 1, 0));
 			CurrentCamera.Position = GetCameraPosition();
