@@ -352,7 +352,7 @@ namespace IXRARIX.VisualAnalysis.Data
 			mClipBoard.Clear();
 			// Fails on an unexpected tag or a version newer than the current one, and returns the
 			// stored version that gates the optional sections below.
-			int version = ReadFile.CheckVersion(stream, "VAProject", 20220121);
+			int version = ReadFile.CheckVersion(stream, "VAProject", CurrentVersion);
 
 			mNextID = stream.ReadInt32();
 

@@ -344,7 +344,7 @@ namespace IXRARIX.Design.Members.Concrete
 
             // A trailing integer after the fields is read back by DoubleCheckVersion at the end of
             // the reading constructor.
-            stream.Write(20180606);
+            stream.Write(WRITE_VER);
         }
 
         public ConcreteBeamParameterBuilder(BinaryReader stream)

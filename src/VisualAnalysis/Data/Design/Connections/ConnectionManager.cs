@@ -54,13 +54,13 @@ namespace IXRARIX.VisualAnalysis.Data.Design.Connections
 		internal void Write(BinaryWriter stream)
 		{
             // The same marker is written before and after the body so Read can confirm the whole
-            // block was consumed; it must stay equal to CurrentVersion.
-            stream.Write(20170321);
+            // block was consumed.
+            stream.Write(CurrentVersion);
 
 			mConnections.Write(stream);
             mGroups.Write(stream);
 
-            stream.Write(20170321);
+            stream.Write(CurrentVersion);
 		}
 
         const int CurrentVersion = 20170321;
