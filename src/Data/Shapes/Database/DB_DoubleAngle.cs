@@ -25,8 +25,7 @@ namespace IXRARIX.Data.Shapes.Database
         private static readonly Lazy<DB_DoubleAngle> mDefault = new(() => new DB_DoubleAngleBuilder().ToDoubleAngle().Item);
 
         /// <summary>
-        /// Backing fields for the centroid and shear center along Y. The constructor shown never
-        /// assigns them, so they keep their default values: 0 and null.
+        /// Backing fields for the centroid and shear center along Y.
         /// </summary>
         private readonly double mCentroidY;
         private readonly double? mShearCenterY;
@@ -219,6 +218,8 @@ namespace IXRARIX.Data.Shapes.Database
         {
             // Both fillet radii are taken as zero.
             this.mParametricShape = new Parametric.RolledDoubleAngleShape(depth, width, thickness, 0, 0, spacing);
+            this.mCentroidY = mParametricShape.CentroidY;
+            this.mShearCenterY = -mCentroidY + thickness / 2;
 
             //Validate The Shape - Throw if Invalid
             string validationMessage = this.IsValid();
