@@ -19,5 +19,30 @@ namespace ConcreteBending.Tests.Data
 			Assert.Equal(centroidY, shape.CentroidY);
 			Assert.Equal(-centroidY + 0.25, shape.ShearCenterY);
 		}
+
+		[Fact]
+		public void TextExportWritesNullSectionPropertiesAsZero()
+		{
+			Databases.InitializeUnits();
+
+			var doubleAngle = new DB_DoubleAngleBuilder();
+			Assert.Null(doubleAngle.CalculateProperties());
+			Assert.EndsWith("\t0.0000\t0.0000\t0.0000", doubleAngle.StringFromBuilder());
+
+			// J read back as null from a binary stream.
+			var written = new DB_AnalysisBlobBuilder { J = null };
+			var stream = new MemoryStream();
+			written.Write(new BinaryWriter(stream));
+			stream.Position = 0;
+			var blob = new DB_AnalysisBlobBuilder();
+			blob.Read(new BinaryReader(stream));
+			Assert.Null(blob.J);
+			Assert.Contains("\t0.0000\t", blob.StringFromBuilder());
+
+			Assert.Contains("\t0.0000", new DB_RectangleBuilder { J = null }.StringFromBuilder());
+			Assert.Contains("\t0.0000", new DB_GlulamBuilder { J = null, Cw = null }.StringFromBuilder());
+			Assert.Contains("\t0.0000", new DB_SawnLumberBuilder { J = null, Cw = null }.StringFromBuilder());
+			Assert.Contains("\t0.0000", new DB_SCLBuilder { J = null, Cw = null }.StringFromBuilder());
+		}
 	}
 }

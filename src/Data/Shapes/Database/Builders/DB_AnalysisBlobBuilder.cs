@@ -171,7 +171,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
                            + Report(Area, ETUnit.AREA_SMALL_UNIT)
                            + Report(I1, ETUnit.INERTIA_UNIT)
                            + Report(I2, ETUnit.INERTIA_UNIT)
-                           + Report(J.Value, ETUnit.INERTIA_UNIT)
+                           + Report(J ?? 0, ETUnit.INERTIA_UNIT)
                            + Report(S1Plus, ETUnit.SECTION_MODULUS_UNIT)
                            + Report(S1Minus, ETUnit.SECTION_MODULUS_UNIT)
                            + Report(S2Plus, ETUnit.SECTION_MODULUS_UNIT)

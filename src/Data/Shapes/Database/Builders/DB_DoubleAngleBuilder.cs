@@ -373,13 +373,12 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 
         public override string StringFromBuilder()
         {
-            // Ro, J and Cw must hold values here. Each cast of a nullable double throws
-            // InvalidOperationException when it is null, and CalculateProperties leaves all three
-            // null. The field order matches TextHeader and the unit list in BuildFromText, so the
+            // Ro, J and Cw are written as 0 when null, as CalculateProperties leaves all three.
+            // The field order matches TextHeader and the unit list in BuildFromText, so the
             // text this writes can be parsed back in.
             return Name + Report(Depth, ETUnit.LENGTH_SMALL_UNIT) + Report(Width, ETUnit.LENGTH_SMALL_UNIT) + Report(Thickness, ETUnit.LENGTH_SMALL_UNIT) +
                 Report(CenterFillet, ETUnit.LENGTH_SMALL_UNIT) + Report(EdgeFillet, ETUnit.LENGTH_SMALL_UNIT) + Report(Spacing, ETUnit.LENGTH_SMALL_UNIT) +
-                Report((double)Ro, ETUnit.LENGTH_SMALL_UNIT) + Report((double)J, ETUnit.INERTIA_UNIT) + Report((double)Cw, ETUnit.WARPING_CONSTANT_UNIT);
+                Report(Ro ?? 0, ETUnit.LENGTH_SMALL_UNIT) + Report(J ?? 0, ETUnit.INERTIA_UNIT) + Report(Cw ?? 0, ETUnit.WARPING_CONSTANT_UNIT);
         }
 
         public static string TextHeader()

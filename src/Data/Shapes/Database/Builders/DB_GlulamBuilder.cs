@@ -69,10 +69,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             return new DB_GlulamBuilder(name, true, database, category, "16F-1.3E", parameters[1], parameters[0], parameters[2], parameters[3], laminations).ToGlulam();
         });
 
-        /// <summary>
-        /// J and Cw are read with .Value and will throw if either is null.
-        /// </summary>
-        public override string StringFromBuilder() => Name + '\t' + Laminations.ToString() + Report(Depth, ETUnit.LENGTH_SMALL_UNIT) + Report(Width, ETUnit.LENGTH_SMALL_UNIT) + Report(J.Value, ETUnit.INERTIA_UNIT) + Report(Cw.Value, ETUnit.WARPING_CONSTANT_UNIT);
+        public override string StringFromBuilder() => Name + '\t' + Laminations.ToString() + Report(Depth, ETUnit.LENGTH_SMALL_UNIT) + Report(Width, ETUnit.LENGTH_SMALL_UNIT) + Report(J ?? 0, ETUnit.INERTIA_UNIT) + Report(Cw ?? 0, ETUnit.WARPING_CONSTANT_UNIT);
 
         public static string TextHeader() => BuildTextHeader("Name", "Laminations", "Depth", "Width", "J", "Cw");
 

@@ -163,7 +163,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 			string str = this.Name;
 			str += this.Report(this.Width, ETUnit.LENGTH_SMALL_UNIT);
 			str += this.Report(this.Depth, ETUnit.LENGTH_SMALL_UNIT);
-			str += this.Report(this.J.Value, ETUnit.INERTIA_UNIT);
+			str += this.Report(this.J ?? 0.0, ETUnit.INERTIA_UNIT);
             str += this.Report(this.Cw ?? 0.0, ETUnit.WARPING_CONSTANT_UNIT);
 			return str;
 		}

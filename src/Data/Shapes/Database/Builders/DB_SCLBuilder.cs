@@ -72,10 +72,8 @@ namespace IXRARIX.Data.Shapes.Database.Builders
             output += this.Report(this.Width, ETUnit.LENGTH_SMALL_UNIT);
             output += this.Report(this.Depth, ETUnit.LENGTH_SMALL_UNIT);
             output += this.Report(this.Cv, ETUnit.UNITLESS_UNIT);
-            // Uses .Value, so a builder whose J or Cw is null throws here instead of writing an
-            // empty column.
-            output += this.Report(this.J.Value, ETUnit.INERTIA_UNIT);
-            output += this.Report(this.Cw.Value, ETUnit.WARPING_CONSTANT_UNIT);
+            output += this.Report(this.J ?? 0, ETUnit.INERTIA_UNIT);
+            output += this.Report(this.Cw ?? 0, ETUnit.WARPING_CONSTANT_UNIT);
             
             return output;
         }

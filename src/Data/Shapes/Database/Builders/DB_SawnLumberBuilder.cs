@@ -84,7 +84,7 @@ namespace IXRARIX.Data.Shapes.Database.Builders
 				});
 		}
 
-		public override string StringFromBuilder() { return Name + Report(Width, ETUnit.LENGTH_SMALL_UNIT) + Report(Depth, ETUnit.LENGTH_SMALL_UNIT) + Report(NominalWidth, ETUnit.LENGTH_SMALL_UNIT) + Report(NominalDepth, ETUnit.LENGTH_SMALL_UNIT) + Report(J.Value, ETUnit.INERTIA_UNIT) + Report(Cw.Value, ETUnit.WARPING_CONSTANT_UNIT); }
+		public override string StringFromBuilder() { return Name + Report(Width, ETUnit.LENGTH_SMALL_UNIT) + Report(Depth, ETUnit.LENGTH_SMALL_UNIT) + Report(NominalWidth, ETUnit.LENGTH_SMALL_UNIT) + Report(NominalDepth, ETUnit.LENGTH_SMALL_UNIT) + Report(J ?? 0, ETUnit.INERTIA_UNIT) + Report(Cw ?? 0, ETUnit.WARPING_CONSTANT_UNIT); }
 		public static string TextHeader() { return BuildTextHeader(new string[] { "Name", "Width", "Depth", "Nominal Width", "Nominal Depth", "J", "Cw" }); }
 
 		public override void Write(BinaryWriter stream)
