@@ -727,7 +727,7 @@ namespace IXRARIX.Design.Members.Concrete
             double factor = shape.IsRectangleShape ? 0.3 : 0.25;
             double m1OverM2 = m2.IsZero() ? 1E30 : Math.Abs(m1 / m2);
             double slenderness = isSideSway ? 22 : Math.Min(34 - 12 * m1OverM2, 40);
-            return kl / (factor * slenderness) > rad;
+            return slenderness <= 0 || kl / (factor * slenderness) > rad;
         }
 
         public CheckUnity CheckColumnMaxMinSteel(ConcreteColumnShape shape, SpliceType spliceType)
