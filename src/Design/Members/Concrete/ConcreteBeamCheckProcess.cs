@@ -261,14 +261,12 @@ namespace IXRARIX.Design.Members.Concrete
         // ReSharper disable once ReturnTypeCanBeEnumerable.Local
         private IEnumerable<CheckPoint> BendingPoints(bool positive)
         {
-            // With CheckAll, every check point that has demand is returned and the sign is not
-            // filtered. Both Sides() passes then see the same points, so each point is checked
-            // twice.
+            // With CheckAll, every check point that has demand of the asked-for sign is returned.
             if (CheckAll)
             {
                 return DemandSearch.CheckPoints(DesiredResults, XStart, XEnd)
                     .Select(p => new Demand(GeometricMx(p), p))
-                    .Where(HasDemand)
+                    .Where(mu => HasDemand(mu) && (positive ? mu.Value > 0 : mu.Value < 0))
                     .Select(mu => mu.Point);
             }
 
