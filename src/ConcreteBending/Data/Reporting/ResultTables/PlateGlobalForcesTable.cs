@@ -75,13 +75,10 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ResultTables
 
     private void GenerateRows(Plate plate, string rcname, PlateResult result)
     {
-      // Centroid locations are skipped, so rows come only from locations tied to a plate node. The
-      // location cell prints that node.
+      // One row per corner and one for the centroid. The location cell prints the corner's node or
+      // the centroid point.
       foreach (var location in plate.ResultLocations())
       {
-        if (location == PlanarLocation.Centroid)
-          continue;
-
         var row = AddRow(plate);
         int i = 0;
         row.AddCell(i++, plate.Name, "");
