@@ -39,5 +39,16 @@ namespace ConcreteBending.Tests.Program
 			// a row for each corner and one for the centroid, per plate and result case
 			Assert.Equal(report.ResultCases.Sum(rc => rc.PlateResults.Sum(r => r.ModelObject.NodeCount + 1)), table.GeneratedRowCount);
 		}
+
+		[Fact]
+		public void ReleasingAnAlreadyReleasedPlateCornerKeepsItReleased()
+		{
+			var plate = new Plate("P1", new[] { new Node(0, 0, "N1"), new Node(10, 0, "N2"), new Node(10, 10, "N3"), new Node(0, 10, "N4") }, 6, false, Concrete.Default);
+			Assert.True(plate.Release(0, GlobalDOF.RX, true));
+			Assert.True(plate.Release(0, GlobalDOF.RX, true));
+			Assert.True(plate.IsReleased(0, GlobalDOF.RX));
+			Assert.True(plate.Release(0, GlobalDOF.RX, false));
+			Assert.False(plate.IsReleased(0, GlobalDOF.RX));
+		}
 	}
 }

@@ -662,8 +662,8 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 		}
 
 		/// <summary>
-		/// Releases are toggled; if the result is unstable the previous array is restored and false
-		/// is returned.
+		/// The direction is released or fixed as asked; if the result is unstable the previous array
+		/// is restored and false is returned.
 		/// </summary>
 		public bool Release(int iNode, GlobalDOF dir, bool release)
 		{
@@ -673,7 +673,7 @@ namespace IXRARIX.ConcreteBending.Data.Structure
 			{
 				if (release && !IsReleased(iNode, dir))
 					mReleases[iNode] |= dir.ReleaseFromDOF();
-				else if (IsReleased(iNode, dir))
+				else if (!release && IsReleased(iNode, dir))
 					mReleases[iNode] ^= dir.ReleaseFromDOF();
 				if (!IsStable())
 				{
