@@ -50,5 +50,23 @@ namespace ConcreteBending.Tests.Program
 			Assert.True(plate.Release(0, GlobalDOF.RX, false));
 			Assert.False(plate.IsReleased(0, GlobalDOF.RX));
 		}
+
+		[Fact]
+		public void ScriptRenamesAPointSupportAndALoadPoint()
+		{
+			using var ui = new UIThread();
+			var project = ProgramSetup.NewProject(new List<Change>());
+			Assert.Null(project.AddArea(new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) }).ErrorMsg);
+			Assert.Null(project.AddPointSupport(new Point3D(0, 0)).ErrorMsg);
+			Assert.Null(project.AddLoadPoint(new Point3D(120, 0)).ErrorMsg);
+			// the project the controller holds, put there without the settings and UI of a running program
+			typeof(Controller).GetField("mVeryPrivateProjectDontUse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(CB.Controller, project);
+			var script = new CBScript(null);
+
+			Assert.Equal("Modified", script.NamePointSupport(project.PointSupports.Single().Name, "Column A"));
+			Assert.Equal("Column A", project.PointSupports.Single().Name);
+			Assert.Equal("Modified", script.NameLoadPoint(project.LoadPoints.Single().Name, "Post B"));
+			Assert.Equal("Post B", project.LoadPoints.Single().Name);
+		}
 	}
 }

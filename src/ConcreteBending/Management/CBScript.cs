@@ -1604,7 +1604,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>success or failure of the change</returns>
 		public String NamePointSupport(String currentName, String newName)
 		{
-			return ModifyPointSupport(currentName, p => p.Name = newName);
+			return ModifyPointSupport(currentName, p => { p.Name = newName; });
 		}
 
 		/// <summary>
@@ -2145,7 +2145,7 @@ namespace IXRARIX.ConcreteBending.Management
 		/// <returns>Either "Failed" or "Modified"</returns>
 		public String NameLoadPoint(String currentName, String newName)
 		{
-			return ModifyLoadPoint(currentName, p => p.Name = newName);
+			return ModifyLoadPoint(currentName, p => { p.Name = newName; });
 		}
 
 		/// <summary>
