@@ -79,13 +79,12 @@ namespace IXRARIX.ConcreteBending
             // Exited is only raised when EnableRaisingEvents is set before Start.
             process.EnableRaisingEvents = true;
             // This handler runs on a thread-pool thread. The awaiting code in Run resumes on the
-            // UI thread it started from. The process is disposed only here, after the exit code
-            // has been read.
+            // UI thread it started from. The process is disposed only once the task is done and
+            // its window handle has been read below.
             process.Exited += (x, y) =>
                 {
                     string result = (process.ExitCode == 0) ? "Base plate design is finished" : "Base plate design may not have succeeded.";
                     tcs.SetResult(result);
-                    process.Dispose();
                 };
 
             process.Start();
@@ -93,6 +92,7 @@ namespace IXRARIX.ConcreteBending
             // may be zero.
             Thread.Sleep(500);
             SetForegroundWindow(process.MainWindowHandle);
+            tcs.Task.ContinueWith(t => process.Dispose());
 
             return tcs.Task;
         }
