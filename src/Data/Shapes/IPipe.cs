@@ -50,7 +50,7 @@ namespace IXRARIX.Data.Shapes
 
         [DisplayName("D/t")]
         [Category("Cross-Section Properties")]
-        [Units(ETUnit.SECTION_MODULUS_UNIT)]
+        [Units(ETUnit.UNITLESS_UNIT)]
         [Description("Slenderness ratio, diameter / thickness")]
         double D_t { get; }
     }
