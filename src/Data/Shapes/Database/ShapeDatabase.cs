@@ -809,9 +809,7 @@ namespace IXRARIX.Data.Shapes.Database
 
             try
             {
-                // The file path is rebuilt from the name, not from the database's FileInfo. A
-                // database saved under a fallback "CustomDatabase..." name is not found here.
-                File.Delete(Path.Combine(GetDirectory(true).FullName, database.DatabaseName + ".xml"));
+                File.Delete(database.FilePath);
             }
             catch (Exception e)
             {
