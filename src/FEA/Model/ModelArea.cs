@@ -340,10 +340,10 @@ namespace IXRARIX.FEA.Model
             if ( pSide != null )
             {
                 IVector3D e3 = mArea.Boundary.Plane.Normal;
-                // The side crossed with the boundary plane normal gives the in-plane
-                // perpendicular. It points inward only if the boundary's winding matches that
-                // normal.
-                Vector3D em = pSide.Cross( e3 );
+                // The boundary plane normal crossed with the side gives the in-plane
+                // perpendicular. It points inward because the plane normal follows the boundary's
+                // winding.
+                Vector3D em = e3.Cross( pSide );
                 em.Normalize();
                 return em;
             }
