@@ -166,11 +166,11 @@ namespace IXRARIX.Core.Utility
   {
     #region Members
     /// <summary>
-    /// ShowInfo and ShowWarning keep the value ShowError had when they were initialized. Assigning
-    /// ShowError later does not change them, so each hook must be set on its own.
+    /// ShowInfo and ShowWarning pass on to whatever ShowError holds when they are called, until
+    /// the host sets them on their own.
     /// </summary>
-    public static Action<string, string> ShowInfo = ShowError;  // just alias error for info, see if we ever need to change back :)
-    public static Action<string, string> ShowWarning = ShowError;
+    public static Action<string, string> ShowInfo = (msg, caption) => ShowError(msg, caption);  // just alias error for info, see if we ever need to change back :)
+    public static Action<string, string> ShowWarning = (msg, caption) => ShowError(msg, caption);
     public static Action<string, string> ShowError = (msg, caption) => Debugging.CheckCondition(false);
     public static Func<string, string, bool> ShowErrorWithCancel = (msg, caption) => { Debugging.CheckCondition(false); return true; };
     public static Func<string, string, bool> ShowWarningWithCancel = (msg, caption) => { Debugging.CheckCondition(false); return true; };
