@@ -100,9 +100,8 @@ namespace IXRARIX.UI.Controls
 
         public void SetUnitTypeAndRange(ETUnit type, ETUnitRange range = ETUnitRange.ANY_VALUE, double min = double.MinValue, double max = double.MaxValue)
         {
-            // Limits are stored only when the type or range changes. A call with the same type and
-            // range keeps the earlier min and max.
-            if (type != mUnitType || range != mUnitRange)
+            // Type, range and limits are stored when any of them changes.
+            if (type != mUnitType || range != mUnitRange || min != mMin || max != mMax)
             {
                 mUnitType = type;
                 mUnitRange = range;
