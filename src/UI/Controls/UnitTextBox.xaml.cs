@@ -20,6 +20,7 @@ namespace IXRARIX.UI.Controls
         private double mMin;
         private double mMax;
         private bool mHasError;
+        private string mErrorMessage;
         private double mUnitValue;
 
         #endregion
@@ -82,6 +83,7 @@ namespace IXRARIX.UI.Controls
                 // Only NO_UNIT_ERROR counts as success. Any other code leaves Value unchanged
                 // and raises no TextValue change, so the typed text stays in the box.
                 HasError = Unit.LastParseError != ETUnitError.NO_UNIT_ERROR;
+                mErrorMessage = HasError ? Unit.LastParseMessage : "";
                 if (!HasError)
                 {
                     mUnitValue = result;
@@ -154,9 +156,8 @@ namespace IXRARIX.UI.Controls
         #region IDataErrorInfo Utilities
         public string Error
         {
-            // This reads Unit's last parse message, which may come from any parse made through
-            // Unit.
-            get { return Unit.LastParseMessage ?? ""; }
+            // The message of this box's own last parse, kept when it was made.
+            get { return mErrorMessage ?? ""; }
         }
         public string this[string columnName]
         {
