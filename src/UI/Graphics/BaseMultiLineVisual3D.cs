@@ -37,9 +37,10 @@ namespace IXRARIX.UI.Graphics
      {
                     LatheSection[] sections = new LatheSection[2];
    
-                    // Radius is half the thickness, so the tube is as wide as the line itself.
-                    sections[0] = new LatheSection(0, LineThickness / 2, true);
-                    sections[1] = new LatheSection(1, LineThickness / 2, true);
+                    // Radius is half the pixel thickness times PixelSize, so the tube is as wide
+                    // as the line itself.
+                    sections[0] = new LatheSection(0, LineThickness / 2 * BaseGraphics.PixelSize, true);
+                    sections[1] = new LatheSection(1, LineThickness / 2 * BaseGraphics.PixelSize, true);
 
                     // Three segments around the axis make each tube a triangular prism.
                     LatheMesh3D lathMesh = new LatheMesh3D(Positions[i], Positions[i + 1], sections,
