@@ -93,7 +93,7 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
 
                 var rowT = AddRow(null);
                 int coll = 0;
-                rowT.AddCell(coll++, " ");
+                rowT.AddCell(coll++, rsrc.FullName);
                 // Runs once per response case even when no modal case matches, so a case with no
                 // modes still gets a totals row of 0 %. That row does not set newData, so such a
                 // table alone reports no new data.
@@ -106,10 +106,11 @@ namespace IXRARIX.VisualAnalysis.Data.Reporting
                 rowT.AddCell(coll++, " ");
             }
 
-            // Sorting is set after the rows are built. The sort uses column 1, the "Mode Shape n"
-            // text, so the order is by that string, not by mode number.
+            // Sorting is set after the rows are built. The sort uses column 0, the response case,
+            // and ties go by column 1, so each case keeps its modes in mode number order with its
+            // totals row after them.
             SortOrder = ColumnSortOrder.Ascending;
-            SortColumn = 1;
+            SortColumn = 0;
 
             return newData;
         }
