@@ -862,12 +862,12 @@ namespace IXRARIX.VisualAnalysis.Data.Structure
                                             AddEmbed(area, shape, mLastEmbedType, change);
                                         }
 
-                                        // No restart is needed here because the shape is finished
-                                        // and nothing else in the list changed.
+                                        // Removing the shape changes the list, so the scan
+                                        // restarts.
                                         polygonsToAdd.Remove(shape);
                                         //That's intentional there's no need to add back the removed origial shape because it is
                                         //a subset of the existing area so we're done with it.
-                                        //no need to set existingAreaModified = true because we're done with that.
+                                        existingAreaModified = true;
                                     }
                                     break;
                                 case CompoundPolygonOverlapStatus.OverlapsExistingPolygon:
