@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ConcreteBending.Tests.Core
 {
-	public class Issue34ETests
+	public class MessageBoxLinkTests
 	{
 		[Fact]
 		public void InfoAndWarningWorkBeforeTheHostSetsThem()
