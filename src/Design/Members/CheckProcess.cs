@@ -380,7 +380,7 @@ namespace IXRARIX.Design.Members {
         /// Minimum, Maximum and Absolute keep every value; Positive and Negative keep only strictly
         /// signed values, so zero is dropped by both.
         /// </summary>
-        private bool Filter(double value, ExtremeMethod methods) {
+        protected bool Filter(double value, ExtremeMethod methods) {
             switch (methods) {
                 case ExtremeMethod.Minimum:
                 case ExtremeMethod.Maximum:

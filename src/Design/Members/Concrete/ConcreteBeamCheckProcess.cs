@@ -266,7 +266,7 @@ namespace IXRARIX.Design.Members.Concrete
             {
                 return DemandSearch.CheckPoints(DesiredResults, XStart, XEnd)
                     .Select(p => new Demand(GeometricMx(p), p))
-                    .Where(mu => HasDemand(mu) && (positive ? mu.Value > 0 : mu.Value < 0))
+                    .Where(mu => HasDemand(mu) && Filter(mu.Value, positive ? ExtremeMethod.Positive : ExtremeMethod.Negative))
                     .Select(mu => mu.Point);
             }
 
