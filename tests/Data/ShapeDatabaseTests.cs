@@ -118,7 +118,7 @@ namespace ConcreteBending.Tests.Data
 		public void RemovingACustomDatabaseDeletesTheFileItWasSavedIn()
 		{
 			Databases.LoadShapes();
-			const string name = "Issue34C Removed Database";
+			const string name = "Removed Database";
 			var folder = DataFolders.GetUserFolder("Shapes");
 			folder.Create();
 			// A file of that name is already there, so the database is saved under a fallback name.

@@ -92,13 +92,16 @@ namespace ConcreteBending.Tests.Program
 			Assert.Equal(names, supports.Select(s => s.Name));
 		}
 
+		// a 20 ft square slab
+		private static IPoint3D[] Square() => new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) };
+
 		[Fact]
 		public void SlabWithoutSupportsStopsAtStabilityWithNoSupports()
 		{
 			using var ui = new UIThread();
 			var done = new List<Change>();
 			var project = ProgramSetup.NewProject(done);
-			Assert.Null(project.AddArea(new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) }).ErrorMsg);
+			Assert.Null(project.AddArea(Square()).ErrorMsg);
 
 			ui.PumpUntil(done, ChangeType.StabilityDone);
 			var failed = project.Stability.Single(s => s.Status == CurrentStatus.FAILED);
@@ -258,7 +261,7 @@ namespace ConcreteBending.Tests.Program
 			using var ui = new UIThread();
 			var done = new List<Change>();
 			var project = ProgramSetup.NewProject(done);
-			Assert.Null(project.AddArea(new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) }).ErrorMsg);
+			Assert.Null(project.AddArea(Square()).ErrorMsg);
 			foreach (var (x, y) in new[] { (0, 0), (240, 0), (240, 240), (0, 240) })
 				Assert.Null(project.AddPointSupport(new Point3D(x, y)).ErrorMsg);
 			var live = project.LoadManager.ServiceCases.First(sc => sc.LoadSource == LoadSource.Live_Loads);
@@ -288,7 +291,7 @@ namespace ConcreteBending.Tests.Program
 		{
 			using var ui = new UIThread();
 			var project = ProgramSetup.NewProject(new List<Change>());
-			Assert.Null(project.AddArea(new IPoint3D[] { new Point3D(0, 0), new Point3D(240, 0), new Point3D(240, 240), new Point3D(0, 240) }).ErrorMsg);
+			Assert.Null(project.AddArea(Square()).ErrorMsg);
 			Assert.Null(project.AddPointSupport(new Point3D(0, 0)).ErrorMsg);
 			Assert.Null(project.AddLoadPoint(new Point3D(120, 0)).ErrorMsg);
 			// the project the controller holds, put there without the settings and UI of a running program
