@@ -18,7 +18,7 @@ using VANodeResult = IXRARIX.VisualAnalysis.Data.Results.NodeResult;
 namespace ConcreteBending.Tests.Program
 {
 	/// <summary>
-	/// VisualAnalysis's "Support Extreme Reactions" table, from the program's build output.
+	/// VisualAnalysis's support reaction tables, from the program's build output.
 	/// </summary>
 	public class VAExtremeReactionsTests
 	{
@@ -31,16 +31,40 @@ namespace ConcreteBending.Tests.Program
 			reaction.SetReaction(GlobalDOF.DZ, 5);
 			var results = new ResultCase.ResultSet(new[] { new VANodeResult("N2", nodes[1], reaction.ToImmutable(), null) },
 				new SpringResult[0], new MemberResult[0], new CableResult[0], new PlateResult[0], new AreaSideResult[0]);
+			var table = Table("NodeConnectionExtremeReactionsTable");
+
+			Assert.True(table.Generate(ReportOf(nodes, results)));
+			Assert.Single(table.GeneratedRows);
+		}
+
+		[Fact]
+		public void PlaneStructureDetailedReactionsShowTheDirectionAndOnlyInPlaneRows()
+		{
+			Databases.InitializeUnits();
+			var node = Supported(new Node(0, 0, 0, "N1"));
+			var reaction = new ImmutableNodeResult("N1", new Point3D(0, 0, 0)).ToBuilder();
+			reaction.SetReaction(GlobalDOF.DX, 3);
+			reaction.SetReaction(GlobalDOF.DZ, 5);
+			var results = new ResultCase.ResultSet(new[] { new VANodeResult("N1", node, reaction.ToImmutable(), null) },
+				new SpringResult[0], new MemberResult[0], new CableResult[0], new PlateResult[0], new AreaSideResult[0]);
+			var table = Table("NodeConnectionReactionsTable");
+			((VAReportTable)table).SetPlaneStructureIncludedColumns(true);
+
+			Assert.True(table.Generate(ReportOf(new[] { node }, results)));
+			var row = Assert.Single(table.GeneratedRows);
+			Assert.Equal("Fx", row.FindCell(table.AvailableColumns[2])?.Text);
+		}
+
+		private static ReportTable Table(string name) => (ReportTable)Activator.CreateInstance(typeof(IVATextReport).Assembly
+			.GetType("IXRARIX.VisualAnalysis.Data.Reporting." + name), true);
+
+		private static IVATextReport ReportOf(Node[] nodes, ResultCase.ResultSet results)
+		{
 			var rc = new LinearStaticResultCase(results, null, null, null,
 				new FactoredCombination("D", "", CombinationType.Strength, false, true), null);
-
 			var report = DispatchProxy.Create<IVATextReport, Report>();
 			((Report)(object)report).Answers = new Dictionary<string, object> { ["get_AllNodes"] = nodes, ["get_ResultCases"] = new ResultCase[] { rc } };
-			var table = (ReportTable)Activator.CreateInstance(typeof(IVATextReport).Assembly
-				.GetType("IXRARIX.VisualAnalysis.Data.Reporting.NodeConnectionExtremeReactionsTable"), true);
-
-			Assert.True(table.Generate(report));
-			Assert.Single(table.GeneratedRows);
+			return report;
 		}
 
 		private static Node Supported(Node node)

@@ -18,7 +18,7 @@ internal class NodeConnectionReactionsTable : VAReportTable
     /// is largest in magnitude together with the full reaction set from that case.
     /// </summary>
     public NodeConnectionReactionsTable()
-        : base("Support Detailed Reactions", TableGroup.Results, isDefault: false) {
+        : base("Support Detailed Reactions", TableGroup.Results, isPrimary: false) {
         AddTableColumn("Node");
         AddTableColumn("Result Case");
         AddTableColumn("Direction");
@@ -62,19 +62,19 @@ internal class NodeConnectionReactionsTable : VAReportTable
             if (results.Count == 0)
                 continue;
 
-            // Column indices 2 through 7 refer to the table's column list with the Direction
-            // column not counted; each direction row is written only when its column is shown.
-            if (IsColumnIncluded(2))
-                InsertRow(results, x => x.FX(), report.ResultCases, "Fx");
+            // Column indices 3 through 8 are the force columns of the table's column list; each
+            // direction row is written only when its column is shown.
             if (IsColumnIncluded(3))
-                InsertRow(results, x => x.FY(), report.ResultCases, "Fy");
+                InsertRow(results, x => x.FX(), report.ResultCases, "Fx");
             if (IsColumnIncluded(4))
-                InsertRow(results, x => x.FZ(), report.ResultCases, "Fz");
+                InsertRow(results, x => x.FY(), report.ResultCases, "Fy");
             if (IsColumnIncluded(5))
-                InsertRow(results, x => x.MX(), report.ResultCases, "Mx");
+                InsertRow(results, x => x.FZ(), report.ResultCases, "Fz");
             if (IsColumnIncluded(6))
-                InsertRow(results, x => x.MY(), report.ResultCases, "My");
+                InsertRow(results, x => x.MX(), report.ResultCases, "Mx");
             if (IsColumnIncluded(7))
+                InsertRow(results, x => x.MY(), report.ResultCases, "My");
+            if (IsColumnIncluded(8))
                 InsertRow(results, x => x.MZ(), report.ResultCases, "Mz");
         }
 
@@ -127,11 +127,12 @@ internal class NodeConnectionReactionsTable : VAReportTable
     }
 
     /// <summary>
-    /// For plane structures only the in-plane reactions FX, FY and MZ stay visible.
+    /// For plane structures only the in-plane reactions FX, FY and MZ stay visible, beside the
+    /// direction that each row shows.
     /// </summary>
     private static readonly IReadOnlyList<String> PlaneStructureColumns = new List<String>
     {
-        "Node", "Result Case", "FX", "FY", "MZ"
+        "Node", "Result Case", "Direction", "FX", "FY", "MZ"
     };
 
     public override void SetPlaneStructureIncludedColumns(Boolean isPlaneStructure)
