@@ -449,7 +449,13 @@ namespace IXRARIX.UI.Controls
                 SpreadMethod = GradientSpreadMethod.Pad
             });
             mInSetup = false;
-            UpdateGraphics();
+            // UpdateGraphics would rebuild the brush from the default ramp, so the caller's colours
+            // are announced here, under the same Width condition.
+            if (!Double.IsNaN(this.Width))
+            {
+                UpdateRangeSliderLabels();
+                OnLinearGradientBrushChanged(new LinearGradientBrushChangedEventArgs(mGradientBrush));
+            }
         }
 
         /// <summary>
