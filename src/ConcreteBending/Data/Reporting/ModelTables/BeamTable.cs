@@ -78,7 +78,7 @@ namespace IXRARIX.ConcreteBending.Data.Reporting.ModelTables
                 r.AddCell(cell++, b.AdjustedDepth(report.Project.Model.Thickness(b)));
                 r.AddCell(cell++, b.BeamOffsetType.Name());
                 r.AddCell(cell++, report.Concrete.ShortName);
-                // Self weight counts only when the beam asks for it and the project is a Building;
+                // Self weight counts only when the beam asks for it and the project has self weight;
                 // otherwise "No" is printed.
                 r.AddCell(cell++, b.NeedSelfWeight && report.Project.Criteria.ProjectType == ETProjectType.UseSelfWeight ? "Yes" : "No");
                 r.AddCell(cell++, b.Length);
