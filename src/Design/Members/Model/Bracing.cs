@@ -96,7 +96,7 @@ namespace IXRARIX.Design.Members.Model
         }
 
         /// <summary>
-        /// Top and BottomLateral braces are pooled, so a brace at either one ends a weak-axis bay.
+        /// TopLateral and BottomLateral braces are pooled, so a brace at either one ends a weak-axis bay.
         /// </summary>
         public double UnbracedLength_AnyWeak(double offset)
         {
@@ -153,7 +153,7 @@ namespace IXRARIX.Design.Members.Model
         private IEnumerable<BraceBay> MakeBays(IEnumerable<Brace> braces)
         {
             // When several pooled locations carry overrides, the smallest one applies to every
-            // bay. With overrides 8 on Top and 6 on BottomLateral, each weak bay uses 6.
+            // bay. With overrides 8 on TopLateral and 6 on BottomLateral, each weak bay uses 6.
             var lengthOverride = MinimumOverride(braces);
             return braces.DistinctBy(b => b.Offset, DoubleUtility.GetEqualComparer())
                 .OrderBy(b => b.Offset)
