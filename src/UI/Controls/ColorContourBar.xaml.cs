@@ -449,13 +449,7 @@ namespace IXRARIX.UI.Controls
                 SpreadMethod = GradientSpreadMethod.Pad
             });
             mInSetup = false;
-            // UpdateGraphics would rebuild the brush from the default ramp, so the caller's colours
-            // are announced here, under the same Width condition.
-            if (!Double.IsNaN(this.Width))
-            {
-                UpdateRangeSliderLabels();
-                OnLinearGradientBrushChanged(new LinearGradientBrushChangedEventArgs(mGradientBrush));
-            }
+            UpdateGraphics(mGradientBrush);
         }
 
         /// <summary>
@@ -501,7 +495,10 @@ namespace IXRARIX.UI.Controls
             UpdateGraphics();
         }
 
-        private void UpdateGraphics()
+        /// <summary>
+        /// Without a brush, the brush is rebuilt from the default ramp over the current selection.
+        /// </summary>
+        private void UpdateGraphics(ImageBrush brush = null)
         {
             // Nothing is redrawn or announced unless an explicit Width has been set on the
             // control.
@@ -515,7 +512,7 @@ namespace IXRARIX.UI.Controls
             }
             UpdateRangeSliderLabels();
 
-            mGradientBrush = CreateImageBrush(new LinearGradientBrush
+            mGradientBrush = brush ?? CreateImageBrush(new LinearGradientBrush
             {
                 GradientStops = MakeStops(mCurrentSliderRangeStart, mRangeStart, mCurrentSliderRangeEnd, mRangeEnd, this.mColorStopCount, null, mLastColor),
                 StartPoint = new System.Windows.Point(0.0, 0.0),
