@@ -29,11 +29,9 @@ namespace ConcreteBending.Tests.Program
 			var nodes = new[] { Supported(new Node(0, 0, 0, "N1")), Supported(new Node(1, 0, 0, "N2")), Supported(new Node(2, 0, 0, "N3")) };
 			var reaction = new ImmutableNodeResult("N2", new Point3D(1, 0, 0)).ToBuilder();
 			reaction.SetReaction(GlobalDOF.DZ, 5);
-			var results = new ResultCase.ResultSet(new[] { new VANodeResult("N2", nodes[1], reaction.ToImmutable(), null) },
-				new SpringResult[0], new MemberResult[0], new CableResult[0], new PlateResult[0], new AreaSideResult[0]);
 			var table = Table("NodeConnectionExtremeReactionsTable");
 
-			Assert.True(table.Generate(ReportOf(nodes, results)));
+			Assert.True(table.Generate(ReportOf(nodes, new VANodeResult("N2", nodes[1], reaction.ToImmutable(), null))));
 			Assert.Single(table.GeneratedRows);
 		}
 
@@ -45,12 +43,10 @@ namespace ConcreteBending.Tests.Program
 			var reaction = new ImmutableNodeResult("N1", new Point3D(0, 0, 0)).ToBuilder();
 			reaction.SetReaction(GlobalDOF.DX, 3);
 			reaction.SetReaction(GlobalDOF.DZ, 5);
-			var results = new ResultCase.ResultSet(new[] { new VANodeResult("N1", node, reaction.ToImmutable(), null) },
-				new SpringResult[0], new MemberResult[0], new CableResult[0], new PlateResult[0], new AreaSideResult[0]);
 			var table = Table("NodeConnectionReactionsTable");
 			((VAReportTable)table).SetPlaneStructureIncludedColumns(true);
 
-			Assert.True(table.Generate(ReportOf(new[] { node }, results)));
+			Assert.True(table.Generate(ReportOf(new[] { node }, new VANodeResult("N1", node, reaction.ToImmutable(), null))));
 			var row = Assert.Single(table.GeneratedRows);
 			Assert.Equal("Fx", row.FindCell(table.AvailableColumns[2])?.Text);
 		}
@@ -58,8 +54,10 @@ namespace ConcreteBending.Tests.Program
 		private static ReportTable Table(string name) => (ReportTable)Activator.CreateInstance(typeof(IVATextReport).Assembly
 			.GetType("IXRARIX.VisualAnalysis.Data.Reporting." + name), true);
 
-		private static IVATextReport ReportOf(Node[] nodes, ResultCase.ResultSet results)
+		private static IVATextReport ReportOf(Node[] nodes, VANodeResult nodeResult)
 		{
+			var results = new ResultCase.ResultSet(new[] { nodeResult },
+				new SpringResult[0], new MemberResult[0], new CableResult[0], new PlateResult[0], new AreaSideResult[0]);
 			var rc = new LinearStaticResultCase(results, null, null, null,
 				new FactoredCombination("D", "", CombinationType.Strength, false, true), null);
 			var report = DispatchProxy.Create<IVATextReport, Report>();
